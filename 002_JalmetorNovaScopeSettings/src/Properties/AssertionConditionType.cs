@@ -1,0 +1,21 @@
+namespace Jalmetor.NovaScope.Settings.Properties
+{
+    /// <summary>
+    /// Specifies assertion type. If the assertion method argument satisfies the condition, then the execution continues.
+    /// Otherwise, execution is assumed to be halted.
+    /// </summary>
+    public enum AssertionConditionType
+    {
+        /// <summary>Indicates that the marked parameter should be evaluated to true.</summary>
+        IS_TRUE,
+
+        /// <summary>Indicates that the marked parameter should be evaluated to false.</summary>
+        IS_FALSE,
+
+        /// <summary>Indicates that the marked parameter should be evaluated to null value.</summary>
+        IS_NULL,
+
+        /// <summary>Indicates that the marked parameter should be evaluated to not null value.</summary>
+        IS_NOT_NULL,
+    }
+}

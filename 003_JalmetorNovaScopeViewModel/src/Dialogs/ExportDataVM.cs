@@ -1,0 +1,25 @@
+using Jalmetor.NovaScope.ViewModel.Views;
+
+namespace Jalmetor.NovaScope.ViewModel.Dialogs
+{
+    /// <summary>
+    /// Export dialog whose specific step asks the measurement view to export.
+    /// </summary>
+    public sealed class ExportDataVM : ExportDialogVM
+    {
+        private readonly ViewMeasurement viewMeasurement;
+        public ExportDataVM(IViewManager viewManager, ViewFiles viewFiles, ViewMeasurement viewMeasurement)
+            : base(DialogNames.ExportData, viewManager, viewFiles)
+        {
+            this.viewMeasurement = viewMeasurement;
+        }
+
+        /// <summary>
+        /// Runs before the base class sets ExportRaw and marks the export as requested.
+        /// </summary>
+        protected override void DoSpecificExport()
+        {
+            viewMeasurement.RequestExport();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Jalmetor.NovaScope.General.Enums
+{
+    /// <summary>
+    /// Target platform for NovaScope devices
+    /// </summary>
+    public enum EApplicationType
+    {
+        /// <summary>
+        /// PC with 1920x1200 or above screen format
+        /// </summary>
+        Nova,
+
+        /// <summary>
+        /// HP4510 with 800x600 screenformat
+        /// </summary>
+        Portapres,
+    }
+}

@@ -1,0 +1,359 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
+using Jalmetor.NovaScope.Logging;
+using Jalmetor.NovaScope.General;
+using Jalmetor.NovaScope.General.Enums;
+using Jalmetor.NovaScope.Model;
+using Jalmetor.NovaScope.Settings.Helpers;
+using Jalmetor.NovaScope.ViewModel.Graph;
+
+namespace Jalmetor.NovaScope.Graph.Layer
+{
+    /// <summary>
+    /// Overlay layer that keeps one vertical line plus rotated label per marker as canvas children,
+    /// rebuilding them only when the marker count changes.
+    /// </summary>
+    internal class LayerMarkers : GraphLayer
+    {
+        private const double LineThickness = 1;
+        private readonly List<GraphMarker> markers = new();
+        private readonly object markersLock = new ();
+        private double bitmapTimeRangeMin;
+
+        public LayerMarkers(GraphData graphData, GraphMarkers markers)
+            : base(ELayer.Markers, graphData, false)
+        {
+            MarkerData = markers;
+        }
+
+        public override GraphLayerData GraphLayerData => MarkerData;
+        public GraphMarkers MarkerData { get; }
+
+        public override void Draw(Canvas canvas, Rect graphDrawArea, GraphBitmapDrawing graphBitmapDrawing)
+        {
+            // Cached before any marker is positioned, because UpdateMarker shifts markers older
+            // than the unit range by this value.
+            bitmapTimeRangeMin = graphBitmapDrawing.Data.BitmapTimeRange.Min;
+
+            if (MarkerData.Show)
+            {
+                CreateMarkers(canvas, MarkerData);
+            }
+            else
+            {
+                ClearMarkers(canvas);
+            }
+        }
+
+        public override void DrawNewData(Canvas canvas, Rect graphDrawArea, GraphBitmapDrawing graphBitmapDrawing)
+        {
+            bitmapTimeRangeMin = graphBitmapDrawing.Data.BitmapTimeRange.Min;
+
+            if (MarkerData.Show)
+            {
+                // Same count is taken to mean the same markers, so existing elements are only
+                // repositioned; any change in count rebuilds all of them.
+                if (markers.Count == MarkerData.Markers.Count)
+                {
+                    foreach (GraphMarker marker in markers)
+                    {
+                        UpdateMarker(marker, canvas);
+                    }
+                }
+                else
+                {
+                    CreateMarkers(canvas, MarkerData);
+                }
+            }
+            else
+            {
+                ClearMarkers(canvas);
+            }
+        }
+
+        public override BorderSpace GetRequiredBorderSpace()
+        {
+            return new BorderSpace();
+        }
+
+        private static string GetLabel(Marker marker)
+        {
+            string ret = string.Empty;
+
+            if (marker is MarkerUser markerUser)
+            {
+                ret = markerUser.Label;
+            }
+            else if (marker is MarkerUIAutomation markerAutomation)
+            {
+                ret = markerAutomation.Action;
+            }
+
+            return ret;
+        }
+
+        private void CreateMarkers(Canvas canvas, GraphLayerData markerShow)
+        {
+            // All marker work takes markersLock with a timeout; on timeout nothing is drawn this
+            // pass and only an error is logged.
+            if (Monitor.TryEnter(markersLock, FactorySettings.LockTimeout))
+            {
+                try
+                {
+                    // Clearing first keeps the markers list and the canvas in step, so a rebuild
+                    // never leaves duplicate lines behind.
+                    ClearMarkers(canvas);
+
+                    // Print mode comes from GraphData when that is the data context, otherwise
+                    // from the context's type name; a null type name counts as not printing.
+                    var printMode = (canvas.DataContext as GraphData)?.IsPrintMode ??
+                                    (canvas.DataContext.GetType().FullName?.Contains(
+                                        "Jalmetor.NovaScope.View.Print.TemplateData") ?? false);
+
+                    foreach (Marker marker in MarkerData.Markers)
+                    {
+                        // possibly skip
+                        if (marker.MarkerType == EMarkerType.Operator && !markerShow.ShowOperator)
+                        {
+                            continue;
+                        }
+                        // Markers whose category is switched off get no element at all, so they
+                        // are absent from markers and are not counted in the later comparison.
+                        if (marker.MarkerType == EMarkerType.Protocol && !markerShow.ShowProtocol)
+                        {
+                            continue;
+                        }
+                        if (marker.MarkerType == EMarkerType.Autogenerated && !markerShow.ShowAutogenerated)
+                        {
+                            continue;
+                        }
+                        if (marker.MarkerType == EMarkerType.Physician && !markerShow.ShowPhysician)
+                        {
+                            continue;
+                        }
+
+                        // limit marker to draw area -> objects will be clipped if range selected occurs outside of view area 
+                        var line = new Line
+                        {
+                            Clip = new RectangleGeometry(DrawArea),
+                            Stroke = marker.Selected
+                                ? new SolidColorBrush(Colors.Blue)
+                                : MarkerColors.MarkerTypeColorBrushBrightness(marker.MarkerType, printMode ? -0.9f : 0)
+                        };
+                        // Brushes are frozen once assigned so they cannot be changed afterwards.
+                        line.Stroke.Freeze();
+                        line.StrokeThickness = LineThickness;
+                        if (printMode)
+                        {
+                            // Print output uses a dotted line and a much darker colour (brightness
+                            // -0.9) so markers stay visible on paper.
+                            line.StrokeDashArray = new DoubleCollection(new double[] { 0.5, 2 });
+                        }
+
+                        var label = new TextBlock
+                        {
+                            TextAlignment = TextAlignment.Right,
+                            FontWeight = FontWeights.ExtraLight,
+                            Foreground = MarkerColors.MarkerTypeColorBrushBrightness(marker.MarkerType, printMode ? -0.9f : 0)
+                        };
+                        label.Foreground.Freeze();
+                        label.TextTrimming = TextTrimming.CharacterEllipsis;
+                        // Rotated 270 degrees so the label reads bottom-to-top along the vertical
+                        // line.
+                        label.LayoutTransform = new RotateTransform(270);
+                        
+                        var markerElement = new GraphMarker(marker, line, label);
+                        markers.Add(markerElement);
+                        UpdateMarker(markerElement, canvas);
+                    }
+                }
+                finally
+                {
+                    Monitor.Exit(markersLock);
+                }
+            }
+            else
+            {
+                Logger.Error(CultureInfo.InvariantCulture, "LayerMarkers: CreateMarkers() failed to obtain lock!");
+            }
+        }
+
+        private void UpdateMarker(GraphMarker gm, Canvas canvas)
+        {
+            if (Monitor.TryEnter(markersLock, FactorySettings.LockTimeout))
+            {
+                try
+                {
+                    // Only markers strictly inside the visible time range are placed; a marker
+                    // exactly on either edge is removed from the canvas.
+                    if (GraphData.ScaleXLinked.VisibleTimeRange.Min < gm.Value.MarkerTime &&
+                        gm.Value.MarkerTime < GraphData.ScaleXLinked.VisibleTimeRange.Max)
+                    {
+                        gm.TextBlock.Text = GetLabel(gm.Value);
+                        // Label width is the plot height because after rotation width runs
+                        // vertically; longer text is cut with an ellipsis.
+                        gm.TextBlock.Width = DrawArea.Bottom - DrawArea.Top;
+
+                        Color markerColor = gm.Value.Selected ? Colors.Blue : MarkerColors.MarkerTypeToColor(gm.Value.MarkerType);
+                        // A new brush is built only when selection changes the colour, which
+                        // avoids allocating brushes on every update.
+                        if (markerColor != (gm.Line.Stroke as SolidColorBrush)?.Color)
+                        {
+                            gm.Line.Stroke = new SolidColorBrush(markerColor);
+                            gm.Line.Stroke.Freeze();
+                            gm.TextBlock.FontWeight = FontWeights.ExtraLight;
+                            // This reassigns the current foreground, so the label colour does not
+                            // follow the line colour here.
+                            gm.TextBlock.Foreground = gm.TextBlock.Foreground;
+                            gm.TextBlock.Foreground.Freeze();
+                        }
+
+
+                        int valueX;
+                        if (GraphData.IsPrintMode)
+                        {
+                            // unlink x-scaling for a smooth export
+                            GraphScaleX relativeScaleX = GraphData.ScaleXLinked.Clone();
+                            // A cloned scale is stretched by GraphScaleFactor so printing never
+                            // changes the shared linked scale; e.g. pixels 0..500 with factor 2
+                            // become 0..1000.
+                            relativeScaleX.SetPixelRange(new GraphRange(relativeScaleX.PixelRange.Min,
+                                relativeScaleX.PixelRange.Min + (relativeScaleX.PixelRange.Range * GraphData.GraphScaleFactor)));
+
+                            valueX = relativeScaleX.UnitsToPixelsCeiling(gm.Value.MarkerTime);
+                        }
+                        else
+                        {
+                            valueX = GraphData.ScaleXLinked.UnitsToPixelsCeiling(gm.Value.MarkerTime);
+                        }
+
+                        // For markers before any data has been received draw them to the left of the draw area
+                        // -> Update occurs every second, the marker may be beyond range already while it still is visible
+                        if (gm.Value.MarkerTime < GraphData.ScaleXLinked.UnitRange.Min)
+                        {
+                            // Offset between the bitmap start and time zero in pixels, used to
+                            // push pre-data markers left of the draw area.
+                            int pixelDiff = GraphData.ScaleXLinked.UnitsToPixelsCeiling(bitmapTimeRangeMin) - GraphData.ScaleXLinked.UnitsToPixelsCeiling(0);
+                            valueX = -pixelDiff + valueX + (int)DrawArea.Left;
+                        }
+
+                        gm.Line.X1 = gm.Line.X2 = valueX;
+                        gm.Line.Y1 = DrawArea.Top;
+                        gm.Line.Y2 = DrawArea.Bottom;
+
+                        Canvas.SetLeft(gm.TextBlock, gm.Line.X1);
+                        Canvas.SetTop(gm.TextBlock, gm.Line.Y1 +1);
+
+                        // Markers just outside the pixel area stay on the canvas but hidden, so
+                        // the next update can show them without re-adding.
+                        bool visible = DrawArea.Left <= valueX && valueX <= DrawArea.Right;
+                        gm.Line.Visibility = visible ? Visibility.Visible : Visibility.Hidden;
+                        gm.TextBlock.Visibility = visible ? Visibility.Visible : Visibility.Hidden;
+                        gm.ShowOn(canvas);
+                    }
+                    else
+                    {
+                        gm.RemoveFrom(canvas);
+                    }
+                }
+                finally
+                {
+                    Monitor.Exit(markersLock);
+                }
+            }
+            else
+            {
+                Logger.Error(CultureInfo.InvariantCulture, "LayerMarkers: UpdateMarker() failed to obtain lock!");
+            }
+        }
+
+        /// <summary>
+        /// Caller must hold markersLock or be on the drawing path; this also empties the list,
+        /// forcing the next update to rebuild.
+        /// </summary>
+        private void ClearMarkers(Canvas canvas)
+        {
+            // Remove all markers from the canvas.
+            foreach (GraphMarker markerElement in markers)
+            {
+                markerElement.RemoveFrom(canvas);
+            }
+
+            markers.Clear();
+        }
+
+        // Lightweight class for required marker elements.
+        private class GraphMarker
+        {
+            private bool addedToCanvas;
+
+            private readonly object locker = new ();
+
+            public GraphMarker(Marker value, Line line, TextBlock textBlock)
+            {
+                Value = value;
+                Line = line;
+                TextBlock = textBlock;
+            }
+
+            public Marker Value { get; }
+            public Line Line { get; }
+            public TextBlock TextBlock { get; }
+
+            public void ShowOn(Canvas canvas)
+            {
+                if (Monitor.TryEnter(locker, FactorySettings.LockTimeout))
+                {
+                    try
+                    {
+                        // Markers whose model says not visible are never added, even inside the
+                        // visible range.
+                        if (Value.Visible && !addedToCanvas)
+                        {
+                            canvas.Children.Add(Line);
+                            canvas.Children.Add(TextBlock);
+                            addedToCanvas = true;
+                        }
+                    }
+                    finally
+                    {
+                        Monitor.Exit(locker);
+                    }
+                }
+                else
+                {
+                    Logger.Error(CultureInfo.InvariantCulture, "GraphMarker: ShowOn() failed to obtain lock!");
+                }
+            }
+
+            public void RemoveFrom(Canvas canvas)
+            {
+                if (Monitor.TryEnter(locker, FactorySettings.LockTimeout))
+                {
+                    try
+                    {
+                        if (addedToCanvas)
+                        {
+                            canvas.Children.Remove(Line);
+                            canvas.Children.Remove(TextBlock);
+                            addedToCanvas = false;
+                        }
+                    }
+                    finally
+                    {
+                        Monitor.Exit(locker);
+                    }
+                }
+                else
+                {
+                    Logger.Error(CultureInfo.InvariantCulture, "GraphMarker: RemoveFrom() failed to obtain lock!");
+                }
+            }
+        }
+    }
+}

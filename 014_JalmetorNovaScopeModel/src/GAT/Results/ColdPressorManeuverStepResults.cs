@@ -1,0 +1,56 @@
+using System;
+using System.Xml.Linq;
+using Jalmetor.NovaScope.General;
+using Jalmetor.NovaScope.Logging;
+using Jalmetor.NovaScope.Settings.Gat;
+
+namespace Jalmetor.NovaScope.Model.GAT.Results
+{
+    /// <summary>
+    /// One cold pressor step, whose signals each carry average, SD, max and min rather than a
+    /// single value.
+    /// </summary>
+    public class ColdPressorManeuverStepResults : ManeuverStepResults
+    {
+        #region Constructor placeholder
+
+        public ColdPressorManeuverStepResults()
+        {
+            // initialize properties
+            CommonMultipleValuesOfSignalManeuverStepResults = new CommonMultipleValuesOfSignalManeuverStepResults();
+        }
+
+        #endregion Constructor placeholder
+
+        #region Public Properties
+
+        public CommonMultipleValuesOfSignalManeuverStepResults CommonMultipleValuesOfSignalManeuverStepResults { get; set; }
+
+        #endregion Public Properties
+
+        /// <summary>
+        /// The description attribute is appended to the element built by the common multiple-values
+        /// helper.
+        /// </summary>
+        internal XElement CreateSettingsNode()
+        {
+            var elem = CommonMultipleValuesOfSignalManeuverStepResults.CreateSettingsNode(
+                GATSettings.XmlNames.CpStepElement.ToString(), CommonMultipleValuesOfSignalManeuverStepResults);
+
+            elem.Add(new XAttribute(GATSettings.XmlNames.DescriptionAttribute.ToString(), Description));
+
+            return elem;
+        }
+
+        /// <summary>
+        /// Replaces the common object before parsing so stale values from a previous load are
+        /// discarded.
+        /// </summary>
+        internal void ParseSettingsNode(XElement elem)
+        {
+            CommonMultipleValuesOfSignalManeuverStepResults = new CommonMultipleValuesOfSignalManeuverStepResults();
+            Description = elem.Attribute(GATSettings.XmlNames.DescriptionAttribute.ToString()).ParseString(string.Empty);
+            CommonMultipleValuesOfSignalManeuverStepResults.ParseSettingsNode(elem, CommonMultipleValuesOfSignalManeuverStepResults);
+        }
+    }
+}
