@@ -32,7 +32,7 @@ internal static class CharacterEncoding
 			case "":
 			case "ASCII":		return ECharacterSet.Ascii;
 			case "8859/1":		return ECharacterSet.Latin1;
-			case "UNICODE UTF-8":	return ECharacterSet.Unicode;
+			case "UNICODE UTF-8":	return ECharacterSet.Utf8;
 			default:		return null;
 		}
 	}
@@ -80,7 +80,7 @@ internal static class CharacterEncoding
 		{
 			case ECharacterSet.Ascii:	nHapiMshSegment.GetCharacterSet(0).Value = "ASCII";		break;
 			case ECharacterSet.Latin1:	nHapiMshSegment.GetCharacterSet(0).Value = "8859/1";		break;
-			case ECharacterSet.Unicode:	nHapiMshSegment.GetCharacterSet(0).Value = "UNICODE UTF-8";	break;
+			case ECharacterSet.Utf8:	nHapiMshSegment.GetCharacterSet(0).Value = "UNICODE UTF-8";	break;
 			default:			throw new ArgumentOutOfRangeException(nameof(eCharacterSet), eCharacterSet, null);
 		}
 	}
@@ -92,7 +92,8 @@ internal static class CharacterEncoding
 			// Replacement fallbacks turn characters that Latin-1 cannot represent into a
 			// substitute character instead of throwing.
 			case ECharacterSet.Latin1:	return Encoding.GetEncoding("iso-8859-1", new EncoderReplacementFallback(), new DecoderReplacementFallback());
-			case ECharacterSet.Unicode:	return Encoding.GetEncoding("utf-8");
+			// Without a byte-order mark, which a stream writer would put before the MLLP start byte.
+			case ECharacterSet.Utf8:	return new UTF8Encoding(false);
 			// Any other value, ASCII included, falls back to ASCII, where bytes above 127 decode
 			// as '?'.
 			default:			return Encoding.ASCII;

@@ -100,8 +100,11 @@ public class Hl7Interface : IHisInterface
 		}
 
 		hl7Settings = hl7SettingInterface;
-		// Start and stop happen before the new port and timeout are copied, so a listener started
-		// here uses the previous ConfigurationItems.
+		Listener.ConfigurationItems.MessagesDirectoryPath	= hl7Settings.MessagesDirectoryPath;
+		Listener.ConfigurationItems.LocalPortNumber		= hl7Settings.LocalPortNumber;
+		Listener.ConfigurationItems.Timeout			= hl7Settings.TimeoutListener;
+
+		// The new port and timeout are copied first, so a listener started here uses them.
 		if (hl7Settings.IsHl7Enabled
 		    &&
 		    Listener.Status != EHisListenerState.Started)
@@ -116,10 +119,6 @@ public class Hl7Interface : IHisInterface
 			StopListening();
 		}
 
-		Listener.ConfigurationItems.MessagesDirectoryPath	= hl7Settings.MessagesDirectoryPath;
-		Listener.ConfigurationItems.LocalPortNumber		= hl7Settings.LocalPortNumber;
-		Listener.ConfigurationItems.Timeout			= hl7Settings.TimeoutListener;
-
 		// Reloads stored orders from the last 200 days on every settings update.
 		Listener.ReceivedMessages.LoadMessagesFromFiles(DateTime.Now - TimeSpan.FromDays(200));
 	}
@@ -127,9 +126,9 @@ public class Hl7Interface : IHisInterface
 	/// <inheritdoc />
 	public ESendResult SendMeasurement(WorkItem workItem, string pdfFile, Version reportVersion)
 	{
-		ESendResult eSendResult = ESendResult.Failed;
-		// Only OrmItem work items can be answered; any other kind returns Failed without sending
-		// anything.
+		ESendResult eSendResult = ESendResult.IncorrectArguments;
+		// Only OrmItem work items can be answered; any other kind returns IncorrectArguments without
+		// sending anything.
 		if (workItem is OrmItem ormItem)
 		{
 			eSendResult = SendMeasurement(ormItem, pdfFile, reportVersion);
@@ -258,13 +257,13 @@ public class Hl7Interface : IHisInterface
 			FilePath				= pdfFilePath,
 			UniqueDocumentNumber			= Path.GetFileName(pdfFilePath),
 			ObservationResultStatus			= reportVersion <= new Version(1, 0) ?
-				EObservationResultStatus.Preliminary :
-				EObservationResultStatus.Final
+				EObservationResultStatus.FinalResult :
+				EObservationResultStatus.Correction
 		};
 
 		if (hl7Settings == null)
 		{
-			return ESendResult.WrongSendingSettings;
+			return ESendResult.IncorrectArguments;
 		}
 		// A new sender is built for each send, so changed settings take effect on the next report.
 		var sender = CreateHl7SenderFromSettings(hl7Settings);

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-using Jalmetor.Connectivity.Consts;
 using Jalmetor.Connectivity.Enums;
 using Jalmetor.Connectivity.HL7.V2.Extensions;
 using Jalmetor.NovaScope.Logging;

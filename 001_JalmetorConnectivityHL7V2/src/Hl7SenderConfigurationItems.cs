@@ -10,7 +10,7 @@ internal class Hl7SenderConfigurationItems
 {
     internal Hl7SenderConfigurationItems()
     {
-        CharacterSet            = ECharacterSet.ASCII;
+        CharacterSet            = ECharacterSet.Ascii;
         LocalApplication        = string.Empty;
         LocalFacility           = string.Empty;
         MessagesDirectoryPath   = string.Empty;

@@ -1,6 +1,8 @@
 using Jalmetor.Connectivity.Enums;
 using Jalmetor.Connectivity.HL7.V2.ORM;
 using Jalmetor.NovaScope.Logging;
+using NHapi.Base.Parser;
+using NHapi.Model.V251.Message;
 using System.Collections;
 using System.Collections.Concurrent;
 
@@ -106,7 +108,9 @@ internal class ReceivedMessages : IEnumerable<OrmItem>
 
         items.ForEach(x => x.FilePath = messageFilePath);
         AddRangeOfItems(items);
-        isMessageHandled = items.Any();
+        // An ORM_O01 is handled even when no order in it is correct: it is answered AR with the
+        // problem found, not AE as a message type that is not supported.
+        isMessageHandled = new PipeParser().Parse(messageAsString, "2.5.1") is ORM_O01;
     }
 
     private void AddRangeOfItems(List<OrmItem> itemsToAdd)

@@ -23,33 +23,33 @@ internal static class ResponseMessage
                 switch (acknowledgmentCode)
                 {
                     case "AA":
-                        resultCode = ESendResult.Success;
+                        resultCode = ESendResult.Successful;
                         break;
                     case "AE":
-                        resultCode = ESendResult.ApplicationError;
+                        resultCode = ESendResult.ApplicationErrorReceived;
                         break;
                     case "AR":
-                        resultCode = ESendResult.Rejected;
+                        resultCode = ESendResult.ApplicationRejectedReceived;
                         break;
                     case "":
                         Logger.Error($"Received HL7 response message does not contain acknowledgement code.");
-                        resultCode = ESendResult.ResponseInvalid;
+                        resultCode = ESendResult.ResponseContentProblem;
                         break;
                     default:
-                        resultCode = ESendResult.ResponseInvalid;
+                        resultCode = ESendResult.ResponseContentProblem;
                         break;
                 }
             }
             else
             {
                 Logger.Error($"Received HL7 response message cannot be converted to 2.5.1 ACK message.");
-                resultCode = ESendResult.ResponseInvalid;
+                resultCode = ESendResult.ResponseContentProblem;
             }
         }
         catch (Exception ex)
         {
             Logger.Error(ex, "Received HL7 response message cannot be converted to 2.5.1 ACK message.");
-            resultCode = ESendResult.ResponseInvalid;
+            resultCode = ESendResult.ResponseContentProblem;
         }
 
         return resultCode;
@@ -112,7 +112,7 @@ internal static class ResponseMessage
             
             string responseMessageAsString = pipeParser.Encode(ackMessage);
 
-            isResponseMessageSucessfullySent = Mllp.SendMessage(networkStream, responseMessageAsString, ECharacterSet.ASCII);
+            isResponseMessageSucessfullySent = Mllp.SendMessage(networkStream, responseMessageAsString, ECharacterSet.Ascii);
         }
         catch(Exception ex)
         {

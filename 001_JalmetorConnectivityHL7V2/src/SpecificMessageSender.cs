@@ -15,7 +15,7 @@ internal class SpecificMessageSender
 
     internal ESendResult Send(string messageAsString, string mshSegmentAsString, out string responseMessageAsString)
     {
-        var resultCode = ESendResult.Success;
+        var resultCode = ESendResult.Successful;
         responseMessageAsString = string.Empty;
 
         try
@@ -45,11 +45,11 @@ internal class SpecificMessageSender
                     Logger.Info($"Send HL7 MDM message with the following MSH segment:{Environment.NewLine}{mshSegmentAsString}");
                     if (!Mllp.SendMessage(networkStream, messageAsString, Hl7Sender.ConfigurationItems.CharacterSet))
                     {
-                        resultCode = ESendResult.Timeout;
+                        resultCode = ESendResult.SendMessageProblem;
                     }
 
                     // Receive response message (ACK)
-                    if (resultCode == ESendResult.Success)
+                    if (resultCode == ESendResult.Successful)
                     {
                         if (Mllp.ReceiveMessage(networkStream, out var messageAsByteList))
                         {
@@ -63,12 +63,12 @@ internal class SpecificMessageSender
                             }
                             else
                             {
-                                resultCode = ESendResult.ResponseInvalid;
+                                resultCode = ESendResult.ResponseContentProblem;
                             }
                         }
                         else
                         {
-                            resultCode = ESendResult.ResponseGetFailed;
+                            resultCode = ESendResult.ReceiveResponseProblem;
                         }
                     }
 
@@ -78,13 +78,13 @@ internal class SpecificMessageSender
             }
             else
             {
-                resultCode = ESendResult.ConnectFailed;
+                resultCode = ESendResult.SocketProblem;
             }
         }
         catch (Exception ex)
         {
             Logger.Error(ex, $"Problem while creating HL7 MDM message, sending this message or receiving the ACK.");
-            resultCode = ESendResult.SendMLLPFailure;
+            resultCode = ESendResult.SendMessageProblem;
         }
 
         return resultCode;

@@ -8,7 +8,7 @@ internal static class AnonymizedStringExtensions
     /// Tells null, empty and masked values apart in logs: null becomes "null", "" becomes the two
     /// quote characters, and other values become "..." or the value in quotes.
     /// </summary>
-    internal static string ToAnonymizedString(this string? value, bool performAnonymization)
+    internal static string ToAnonymizedString(this string? value, bool performAnonymization = true)
     {
         string returnable;
         if (value == null)
@@ -30,7 +30,7 @@ internal static class AnonymizedStringExtensions
         return returnable;
     }
     
-    internal static string ToAnonymizedString(this int? value, bool performAnonymization)
+    internal static string ToAnonymizedString(this int? value, bool performAnonymization = true)
     {
         string returnable;
         if (value == null)

@@ -28,14 +28,14 @@ internal class MdmSender : SpecificMessageSender
 
     /// <summary>
     /// Never throws. Every failure is mapped to an ESendResult, and an empty built message leaves
-    /// the result at OtherError.
+    /// the result at Unknown.
     /// </summary>
     internal ESendResult Send(
         OrmItem ormItem,
         PdfItem pdfItem
     )
     {
-        var result = ESendResult.OtherError;
+        var result = ESendResult.Unknown;
 
         try
         {
@@ -48,7 +48,7 @@ internal class MdmSender : SpecificMessageSender
             if (!Hl7Sender.ConfigurationItems.IsValid || !ormItem.IsValid(out _) || !pdfItem.IsValid)
             {
                 Logger.Error("Unable to send HL7 V2 MDM message because input is not valid.");
-                result = ESendResult.InvalidInputParameters;
+                result = ESendResult.IncorrectArguments;
             }
             else
             {
@@ -66,7 +66,7 @@ internal class MdmSender : SpecificMessageSender
         catch (Exception e)
         {
             Logger.Error(e, "Unable to send HL7 V2 MDM message.");
-            result = ESendResult.OtherError;
+            result = ESendResult.Unknown;
         }
         
         LoggerExtensions.LogInterfaceEnded("MDMSender.Send(...) method", "return", result.ToString());
@@ -150,15 +150,15 @@ internal class MdmSender : SpecificMessageSender
         if (pdfItem.ObservationResultStatus != null)
             switch (pdfItem.ObservationResultStatus)
             {
-                case EObservationResultStatus.Final:
+                case EObservationResultStatus.FinalResult:
                     observationSegment.ObservationResultStatus.Value = "F";
                     break;
-                case EObservationResultStatus.Corrected:
+                case EObservationResultStatus.Correction:
                     observationSegment.ObservationResultStatus.Value = "C";
                     break;
                 default:
-                    // Reached only for an enum value other than Final or Corrected. It is caught
-                    // by Send and reported as OtherError.
+                    // Reached only for an enum value other than FinalResult or Correction. It is caught
+                    // by Send and reported as Unknown.
                     throw new ArgumentOutOfRangeException();
             }
         var observationValue = CreatePdfObservationValue(nHapiMdmMessage, pdfItem.FilePath);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Jalmetor.Connectivity.HL7.V2.DataTypes;
@@ -19,10 +20,15 @@ internal class OrmItem : WorkItem
     #region Constants
 
     /// <summary>
-    /// Matches the full HL7 timestamp with seconds, for example "20240131143000". A shorter OBR-6
-    /// value such as "202401311430" makes ParseExact throw.
+    /// The full HL7 timestamp with seconds, for example "20240131143000", in which Requested shows
+    /// the scheduled start.
     /// </summary>
     private const string DateFormatString = "yyyyMMddHHmmss";
+
+    /// <summary>
+    /// OBR-6 as it comes: with or without seconds, with or without a +/-ZZZZ time zone offset.
+    /// </summary>
+    private static readonly string[] RequestedFormatStrings = [DateFormatString, "yyyyMMddHHmm", "yyyyMMddHHmmsszzz", "yyyyMMddHHmmzzz"];
 
     #endregion
 
@@ -64,9 +70,11 @@ internal class OrmItem : WorkItem
     private string Requested
     {
         get => ScheduledProcedureStepStart?.ToString(DateFormatString) ?? "No date provided";
-        // Throws FormatException on a value that does not match DateFormatString. In Create that
-        // exception drops every order in the message.
-        set => ScheduledProcedureStepStart = DateTime.ParseExact(value, DateFormatString, null);
+        // An empty value leaves no scheduled start, and a time with an offset becomes local time.
+        // Any other form throws FormatException, which in Create drops every order in the message.
+        set => ScheduledProcedureStepStart = string.IsNullOrEmpty(value)
+            ? null
+            : DateTimeOffset.ParseExact(value, RequestedFormatStrings, CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal).LocalDateTime;
     }
 
     public string AdministrativeSex
