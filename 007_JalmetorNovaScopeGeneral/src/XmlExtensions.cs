@@ -78,7 +78,7 @@ namespace Jalmetor.NovaScope.General
         /// <param name="xAttribute">The XML attribute to parse.</param>
         /// <param name="defaultValue">The default value/marker.</param>
         /// <returns>The parsed value or the provided <paramref name="defaultValue"/> if the parsing failed.</returns>
-        public static Int32 ParseNumber(this XAttribute xAttribute, Int32 defaultValue)
+        public static Int32 ParseNumber(this XAttribute xAttribute, Int32 defaultValue = 0)
         {
             // A missing attribute falls straight through to the default; it is not treated as
             // zero.
@@ -147,7 +147,7 @@ namespace Jalmetor.NovaScope.General
         /// <param name="xAttribute">The XML attribute to parse.</param>
         /// <param name="defaultValue">The default value/marker.</param>
         /// <returns>The parsed value or the provided <paramref name="defaultValue"/> if the parsing failed.</returns>
-        public static double ParseDouble(this XAttribute xAttribute, double defaultValue)
+        public static double ParseDouble(this XAttribute xAttribute, double defaultValue = 0)
         {
             // A null attribute returns the default before either parse attempt.
             if (xAttribute == null)
@@ -186,13 +186,13 @@ namespace Jalmetor.NovaScope.General
         /// </summary>
         /// <param name="xAttribute">The XML attribute to parse.</param>
         /// <param name="defaultValue">The default value/marker.</param>
-        /// <param name="allowEmpty">Set to <see langword="true" /> is an empty string is allowed.</param>
+        /// <param name="allowWhiteSpace">Set to <see langword="true" /> if a white-space value is allowed; it is kept as it is.</param>
         /// <returns>The parsed value or the provided <paramref name="defaultValue"/> if the parsing failed.</returns>
-        public static string ParseString(this XAttribute xAttribute, string defaultValue, bool allowEmpty)
+        public static string ParseString(this XAttribute xAttribute, string defaultValue, bool allowWhiteSpace)
         {
-            // With allowEmpty the default is returned directly instead of going through
+            // With allowWhiteSpace the default is returned directly instead of going through
             // HandleFailure. Both paths give the same value; only the failure path is skipped.
-            return xAttribute == null || String.IsNullOrEmpty(xAttribute.Value) ? (allowEmpty ? defaultValue : HandleFailure(xAttribute, defaultValue)) : xAttribute.Value;
+            return xAttribute == null || String.IsNullOrEmpty(xAttribute.Value) ? (allowWhiteSpace ? defaultValue : HandleFailure(xAttribute, defaultValue)) : xAttribute.Value;
         }
 
         /// <summary>
@@ -544,9 +544,9 @@ namespace Jalmetor.NovaScope.General
             // One bad token fails the whole array, so "1 x 3" gives the default.
             foreach (string value in values)
             {
-                // This parse uses the current culture, unlike the invariant-culture parsing
-                // elsewhere, so the accepted decimal separator depends on the machine.
-                if (Double.TryParse(value, out double val))
+                // Invariant culture, like the other parses, so "0.5" reads the same on every
+                // machine.
+                if (Double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double val))
                 {
                     result.Add(val);
                 }

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Media;
 
-namespace Jalmetor.NovaScope.ViewModel
+namespace Jalmetor.NovaScope.General
 {
     /// <summary>Defines a color structure that is aware of the Hue, Saturation and Luminosity of that color</summary>
     internal sealed class HslColor
