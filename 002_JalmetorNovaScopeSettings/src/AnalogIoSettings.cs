@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Xml.Linq;
 using Jalmetor.NovaScope.General;
 using Jalmetor.NovaScope.Settings.SettingsFiles;
-using static Jalmetor.NovaScope.General.Enums;
+using Jalmetor.NovaScope.General.Enums;
 using static Jalmetor.NovaScope.General.FactorySettings;
 using static Jalmetor.NovaScope.General.XmlExtensions;
 
@@ -27,51 +27,51 @@ public class AnalogIoSettings : SettingsBase, ISettings
         this.AvailableInputs = new SettingsBaseList<AnalogInputSettings>(name, settingType);
 
         // Add ESignalIdentifiers to ensure uniqueness
-        this.inputSettingsId.Add(ESignalIdentifier.ExternalAnalogIn1);
-        this.inputSettingsId.Add(ESignalIdentifier.ExternalAnalogIn2);
+        this.inputSettingsId.Add(ESignalIdentifier.AnaIn1);
+        this.inputSettingsId.Add(ESignalIdentifier.AnaIn2);
 
         this.AvailableInputs.Add(new AnalogInputSettings(
-            ESignalIdentifier.ExternalAnalogIn1, "Analog In 1", "Ana In 1"
+            ESignalIdentifier.AnaIn1, "Analog In 1", "Ana In 1"
         ));
         this.AvailableInputs.Add(new AnalogInputSettings(
-            ESignalIdentifier.ExternalAnalogIn2, "Analog In 2", "Ana In 2"
+            ESignalIdentifier.AnaIn2, "Analog In 2", "Ana In 2"
         ));
 
         this.outputSettingsId = new SettingsValueTypeList<ESignalIdentifier>(name, settingType);
         this.AvailableOutputs = new SettingsBaseList<AnalogOutputSettings>(name, settingType);
 
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut1);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut2);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut3);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut4);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut5);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut6);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut7);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut8);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut1);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut2);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut3);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut4);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut5);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut6);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut7);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut8);
 
         this.AvailableOutputs.Add(new AnalogOutputSettings(
-            ESignalIdentifier.ExternalAnalogOut1, "Analog Out 1"
+            ESignalIdentifier.AnaOut1, "Analog Out 1"
         ));
         this.AvailableOutputs.Add(new AnalogOutputSettings(
-            ESignalIdentifier.ExternalAnalogOut2, "Analog Out 2"
+            ESignalIdentifier.AnaOut2, "Analog Out 2"
         ));
         this.AvailableOutputs.Add(new AnalogOutputSettings(
-            ESignalIdentifier.ExternalAnalogOut3, "Analog Out 3"
+            ESignalIdentifier.AnaOut3, "Analog Out 3"
         ));
         this.AvailableOutputs.Add(new AnalogOutputSettings(
-            ESignalIdentifier.ExternalAnalogOut4, "Analog Out 4"
+            ESignalIdentifier.AnaOut4, "Analog Out 4"
         ));
         this.AvailableOutputs.Add(new AnalogOutputSettings(
-            ESignalIdentifier.ExternalAnalogOut5, "Analog Out 5"
+            ESignalIdentifier.AnaOut5, "Analog Out 5"
         ));
         this.AvailableOutputs.Add(new AnalogOutputSettings(
-            ESignalIdentifier.ExternalAnalogOut6, "Analog Out 6"
+            ESignalIdentifier.AnaOut6, "Analog Out 6"
         ));
         this.AvailableOutputs.Add(new AnalogOutputSettings(
-            ESignalIdentifier.ExternalAnalogOut7, "Analog Out 7"
+            ESignalIdentifier.AnaOut7, "Analog Out 7"
         ));
         this.AvailableOutputs.Add(new AnalogOutputSettings(
-            ESignalIdentifier.ExternalAnalogOut8, "Analog Out 8"
+            ESignalIdentifier.AnaOut8, "Analog Out 8"
         ));
     }
 
@@ -88,8 +88,8 @@ public class AnalogIoSettings : SettingsBase, ISettings
         this.AvailableInputs = new SettingsBaseList<AnalogInputSettings>(other.Name, other.SettingType);
 
         // Add ESignalIdentifiers to ensure uniqueness
-        this.inputSettingsId.Add(ESignalIdentifier.ExternalAnalogIn1);
-        this.inputSettingsId.Add(ESignalIdentifier.ExternalAnalogIn2);
+        this.inputSettingsId.Add(ESignalIdentifier.AnaIn1);
+        this.inputSettingsId.Add(ESignalIdentifier.AnaIn2);
 
         this.AvailableInputs.Add(new AnalogInputSettings(other.AvailableInputs[0]));
         this.AvailableInputs.Add(new AnalogInputSettings(other.AvailableInputs[1]));
@@ -98,14 +98,14 @@ public class AnalogIoSettings : SettingsBase, ISettings
         this.AvailableOutputs = new SettingsBaseList<AnalogOutputSettings>(other.Name, other.SettingType);
 
         // Add ESignalIdentifiers to ensure uniqueness
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut1);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut2);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut3);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut4);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut5);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut6);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut7);
-        this.outputSettingsId.Add(ESignalIdentifier.ExternalAnalogOut8);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut1);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut2);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut3);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut4);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut5);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut6);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut7);
+        this.outputSettingsId.Add(ESignalIdentifier.AnaOut8);
 
         this.AvailableOutputs.Add(new AnalogOutputSettings(other.AvailableOutputs[0]));
         this.AvailableOutputs.Add(new AnalogOutputSettings(other.AvailableOutputs[1]));

@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Xml.Linq;
 using Jalmetor.NovaScope.Settings.SettingsFiles;
-using static Jalmetor.NovaScope.General.Enums;
+using Jalmetor.NovaScope.General.Enums;
 using static Jalmetor.NovaScope.General.XmlExtensions;
 using static Jalmetor.NovaScope.Settings.Helpers.FactoryStringToLocalizedFactoryString;
 using static Jalmetor.NovaScope.Logging.Logger;
@@ -162,7 +162,7 @@ public sealed class AnalogOutputSettings : SettingsBase, ISettings
 
     private string FullDisplayName
     {
-        get => GetLocalizedFactoryValue(ELocalizableFactorySetting.SignalName, FullName);
+        get => GetLocalizedFactoryValue(ELocalizableFactorySetting.FullName, FullName);
     }
 
     #endregion

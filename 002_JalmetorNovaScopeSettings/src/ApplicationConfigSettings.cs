@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Xml.Linq;
 using Jalmetor.NovaScope.Settings.SettingsFiles;
-using static Jalmetor.NovaScope.General.Enums;
+using Jalmetor.NovaScope.General.Enums;
 using static Jalmetor.NovaScope.General.XmlExtensions;
 using static Jalmetor.NovaScope.Logging.Logger;
 
@@ -26,9 +26,9 @@ public sealed class ApplicationConfigSettings : SettingsBase, ISettings
     )
         : base(name, settingType, profileSpecific, supportedApps)
     {
-        this.InitialTabPage = EMeasurementSettingsTabPage.Home;
+        this.InitialTabPage = EMeasurementSettingsTabPage.None;
         this.EnabledTabPages = new SettingsValueTypeList<EMeasurementSettingsTabPage>(name, settingType);
-        // Until parsing succeeds, these defaults stay: Home tab, no enabled tabs, empty page and
+        // Until parsing succeeds, these defaults stay: None tab, no enabled tabs, empty page and
         // icon, red brush.
         this.InitialLivePage = String.Empty;
         this.IconSource = String.Empty;
@@ -110,16 +110,16 @@ public sealed class ApplicationConfigSettings : SettingsBase, ISettings
 
             EMeasurementSettingsTabPage parsed =
                 settingsNode.Attribute(InitialTabPageXAttributeName)
-                    .ParseEnum(EMeasurementSettingsTabPage.Home);
+                    .ParseEnum(EMeasurementSettingsTabPage.None);
             this.InitialTabPage = parsed;
             // The enabled list is replaced, not merged; an entry that cannot be parsed is added as
-            // Home.
+            // None.
             this.EnabledTabPages.Clear();
 
             IEnumerable<XElement> enabledTabPages = settingsNode.Elements(EnabledTabPageXAttributeName);
             foreach (XElement enabledTabPage in enabledTabPages)
             {
-                this.EnabledTabPages.Add(enabledTabPage.ParseEnum(EMeasurementSettingsTabPage.Home));
+                this.EnabledTabPages.Add(enabledTabPage.ParseEnum(EMeasurementSettingsTabPage.None));
             }
         }
     }

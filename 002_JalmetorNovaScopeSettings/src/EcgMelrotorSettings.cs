@@ -28,27 +28,27 @@ namespace Jalmetor.NovaScope.Settings
         const string EcgSettingsXNodeName = "ECG";
 
         /// <summary>
-        /// Excludes None so that the option lists offered for selection never contain it; the
+        /// Excludes Unknown so that the option lists offered for selection never contain it; the
         /// setter still accepts any value.
         /// </summary>
-        readonly IEnumerable<EEcgAmplificationStage> ecgAmplificationStageOptions = Enum.GetValues(typeof(EEcgAmplificationStage)).Cast<EEcgAmplificationStage>().Where(v => v != EEcgAmplificationStage.None);
-        readonly IEnumerable<EEcgLineFrequencyFilter> ecgLineFrequencyFilterOptions = Enum.GetValues(typeof(EEcgLineFrequencyFilter)).Cast<EEcgLineFrequencyFilter>().Where(v => v != EEcgLineFrequencyFilter.None);
+        readonly IEnumerable<EEcgAmplificationStage> ecgAmplificationStageOptions = Enum.GetValues(typeof(EEcgAmplificationStage)).Cast<EEcgAmplificationStage>().Where(v => v != EEcgAmplificationStage.Unknown);
+        readonly IEnumerable<EEcgLineFrequencyFilter> ecgLineFrequencyFilterOptions = Enum.GetValues(typeof(EEcgLineFrequencyFilter)).Cast<EEcgLineFrequencyFilter>().Where(v => v != EEcgLineFrequencyFilter.Unknown);
         /// <summary>
         /// Only three cable types are offered, whatever else EEcgCable defines.
         /// </summary>
-        readonly IEnumerable<EEcgCable> ecgCableOptions = Enum.GetValues(typeof(EEcgCable)).Cast<EEcgCable>().Where(v => v == EEcgCable.IECTrunk || v == EEcgCable.AhaFiveLead || v == EEcgCable.BasicOneChannel);
+        readonly IEnumerable<EEcgCable> ecgCableOptions = Enum.GetValues(typeof(EEcgCable)).Cast<EEcgCable>().Where(v => v == EEcgCable.TwelveLeads || v == EEcgCable.FiveLeads || v == EEcgCable.ThreeLeads);
         readonly IEnumerable<EEcgChannel> ecgChannelOptions = Enum.GetValues(typeof(EEcgChannel)).Cast<EEcgChannel>();
         readonly IEnumerable<EEcgColorCodingScheme> ecgColorCodingSchemeOptions = Enum.GetValues(typeof(EEcgColorCodingScheme)).Cast<EEcgColorCodingScheme>();
 
 
         /// <summary>
         /// These initial values apply until a file is parsed. Note that parsing falls back to
-        /// NormalOne, not Half, when the attribute is missing.
+        /// Stage2, not Stage1, when the attribute is missing.
         /// </summary>
-        EEcgAmplificationStage ecgAmplificationStage = EEcgAmplificationStage.Half;
-        EBasicBandwidthMode ecgBasicBandwidthMode = EBasicBandwidthMode.IEC60060100HzNormal;
-        EEcgCable ecgCable = EEcgCable.BasicOneChannel;
-        EEcgLineFrequencyFilter ecgLineFrequencyFilter = EEcgLineFrequencyFilter.FiftyHertz;
+        EEcgAmplificationStage ecgAmplificationStage = EEcgAmplificationStage.Stage1;
+        EBasicBandwidthMode ecgBasicBandwidthMode = EBasicBandwidthMode.Diagnostic;
+        EEcgCable ecgCable = EEcgCable.ThreeLeads;
+        EEcgLineFrequencyFilter ecgLineFrequencyFilter = EEcgLineFrequencyFilter.Filter50Hz;
         EEcgChannel ecgChannel;
         EEcgColorCodingScheme ecgColorCodingScheme;
         bool ecgPacemakerDetectionEnable = true;
@@ -150,14 +150,14 @@ namespace Jalmetor.NovaScope.Settings
         {
             get
             {
-                // An AHA five-lead cable offers every channel except Ch1, and every other cable
-                // offers only Ch1. Changing the cable does not correct the stored channel.
-                if (ecgCable == EEcgCable.AhaFiveLead)
+                // A five-lead cable offers every channel except Ecg1, and every other cable
+                // offers only Ecg1. Changing the cable does not correct the stored channel.
+                if (ecgCable == EEcgCable.FiveLeads)
                 {
-                    return new List<EEcgChannel>(ecgChannelOptions.Where(ch => ch != EEcgChannel.Ch1));
+                    return new List<EEcgChannel>(ecgChannelOptions.Where(ch => ch != EEcgChannel.Ecg1));
                 }
 
-                return new List<EEcgChannel>(ecgChannelOptions.Where(ch => ch == EEcgChannel.Ch1));
+                return new List<EEcgChannel>(ecgChannelOptions.Where(ch => ch == EEcgChannel.Ecg1));
             }
         }
 
@@ -243,11 +243,11 @@ namespace Jalmetor.NovaScope.Settings
                     {
                         // Each attribute that is missing or unreadable falls back to its own
                         // default, independently of the others.
-                        ecgCable = ecgNode.Attribute(PropertyNames.ConnectedCable.ToString()).ParseEnum(EEcgCable.BasicOneChannel);
-                        ecgChannel = ecgNode.Attribute(PropertyNames.SelectedChannel.ToString()).ParseEnum(EEcgChannel.Ch1);
-                        ecgAmplificationStage = ecgNode.Attribute(PropertyNames.AmplificationStage.ToString()).ParseEnum(EEcgAmplificationStage.NormalOne);
-                        ecgLineFrequencyFilter = ecgNode.Attribute(PropertyNames.LineFrequencyFilter.ToString()).ParseEnum(EEcgLineFrequencyFilter.FiftyHertz);
-                        ecgColorCodingScheme = ecgNode.Attribute(PropertyNames.ColorCodingScheme.ToString()).ParseEnum(EEcgColorCodingScheme.Auto);
+                        ecgCable = ecgNode.Attribute(PropertyNames.ConnectedCable.ToString()).ParseEnum(EEcgCable.ThreeLeads);
+                        ecgChannel = ecgNode.Attribute(PropertyNames.SelectedChannel.ToString()).ParseEnum(EEcgChannel.Ecg1);
+                        ecgAmplificationStage = ecgNode.Attribute(PropertyNames.AmplificationStage.ToString()).ParseEnum(EEcgAmplificationStage.Stage2);
+                        ecgLineFrequencyFilter = ecgNode.Attribute(PropertyNames.LineFrequencyFilter.ToString()).ParseEnum(EEcgLineFrequencyFilter.Filter50Hz);
+                        ecgColorCodingScheme = ecgNode.Attribute(PropertyNames.ColorCodingScheme.ToString()).ParseEnum(EEcgColorCodingScheme.IEC);
                         EcgEmgFilterEnable = ecgNode.Attribute(PropertyNames.EMGFilter.ToString()).ParseBoolean(false);
                         // Goes through the property, so the value is checked by CheckEditable once
                         // more, although the outer check has already passed.

@@ -21,7 +21,7 @@ namespace Jalmetor.NovaScope.Settings
         {
             // The defaults are a lower bound of 30 and an upper bound of 100 with neutral
             // priority; only this constructor sets them.
-            ecgAlarmLevel = new AlarmLevel(EAlarmPriority.Neutral, 30, 100);
+            ecgAlarmLevel = new AlarmLevel(EAlarmPriority.None, 30, 100);
         }
 
         //----------------------------------------------------------------------------------

@@ -21,7 +21,7 @@ public class FanSettings : SettingsBase, ISettings
 
     private const string IntegralGainXAttributeName = "IntegralGain";
 
-    public EFanMode Mode { get; private set; } = EFanMode.Default;
+    public EFanMode Mode { get; private set; } = EFanMode.Auto;
 
     public int MaxPwm { get; private set; } = 30;
 
@@ -75,7 +75,7 @@ public class FanSettings : SettingsBase, ISettings
             if (settingsRootNode != null)
             {
                 Mode = settingsRootNode.Attribute(ModeXAttributeName)
-                    .ParseEnum(EFanMode.Default);
+                    .ParseEnum(EFanMode.Auto);
 
                 MaxPwm = settingsRootNode.Attribute(MaxPwmXAttributeName)
                     .ParseNumber(30);

@@ -28,7 +28,7 @@ public sealed class FingerCuffSettings : SettingsBase, ISettings
         }
     }
 
-    public bool IsDualCuffMode => CuffUsage > ECuffUsage.DiastoleOnly;
+    public bool IsDualCuffMode => CuffUsage > ECuffUsage.Unknown;
 
     public IEnumerable<ECuff> AvailableCuffs => availableCuffs;
 
@@ -57,7 +57,7 @@ public sealed class FingerCuffSettings : SettingsBase, ISettings
             if (settingsRootNode != null)
             {
                 currentCuffUsage = settingsRootNode.Attribute(CuffUsageXAttributeName)
-                    .ParseEnum(ECuffUsage.Undefined);
+                    .ParseEnum(ECuffUsage.Unknown);
             }
         }
     }

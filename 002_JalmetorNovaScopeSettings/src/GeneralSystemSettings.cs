@@ -20,7 +20,7 @@ namespace Jalmetor.NovaScope.Settings
     {
         private bool addHardwareMarkers;
         private bool alwaysCalibrateHCU;
-        private EArmCuffStartPressure armCuffStartPressure = EArmCuffStartPressure.BP_200_mmHg;
+        private EArmCuffStartPressure armCuffStartPressure = EArmCuffStartPressure.StartPressure180;
         private bool calcHrUseBestSource = true;
         private bool calcHrUseHrModelflow;
         private bool enableWatchdog = true;
@@ -48,7 +48,7 @@ namespace Jalmetor.NovaScope.Settings
         private int maxRecordingTimeFingerMinutes = 240;
         private int maxRecordingTimeHours = 48;
         private ESignalIdentifier modelFlowInputSignal;
-        private ESignalIdentifier modelFlowInputSignalId = ESignalIdentifier.HeartRate;
+        private ESignalIdentifier modelFlowInputSignalId = ESignalIdentifier.FinAP;
         private int powerDownMsec = 2000;
         private bool shutdownDeviceOnClose = true;
         private int stateRecoveryMaxTimeSec = 90;
@@ -217,10 +217,10 @@ namespace Jalmetor.NovaScope.Settings
         {
             get
             {
-                // __UNUSED acts as "not set yet". The first read falls back to the persisted
+                // Undefined acts as "not set yet". The first read falls back to the persisted
                 // ModelFlowInputSignalId and caches it, so later changes to the id do not reach
                 // this property.
-                if(modelFlowInputSignal == ESignalIdentifier.__UNUSED)
+                if(modelFlowInputSignal == ESignalIdentifier.Undefined)
                 {
                     // The value cached here is not written back by CreateSettingsNode, which saves
                     // only ModelFlowInputSignalId. A value assigned to ModelFlowInputSignal
@@ -783,7 +783,7 @@ namespace Jalmetor.NovaScope.Settings
                         // The parse defaults below repeat the field initialisers. A changed
                         // default has to be updated in both places for a fresh instance and a
                         // parsed file to agree.
-                        ArmCuffStartPressure = pressureNode.Attribute(ArmCuffStartPressureXAttributeName).ParseEnum(EArmCuffStartPressure.BP_200_mmHg);
+                        ArmCuffStartPressure = pressureNode.Attribute(ArmCuffStartPressureXAttributeName).ParseEnum(EArmCuffStartPressure.StartPressure180);
                     }
 
                     XElement algorithmInputNode = settingsRootNode.Element(AlgorithmInputXNodeName);

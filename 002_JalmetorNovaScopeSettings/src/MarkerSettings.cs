@@ -80,7 +80,7 @@ namespace Jalmetor.NovaScope.Settings
 					{
 						String markerLabel = markerNode.Attribute(LabelXNodeName).ParseString(String.Format(CultureInfo.InvariantCulture, "Marker {0}", markerNo));
 						Keys functionKey = markerNode.Attribute(FunctionKeyXNodeName).ParseEnum(Keys.None);
-						EMarkerType markerType = markerNode.Attribute(MarkerTypeXNodeName).ParseEnum(EMarkerType.Environmental);
+						EMarkerType markerType = markerNode.Attribute(MarkerTypeXNodeName).ParseEnum(EMarkerType.Unknown);
 						this.predefinedMarkers.Add(new PredefinedMarkerSetting(markerLabel, functionKey, markerType));
 						markerNo++;
 					}

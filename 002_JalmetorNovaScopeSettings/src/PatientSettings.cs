@@ -177,7 +177,7 @@ namespace Jalmetor.NovaScope.Settings
             : base(name, settingType, profileSpecific, supportedApps)
         {
             this.ValidatedFullName = new ValidatedValue<string>(s => !string.IsNullOrEmpty(s), string.Empty, false);
-            this.ValidatedGender = new ValidatedValue<EGender>(g => g == EGender.Female || g == EGender.Male, EGender.Undefined, false);
+            this.ValidatedGender = new ValidatedValue<EGender>(g => g == EGender.Female || g == EGender.Male, EGender.Unknown, false);
             this.ValidatedAgeInMonths = new ValidatedValueRange<int>(MinAgeInMonths, MaxAgeInMonths, 0, false);
             this.ValidatedWeightInKg = new ValidatedValueRange<int>(MinWeightInKg, MaxWeightInKg, 0, false);
             this.ValidatedHeightInCm = new ValidatedValueRange<int>(MinHeightInCm, MaxHeightInCm, 0, false);
@@ -193,7 +193,7 @@ namespace Jalmetor.NovaScope.Settings
             : base(other.Name, other.SettingType, other.IsProfileSpecific, other.SupportedApplications)
         {
             this.ValidatedFullName = new ValidatedValue<string>(s => !string.IsNullOrEmpty(s), string.Empty, false);
-            this.ValidatedGender = new ValidatedValue<EGender>(g => g == EGender.Female || g == EGender.Male, EGender.Undefined, false);
+            this.ValidatedGender = new ValidatedValue<EGender>(g => g == EGender.Female || g == EGender.Male, EGender.Unknown, false);
             this.ValidatedAgeInMonths = new ValidatedValueRange<int>(MinAgeInMonths, MaxAgeInMonths, 0, false);
             this.ValidatedWeightInKg = new ValidatedValueRange<int>(MinWeightInKg, MaxWeightInKg, 0, false);
             this.ValidatedHeightInCm = new ValidatedValueRange<int>(MinHeightInCm, MaxHeightInCm, 0, false);
@@ -591,7 +591,7 @@ namespace Jalmetor.NovaScope.Settings
                     this.Physician = settingsNode.Attribute(PhysicianXAttributeName).ParseString(string.Empty, true);
                     this.Procedure = settingsNode.Attribute(ProcedureXAttributeName).ParseString(string.Empty, true);
                     this.Comments = settingsNode.Attribute(RemarksXAttributeName).ParseString(string.Empty, true);
-                    this.Gender = settingsNode.Attribute(GenderXAttributeName).ParseEnum<EGender>(EGender.Undefined);
+                    this.Gender = settingsNode.Attribute(GenderXAttributeName).ParseEnum<EGender>(EGender.Unknown);
                     this.HeightInCm = settingsNode.Attribute(HeightInCmXAttributeName).ParseNumber(0);
                     this.WeightInKg = settingsNode.Attribute(WeightInKgXAttributeName).ParseNumber(0);
                     this.AgeInMonths = settingsNode.Attribute(AgeInMonthsXAttributeName).ParseNumber(0);

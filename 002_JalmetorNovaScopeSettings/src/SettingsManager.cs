@@ -59,9 +59,9 @@ namespace Jalmetor.NovaScope.Settings
             CreateSetting<GeneralSystemSettings>(nameof(GeneralSystemSettings), ESettingsType.System, false, new Collection<EApplication>());
             CreateSetting<PortConfigurationSettings>("PortConfigurationSettings", ESettingsType.System, false, new Collection<EApplication>());
             CreateSetting<FanSettings>("FanSettings", ESettingsType.System, false, new Collection<EApplication>());
-            CreateSetting<CrtSystemSettings>("CrtSystemSettings", ESettingsType.System, false, new Collection<EApplication> { EApplication.NovaScopeCRT });
+            CreateSetting<CrtSystemSettings>("CrtSystemSettings", ESettingsType.System, false, new Collection<EApplication> { EApplication.CRT });
             CreateSetting<LiveViewSettings>("LiveViewSettings", ESettingsType.System, false, new Collection<EApplication>());
-            CreateSetting<ApplicationConfigSettings>("ApplicationConfigSettings", ESettingsType.System, false, new Collection<EApplication> { EApplication.NovaScopeCRT, EApplication.NovaScopeGAT, EApplication.NovaScopeRESP });
+            CreateSetting<ApplicationConfigSettings>("ApplicationConfigSettings", ESettingsType.System, false, new Collection<EApplication> { EApplication.CRT, EApplication.GAT, EApplication.NovaScope });
 
             CreateSetting<PrinterSettings>(nameof(PrinterSettings), ESettingsType.Machine, false, new Collection<EApplication>());
             CreateSetting<NetworkSettings>("NetworkSettings", ESettingsType.Machine, false, new Collection<EApplication>());
@@ -86,13 +86,13 @@ namespace Jalmetor.NovaScope.Settings
 
             // Profile settings pass true for the third argument, while system, machine and
             // instrument settings pass false.
-            CreateSetting<CrtProtocolSettings>("CrtProtocolSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.NovaScopeCRT });
-            CreateSetting<GATSettings>("GATSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.NovaScopeGAT });
+            CreateSetting<CrtProtocolSettings>("CrtProtocolSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.CRT });
+            CreateSetting<GATSettings>("GATSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.GAT });
             CreateSetting<FingerCuffSettings>("FingerCuffSettings", ESettingsType.Profile, true, new Collection<EApplication>());
-            CreateSetting<WaveformGraphSettings>("WaveformGraphSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.NovaScopeCRT, EApplication.NovaScopeRESP, EApplication.NovaScopeGAT });
-            CreateSetting<TrendGraphSettings>("TrendGraphSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.NovaScopeCRT, EApplication.NovaScopeRESP, EApplication.NovaScopeGAT});
-            CreateSetting<FourGraphsForReportSettings>("FourGraphsForReportSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.NovaScopeCRT, EApplication.NovaScopeGAT });
-            CreateSetting<NumericalValueSettings>("NumericalValueSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.NovaScopeCRT, EApplication.NovaScopeRESP, EApplication.NovaScopeGAT });
+            CreateSetting<WaveformGraphSettings>("WaveformGraphSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.CRT, EApplication.NovaScope, EApplication.GAT });
+            CreateSetting<TrendGraphSettings>("TrendGraphSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.CRT, EApplication.NovaScope, EApplication.GAT});
+            CreateSetting<FourGraphsForReportSettings>("FourGraphsForReportSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.CRT, EApplication.GAT });
+            CreateSetting<NumericalValueSettings>("NumericalValueSettings", ESettingsType.Profile, true, new Collection<EApplication> { EApplication.CRT, EApplication.NovaScope, EApplication.GAT });
             CreateSetting<ViewSignalDataSettings>("ViewSignalDataSettings", ESettingsType.Profile, true, new Collection<EApplication>());
             CreateSetting<MarkerSettings>(nameof(MarkerSettings), ESettingsType.Profile, true, new Collection<EApplication>());
             CreateSetting<MeasurementSettings>(nameof(MeasurementSettings), ESettingsType.Profile, true, new Collection<EApplication>());

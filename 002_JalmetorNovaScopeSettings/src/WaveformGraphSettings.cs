@@ -91,7 +91,7 @@ namespace Jalmetor.NovaScope.Settings
             {
                 // Only the value of the active mode is returned; the other mode returns -1, so
                 // callers must check HorizontalRangeConfigType or test for -1.
-                if (this.HorizontalRangeConfigType == EHorRangeConfigType.Time)
+                if (this.HorizontalRangeConfigType == EHorRangeConfigType.TimeInSeconds)
                 {
                     return this.rollTime;
                 }
@@ -106,9 +106,9 @@ namespace Jalmetor.NovaScope.Settings
                 {
                     this.rollTime = value;
 
-                    // Setting a roll time switches the mode to Time and sets the speed to -1, so
+                    // Setting a roll time switches the mode to TimeInSeconds and sets the speed to -1, so
                     // exactly one of the two values is meaningful at a time.
-                    this.HorizontalRangeConfigType = EHorRangeConfigType.Time;
+                    this.HorizontalRangeConfigType = EHorRangeConfigType.TimeInSeconds;
                     this.traceSpeed = -1;
                 }
             }
@@ -121,7 +121,7 @@ namespace Jalmetor.NovaScope.Settings
         {
             get
             {
-                if (this.HorizontalRangeConfigType == EHorRangeConfigType.Speed)
+                if (this.HorizontalRangeConfigType == EHorRangeConfigType.TraceSpeed)
                 {
                     return this.traceSpeed;
                 }
@@ -136,9 +136,9 @@ namespace Jalmetor.NovaScope.Settings
                 {
                     this.traceSpeed = value;
 
-                    // Setting a speed switches the mode to Speed and sets the roll time to -1,
+                    // Setting a speed switches the mode to TraceSpeed and sets the roll time to -1,
                     // which mirrors RollTime.
-                    this.HorizontalRangeConfigType = EHorRangeConfigType.Speed;
+                    this.HorizontalRangeConfigType = EHorRangeConfigType.TraceSpeed;
                     this.rollTime = -1;
                 }
             }
@@ -213,12 +213,12 @@ namespace Jalmetor.NovaScope.Settings
             horRangeSettingsNode.Add(new XAttribute("type", this.HorizontalRangeConfigType));
             switch (this.HorizontalRangeConfigType)
             {
-                case EHorRangeConfigType.Speed:
+                case EHorRangeConfigType.TraceSpeed:
                     // Only the value of the active mode is written, under a single "value"
                     // attribute; the "type" attribute tells the reader how to interpret it.
                     horRangeSettingsNode.Add(new XAttribute("value", this.traceSpeed));
                     break;
-                case EHorRangeConfigType.Time:
+                case EHorRangeConfigType.TimeInSeconds:
                     horRangeSettingsNode.Add(new XAttribute("value", this.rollTime));
                     break;
                 default:
@@ -274,7 +274,7 @@ namespace Jalmetor.NovaScope.Settings
             base.CopyFrom(settingsToCopy);
 
             this.HorizontalRangeConfigType = other.HorizontalRangeConfigType;
-            if (this.HorizontalRangeConfigType == EHorRangeConfigType.Time)
+            if (this.HorizontalRangeConfigType == EHorRangeConfigType.TimeInSeconds)
             {
                 // The getters return -1 for the inactive mode, so the value is read according to
                 // the copied type and then assigned through the matching setter.
@@ -296,16 +296,16 @@ namespace Jalmetor.NovaScope.Settings
         {
             if (settingsNode != null)
             {
-                var type = settingsNode.Attribute("type").ParseEnum(EHorRangeConfigType.Speed);
-                // A missing value falls back to 25 even when the type is Time, which would give a
+                var type = settingsNode.Attribute("type").ParseEnum(EHorRangeConfigType.TraceSpeed);
+                // A missing value falls back to 25 even when the type is TimeInSeconds, which would give a
                 // 25 second roll time.
                 var val = settingsNode.Attribute("value").ParseDouble(WaveformGraphSettings.DefaultTraceSpeed);
                 switch (type)
                 {
-                    case EHorRangeConfigType.Speed:
+                    case EHorRangeConfigType.TraceSpeed:
                         this.TraceSpeed = val;
                         break;
-                    case EHorRangeConfigType.Time:
+                    case EHorRangeConfigType.TimeInSeconds:
                         this.RollTime = val;
                         break;
                 }

@@ -223,7 +223,7 @@ namespace Jalmetor.NovaScope.Hardware
                 SettingsManager.Instance.GetSettingOnly<GeneralSystemSettings>("GeneralSystemSettings");
             this.instrument = instrument;
             this.updateState = EUpdateState.NotStarted;
-            this.CommunicateState = ECommunicateState.NotDefined;
+            this.CommunicateState = ECommunicateState.NotStarted;
             // The converter's flag is true when the port is disabled, which is the case that uses
             // CommunicatorStub.
             this.hwTimeConverter = new HwTimeConverter(!config.IsEnabled);
@@ -574,10 +574,7 @@ namespace Jalmetor.NovaScope.Hardware
             {
                 // Request status only from device types that need it
                 var devicesThatNeedsStatusUpdate = this.deviceFunctionalities.OfType<HwDeviceFunctionality>().Where(x =>
-                    x.DeviceType == ESignalSourceIdentifier.Ic ||
-                    x.DeviceType == ESignalSourceIdentifier.Flow ||
-                    x.DeviceType == ESignalSourceIdentifier.Prism ||
-                    x.DeviceType == ESignalSourceIdentifier.Nibpm);
+                    x.DeviceType == ESignalSourceIdentifier.NIBPM);
 
                 foreach (var deviceFunctionality in devicesThatNeedsStatusUpdate)
                 {
@@ -604,7 +601,7 @@ namespace Jalmetor.NovaScope.Hardware
             {
                 this.communicator.BufferMessage(new Message(
                     deviceFunctionality.DeviceType,
-                    (byte)ESystemCommand.GetStatus));
+                    (byte)ESystemCommand.SendStatusRequest));
             }
         }
 
@@ -756,10 +753,10 @@ namespace Jalmetor.NovaScope.Hardware
 					    device.Name,
 					    this.expansionBoard.SystemInfo.ReferenceNumber);
 
-                    // This device is not available, set status to NoDevice
+                    // This device is not available, set status to Disconnected
                     HwDeviceFunctionality deviceFunctionalityObject = deviceFunctionality as HwDeviceFunctionality;
                     if (deviceFunctionalityObject != null)
-                        deviceFunctionalityObject.CommunicationStatus = EHwCommunicationStatus.NoDevice;
+                        deviceFunctionalityObject.CommunicationStatus = EHwCommunicationStatus.Disconnected;
 
                     // Remove non-available device functionalities from communication list 
                     this.deviceFunctionalities.Remove(deviceFunctionality);
@@ -837,7 +834,7 @@ namespace Jalmetor.NovaScope.Hardware
                             };
 
                         ExpansionBoardStatus s = new ExpansionBoardStatus(this.expansionBoard, this.expansionBoard.HwTimeConverter.CurrentAbsoluteTime(),
-                            EHwCommunicationStatus.RebootSoon, errorCode);
+                            EHwCommunicationStatus.ShuttingDown, errorCode);
                         this.expansionBoard.StatusList.PushStatusData(s);
 
                         Logger.Error(
@@ -884,14 +881,14 @@ namespace Jalmetor.NovaScope.Hardware
         private void DoStateMachine()
         {
             // Initialize label
-            if (this.subState == ESubState.Label)
+            if (this.subState == ESubState.StateMachineStart)
             {
-                // Only the first call arrives in Label. It runs TransitionIn of the current state
-                // once and then switches to Execute, so the first state's entry code runs before
+                // Only the first call arrives in StateMachineStart. It runs Entry of the current state
+                // once and then switches to During, so the first state's entry code runs before
                 // its body.
-                this.subState = ESubState.TransitionIn;
+                this.subState = ESubState.Entry;
                 this.DoStateMachine();
-                this.subState = ESubState.Execute;
+                this.subState = ESubState.During;
 
                 return;
             }
@@ -903,7 +900,7 @@ namespace Jalmetor.NovaScope.Hardware
             }
 
             // State transition
-            if ((this.CommunicateState != this.communicateStatePrev) && (this.subState == ESubState.Execute))
+            if ((this.CommunicateState != this.communicateStatePrev) && (this.subState == ESubState.During))
             {
                 // Temporary exchange current state
                 ECommunicateState stateNow = this.CommunicateState;
@@ -911,7 +908,7 @@ namespace Jalmetor.NovaScope.Hardware
                 this.communicateStatePrev = this.CommunicateState;
 
                 // Exit old state
-                this.subState = ESubState.TransitionOut;
+                this.subState = ESubState.Exit;
                 this.DoStateMachine();
 
                 // Restore state
@@ -919,7 +916,7 @@ namespace Jalmetor.NovaScope.Hardware
                 this.communicateStatePrev = this.CommunicateState;
 
                 // Enter new state
-                this.subState = ESubState.TransitionIn;
+                this.subState = ESubState.Entry;
                 this.DoStateMachine();
 
                 // Restore state
@@ -927,11 +924,11 @@ namespace Jalmetor.NovaScope.Hardware
                 this.communicateStatePrev = this.CommunicateState;
 
                 // Continue with current state
-                this.subState = ESubState.Execute;
+                this.subState = ESubState.During;
 
                 Logger.Info(CultureInfo.InvariantCulture, "CSM: new CommunicationStateMachine.State = {0}", this.CommunicateState);
 
-                // Returning here means the new state's Execute logic first runs on the next cycle,
+                // Returning here means the new state's During logic first runs on the next cycle,
                 // one HwCommunicationMsec later.
                 return;
             }
@@ -939,7 +936,7 @@ namespace Jalmetor.NovaScope.Hardware
             // Execute logic
             switch (this.CommunicateState)
             {
-                case ECommunicateState.NotDefined:
+                case ECommunicateState.NotStarted:
                 case ECommunicateState.Disconnected:
                     this.StateDisconnected();
                     break;
@@ -1001,7 +998,7 @@ namespace Jalmetor.NovaScope.Hardware
         /// </summary>
         private void StateDisconnected()
         {
-            if (this.subState == ESubState.TransitionIn)
+            if (this.subState == ESubState.Entry)
             {
                 this.startupReady = false;
                 this.shuttingDownReady = false;
@@ -1034,7 +1031,7 @@ namespace Jalmetor.NovaScope.Hardware
                 return;
             }
 
-            if (this.subState == ESubState.TransitionIn)
+            if (this.subState == ESubState.Entry)
             {
                 // Init and InitConnectStateMachine run again on every entry, including retries
                 // after Error, so each attempt begins from a fresh connect sequence.
@@ -1074,7 +1071,7 @@ namespace Jalmetor.NovaScope.Hardware
                 return;
             }
 
-            if (this.subState == ESubState.TransitionIn)
+            if (this.subState == ESubState.Entry)
             {
                 this.lastReceivedCommunicationTimestamp =
                     SettingsManager.Instance.GetSettingOnly<RegionalSettings>("RegionalSettings").
@@ -1130,7 +1127,7 @@ namespace Jalmetor.NovaScope.Hardware
                 return;
             }
 
-            if (this.subState == ESubState.TransitionIn)
+            if (this.subState == ESubState.Entry)
             {
                 // As late as possible, start the hardware watchdog timer
                 this.expansionBoard.IsWatchdogEnabled = true;
@@ -1161,7 +1158,7 @@ namespace Jalmetor.NovaScope.Hardware
                 return;
             }
 
-            if (this.subState == ESubState.TransitionIn)
+            if (this.subState == ESubState.Entry)
             {
                 this.expansionBoard.IsWatchdogEnabled = false;
             }
@@ -1187,7 +1184,7 @@ namespace Jalmetor.NovaScope.Hardware
                 return;
             }
 
-            if (this.subState == ESubState.TransitionIn)
+            if (this.subState == ESubState.Entry)
             {
                 // Close serial port
                 this.communicator.Disconnect();
@@ -1217,7 +1214,7 @@ namespace Jalmetor.NovaScope.Hardware
         {
             // When updating is disabled, the update is recorded as Successful without running the
             // updater, so StateDisconnected will not request it again.
-            if (this.subState == ESubState.TransitionIn)
+            if (this.subState == ESubState.Entry)
             {
                 if (this.generalSystemSettings.UpdateEmbeddedSw)
                 {
@@ -1285,7 +1282,7 @@ namespace Jalmetor.NovaScope.Hardware
                 return;
             }
 
-            if (this.subState == ESubState.TransitionIn)
+            if (this.subState == ESubState.Entry)
             {
                 this.expansionBoard.Init();
                 this.communicator.InitConnectStateMachine(this.generalSystemSettings.HwCommunicationMsec);
@@ -1316,10 +1313,10 @@ namespace Jalmetor.NovaScope.Hardware
             {
                 HwDeviceFunctionality deviceFunctionalityObject = deviceFunctionality as HwDeviceFunctionality;
                 if (deviceFunctionalityObject != null)
-                    deviceFunctionalityObject.CommunicationStatus = EHwCommunicationStatus.NotAvailable;
+                    deviceFunctionalityObject.CommunicationStatus = EHwCommunicationStatus.Unavailable;
             }
 
-            // Error lasts one cycle. It marks every device NotAvailable and then disconnects, so
+            // Error lasts one cycle. It marks every device Unavailable and then disconnects, so
             // recovery needs another connect path through Disconnected.
             this.CommunicateState = ECommunicateState.Disconnecting;
         }
@@ -1373,10 +1370,10 @@ namespace Jalmetor.NovaScope.Hardware
                 {
                     bool deviceStartup = deviceFunctionality.StartingUp();
 
-                    // Devices that report NotAvailable or NoDevice still get StartingUp called,
+                    // Devices that report Unavailable or Disconnected still get StartingUp called,
                     // but their result does not hold back startupReady.
-                    if (deviceFunctionality.CommunicationStatus != EHwCommunicationStatus.NotAvailable
-                        && deviceFunctionality.CommunicationStatus != EHwCommunicationStatus.NoDevice)
+                    if (deviceFunctionality.CommunicationStatus != EHwCommunicationStatus.Unavailable
+                        && deviceFunctionality.CommunicationStatus != EHwCommunicationStatus.Disconnected)
                     {
                         // Only check communication status of device that are supposed to have communication
                         expansionBoardStartup &= deviceStartup;
@@ -1517,8 +1514,8 @@ namespace Jalmetor.NovaScope.Hardware
                             var status = (EHwCommunicationStatus) message.MessageData[0];
 
                             // Statuses from devices without a driver are logged once per device. A
-                            // NoDevice status, or any repeat after the first, is silently skipped.
-                            if (status != EHwCommunicationStatus.NoDevice &&
+                            // Disconnected status, or any repeat after the first, is silently skipped.
+                            if (status != EHwCommunicationStatus.Disconnected &&
                                 !this.unexpectedHwCommunicationStatusLogged.Contains(message.Device))
                             {
                                 this.unexpectedHwCommunicationStatusLogged.Add(message.Device);

@@ -19,7 +19,7 @@ public abstract class HwStatus : IHwStatus
         Origin = origin;
         // Without an origin the status is tagged as instrument-local hardware, which the factory
         // refuses to rebuild from bytes.
-        ObjectTypeId = (int?)origin?.DeviceType ?? (int)ESignalSourceIdentifier.InstrumentLocalHardwareSource;
+        ObjectTypeId = (int?)origin?.DeviceType ?? (int)ESignalSourceIdentifier.System;
         AbsoluteTime = absoluteTime;
         // ActiveSystemTime is taken from the regional settings clock at construction, not from the
         // device time.
@@ -146,9 +146,9 @@ public static class HwStatusDataFactory
         // Convert byte[] to appropriate object.
         switch (deviceType)
         {
-            case ESignalSourceIdentifier.AnalogIOHardwareSource:
+            case ESignalSourceIdentifier.AnalogIO:
                 return new AnalogIO.AnalogIoStatus(data);
-            case ESignalSourceIdentifier.ArmCuffHardwareSource:
+            case ESignalSourceIdentifier.ArmCuff:
                 // Arm cuff has two status layouts that are told apart only by their size.
                 if (count == ArmCuff.NibScanStatus.Size)
                 {
@@ -162,15 +162,15 @@ public static class HwStatusDataFactory
                 {
                     return null;
                 }
-            case ESignalSourceIdentifier.EcgHardwareSource:
+            case ESignalSourceIdentifier.Ecg:
                 return new Ecg.EcgStatus(data);
-            case ESignalSourceIdentifier.ExternalBoardHardwareSource:
+            case ESignalSourceIdentifier.ExpansionBoard:
                 return new ExpansionBoard.ExpansionBoardStatus(data);
-            case ESignalSourceIdentifier.NibpmHardwareSource:
+            case ESignalSourceIdentifier.NIBPM:
                 return new NIBPM.NIBPMStatus(data);
-            case ESignalSourceIdentifier.SpO2HardwareSource:
+            case ESignalSourceIdentifier.SpO2:
                 return new SpO2.SpO2Status(data);
-            case ESignalSourceIdentifier.InstrumentLocalHardwareSource:
+            case ESignalSourceIdentifier.System:
             default:
                 Logger.Error(System.Globalization.CultureInfo.InvariantCulture, $"HwStatusData: Unable to construct IHwObject for DeviceType {deviceType.ToString()}, returning null");
                 return null;
@@ -181,23 +181,23 @@ public static class HwStatusDataFactory
     {
         switch (deviceType)
         {
-            case ESignalSourceIdentifier.AnalogIOHardwareSource:
+            case ESignalSourceIdentifier.AnalogIO:
                 return AnalogIO.AnalogIoStatus.Size;
-            case ESignalSourceIdentifier.ArmCuffHardwareSource:
+            case ESignalSourceIdentifier.ArmCuff:
                 // For the arm cuff either known size is accepted as is; any other count returns 0
                 // and so fails the size check.
                 return count == ArmCuff.NibScanStatus.Size || count == ArmCuff.AdvantageAPlusStatus.Size
                     ? count
                     : 0;
-            case ESignalSourceIdentifier.EcgHardwareSource:
+            case ESignalSourceIdentifier.Ecg:
                 return Ecg.EcgStatus.Size;
-            case ESignalSourceIdentifier.ExternalBoardHardwareSource:
+            case ESignalSourceIdentifier.ExpansionBoard:
                 return ExpansionBoard.ExpansionBoardStatus.Size;
-            case ESignalSourceIdentifier.NibpmHardwareSource:
+            case ESignalSourceIdentifier.NIBPM:
                 return NIBPM.NIBPMStatus.Size;
-            case ESignalSourceIdentifier.SpO2HardwareSource:
+            case ESignalSourceIdentifier.SpO2:
                 return SpO2.SpO2Status.Size;
-            case ESignalSourceIdentifier.InstrumentLocalHardwareSource:
+            case ESignalSourceIdentifier.System:
             default:
                 return 0;
         }

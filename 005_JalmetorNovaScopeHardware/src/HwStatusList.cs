@@ -91,7 +91,7 @@ public class HwStatusList : IHwStatusList
                     Logger.Error("HwStatusList.PushStatusData: newDataWritable.Origin was null");
                 }
                 // For ECG a change in connected electrodes also counts as a change of status.
-                if (newDataWritable.Origin?.DeviceType != ESignalSourceIdentifier.EcgHardwareSource)
+                if (newDataWritable.Origin?.DeviceType != ESignalSourceIdentifier.Ecg)
                 {
                     sameStatus = ((newDataWritable.LastErrorId == 0) &&
                                   (newDataWritable.CurrentWarningId == LastStatus.CurrentWarningId));

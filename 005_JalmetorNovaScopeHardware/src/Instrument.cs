@@ -5,7 +5,6 @@ using Jalmetor.NovaScope.Hardware.AnalogIO;
 using Jalmetor.NovaScope.Hardware.ArmCuff;
 using Jalmetor.NovaScope.Hardware.Ecg;
 using Jalmetor.NovaScope.Hardware.ExpansionBoard;
-using Jalmetor.NovaScope.Hardware.HorCuff;
 using Jalmetor.NovaScope.Hardware.NIBPM;
 using Jalmetor.NovaScope.Hardware.Ohmeda;
 using Jalmetor.NovaScope.Hardware.SpO2;
@@ -15,7 +14,6 @@ using Jalmetor.NovaScope.HardwareInterface.AnalogIO;
 using Jalmetor.NovaScope.HardwareInterface.ArmCuff;
 using Jalmetor.NovaScope.HardwareInterface.Ecg;
 using Jalmetor.NovaScope.HardwareInterface.ExpansionBoard;
-using Jalmetor.NovaScope.HardwareInterface.HorCuff;
 using Jalmetor.NovaScope.HardwareInterface.NIBPM;
 using Jalmetor.NovaScope.HardwareInterface.Ohmeda;
 using Jalmetor.NovaScope.HardwareInterface.SpO2;
@@ -42,7 +40,7 @@ public sealed class Instrument : IInstrument
 
     public event EventHandler<Jalmetor.NovaScope.General.EventArgs<InstrumentEvent>>? InstrumentSignalEvent;
 
-    public ECommunicateState CommunicateState => ECommunicateState.DisConnected;
+    public ECommunicateState CommunicateState => ECommunicateState.Disconnected;
 
     public ReadOnlyCollection<IHwDevice> Devices => new([]);
 

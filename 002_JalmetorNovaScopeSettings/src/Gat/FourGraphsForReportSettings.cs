@@ -70,7 +70,7 @@ public class FourGraphsForReportSettings : SettingsBase, ISettings
                 {
                     // Each graph starts as an invalid signal type and takes its real values from
                     // its XML node.
-                    GraphSettings settings = new(ESignalType.Invalid);
+                    GraphSettings settings = new(ESignalType.Unknown);
                     settings.ParseSettingsNode(node);
                     this.FourGraphsForReport.Add(settings);
                 }

@@ -236,17 +236,17 @@ public sealed class GATSettings : SettingsBase, ISettings
             this.CheckValsalvaSettings(tmpManeuverSettingsList
                 .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.Valsalva)),
             this.CheckStandTestSettings(tmpManeuverSettingsList
-                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.StandUp)),
+                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.StandTest)),
             this.CheckDeepBreathingSettings(tmpManeuverSettingsList
-                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.DeepBreathing)),
+                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.DeepBreathingTest)),
             this.CheckTiltTableSettings(tmpManeuverSettingsList
-                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.TiltTable)),
+                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.TiltTableTest)),
             this.CheckColdPressorSettings(tmpManeuverSettingsList
-                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.ColdPressor)),
+                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.ColdPressorTest)),
             this.CheckDrugsAdministrationSettings(tmpManeuverSettingsList
-                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.DrugAdministration)),
+                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.DrugsAdministrationTest)),
             this.CheckCarotidSinusMassageSettings(tmpManeuverSettingsList
-                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.CarotidSinusMassage)) };
+                .FirstOrDefault(ms => ms.ManeuverName == EGATManeuver.CarotidSinusMassageTest)) };
     }
     
     public override void CopyFrom(SettingsBase settingsToCopy)

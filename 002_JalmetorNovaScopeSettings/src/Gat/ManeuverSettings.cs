@@ -144,7 +144,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
 
                         // There was a mistake in previous version. So this check will need to convert it into the correct one.
                         if (
-                            maneuverName == EGATManeuver.ValsalvaManeuver && 
+                            maneuverName == EGATManeuver.Valsalva && 
                             newStep.StepName == EGATStepName.StepValsalva && 
                             newStep.WifiDisplayPage != EWifiPage.ExhaleFeedback)
                         {
@@ -219,9 +219,9 @@ namespace Jalmetor.NovaScope.Settings.Gat
                 var insertedList = GetStep(isRestStep, isCarotidSinusMassageWarningStep);
 
                 // A drug step is followed by its response step, so inserting after a
-                // DrugAdminCountDown step skips over that pair (index + 2) to keep the drug and
+                // DrugAdministration step skips over that pair (index + 2) to keep the drug and
                 // response steps together.
-                int index = previousStepSettings.StepType == EGATManeuverStepType.DrugAdminCountDown
+                int index = previousStepSettings.StepType == EGATManeuverStepType.DrugAdministration
                     ? StepSettingsList.IndexOf(previousStepSettings) + 2
                     : StepSettingsList.IndexOf(previousStepSettings) + 1;
 
@@ -263,11 +263,11 @@ namespace Jalmetor.NovaScope.Settings.Gat
             {
                 switch (ManeuverName)
                 {
-                    case EGATManeuver.DrugAdministration:
+                    case EGATManeuver.DrugsAdministrationTest:
                         insertedList.Add(ManeuverStepSettings.GetResponseStep(this, new TimeSpan(0, 5, 0)));
                         break;
 
-                    case EGATManeuver.CarotidSinusMassage:
+                    case EGATManeuver.CarotidSinusMassageTest:
                         insertedList.Add(ManeuverStepSettings.GetPostMassageStep(this, new TimeSpan(0, 5, 0)));
                         break;
                 }
@@ -285,18 +285,18 @@ namespace Jalmetor.NovaScope.Settings.Gat
                 {
                     switch (ManeuverName)
                     {
-                        case EGATManeuver.TiltTable:
+                        case EGATManeuver.TiltTableTest:
                             insertedList.Add(ManeuverStepSettings.GetTiltTableStep(this, new TimeSpan(0, 10, 0), 0)); // new default.
                             break;
 
                         // A drug step is always created together with its 5 minute response step,
                         // which the pairing rules in InsertStep and DeleteStep depend on.
-                        case EGATManeuver.DrugAdministration:
+                        case EGATManeuver.DrugsAdministrationTest:
                             insertedList.Add(ManeuverStepSettings.GetDrugAdministrationStep(this, new TimeSpan(0, 5, 0), "-", "-")); // new default.
                             insertedList.Add(ManeuverStepSettings.GetResponseStep(this, new TimeSpan(0, 5, 0))); // new default.
                             break;
 
-                        case EGATManeuver.CarotidSinusMassage: // new default.
+                        case EGATManeuver.CarotidSinusMassageTest: // new default.
                             // A massage is a 10 second pre-massage step followed by a 5 second
                             // left-side massage.
                             insertedList.Add(ManeuverStepSettings.GetPreMassageStep(this, new TimeSpan(0, 0, 10)));
@@ -323,14 +323,14 @@ namespace Jalmetor.NovaScope.Settings.Gat
                     // Cold pressor and hand grip steps cannot be deleted individually, so nothing
                     // is removed for these maneuvers.
                     case EGATManeuver.ColdPressorTest: // Cold pressor just have centered delete icon. other do not have it.
-                    case EGATManeuver.HandGrip:
+                    case EGATManeuver.HandGripTest:
                         break;
 
-                    case EGATManeuver.TiltTable:
+                    case EGATManeuver.TiltTableTest:
                         StepSettingsList.Remove(settingsToDelete);
                         break;
 
-                    case EGATManeuver.DrugAdministration:
+                    case EGATManeuver.DrugsAdministrationTest:
                         // Drug and response steps are deleted as a pair: the index is taken before
                         // removal, so after Remove the partner sits at index - 1 for a response
                         // step and at index for a drug step.
@@ -351,7 +351,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
                         }
                         break;
 
-                    case EGATManeuver.CarotidSinusMassage:
+                    case EGATManeuver.CarotidSinusMassageTest:
                         StepSettingsList.Remove(settingsToDelete);
                         break;
                 }
@@ -387,8 +387,8 @@ namespace Jalmetor.NovaScope.Settings.Gat
                 // both refer to the same step.
                 switch (newSideConfiguration)
                 {
-                    case ESinusMassageConfigurations.LeftOnly:
-                    case ESinusMassageConfigurations.LeftAndRightLeftFirst:
+                    case ESinusMassageConfigurations.Left:
+                    case ESinusMassageConfigurations.Left_Right:
                         SinusMassageStepDetails massageDetails1 = (SinusMassageStepDetails)StepSettingsList.First(x => x.StepName is EGATStepName.StepCarotidSinusMassageLeft or EGATStepName.StepCarotidSinusMassageRight).StepDetails ??
                             throw new NullReferenceException("StepDetails was null");
                         massageDetails1.Side = ESide.Left;
@@ -396,8 +396,8 @@ namespace Jalmetor.NovaScope.Settings.Gat
                         StepSettingsList.Last(x => x.StepName is EGATStepName.StepCarotidSinusMassageLeft or EGATStepName.StepCarotidSinusMassageRight).StepName = EGATStepName.StepCarotidSinusMassageLeft;
                         break;
 
-                    case ESinusMassageConfigurations.RightOnly:
-                    case ESinusMassageConfigurations.LeftAndRightRightFirst:
+                    case ESinusMassageConfigurations.Right:
+                    case ESinusMassageConfigurations.Right_Left:
                         SinusMassageStepDetails massageDetails2 = (SinusMassageStepDetails)StepSettingsList.First(x => x.StepName is EGATStepName.StepCarotidSinusMassageLeft or EGATStepName.StepCarotidSinusMassageRight).StepDetails ??
                             throw new NullReferenceException("StepDetails was null");
                         massageDetails2.Side = ESide.Right;
@@ -411,7 +411,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
                 // defaults used for user-added steps.
                 switch (newSideConfiguration)
                 {
-                    case ESinusMassageConfigurations.LeftAndRightRightFirst:
+                    case ESinusMassageConfigurations.Right_Left:
                         AddStep(false, true);
                         AddStep(false);
                         AddStep(true);
@@ -425,7 +425,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
                         addedMassageDetails.Instructions = "GAT.StepCarotidSinusMassageInstructionLeft";
                         break;
 
-                    case ESinusMassageConfigurations.LeftAndRightLeftFirst:
+                    case ESinusMassageConfigurations.Left_Right:
                         AddStep(false, true);
                         AddStep(false);
                         AddStep(true);
@@ -448,32 +448,32 @@ namespace Jalmetor.NovaScope.Settings.Gat
         /// <returns>The current <see cref="ESinusMassageConfigurations"/></returns>
         public ESinusMassageConfigurations DetermineCurrentMassageConfiguration()
         {
-            ESinusMassageConfigurations id = ESinusMassageConfigurations.LeftOnly;
+            ESinusMassageConfigurations id = ESinusMassageConfigurations.Left;
 
-            // With no massage step the result defaults to LeftOnly. Otherwise the count and the
+            // With no massage step the result defaults to Left. Otherwise the count and the
             // side of the first massage step decide: one step gives its side only, two steps give
             // the pair starting with that first side.
-            if (StepSettingsList.Any(x => x.StepType == EGATManeuverStepType.CarotidSinusMassage))
+            if (StepSettingsList.Any(x => x.StepType == EGATManeuverStepType.SinusMassage))
             {
-                int stepCount = StepSettingsList.Count(x => x.StepType == EGATManeuverStepType.CarotidSinusMassage);
-                SinusMassageStepDetails massageDetails = (SinusMassageStepDetails)StepSettingsList.First(x => x.StepType == EGATManeuverStepType.CarotidSinusMassage).StepDetails ??
+                int stepCount = StepSettingsList.Count(x => x.StepType == EGATManeuverStepType.SinusMassage);
+                SinusMassageStepDetails massageDetails = (SinusMassageStepDetails)StepSettingsList.First(x => x.StepType == EGATManeuverStepType.SinusMassage).StepDetails ??
                     throw new NullReferenceException("StepDetails was null");
 
                 if (stepCount == 1 && massageDetails.Side == ESide.Left)
                 {
-                    id = ESinusMassageConfigurations.LeftOnly;
+                    id = ESinusMassageConfigurations.Left;
                 }
                 else if (stepCount == 1 && massageDetails.Side == ESide.Right)
                 {
-                    id = ESinusMassageConfigurations.RightOnly;
+                    id = ESinusMassageConfigurations.Right;
                 }
                 else if (massageDetails.Side == ESide.Right)
                 {
-                    id = ESinusMassageConfigurations.LeftAndRightRightFirst;
+                    id = ESinusMassageConfigurations.Right_Left;
                 }
                 else
                 {
-                    id = ESinusMassageConfigurations.LeftAndRightLeftFirst;
+                    id = ESinusMassageConfigurations.Left_Right;
                 }
             }
 
@@ -490,7 +490,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
 
                 foreach (ManeuverStepSettings oldStep in StepSettingsList)
                 {
-                    ManeuverStepSettings newStep = ManeuverStepSettings.ConvertStandUpStep(oldStep, newPositionConfiguration == EFirstStepOfStandTestConfiguration.StartsInSittingPosition);
+                    ManeuverStepSettings newStep = ManeuverStepSettings.ConvertStandUpStep(oldStep, newPositionConfiguration == EFirstStepOfStandTestConfiguration.Sitting);
 
                     newStepSettings.Add(newStep);
                 }
@@ -501,16 +501,16 @@ namespace Jalmetor.NovaScope.Settings.Gat
         }
         public EFirstStepOfStandTestConfiguration DetermineCurrentStandTestConfiguration()
         {
-            EFirstStepOfStandTestConfiguration standType = EFirstStepOfStandTestConfiguration.StartsInSittingPosition;
+            EFirstStepOfStandTestConfiguration standType = EFirstStepOfStandTestConfiguration.Sitting;
 
             // Only the stand test has a start position; any other maneuver reports the sitting
             // default. A list containing any sitting step counts as starting in the sitting
             // position.
-            if (ManeuverName == EGATManeuver.StandUp)
+            if (ManeuverName == EGATManeuver.StandTest)
             {
                 standType = StepSettingsList.Any(mss => mss.StepName is EGATStepName.StepSitDownBaseline or EGATStepName.StepSitDown or EGATStepName.StepStandUpFromSitting)
-                    ? EFirstStepOfStandTestConfiguration.StartsInSittingPosition
-                    : EFirstStepOfStandTestConfiguration.StartsInLyingPosition;
+                    ? EFirstStepOfStandTestConfiguration.Sitting
+                    : EFirstStepOfStandTestConfiguration.Supine;
             }
 
             return standType;
@@ -542,7 +542,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
         {
             ManeuverSettings valsalvaSettings = new(settingsBase.SettingType, settingsBase.IsProfileSpecific, settingsBase.SupportedApplications)
             {
-                ManeuverName = EGATManeuver.ValsalvaManeuver,
+                ManeuverName = EGATManeuver.Valsalva,
                 Description = "Description of Valsalva maneuver"
             };
             valsalvaSettings.IsEnabled = other == null || other.IsEnabled;
@@ -559,7 +559,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
         {
             ManeuverSettings standSettings = new(settingsBase.SettingType, settingsBase.IsProfileSpecific, settingsBase.SupportedApplications)
             {
-                ManeuverName = EGATManeuver.StandUp,
+                ManeuverName = EGATManeuver.StandTest,
                 Description = "Description of Stand Test"
             };
             standSettings.IsEnabled = other == null || other.IsEnabled;
@@ -571,13 +571,13 @@ namespace Jalmetor.NovaScope.Settings.Gat
             standSettings.AddStep(ManeuverStepSettings.GetStartStep(settingsBase));
             standSettings.AddStep(ManeuverStepSettings.GetCalibratePressureStep(settingsBase, true));
             standSettings.AddStep(ManeuverStepSettings.GetStandUpStep(settingsBase, new TimeSpan(0, 10, 0),
-                startsInSittingPosition ? EStandTestStepType.SittingBaseline : EStandTestStepType.LyingBaseline,
+                startsInSittingPosition ? EStandTestStepType.BaselineSitting : EStandTestStepType.BaselineLying,
                 new TimeSpan(0, 2, 0), 1, false, false));
             standSettings.AddStep(ManeuverStepSettings.GetStandUpStep(settingsBase, new TimeSpan(0, 10, 0),
-                startsInSittingPosition ? EStandTestStepType.StandUpFromSitting : EStandTestStepType.StandUpFromLying,
+                startsInSittingPosition ? EStandTestStepType.SitDownTestStanding : EStandTestStepType.LieDownTestStanding,
                 new TimeSpan(0, 2, 0), 1, true, false));
             standSettings.AddStep(ManeuverStepSettings.GetStandUpStep(settingsBase, new TimeSpan(0, 10, 0),
-                startsInSittingPosition ? EStandTestStepType.StandUpFromStanding : EStandTestStepType.SittingDownFromStanding,
+                startsInSittingPosition ? EStandTestStepType.SitDownTestSitting : EStandTestStepType.LieDownTestLying,
                 new TimeSpan(0, 2, 0), 1, true, false));
             return standSettings;
         }
@@ -603,7 +603,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
         {
             ManeuverSettings tiltTableSettings = new(settingsBase.SettingType, settingsBase.IsProfileSpecific, settingsBase.SupportedApplications)
             {
-                ManeuverName = EGATManeuver.TiltTable,
+                ManeuverName = EGATManeuver.TiltTableTest,
                 Description = "Description of Tilt Table Test",
                 IsEnabled = other == null || other.IsEnabled,
             };
@@ -657,7 +657,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
         {
             ManeuverSettings gripSettings = new(settingsBase.SettingType, settingsBase.IsProfileSpecific, settingsBase.SupportedApplications)
             {
-                ManeuverName = EGATManeuver.HandGrip,
+                ManeuverName = EGATManeuver.HandGripTest,
                 Description = "Description of Hand Grip Test",
             };
             gripSettings.IsEnabled = other == null || other.IsEnabled;
@@ -675,7 +675,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
         {
             ManeuverSettings drugAdministrationSettings = new(settingsBase.SettingType, settingsBase.IsProfileSpecific, settingsBase.SupportedApplications)
             {
-                ManeuverName = EGATManeuver.DrugAdministration,
+                ManeuverName = EGATManeuver.DrugsAdministrationTest,
                 Description = "Description of Drug Administration Test",
                 IsEnabled = other == null || other.IsEnabled,
             };
@@ -727,7 +727,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
         {
             ManeuverSettings carotidSinusMassageSettings = new(settingsBase.SettingType, settingsBase.IsProfileSpecific, settingsBase.SupportedApplications)
             {
-                ManeuverName = EGATManeuver.CarotidSinusMassage,
+                ManeuverName = EGATManeuver.CarotidSinusMassageTest,
                 Description = "Description of Carotid Sinus Massage Test",
                 IsEnabled = other == null || other.IsEnabled
             };
@@ -741,7 +741,7 @@ namespace Jalmetor.NovaScope.Settings.Gat
 
             // Massage steps are matched by type, pre-massage steps also by their patient
             // instructions, so only the first two of each are kept.
-            List<ManeuverStepSettings> massageSteps = other?.StepSettingsList.Where(mss => mss.StepType == EGATManeuverStepType.CarotidSinusMassage).ToList() ?? [];
+            List<ManeuverStepSettings> massageSteps = other?.StepSettingsList.Where(mss => mss.StepType == EGATManeuverStepType.SinusMassage).ToList() ?? [];
             List<ManeuverStepSettings> preMassageSteps = other?.StepSettingsList.Where(mss => mss.StepName == firstPreMassage.StepName && mss.PatientInstructions == firstPreMassage.PatientInstructions).ToList() ?? [];
             List<ManeuverStepSettings> postManeuverSteps = other?.StepSettingsList.Where(mss => mss.StepName == firstPostStep.StepName).ToList() ?? [];
             List<ManeuverStepSettings> baselineSteps = other?.StepSettingsList.Where(mss => mss.StepName == EGATStepName.StepBaseline).ToList() ?? [];

@@ -260,7 +260,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
         // When the settings are not editable, the node is ignored and no field changes.
         if (this.CheckEditable())
         {
-            this.stepType = settingsRootNode.Attribute(XmlNames.stepType.ToString()).ParseEnum(EGATManeuverStepType.None);
+            this.stepType = settingsRootNode.Attribute(XmlNames.stepType.ToString()).ParseEnum(EGATManeuverStepType.UserControlled);
             // Stored step names may carry a "GAT." prefix, which is stripped before parsing. If
             // the attribute is missing or the name is unknown, TryParse leaves stepName at the
             // enum's default value, and no error is logged.
@@ -348,7 +348,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.ValsalvaRest,
+            StepType = EGATManeuverStepType.PressureFeedbackRest,
             StepName = stepName,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = string.Empty,
@@ -381,7 +381,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.Rest,
+            StepType = EGATManeuverStepType.TimeControlled,
             StepName = stepName,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = string.Empty,
@@ -414,7 +414,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.Rest,
+            StepType = EGATManeuverStepType.TimeControlled,
             StepName = stepName,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = string.Empty,
@@ -444,7 +444,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.None,
+            StepType = EGATManeuverStepType.UserControlled,
             StepName = EGATStepName.Start,
             WifiDisplayPage = EWifiPage.Home,
             ButtonText = "GAT.Button.Start",
@@ -464,7 +464,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.Rest,
+            StepType = EGATManeuverStepType.TimeControlled,
             StepName = EGATStepName.StepPostMassage,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = string.Empty,
@@ -494,7 +494,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.Rest,
+            StepType = EGATManeuverStepType.TimeControlled,
             StepName = EGATStepName.StepPreMassage,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = string.Empty,
@@ -520,7 +520,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.ValsalvaRest,
+            StepType = EGATManeuverStepType.PressureFeedbackRest,
             StepName = EGATStepName.StepBaseline,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = string.Empty,
@@ -546,7 +546,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.Rest,
+            StepType = EGATManeuverStepType.TimeControlled,
             StepName = EGATStepName.StepBaseline,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = string.Empty,
@@ -572,7 +572,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.Rest,
+            StepType = EGATManeuverStepType.TimeControlled,
             StepName = EGATStepName.StepBaseline,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = string.Empty,
@@ -604,7 +604,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.Rest,
+            StepType = EGATManeuverStepType.TimeControlled,
             StepName = EGATStepName.StepResponse,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = string.Empty,
@@ -661,7 +661,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
                     break;
                 case EGATStepName.StepSitDown:
                 case EGATStepName.StepSupine:
-                    returnValue = GetStandUpStep(baseSetting, details.Duration.Value, isSitNotLying ? EStandTestStepType.SitDownTestLying : EStandTestStepType.LieDownTestLying, details.ArmCuffInterval.Value, details.ArmCuffCount.Value, true, baseSetting.ArmCuffEnable);
+                    returnValue = GetStandUpStep(baseSetting, details.Duration.Value, isSitNotLying ? EStandTestStepType.SitDownTestSitting : EStandTestStepType.LieDownTestLying, details.ArmCuffInterval.Value, details.ArmCuffCount.Value, true, baseSetting.ArmCuffEnable);
                     break;
                 default:
                     returnValue = baseSetting;
@@ -713,7 +713,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
                 instructions = "GAT.StepStandUpInstruction";
                 icon = "/Icons/App.GAT.StandUpFromLieDown.png";
                 break;
-            // The default case also covers SitDownTestLying, so that value ends up with the
+            // The default case also covers SitDownTestSitting, so that value ends up with the
             // StepSitDown name and icon.
             default:
                 stepName = EGATStepName.StepSitDown;
@@ -724,7 +724,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
 
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.ArmCuff,
+            StepType = EGATManeuverStepType.ArmCuffMeasuring,
             StepName = stepName,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = string.Empty,
@@ -803,14 +803,14 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
 
     /// <summary>
     /// When isConditional is true this gives the optional calibration step name, and otherwise the
-    /// mandatory one. Either way it is a Confirmation step with blinking instructions.
+    /// mandatory one. Either way it is a CalibratePressure step with blinking instructions.
     /// </summary>
     internal static ManeuverStepSettings GetCalibratePressureStep(SettingsBase baseSetting, bool isConditional = true)
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.Confirmation,
-            StepName = isConditional ? EGATStepName.StepOptionalCalibratePressure : EGATStepName.StepCalibratePressure,
+            StepType = EGATManeuverStepType.CalibratePressure,
+            StepName = isConditional ? EGATStepName.StepConditionalCalibratePressure : EGATStepName.StepCalibratePressure,
             WifiDisplayPage =
                 EWifiPage.Home,
             ButtonText =
@@ -912,7 +912,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.CarotisSinus,
+            StepType = EGATManeuverStepType.SinusMassage,
             StepName =
                 side == ESide.Left
                     ? EGATStepName
@@ -949,7 +949,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.None,
+            StepType = EGATManeuverStepType.UserControlled,
             StepName = EGATStepName.StepCarotidSinusMassageWarning,
             WifiDisplayPage = EWifiPage.Home,
             ButtonText = "GAT.Button.Confirm",
@@ -973,7 +973,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.Valsalva,
+            StepType = EGATManeuverStepType.PressureFeedback,
             StepName = EGATStepName.StepValsalva,
             WifiDisplayPage = EWifiPage.ExhaleFeedback,
             ButtonText = string.Empty,
@@ -1095,7 +1095,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     }
 
     /// <summary>
-    /// Every variant is a Rest step with time-controlled details. Only the ColdPressor variant gets
+    /// Every variant is a TimeControlled step with time-controlled details. Only the ColdPressor variant gets
     /// a button, which the user presses when the hand is removed.
     /// </summary>
     internal static ManeuverStepSettings GetColdPressorStep(SettingsBase baseSetting, TimeSpan duration, EColdPressorTestStepType stepType)
@@ -1127,7 +1127,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
 
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = EGATManeuverStepType.Rest,
+            StepType = EGATManeuverStepType.TimeControlled,
             StepName = stepName,
             WifiDisplayPage = EWifiPage.Instruction,
             ButtonText = buttonText,
@@ -1161,7 +1161,7 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     {
         return new ManeuverStepSettings(baseSetting.SettingType, baseSetting.IsProfileSpecific, baseSetting.SupportedApplications)
         {
-            StepType = isMaxGrip ? EGATManeuverStepType.MaxGrip : EGATManeuverStepType.ControlledGrip,
+            StepType = isMaxGrip ? EGATManeuverStepType.MaxGripForce : EGATManeuverStepType.ControlledGripForce,
             StepName = isMaxGrip ? EGATStepName.StepMaxGrip : EGATStepName.StepControlledGrip,
             WifiDisplayPage = EWifiPage.ExhaleFeedback,
             ButtonText = string.Empty,
@@ -1248,16 +1248,16 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     }
 
     /// <summary>
-    /// This maps each step type to the details class its factory method builds, for example Rest
-    /// and ValsalvaRest to TimeControlledStepDetails. A type without a case leaves StepDetails
+    /// This maps each step type to the details class its factory method builds, for example TimeControlled
+    /// and PressureFeedbackRest to TimeControlledStepDetails. A type without a case leaves StepDetails
     /// unchanged.
     /// </summary>
     private void GenerateStepDetails()
     {
         switch (this.stepType)
         {
-            case EGATManeuverStepType.Rest:
-            case EGATManeuverStepType.ValsalvaRest:
+            case EGATManeuverStepType.TimeControlled:
+            case EGATManeuverStepType.PressureFeedbackRest:
                 this.StepDetails = new TimeControlledStepDetails(this.SettingType, this.IsProfileSpecific, this.SupportedApplications);
                 break;
 
@@ -1269,20 +1269,20 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
                 this.StepDetails = new TiltTableStepDetails(this.SettingType, this.IsProfileSpecific, this.SupportedApplications);
                 break;
 
-            case EGATManeuverStepType.CarotisSinus:
+            case EGATManeuverStepType.SinusMassage:
                 this.StepDetails = new SinusMassageStepDetails(this.SettingType, this.IsProfileSpecific, this.SupportedApplications);
                 break;
 
-            case EGATManeuverStepType.None:
-            case EGATManeuverStepType.Confirmation:
+            case EGATManeuverStepType.UserControlled:
+            case EGATManeuverStepType.CalibratePressure:
                 this.StepDetails = new ManeuverStepDetails(this.SettingType, this.IsProfileSpecific, this.SupportedApplications);
                 break;
 
-            case EGATManeuverStepType.ArmCuff:
+            case EGATManeuverStepType.ArmCuffMeasuring:
                 this.StepDetails = new ArmCuffStepDetails(this.SettingType, this.IsProfileSpecific, this.SupportedApplications);
                 break;
 
-            case EGATManeuverStepType.Valsalva:
+            case EGATManeuverStepType.PressureFeedback:
                 this.StepDetails = new PressureFeedbackStepDetails(this.SettingType, this.IsProfileSpecific, this.SupportedApplications);
                 break;
 
@@ -1290,8 +1290,8 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
                 this.StepDetails = new DeepBreathingStepDetails(this.SettingType, this.IsProfileSpecific, this.SupportedApplications);
                 break;
 
-            case EGATManeuverStepType.MaxGrip:
-            case EGATManeuverStepType.ControlledGrip:
+            case EGATManeuverStepType.MaxGripForce:
+            case EGATManeuverStepType.ControlledGripForce:
                 this.StepDetails = new GripForceStepDetails(this.SettingType, this.IsProfileSpecific, this.SupportedApplications);
                 break;
             case EGATManeuverStepType.Stabilize:

@@ -65,7 +65,7 @@ public class SinusMassageStepDetails : ManeuverStepDetails, IDurationDetails
             profileSpecific,
             supportedApps);
         // A new step starts with no massage side, and no side icon is set for it.
-        side     = ESide.Off;
+        side     = ESide.Unknown;
     }
 
     #endregion
@@ -137,8 +137,8 @@ public class SinusMassageStepDetails : ManeuverStepDetails, IDurationDetails
                     case ESide.Right:
                         Icon = "/Icons/App.GAT.MassageRight.png";
                         break;
-                    // Off keeps whichever icon was set before.
-                    case ESide.Off:
+                    // Unknown keeps whichever icon was set before.
+                    case ESide.Unknown:
                         break;
                 }
 
@@ -241,7 +241,7 @@ public class SinusMassageStepDetails : ManeuverStepDetails, IDurationDetails
             p => TimeSpan.FromSeconds(p.ParseNumber()));
 
         // When the element is missing, the side is left as it was; when its value is not an ESide
-        // name, it falls back to Off.
+        // name, it falls back to Unknown.
         XElement? sideNode = settingsRootNode.Element(XmlNames.MassageSide.ToString());
         if (sideNode != null)
         {
@@ -253,7 +253,7 @@ public class SinusMassageStepDetails : ManeuverStepDetails, IDurationDetails
             }
             else
             {
-                side = ESide.Off;
+                side = ESide.Unknown;
             }
         }
     }

@@ -13,8 +13,8 @@ namespace Jalmetor.NovaScope.Settings.Helpers
     public class GraphSettings : SettingsBase, ISettings
     {
         /// <summary>
-        /// Creates profile settings for one signal type. ECG graphs plot with the Constant strategy
-        /// and all other types with TimeElapsing. The x-scale is shown by default.
+        /// Creates profile settings for one signal type. Waveform graphs plot with the Roll strategy
+        /// and all other types with Scroll. The x-scale is shown by default.
         /// </summary>
         public GraphSettings(ESignalType signalType)
             : base(typeof(GraphSettings).ToString(), ESettingsType.Profile, true, new Collection<EApplication>())
@@ -25,7 +25,7 @@ namespace Jalmetor.NovaScope.Settings.Helpers
             Markers = new MarkerInfo(true, System.Windows.Media.Colors.Yellow, System.Windows.Media.Colors.Black);
             RecordingMarkers = new MarkerInfo(true, System.Windows.Media.Colors.LightGray, System.Windows.Media.Colors.LightGray);
             SignalType = signalType;
-            Strategy = signalType == ESignalType.Ecg ? EGraphPlotStrategy.Constant : EGraphPlotStrategy.TimeElapsing;
+            Strategy = signalType == ESignalType.Waveform ? EGraphPlotStrategy.Roll : EGraphPlotStrategy.Scroll;
             ShowScaleX = true;
         }
 
@@ -109,10 +109,10 @@ namespace Jalmetor.NovaScope.Settings.Helpers
             if (gs != null)
             {
                 // A missing or invalid attribute falls back to a default here. That default can
-                // differ from the constructor's: a non-ECG graph read without "strategy" becomes
-                // Constant, not TimeElapsing.
+                // differ from the constructor's: a non-waveform graph read without "strategy" becomes
+                // Roll, not Scroll.
                 SignalType = gs.Attribute("signalType").ParseEnum(ESignalType.Unknown);
-                Strategy = gs.Attribute("strategy").ParseEnum(EGraphPlotStrategy.Constant);
+                Strategy = gs.Attribute("strategy").ParseEnum(EGraphPlotStrategy.Roll);
                 ShowScaleX = gs.Attribute("showScaleX").ParseBoolean(true);
 
                 BackgroundGraph.ParseSettingsNode(gs.Element("BackGroundGraph"));

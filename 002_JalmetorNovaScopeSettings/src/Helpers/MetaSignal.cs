@@ -22,7 +22,7 @@ namespace Jalmetor.NovaScope.Settings.Helpers
             Name = "dummy";
             ShortName = "dummy";
             SignalType = ESignalType.Unknown;
-            BloodPressureType = EBloodPressureLevel.NotApplicable;
+            BloodPressureType = EBloodPressureLevel.Empty;
             Units = "-";
             IncludeInExport = false;
             ExportValueFormat = "##0";
@@ -51,7 +51,7 @@ namespace Jalmetor.NovaScope.Settings.Helpers
         {
             get
             {
-                return FactoryStringToLocalizedFactoryString.GetLocalizedFactoryValue(ELocalizableFactorySetting.SignalFullName, Name);
+                return FactoryStringToLocalizedFactoryString.GetLocalizedFactoryValue(ELocalizableFactorySetting.FullName, Name);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Jalmetor.NovaScope.Settings.Helpers
         {
             get
             {
-                return FactoryStringToLocalizedFactoryString.GetLocalizedFactoryValue(ELocalizableFactorySetting.SignalShortName, ShortName);
+                return FactoryStringToLocalizedFactoryString.GetLocalizedFactoryValue(ELocalizableFactorySetting.ShortName, ShortName);
             }
         }
 
@@ -173,7 +173,7 @@ namespace Jalmetor.NovaScope.Settings.Helpers
 
             // A missing sample rate falls back to 1000.
             SampleRate = xml.Element("SampleRate").ParseNumber(1000);
-            BloodPressureType = xml.Element("Level").ParseEnum(EBloodPressureLevel.NotApplicable);
+            BloodPressureType = xml.Element("Level").ParseEnum(EBloodPressureLevel.Empty);
             SignalType = xml.Element("Type").ParseEnum(ESignalType.Unknown);
         }
 

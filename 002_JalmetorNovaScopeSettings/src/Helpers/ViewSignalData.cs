@@ -27,10 +27,10 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
         GroupName = string.Empty;
         GroupId = -1;
         IsGroupExpanded = false;
-        SignalType = ESignalType.AnalogWaveform;
-        SignalVisibility = ESignalVisibility.ForAll;
+        SignalType = ESignalType.Waveform;
+        SignalVisibility = ESignalVisibility.Always;
         ShowYScale = true;
-        SignalId = ESignalIdentifier.None;
+        SignalId = ESignalIdentifier.Undefined;
         // AnalogOutput must exist before the ShortName setter runs, because that setter pushes the
         // name into AnalogOutput. The constructor therefore writes the shortName field directly
         // above.
@@ -80,11 +80,11 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
             AnalogOutput.ShortName = ShortName;
         }
     }
-        public string ShortDisplayName => FactoryStringToLocalizedFactoryString.GetLocalizedFactoryValue(ELocalizableFactorySetting.Abbreviation, ShortName);
+        public string ShortDisplayName => FactoryStringToLocalizedFactoryString.GetLocalizedFactoryValue(ELocalizableFactorySetting.ShortName, ShortName);
     public string FullName { get; set; }
     public string FullDisplayName => FactoryStringToLocalizedFactoryString.GetLocalizedFactoryValue(ELocalizableFactorySetting.FullName, FullName);
     public string GroupName { get; private set; }
-    public string GroupDisplayName => FactoryStringToLocalizedFactoryString.GetLocalizedFactoryValue(ELocalizableFactorySetting.SignalGroup, GroupName);
+    public string GroupDisplayName => FactoryStringToLocalizedFactoryString.GetLocalizedFactoryValue(ELocalizableFactorySetting.GroupName, GroupName);
     public int GroupId { get; private set; }
     public bool IsGroupExpanded { get; set; }
     public ESignalType SignalType { get; private set; }
@@ -144,8 +144,8 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
     public double MinMaxWidth { get; private set; }
     public SignalToAnalogOutputSettings AnalogOutput { get; }
     public bool IsEcgSignal =>
-        SignalId is ESignalIdentifier.ECG_Lead_I or ESignalIdentifier.ECG_Lead_II or ESignalIdentifier.ECG_Lead_III
-        or ESignalIdentifier.ECG_Lead_AL or ESignalIdentifier.ECG_Lead_AR or ESignalIdentifier.ECG_Lead_AF or ESignalIdentifier.ECG_Lead_V;
+        SignalId is ESignalIdentifier.EcgI or ESignalIdentifier.EcgII or ESignalIdentifier.EcgIII
+        or ESignalIdentifier.EcgAvl or ESignalIdentifier.EcgAvr or ESignalIdentifier.EcgAvf or ESignalIdentifier.EcgC1;
     /// <summary>
     /// Writes the full profile node. Any other settings type returns null. Throws if either dash
     /// pattern is null, even when no node would be written.
@@ -266,11 +266,11 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
             // The current ShortName is the fallback, so a missing element keeps the existing name.
             ShortName = signalNode.Element("ShortName").ParseString(ShortName);
             AnalogOutput.Units = signalNode.Element("Units").ParseString(AnalogOutput.Units, true);
-            SignalType = signalNode.Element("Type").ParseEnum(ESignalType.AnalogWaveform);
-            SignalVisibility = signalNode.Element("Visibility").ParseEnum(ESignalVisibility.ForAll);
-            // UASysMAP is always forced to be visible to all, whatever the factory file says.
-            if (SignalId == ESignalIdentifier.UASysMAP && SignalVisibility != ESignalVisibility.ForAll) {
-                SignalVisibility = ESignalVisibility.ForAll;
+            SignalType = signalNode.Element("Type").ParseEnum(ESignalType.Waveform);
+            SignalVisibility = signalNode.Element("Visibility").ParseEnum(ESignalVisibility.Always);
+            // SysArmCuff is always forced to be visible to all, whatever the factory file says.
+            if (SignalId == ESignalIdentifier.SysArmCuff && SignalVisibility != ESignalVisibility.Always) {
+                SignalVisibility = ESignalVisibility.Always;
             }
             XElement? defaultViwNode = signalNode.Element("DefaultView");
             if (defaultViwNode == null) {

@@ -71,7 +71,7 @@ internal class AnalogInput(ESignalIdentifier signalIdentifier, int signalNumber)
                 Convert.ToByte(decimation)
             ];
 
-            var messageToSend = new Message(ESignalSourceIdentifier.Acqu, 0x12, contents);
+            var messageToSend = new Message(ESignalSourceIdentifier.AnalogIO, 0x12, contents);
             MessagesToBeSentToDevice.Add(messageToSend);
 
             // A second message with only the channel byte follows the setting, so that the device
@@ -81,7 +81,7 @@ internal class AnalogInput(ESignalIdentifier signalIdentifier, int signalNumber)
                 Convert.ToByte(SignalNumber | AnalogInBitMask)
             ];
 
-            var queryMessage = new Message(ESignalSourceIdentifier.Acqu, 0x12, new Collection<byte>(queryContents));
+            var queryMessage = new Message(ESignalSourceIdentifier.AnalogIO, 0x12, new Collection<byte>(queryContents));
             MessagesToBeSentToDevice.Add(queryMessage);
         }
     }

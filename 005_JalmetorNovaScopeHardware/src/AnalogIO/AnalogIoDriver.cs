@@ -34,24 +34,24 @@ internal class AnalogIoDriver : HwDeviceFunctionality, IAnalogIo
     private int startupIteration;
     private bool startupReady;
 
-    public AnalogIoDriver(bool useStub) : base(ESignalSourceIdentifier.AnalogIo, useStub)
+    public AnalogIoDriver(bool useStub) : base(ESignalSourceIdentifier.AnalogIO, useStub)
     {
         AnalogInputs = new Collection<IAnalogInput>();
         AnalogOutputs = new Collection<IAnalogOutput>();
 
         // The second argument is the channel number the device uses, and it must equal the list
         // position because replies index these collections by it.
-        AnalogInputs.Add(new AnalogInput(ESignalIdentifier.AnaIn001, 000));
-        AnalogInputs.Add(new AnalogInput(ESignalIdentifier.AnaIn002, 001));
+        AnalogInputs.Add(new AnalogInput(ESignalIdentifier.AnaIn1, 000));
+        AnalogInputs.Add(new AnalogInput(ESignalIdentifier.AnaIn2, 001));
 
-        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut001, 000));
-        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut002, 001));
-        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut003, 002));
-        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut004, 003));
-        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut005, 004));
-        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut006, 005));
-        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut007, 006));
-        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut008, 007));
+        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut1, 000));
+        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut2, 001));
+        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut3, 002));
+        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut4, 003));
+        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut5, 004));
+        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut6, 005));
+        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut7, 006));
+        AnalogOutputs.Add(new AnalogOutput(ESignalIdentifier.AnaOut8, 007));
 
         dataStreamsFromHw = [];
         dataStreamsToHw = [];
@@ -92,7 +92,7 @@ internal class AnalogIoDriver : HwDeviceFunctionality, IAnalogIo
     public override bool IsAvailable
         => SettingsManager.Instance.GetSettingOnly<DeviceIdentificationResults>("DeviceIdentificationResult")
             .HardwareConfiguration
-            .HasFlag(EHardwareModule.AnalogueIO);
+            .HasFlag(EHardwareModule.AnalogIO);
 
     public override void StartDevice()
     {
@@ -203,7 +203,7 @@ internal class AnalogIoDriver : HwDeviceFunctionality, IAnalogIo
         if (StatusList.LastStatus == null || StatusList.LastStatus.CommunicationStatus != CommunicationStatus)
         {
             var currentStatus = new AnalogIoStatus(this, HwTimeConverter.CurrentAbsoluteTime(),
-                CommunicationStatus == EHwCommunicationStatus.Busy, 0, 0, CommunicationStatus);
+                CommunicationStatus == EHwCommunicationStatus.StartingUp, 0, 0, CommunicationStatus);
             StatusList.PushStatusData(currentStatus);
         }
 
@@ -227,7 +227,7 @@ internal class AnalogIoDriver : HwDeviceFunctionality, IAnalogIo
             return;
         }
 
-        if (message.Device == ESignalSourceIdentifier.AnalogIo)
+        if (message.Device == ESignalSourceIdentifier.AnalogIO)
         {
             switch (message.HwCommand)
             {

@@ -123,7 +123,7 @@ internal class AnalogOutput
             Convert.ToByte(value & 0xFF) // value low
         };
 
-        var message = new Message(ESignalSourceIdentifier.AnalogIo, (byte)EHwCommand.SendAnalogCalibrationCommand,
+        var message = new Message(ESignalSourceIdentifier.AnalogIO, (byte)EHwCommand.SendAnalogCalibrationCommand,
             data);
 
         MessagesToBeSentToDevice.Add(message);
@@ -143,7 +143,7 @@ internal class AnalogOutput
             Convert.ToByte(value & 0xFF) // value low
         };
 
-        var message = new Message(ESignalSourceIdentifier.AnalogIo, (byte)EHwCommand.SendAnalogCalibrationCommand,
+        var message = new Message(ESignalSourceIdentifier.AnalogIO, (byte)EHwCommand.SendAnalogCalibrationCommand,
             data);
 
         MessagesToBeSentToDevice.Add(message);
@@ -330,7 +330,7 @@ internal class AnalogOutput
             Convert.ToByte(pcbSample.Y & 0xFF)
         };
 
-        var message = new Message(ESignalSourceIdentifier.AnalogIo, (byte)EHwCommand.SendSampleData, data);
+        var message = new Message(ESignalSourceIdentifier.AnalogIO, (byte)EHwCommand.SendSampleData, data);
         MessagesToBeSentToDevice.Add(message);
     }
 
@@ -355,12 +355,12 @@ internal class AnalogOutput
         data.Add(Convert.ToByte(scaling.Offset & 0xFF));
         data.Add(scalingIdentifier);
 
-        var message = new Message(ESignalSourceIdentifier.AnalogIo,
+        var message = new Message(ESignalSourceIdentifier.AnalogIO,
             (byte)EHwCommand.SendAnalogOutSettings, new Collection<byte>(data));
         MessagesToBeSentToDevice.Add(message);
 
         var hwCommand = EHwCommand.SendAnalogOutSettings;
-        message = new Message(ESignalSourceIdentifier.AnalogIo, (byte)hwCommand, new Collection<byte>
+        message = new Message(ESignalSourceIdentifier.AnalogIO, (byte)hwCommand, new Collection<byte>
         {
             Convert.ToByte(SignalNumber)
         });

@@ -83,7 +83,7 @@ internal class AnalogSignal
             Convert.ToByte(SignalNumber | analogSignalBitMask)
         };
 
-        MessagesToBeSentToDevice.Add(new Message(ESignalSourceIdentifier.AnalogIo,
+        MessagesToBeSentToDevice.Add(new Message(ESignalSourceIdentifier.AnalogIO,
             (byte)EHwCommand.SendAnalogCalibrationData, data));
     }
 
@@ -111,7 +111,7 @@ internal class AnalogSignal
         data.Add(Convert.ToByte((dacOffset & 0xFF00) >> 8));
         data.Add(Convert.ToByte(dacOffset & 0xFF));
 
-        var message = new Message(ESignalSourceIdentifier.AnalogIo,
+        var message = new Message(ESignalSourceIdentifier.AnalogIO,
             (byte)EHwCommand.SendAnalogCalibrationData, new Collection<byte>(data));
 
         MessagesToBeSentToDevice.Add(message);

@@ -112,7 +112,7 @@ internal class AdvantageAPlusDriver : ArmCuffDriver
         SystemCounters.Instance.Get("AdvantageAPlusDriver.CheckAirLeakage")?.Increment();
         Enqueue(ConstructCommand(AdvantageAPlusCommand.CheckAirLeak));
         // Runs in the background so the caller is not blocked; the state stays Busy or Started
-        // while pressure updates keep arriving and ends Failed unless a leak result sets Success
+        // while pressure updates keep arriving and ends Stopped unless a leak result sets Finished
         // within about 3 seconds after they stop.
         new Task(() =>
         {
@@ -120,7 +120,7 @@ internal class AdvantageAPlusDriver : ArmCuffDriver
             Thread.Sleep(500);
             // isCuffPressureUpdated is set by the pressure reply handler, so each pass waits for
             // at least one fresh pressure reading.
-            while (isCuffPressureUpdated && CheckAirLeakageState != EProcessState.Success)
+            while (isCuffPressureUpdated && CheckAirLeakageState != EProcessState.Finished)
             {
                 isCuffPressureUpdated  = false;
                 CheckAirLeakageState = EProcessState.Started;
@@ -129,9 +129,9 @@ internal class AdvantageAPlusDriver : ArmCuffDriver
 
             Thread.Sleep(3000);
 
-            if (CheckAirLeakageState != EProcessState.Success)
+            if (CheckAirLeakageState != EProcessState.Finished)
             {
-                CheckAirLeakageState = EProcessState.Failed;
+                CheckAirLeakageState = EProcessState.Stopped;
             }
         }).Start();
     }
@@ -364,11 +364,11 @@ internal class AdvantageAPlusDriver : ArmCuffDriver
         //  Start/next pressure must be specified in data
         byte pressure = startPressure switch
         {
-            EArmCuffStartPressure.StartAt100 => 100,
-            EArmCuffStartPressure.StartAt120 => 120,
-            EArmCuffStartPressure.StartAt140 => 140,
-            EArmCuffStartPressure.StartAt160 => 160,
-            EArmCuffStartPressure.StartAt180 => 180,
+            EArmCuffStartPressure.StartPressure100 => 100,
+            EArmCuffStartPressure.StartPressure120 => 120,
+            EArmCuffStartPressure.StartPressure140 => 140,
+            EArmCuffStartPressure.StartPressure160 => 160,
+            EArmCuffStartPressure.StartPressure180 => 180,
             _                                => 140,
         };
 
@@ -469,7 +469,7 @@ internal class AdvantageAPlusDriver : ArmCuffDriver
                 byte leakageRate = receivingMessage[5];
                 Logger.Info(CultureInfo.InvariantCulture, "AdvantageAPlusDriver: Air leakage test performed => start pressure: {0}, end pressure {1}, leak rate: {2} mmHg/min", startPressure, endPressure, leakageRate);
                 AirLeakage = leakageRate;
-                CheckAirLeakageState = EProcessState.Success;
+                CheckAirLeakageState = EProcessState.Finished;
                 break;
         }
     }

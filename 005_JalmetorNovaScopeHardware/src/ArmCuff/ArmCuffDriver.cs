@@ -1,6 +1,15 @@
 namespace Jalmetor.NovaScope.Hardware.ArmCuff;
 
+using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
+using Jalmetor.NovaScope.General;
+using Jalmetor.NovaScope.General.Enums;
+using Jalmetor.NovaScope.HardwareInterface;
+using Jalmetor.NovaScope.HardwareInterface.ArmCuff;
+using Jalmetor.NovaScope.Logging;
+using Jalmetor.NovaScope.Settings;
+using Jalmetor.NovaScope.Settings.Helpers;
 
 /// <summary>
 /// Base driver for arm cuff devices.
@@ -49,18 +58,18 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 		CuffPressure = 0;
 		// -1 means no leak result yet; it is reset to -1 on every connect, disconnect and stop.
 		AirLeakage = -1;
-		CheckAirLeakageState = EProcessState.Uninitialized;
+		CheckAirLeakageState = EProcessState.Inactive;
 
 		HwDataSignals signals = new("Waveform");
-		PressureSignal = new HwSignal(ESignalIdentifier.ArmCuff);
+		PressureSignal = new HwSignal(ESignalIdentifier.ArmCuffPressure);
 		signals.AddSignal(PressureSignal);
 		dataStreamsFromHw.Add(signals);
 
 		signals = new("Beat-to-Beat");
-		SysSignal = new HwSignal(ESignalIdentifier.Systole);
-		MapSignal = new HwSignal(ESignalIdentifier.MeanArterialPressure);
-		DiaSignal = new HwSignal(ESignalIdentifier.Diastole);
-		HeartRateSignal = new HwSignal(ESignalIdentifier.HeartRate);
+		SysSignal = new HwSignal(ESignalIdentifier.SysArmCuff);
+		MapSignal = new HwSignal(ESignalIdentifier.MapArmCuff);
+		DiaSignal = new HwSignal(ESignalIdentifier.DiaArmCuff);
+		HeartRateSignal = new HwSignal(ESignalIdentifier.HrArmCuff);
 		signals.AddSignal(SysSignal);
 		signals.AddSignal(DiaSignal);
 		signals.AddSignal(MapSignal);
@@ -106,7 +115,7 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 	/// </summary>
 	public bool InError => !IsConnected ||
 						   Communicator.InError ||
-						   CommunicationStatus == EHwCommunicationStatus.Disabled ||
+						   CommunicationStatus == EHwCommunicationStatus.Unavailable ||
 						   StatusList.LastStatus?.HasError == true;
 
 	public bool IsConnected => Communicator.IsConnected;
@@ -153,7 +162,7 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 			// An unparsable or empty device type falls back to Advantage A+ rather than failing.
 			if (!Enum.TryParse(config.DeviceType, out EArmCuff device))
 			{
-				device = EArmCuff.AdvantageAPlus;
+				device = EArmCuff.AdvantageAP;
 				Logger.Info(CultureInfo.InvariantCulture, "ArmCuffDriver: unknown type specified, assuming Advantage A+");
 			}
 
@@ -173,10 +182,10 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 			}
 			switch (device)
 			{
-				case EArmCuff.NibScan:
+				case EArmCuff.NIBScan:
 					return new NibScanDriver(comPort);
 
-				case EArmCuff.AdvantageAPlus:
+				case EArmCuff.AdvantageAP:
 					return new AdvantageAPlusDriver(comPort);
 
 				default:
@@ -198,7 +207,7 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 	{
 		if (Communicator.IsPortAvailable())
 		{
-			CommunicationStatus = EHwCommunicationStatus.TestingCommunication;
+			CommunicationStatus = EHwCommunicationStatus.Connecting;
 			// Calls the base ClearError directly, because the override here would call
 			// ConnectDevice again.
 			base.ClearError();
@@ -211,7 +220,7 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 			// communication.
 			if (InError)
 			{
-				CommunicationStatus = EHwCommunicationStatus.Disabled;
+				CommunicationStatus = EHwCommunicationStatus.Unavailable;
 				return;
 			}
 
@@ -225,7 +234,7 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 		}
 		else
 		{
-			CommunicationStatus = EHwCommunicationStatus.Disabled;
+			CommunicationStatus = EHwCommunicationStatus.Unavailable;
 		}
 	}
 
@@ -234,7 +243,7 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 		CommunicationStatus = EHwCommunicationStatus.Disconnecting;
 		CuffPressure = 0;
 		AirLeakage = -1;
-		CommunicationStatus = EHwCommunicationStatus.Disabled;
+		CommunicationStatus = EHwCommunicationStatus.Unavailable;
 	}
 
 	protected void SetTimeout(int timeout)

@@ -1,6 +1,13 @@
 namespace Jalmetor.NovaScope.Hardware.ArmCuff;
 
 using System.Diagnostics;
+using System.Globalization;
+using Jalmetor.NovaScope.General;
+using Jalmetor.NovaScope.General.Enums;
+using Jalmetor.NovaScope.HardwareInterface;
+using Jalmetor.NovaScope.HardwareInterface.ArmCuff;
+using Jalmetor.NovaScope.Logging;
+using Jalmetor.NovaScope.Settings.Helpers;
 
 internal class ArmCuffStateMachine : IArmCuff
 {
@@ -63,7 +70,7 @@ internal class ArmCuffStateMachine : IArmCuff
 	/// </summary>
 	public int AirLeakage => this.driver == null ? -1 : this.driver.AirLeakage;
 
-	public EProcessState CheckAirLeakageState => this.driver == null ? EProcessState.Uninitialized : this.driver.CheckAirLeakageState;
+	public EProcessState CheckAirLeakageState => this.driver == null ? EProcessState.Inactive : this.driver.CheckAirLeakageState;
 
 	public int CuffPressure => this.driver == null ? -1 : this.driver.CuffPressure;
 
@@ -333,10 +340,10 @@ internal class ArmCuffStateMachine : IArmCuff
 				DoConditionalChangeState(!this.connectRequest, EArmCuffState.Disconnecting);
 				DoRequestStatus();
 				DoReceiveMessages();
-				// Ok comes from the driver receiving its identification; NoResponse sends the
+				// Ok comes from the driver receiving its identification; Disconnected sends the
 				// cycle back to Disconnected so it retries.
 				DoConditionalChangeState(this.driver.CommunicationStatus == EHwCommunicationStatus.Ok, EArmCuffState.Idle);
-				DoConditionalChangeState(this.driver.CommunicationStatus == EHwCommunicationStatus.NoResponse, EArmCuffState.Disconnected);
+				DoConditionalChangeState(this.driver.CommunicationStatus == EHwCommunicationStatus.Disconnected, EArmCuffState.Disconnected);
 				DoConditionalChangeState(InError || this.driver.CheckTimeout(), EArmCuffState.Disconnecting);
 				break;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Jalmetor.NovaScope.General.Enums;
-using Jalmetor.NovaScope.Hardware.Shared;
 using Jalmetor.NovaScope.HardwareInterface.ArmCuff;
 using Jalmetor.NovaScope.Logging;
 
@@ -267,7 +266,7 @@ internal class NibScanDriver : ArmCuffDriver
 
             // Until managed mode is established, the initial message is requested and the measured
             // values are not pushed.
-            if (CommunicationStatus != EHwCommunicationStatus.EstablishedManagedMode)
+            if (CommunicationStatus != EHwCommunicationStatus.Ok)
             {
                 RequestInitialMessage();
                 return true;
@@ -286,7 +285,7 @@ internal class NibScanDriver : ArmCuffDriver
             var absoluteTime = hwTimeConverter.CurrentAbsoluteTime();
             HwStatus deviceStatus = new NibScanStatus(this,
                 absoluteTime,
-                EHwCommunicationStatus.EstablishedManagedMode,
+                EHwCommunicationStatus.Ok,
                 operationalMode,
                 cycleMode,
                 statusA0, this.caution, caution);

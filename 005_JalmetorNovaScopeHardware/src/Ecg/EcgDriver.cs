@@ -36,20 +36,20 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
       #endregion
 
       public EcgDriver(bool useStub, SettingReference<EcgMelrotorSettings> ecgMelrotorSettings)
-         : base(ESignalSourceIdentifier.GeneralEcg, useStub, false)
+         : base(ESignalSourceIdentifier.Ecg, useStub, false)
       {
          // Each assignment here passes through a setter, so any value differing from the field
          // default queues a command before the module is up.
-         BasicBandwidthMode      = EBasicBandwidthMode.Community;
+         BasicBandwidthMode      = EBasicBandwidthMode.Monitoring;
          PacemakerDetectionEnable = true;
          PacemakerDetected        = false;
          // The cable is set before the channel selection because the channel setter restricts the
          // selection when the cable is not 5-lead.
-         ConnectedCable          = EEcgCable.Ecg5Leads;
-         LineFrequencyFilter     = EEcgLineFrequencyFilter.FrequencyOff;
+         ConnectedCable          = EEcgCable.FiveLeads;
+         LineFrequencyFilter     = EEcgLineFrequencyFilter.FilterOff;
          EmgFilterEnable         = false;
-         AmplificationStage      = EEcgAmplificationStage.Amplification32;
-         ChannelSelection        = EEcgChannels.AllChannels;
+         AmplificationStage      = EEcgAmplificationStage.Stage1;
+         ChannelSelection        = EEcgChannels.FiveLeads;
 
          Identification = string.Empty;
 
@@ -61,19 +61,19 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
          highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgI));
          highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgII));
          highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgIII));
-         highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgaVR));
-         highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgaVL));
-         highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgaVF));
-         highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgV));
+         highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgAvr));
+         highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgAvl));
+         highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgAvf));
+         highFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgC1));
          // Status samples go through PreviewSample first, which derives the pacing wave from them.
          HwSignal ecgStatusSignal = new(ESignalIdentifier.EcgStatus) { NeedPreviewSample = true };
          // Kept in a field so PreviewSample can push into it; it is not scaled by AdjustScaling.
-         pacingWaveSignal = new HwSignal(ESignalIdentifier.PacingWave);
+         pacingWaveSignal = new HwSignal(ESignalIdentifier.EcgPacingDetection);
 
-         lowFrequentSignals.Add(new HwSignal(ESignalIdentifier.HrEcg));
-         lowFrequentSignals.Add(new HwSignal(ESignalIdentifier.RespirationEcg));
-         HwSignal hrEcgSignal = new(ESignalIdentifier.HrEcgValue);
-         HwSignal respirationRate = new(ESignalIdentifier.RespirationEcgValue);
+         lowFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgHR));
+         lowFrequentSignals.Add(new HwSignal(ESignalIdentifier.EcgRespWave));
+         HwSignal hrEcgSignal = new(ESignalIdentifier.EcgHRValue);
+         HwSignal respirationRate = new(ESignalIdentifier.EcgRespRate);
 
          foreach(HwSignal signal in highFrequentSignals)
          {
@@ -171,11 +171,11 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
              private set
              {
                  cable = value;
-                 if (cable == EEcgCable.Ecg3Leads)
+                 if (cable == EEcgCable.ThreeLeads)
                  {
                      Logger.Info(CultureInfo.InvariantCulture, "ECGDriver: 3-lead cable selected.");
                  }
-                 else if (cable == EEcgCable.Ecg5Leads)
+                 else if (cable == EEcgCable.FiveLeads)
                  {
                      Logger.Info(CultureInfo.InvariantCulture, "ECGDriver: 5-lead cable selected.");
                  }
@@ -229,35 +229,35 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
                {
                   // Only a 5-lead cable may transmit several ECG channels; anything else keeps one
                   // of I, II or III, checked in that order.
-                  if (cable == EEcgCable.Ecg5Leads)
+                  if (cable == EEcgCable.FiveLeads)
                   {
                      channels = value;
                   }
                   else
                   {
-                     if (value.HasFlag(EEcgChannels.EcgChannelI))
+                     if (value.HasFlag(EEcgChannels.I))
                      {
-                        channels = EEcgChannels.EcgChannelI;
+                        channels = EEcgChannels.I;
                      }
-                     else if (value.HasFlag(EEcgChannels.EcgChannelII))
+                     else if (value.HasFlag(EEcgChannels.II))
                      {
-                        channels = EEcgChannels.EcgChannelII;
+                        channels = EEcgChannels.II;
                      }
-                     else if (value.HasFlag(EEcgChannels.EcgChannelIII))
+                     else if (value.HasFlag(EEcgChannels.III))
                      {
-                        channels = EEcgChannels.EcgChannelIII;
+                        channels = EEcgChannels.III;
                      }
                      else
                      {
-                        channels = EEcgChannels.NoChannel;
+                        channels = EEcgChannels.None;
                      }
-                     // The heart-rate channel survives the restriction whenever it was requested.
-                     if (value.HasFlag(EEcgChannels.HrChannel))
+                     // The heart-rate (Respiratory) channel survives the restriction whenever it was requested.
+                     if (value.HasFlag(EEcgChannels.Respiratory))
                      {
-                        channels |= EEcgChannels.HrChannel;
+                        channels |= EEcgChannels.Respiratory;
                      }
-                     // Example: AllChannels on a 3-lead cable becomes EcgChannelI plus HrChannel
-                     // if included, and the override is logged.
+                     // Example: FiveLeads on a 3-lead cable becomes I plus Respiratory,
+                     // and the override is logged.
                      if (channels != value)
                      {
                          Logger.Error(CultureInfo.InvariantCulture, "ECGDriver: 3-lead cable selected, only allowing ECG channel I, II or III, requested '" + value.ToString() + "' overridden with '" + channels.ToString() + "'.");
@@ -284,7 +284,7 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
          /// </summary>
          public override bool IsAvailable =>
             SettingsManager.Instance.GetSettingOnly<DeviceIdentificationResults>("DeviceIdentificationResult")
-               .HardwareConfiguration.HasFlag(EHardwareModule.Ecg);
+               .HardwareConfiguration.HasFlag(EHardwareModule.ECG);
 
          public void Dispose()
          {
@@ -418,7 +418,7 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
          protected override void DispatchUnhandledMessageFromDevice(Message message)
          {
             // Messages for other devices pass through this dispatcher too and are ignored here.
-            if (message.Device != ESignalSourceIdentifier.GeneralEcg)
+            if (message.Device != ESignalSourceIdentifier.Ecg)
             {
                return;
             }
@@ -497,23 +497,23 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
             {
                case EEcgChannel.All :
                {
-                  ChannelSelection = EEcgChannels.AllChannels;
+                  ChannelSelection = EEcgChannels.FiveLeads;
                   break;
                }
-               case EEcgChannel.Channel1:
+               case EEcgChannel.Ecg1:
                {
-                  ChannelSelection = EEcgChannels.EcgChannelI;
+                  ChannelSelection = EEcgChannels.I;
                   break;
                }
-               case EEcgChannel.Channel2:
+               case EEcgChannel.Ecg2:
                {
                   // Only channel II also requests the heart-rate channel.
-                  ChannelSelection = EEcgChannels.EcgChannelII | EEcgChannels.HrChannel;
+                  ChannelSelection = EEcgChannels.II | EEcgChannels.Respiratory;
                   break;
                }
-               case EEcgChannel.Channel3:
+               case EEcgChannel.Ecg3:
                {
-                  ChannelSelection = EEcgChannels.EcgChannelIII;
+                  ChannelSelection = EEcgChannels.III;
                   break;
                }
                default:
@@ -539,17 +539,17 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
             double gain;
             switch (AmplificationStage)
             {
-               case EEcgAmplificationStage.Amplification32:
+               case EEcgAmplificationStage.Stage1:
                {
                   gain = 32;
                   break;
                }
-               case EEcgAmplificationStage.Amplification128:
+               case EEcgAmplificationStage.Stage3:
                {
                   gain = 128;
                   break;
                }
-               case EEcgAmplificationStage.Amplification256:
+               case EEcgAmplificationStage.Stage4:
                {
                   gain = 256;
                   break;
@@ -638,7 +638,7 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
                 return;
             }
 
-            EcgStatus status = new EcgStatus(this, HwTimeConverter.CurrentAbsoluteTime(), CommunicationStatus == EHwCommunicationStatus.DataCommunication,
+            EcgStatus status = new EcgStatus(this, HwTimeConverter.CurrentAbsoluteTime(), CommunicationStatus == EHwCommunicationStatus.Ok,
                                              pacingPulsesPerMinute, transmissionFrequency, CommunicationStatus, cable,
                                              (EEcgElectrodes)electrodeMask, channelMask, ekgStatus, devStatus);
             StatusList.PushStatusData(status);
@@ -753,7 +753,7 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
             // The identification request is a single command byte without a parameter; the reply
             // arrives as message id 0xFD.
             Collection<byte> bytes = new(new List<byte>() { 0x49 });
-            Message msgToBeSent = new(ESignalSourceIdentifier.GeneralEcg, (byte)EHwCommand.SendLiteralCommand, bytes);
+            Message msgToBeSent = new(ESignalSourceIdentifier.Ecg, (byte)EHwCommand.SendLiteralCommand, bytes);
             messagesToSend.Add(msgToBeSent);
          }
 
@@ -763,7 +763,7 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
          private void SendParameter(EEcgCommand command, byte parameterValue)
          {
             Collection<byte> bytes = new(new List<byte>() { (byte)command, parameterValue });
-            Message msgToBeSent = new(ESignalSourceIdentifier.GeneralEcg, (byte)EHwCommand.SendLiteralCommand, bytes);
+            Message msgToBeSent = new(ESignalSourceIdentifier.Ecg, (byte)EHwCommand.SendLiteralCommand, bytes);
             messagesToSend.Add(msgToBeSent);
          }
 

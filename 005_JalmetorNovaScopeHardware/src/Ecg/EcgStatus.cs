@@ -101,11 +101,11 @@ public sealed class EcgStatus : HwStatus, IEcgStatus
             switch((EkgStatus >> 5) & 0x03)
             {
                 case 0x00:
-                    return EEcgLineFrequencyFilter.Off;
+                    return EEcgLineFrequencyFilter.FilterOff;
                 case 0x01:
-                    return EEcgLineFrequencyFilter.Ff50Hz;
+                    return EEcgLineFrequencyFilter.Filter50Hz;
                 case 0x02:
-                    return EEcgLineFrequencyFilter.Ff60Hz;
+                    return EEcgLineFrequencyFilter.Filter60Hz;
             }
 
             // The value 3 in bits 6..5 has no filter assigned and maps to Unknown.
@@ -129,18 +129,18 @@ public sealed class EcgStatus : HwStatus, IEcgStatus
             switch ((EkgStatus >> 2) & 0x03)
             {
                 case 0x00:
-                    return EEcgAmplificationStage.Gain1;
+                    return EEcgAmplificationStage.Stage1;
                 case 0x01:
-                    return EEcgAmplificationStage.Gain2;
+                    return EEcgAmplificationStage.Stage2;
                 case 0x02:
-                    return EEcgAmplificationStage.Gain4;
+                    return EEcgAmplificationStage.Stage3;
                 case 0x03:
-                    return EEcgAmplificationStage.Gain8;
+                    return EEcgAmplificationStage.Stage4;
             }
 
             // Unreachable, since two masked bits cover all four cases; it only satisfies the
             // compiler.
-            return EEcgAmplificationStage.Gain1;
+            return EEcgAmplificationStage.Stage1;
         }
     }
 
@@ -179,10 +179,10 @@ public sealed class EcgStatus : HwStatus, IEcgStatus
             // layout.
             var result = (EEcgChannels)ChannelMask;
 
-            // Also set the RL bit when necessary
-            if ((ConnectedElectrodes & EEcgElectrodes.RLegElectrode) != 0)
+            // Also set the Respiratory bit when the right-leg electrode is connected
+            if ((ConnectedElectrodes & EEcgElectrodes.RightLeg) != 0)
             {
-                result |= EEcgChannels.Rl;
+                result |= EEcgChannels.Respiratory;
             }
 
             return result;
@@ -208,7 +208,7 @@ public sealed class EcgStatus : HwStatus, IEcgStatus
         get
         {
             byte electrodes = (byte)ConnectedElectrodes;
-            if (ConnectedCable == EEcgCable.ThreeLead)
+            if (ConnectedCable == EEcgCable.ThreeLeads)
             {
                 // XOR with the mask and AND again keeps only expected electrodes that are absent;
                 // for 0b00000101 on a three-lead cable the result is 0b00001000. Extra electrodes
@@ -216,7 +216,7 @@ public sealed class EcgStatus : HwStatus, IEcgStatus
                 return (EEcgElectrodes)((electrodes ^ ThreeLeads) & ThreeLeads);
             }
 
-            if (ConnectedCable == EEcgCable.FiveLead)
+            if (ConnectedCable == EEcgCable.FiveLeads)
             {
                 return (EEcgElectrodes)((electrodes ^ FiveLeads) & FiveLeads);
             }
@@ -292,7 +292,7 @@ public sealed class EcgStatus : HwStatus, IEcgStatus
         // Lff and Amp are printed as offsets from the first enum member; Amp is one-based, so
         // Gain1 prints as 1.
         return string.Format(CultureInfo.InvariantCulture, "[{0}] Cable: {1}, El: 0x{2:x2}, Ch: 0x{3:x2}, Ekg: 0x{4:x2}, Lff: 0x{5}, Amp: 0x{6}, Dev: 0x{7:x2}, LastError: {8}, CurrentWarning: {9}",
-                                                GetType().Name, (int)ConnectedCable, (int)ConnectedElectrodes, ChannelMask, EkgStatus, (int)LineFrequencyFilter - (int)EEcgLineFrequencyFilter.Off, 
-                                                (int)AmplificationStage - (int)EEcgAmplificationStage.Gain1 + 1, DeviceStatus, LastErrorId, CurrentWarningId);
+                                                GetType().Name, (int)ConnectedCable, (int)ConnectedElectrodes, ChannelMask, EkgStatus, (int)LineFrequencyFilter - (int)EEcgLineFrequencyFilter.FilterOff, 
+                                                (int)AmplificationStage - (int)EEcgAmplificationStage.Stage1 + 1, DeviceStatus, LastErrorId, CurrentWarningId);
     }
 }

@@ -80,7 +80,7 @@ internal class AnalogStub : ICommunicator
 
         result.Enqueue(
             new Message(
-                ESignalSourceIdentifier.IntuitiveEcg,
+                ESignalSourceIdentifier.Ecg,
                 (byte)EMessageType.WaveData,
                 new Collection<byte>
                 {
@@ -105,7 +105,7 @@ internal class AnalogStub : ICommunicator
         );
         result.Enqueue(
             new Message(
-                ESignalSourceIdentifier.PressureTrigger,
+                ESignalSourceIdentifier.NIBPM,
                 (byte)EMessageType.WaveData,
                 new Collection<byte>
                 {

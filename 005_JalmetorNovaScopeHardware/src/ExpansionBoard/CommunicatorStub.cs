@@ -57,7 +57,7 @@ internal class CommunicatorStub : ICommunicator
         var result = new Queue<Message>();
 
         var msgSystem = new Message(
-            eSender: ESignalSourceIdentifier.SystemService,
+            eSender: ESignalSourceIdentifier.ExpansionBoard,
             type: (byte)EMessageType.SensorStatusMsg,
             data: new Collection<byte>
             {
@@ -65,7 +65,7 @@ internal class CommunicatorStub : ICommunicator
             }
         );
         var msgAnalog = new Message(
-            eSender: ESignalSourceIdentifier.IntuitiveEcg,
+            eSender: ESignalSourceIdentifier.AnalogIO,
             type: (byte)EMessageType.SensorStatusMsg,
             data: new Collection<byte>
             {
@@ -94,7 +94,7 @@ internal class CommunicatorStub : ICommunicator
         // Reports the HCU as not connected by sending the value 4, so a device using this link
         // will never see a reconnect.
         var msgNibpm = new Message(
-            eSender: ESignalSourceIdentifier.Nibpm,
+            eSender: ESignalSourceIdentifier.NIBPM,
             type: (byte)EMessageType.SensorStatusMsg,
             new Collection<byte> {
                 4, // HcuStatus: 0=disconnected, 1=busy, 2=connected, 3=simulation, 4=not connected (no HCU configured)
@@ -103,7 +103,7 @@ internal class CommunicatorStub : ICommunicator
         );
 
         var bubbleMsg = new Message(
-            ESignalSourceIdentifier.Nibpm,
+            ESignalSourceIdentifier.NIBPM,
             (byte)EMessageType.NibpmBubble,
             new Collection<byte> { 255, 0, 255 }
         );

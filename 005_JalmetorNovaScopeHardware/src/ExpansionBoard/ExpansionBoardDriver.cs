@@ -398,7 +398,7 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
 
     public Message GetRequestSystemStatus()
     {
-        byte configFlags = IsWatchdogEnabled ? (byte)ESystemFlags.EnableWatchdogTimer : (byte)0; //put here configuration flags (bit map) e.g. enable (adaptive) watchdog timer
+        byte configFlags = IsWatchdogEnabled ? (byte)ESystemFlags.EnableWatchdog : (byte)0; //put here configuration flags (bit map) e.g. enable (adaptive) watchdog timer
         Collection<byte> data = new() { (byte)configFlags };
         return new Message(ESignalSourceIdentifier.ExpansionBoard, (byte)ESystemCommand.SendStatusRequest, data);
     }
@@ -571,7 +571,7 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
         }
 
         // Signal the device that communication works
-        CommunicationStatus = EHwCommunicationStatus.JustReconnected;
+        CommunicationStatus = EHwCommunicationStatus.Ok;
 
         ExpansionBoardStatus status = new (this, HwTimeConverter.CurrentAbsoluteTime(), CommunicationStatus, message.MessageData);
         StatusList.PushStatusData(status);

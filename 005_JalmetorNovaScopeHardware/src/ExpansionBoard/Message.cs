@@ -126,7 +126,7 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
 		{
 			return string.Format(CultureInfo.InvariantCulture, "[{0}] {1} 0x{2} {3}", GetType().Name, 
 																						 Device, 
-																						 Device == ESignalSourceIdentifier.PcToEvbMessage ? ((byte)SystemCommand).ToString("X2") : ((byte)HwCommand).ToString("X2"),
+																						 Device == ESignalSourceIdentifier.ExpansionBoard ? ((byte)SystemCommand).ToString("X2") : ((byte)HwCommand).ToString("X2"),
 																					 MessageData != null ? ToHexString(ToByteArray(MessageData)) : string.Empty);
 		}
 		private static byte[] ToByteArray(Collection<byte> message, int offset = 0)
@@ -191,7 +191,7 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
 
 			switch (Device)
 			{
-				case ESignalSourceIdentifier.PcToEvbMessage:
+				case ESignalSourceIdentifier.ExpansionBoard:
 				{
 					stringBuilder.Append(AddLogHeader(isClient));
 					stringBuilder.Append($"{SystemCommand}");
@@ -322,39 +322,29 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
 							}
 							switch (command)
 							{
-								case ECommandId.WriteCuffEnable: // write includes length and is different from response!
+								case ECommandId.CuffUsage: // write includes length and is different from response!
 									if (MessageData.Count > 6)
 										stringBuilder.Append(ByteToString(" Cuff", 1, 5));
 									break;
-								case ECommandId.WriteCuffAutoSequenceEnable: // write includes length and is different from response!
-									if (MessageData.Count > 6)
-										stringBuilder.Append(ByteToString(" Enabled", 1, 5));
-									break;
-								case ECommandId.WriteCuffExecuteSequence: // write includes length and is different from response!
+								case ECommandId.Execute: // write includes length and is different from response!
 									stringBuilder.Append(ByteToString(" Execute ", 1, 5));
 									break;
-								case ECommandId.WriteSettings: // write includes length and is different from response!
+								case ECommandId.Mode: // write includes length and is different from response!
 									if (MessageData.Count > 6)
 										stringBuilder.Append(ByteToString(" Mode", 1, 5));
 									break;
-								case ECommandId.WriteInflationPressure: // write includes length and is different from response!
+								case ECommandId.Status: // write includes length and is different from response!
 									if (MessageData.Count > 6)
 										stringBuilder.Append(ByteToString(" TimeMs", 2, 5, true));
 									break;
-								case ECommandId.WriteTestPageValue: // write includes length and is different from response!
+								case ECommandId.PatientData: // write includes length and is different from response!
 									stringBuilder.Append(ByteToString(" Age (M)", 2, 5));
 									stringBuilder.Append(ByteToString(" Weight", 2, 7));
 									stringBuilder.Append(ByteToString(" Length", 2, 9));
 									stringBuilder.Append(ByteToString(" Gender", 1, 11));
 									break;
-								case ECommandId.WriteCommand: // write includes length and is different from response!
+								case ECommandId.VersionInfo: // write includes length and is different from response!
 									stringBuilder.Append(" Info " + (EVersionInfoId)MessageData[5]);
-									break;
-								case ECommandId.ReadSettings:
-								case ECommandId.ReadResult:
-								case ECommandId.ReadTestPageValue:
-								case ECommandId.ReadCuff:
-								case ECommandId.ReadCuffAutoSequenceEnable:
 									break;
 								default:
 									break;
@@ -373,9 +363,9 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
 							// avoids indexing past the end.
 							if (MessageData.Count < 4)
 								break;
-							// A status byte of 0 is shown as Initializing. The warning is
+							// A status byte of 0 is shown as StartingUp. The warning is
 							// big-endian in bytes 2 and 3.
-							var commStatus = MessageData[0] == 0 ? (int)EHwCommunicationStatus.Initializing : MessageData[0];
+							var commStatus = MessageData[0] == 0 ? (int)EHwCommunicationStatus.StartingUp : MessageData[0];
 							var state = MessageData[1];
 							int warning = MessageData[2] << 8 | 
 							              MessageData[3];
@@ -417,15 +407,9 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
 							}
 							switch (response)
 							{
-								case ECommandId.ReadCuff: // ReadResult received
+								case ECommandId.CuffUsage: // Response
 									break;
-								case ECommandId.WriteCuffEnable: // Response
-									break;
-								case ECommandId.ReadCuffAutoSequenceEnable:
-									break;
-								case ECommandId.WriteCuffAutoSequenceEnable:
-									break;
-								case ECommandId.ReadInflationPressure:
+								case ECommandId.Status:
 									stringBuilder.Append(ByteToString(" Time S", 2, 5));
 									stringBuilder.Append(ByteToString(" Mode", 1, 7));
 									stringBuilder.Append(ByteToString(" Error", 1, 8));
@@ -438,15 +422,11 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
 									stringBuilder.Append(ByteToString(" C Cont", 1, 18));
 									stringBuilder.Append(ByteToString(" ModFl", 1, 19));
 									break;
-								case ECommandId.ReadCommand:
+								case ECommandId.VersionInfo:
 									break;
-								case ECommandId.ReadTestPageValue:
+								case ECommandId.PatientData:
 									break;
-								case ECommandId.WriteTestPageValue:
-									break;
-								case ECommandId.ReadSettings:
-									break;
-								case ECommandId.WriteSettings:
+								case ECommandId.Mode:
 									break;
 								default:
 									break;
@@ -467,8 +447,7 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
 		{
 			var protocolLine = new StringBuilder();
 
-			if ((Device == ESignalSourceIdentifier.PcToEvbMessage) || // From PC to ExpansionBoard
-				(Device == ESignalSourceIdentifier.Expansionboard))   // From ExpansionBoard to PC
+			if (Device == ESignalSourceIdentifier.ExpansionBoard) // From PC to ExpansionBoard and back
 			{
 				protocolLine.Append(isClient ? "PC->EX " : "EX->PC \t\t");
 				protocolLine.Append(" com: ");

@@ -637,7 +637,7 @@ public class SocketCommunicator : ICommunicator
                 }
 
                 BufferMessage(new Message(
-                    ESignalSourceIdentifier.Parameter,
+                    ESignalSourceIdentifier.Resend,
                     ParIdNos.ResendMessages,
                     missingMessageRequest));
 
@@ -649,8 +649,8 @@ public class SocketCommunicator : ICommunicator
             expectedMessageIndexNbr = (byte)(decoded.MessageIndexNbr + 1);
         }
 
-        // A Parameter message from the peer is only logged; no resend is performed here.
-        if (decoded.Device == ESignalSourceIdentifier.Parameter)
+        // A Resend message from the peer is only logged; no resend is performed here.
+        if (decoded.Device == ESignalSourceIdentifier.Resend)
         {
             if (decoded.MessageData is null)
             {
@@ -760,8 +760,7 @@ public class SocketCommunicator : ICommunicator
         // already packed are dropped.
         while (heartbeat is not null && !InError)
         {
-            heartbeat.LoggerMessage(isClient, ESignalSourceIdentifier.HeartBeat);
-            heartbeat.LoggerMessage(isClient, ESignalSourceIdentifier.Presentation);
+            heartbeat.LoggerMessage(isClient, ESignalSourceIdentifier.System);
             foreach (var next in CreateProtocolMessage(heartbeat))
             {
                 writeData.Add(next);

@@ -48,7 +48,7 @@ internal class CuffSwitchHandling
         }
         else
         {
-            activeCuff = ECuff.None;
+            activeCuff = ECuff.Unknown;
             // A non-negative usage value is a rotation interval in minutes. For example, 30
             // becomes 1800 seconds.
             cuffSwitchIntervalSec = (int)cuffUsage * 60;
@@ -108,9 +108,7 @@ internal class CuffSwitchHandling
                 break;
             case CuffSwitchingState.StoppingMeasurement:
                 // wait till measurement is stopped
-                if (currentMode == NibpmDeviceMode.Idle && 
-                    previousMode == NibpmDeviceMode.IdleController
-                    || currentMode == NibpmDeviceMode.MeasurementComplete)
+                if (currentMode == NibpmDeviceMode.Idle)
                 {
                     Logger.Info(CultureInfo.InvariantCulture, "ECuffSwitchingAction: cuff switching interval elapsed, switching to {0}", activeCuff);
                     action = ECuffSwitchingAction.SwitchCuff;
@@ -149,7 +147,7 @@ internal class CuffSwitchHandling
                 break;
             case CuffSwitchingState.StartingMeasurement:
                 // wait till measurement is started
-                if (currentMode == NibpmDeviceMode.IdleController && 
+                if (currentMode == NibpmDeviceMode.Measure && 
                     previousMode == NibpmDeviceMode.Idle)
                 {
                     Logger.Info(CultureInfo.InvariantCulture, "ECuffSwitchingAction: cuff switching interval elapsed, CuffSwitchingState.StartingMeasurement, switching to {0}", activeCuff);

@@ -37,15 +37,15 @@ public sealed class NIBPMStatus : HwStatus, INibpmStatus
         TimeTillCuffRetryMilliseconds = cuff.NextRetryMilliseconds;
         HcuStatus = hcuStatus;
 
-        // A warning is filled in only when the caller passed none. Disconnected maps to 100, and
-        // any status other than Connected maps to 101.
+        // A warning is filled in only when the caller passed none. NotConnected maps to 100, and
+        // any status other than Zeroed maps to 101.
         if (CurrentWarningId == 0)
         {
-            if (hcuStatus == NibpmHcuStatus.Disconnected)
+            if (hcuStatus == NibpmHcuStatus.NotConnected)
             {
                 CurrentWarningId = 100;
             }
-            else if (hcuStatus != NibpmHcuStatus.Connected)
+            else if (hcuStatus != NibpmHcuStatus.Zeroed)
             {
                 CurrentWarningId = 101;
             }

@@ -15,10 +15,10 @@ namespace Jalmetor.NovaScope.Hardware.NIBPM;
 /// </summary>
 public abstract class Nibpm : HwDeviceFunctionality, INibpm
 {
-    private NibpmHcuStatus previousHcuStatus = NibpmHcuStatus.Connected;
+    private NibpmHcuStatus previousHcuStatus = NibpmHcuStatus.Zeroed;
 
     protected Nibpm(bool useStub, bool isPortapresNano = false)
-        : base(ESignalSourceIdentifier.Nibpm, useStub, isPortapresNano)
+        : base(ESignalSourceIdentifier.NIBPM, useStub, isPortapresNano)
     {
         IsDriverTypeError = false;
     }
@@ -41,27 +41,27 @@ public abstract class Nibpm : HwDeviceFunctionality, INibpm
             bool isReconnected = false;
             if (StatusList.LastStatus is NIBPMStatus status)
             {
-                // A reconnect is a move from Undefined or Disconnected to any other status.
-                if (previousHcuStatus is NibpmHcuStatus.Undefined or NibpmHcuStatus.Disconnected
-                    && status.HcuStatus != NibpmHcuStatus.Disconnected && status.HcuStatus != NibpmHcuStatus.Undefined)
+                // A reconnect is a move from Unknown or NotConnected to any other status.
+                if (previousHcuStatus is NibpmHcuStatus.Unknown or NibpmHcuStatus.NotConnected
+                    && status.HcuStatus != NibpmHcuStatus.NotConnected && status.HcuStatus != NibpmHcuStatus.Unknown)
                 {
                     isReconnected = true;
                 }
 
-                // Status values outside the enum are stored as Undefined. The next valid status
+                // Status values outside the enum are stored as Unknown. The next valid status
                 // after them then counts as a reconnect.
                 if (Enum.IsDefined(typeof(NibpmHcuStatus), status.HcuStatus))
                 {
                     previousHcuStatus = status.HcuStatus;
-                    // On Portapres Nano, a move to Connected is never reported as a reconnect.
-                    if (IsPortapresNano && previousHcuStatus == NibpmHcuStatus.Connected)
+                    // On Portapres Nano, a move to Zeroed is never reported as a reconnect.
+                    if (IsPortapresNano && previousHcuStatus == NibpmHcuStatus.Zeroed)
                     {
                         isReconnected = false;
                     }
                 }
                 else
                 {
-                    previousHcuStatus = NibpmHcuStatus.Undefined;
+                    previousHcuStatus = NibpmHcuStatus.Unknown;
                 }
             }
 

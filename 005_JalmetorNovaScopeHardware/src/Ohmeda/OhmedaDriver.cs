@@ -106,7 +106,7 @@ namespace Jalmetor.NovaScope.Hardware.Ohmeda
 
       private double timestampFirstSysSample, timestampSecondSysSample;
 
-      public OhmedaDriver(PortConfig configPort) : base(ESignalSourceIdentifier.StreamingStatus06, !configPort.IsEnabled, false)
+      public OhmedaDriver(PortConfig configPort) : base(ESignalSourceIdentifier.Ohmeda, !configPort.IsEnabled, false)
       {
          if (configPort.IsEnabled)
          {
@@ -147,7 +147,7 @@ namespace Jalmetor.NovaScope.Hardware.Ohmeda
             }
             if (this.serialPort != null)
             {
-               this.CommunicationStatus = EHwCommunicationStatus.OK;
+               this.CommunicationStatus = EHwCommunicationStatus.Ok;
                Logger.Info(CultureInfo.InvariantCulture, "OhmedaDriver: Initialized, using '{0}' at {1} baud, parity {2}, {3} data bits, {4} stop bits.", usedDevicePort, this.serialPort.BaudRate, this.serialPort.Parity, this.serialPort.DataBits, this.serialPort.StopBits);
             }
             else
@@ -398,7 +398,7 @@ namespace Jalmetor.NovaScope.Hardware.Ohmeda
          // least two systolic samples. It drops the oldest systolic sample while any signal asks
          // for a realignment, but FindBestMatch always returns false, so the loop body runs at
          // most once.
-         var signalSys = OhmedaOutputs.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.StreamingStatus03) as OhmedaSignal; 
+         var signalSys = OhmedaOutputs.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.SysFinAP) as OhmedaSignal; 
          while (startTimestamp)
          {
             if (signalSys == null || signalSys.SampleData.Count < 2)
@@ -585,7 +585,7 @@ namespace Jalmetor.NovaScope.Hardware.Ohmeda
 
       private static void AddNewSampleData(OhmedaSignal signal)
       {
-         if (signal.SignalIdentifier == ESignalIdentifier.None)
+         if (signal.SignalIdentifier == ESignalIdentifier.Undefined)
          {
             return;
          }

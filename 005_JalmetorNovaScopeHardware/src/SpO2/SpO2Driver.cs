@@ -28,11 +28,11 @@ internal class SpO2Driver : SpO2
         HwDataSignals hwHighFreqSignals = new("HighFrequent");
         HwDataSignals hwModulationSignals = new("Modulation");
 
-        HwSignal pulseSignal = new HwSignal(ESignalIdentifier.PulseSignal);
-        HwSignal pulseTime = new HwSignal(ESignalIdentifier.PulsTime);
-        HwSignal pulseAmplitude = new HwSignal(ESignalIdentifier.Amplitude);
-        HwSignal pulseWidth = new HwSignal(ESignalIdentifier.Width);
-        HwSignal modulationSignal = new HwSignal(ESignalIdentifier.ModulationSignal);
+        HwSignal pulseSignal = new HwSignal(ESignalIdentifier.SpO2);
+        HwSignal pulseTime = new HwSignal(ESignalIdentifier.SpO2HR);
+        HwSignal pulseAmplitude = new HwSignal(ESignalIdentifier.SpO2Wave);
+        HwSignal pulseWidth = new HwSignal(ESignalIdentifier.SpO2Blip);
+        HwSignal modulationSignal = new HwSignal(ESignalIdentifier.SpO2Mod);
 
         // Every signal is registered once as received and also grouped into exactly one stream
         // below.
@@ -257,7 +257,7 @@ internal class SpO2Driver : SpO2
         (
             this,
             this.HwTimeConverter.CurrentAbsoluteTime(),
-            busy: this.CommunicationStatus == EHwCommunicationStatus.Busy,
+            busy: this.CommunicationStatus == EHwCommunicationStatus.StartingUp,
             currentWarningId: 0,
             lastErrorId: this.receivedErrorId,
             state: this.CommunicationStatus,

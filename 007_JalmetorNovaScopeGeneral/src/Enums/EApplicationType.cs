@@ -14,5 +14,15 @@ namespace Jalmetor.NovaScope.General.Enums
         /// HP4510 with 800x600 screenformat
         /// </summary>
         Portapres,
+
+        /// <summary>
+        /// Simulator program
+        /// </summary>
+        Simulator,
+
+        /// <summary>
+        /// Calibration program
+        /// </summary>
+        Calibration,
     }
 }

@@ -29,5 +29,11 @@ namespace Jalmetor.NovaScope.General.Enums
         /// StartPressure180
         /// </summary>
         StartPressure180 = 23,
+
+        /// <summary>
+        /// No start pressure chosen yet; the arm cuff drivers start with it until a measurement
+        /// request sets one.
+        /// </summary>
+        Automatic = 0,
     }
 }

@@ -191,6 +191,12 @@ namespace Jalmetor.NovaScope.General.Enums
         /// </summary>
         Hr = 0x1000A000,
         HrSource = 0x1000A001,
-        HrSourceSignal = 0x1000A002
+        HrSourceSignal = 0x1000A002,
+
+        /// <summary>
+        /// Status stream of the ECG module, which also carries its pacing pulses. It takes the last
+        /// id of the ECG 0x60 range.
+        /// </summary>
+        EcgStatus = 0x7F
     }
 }

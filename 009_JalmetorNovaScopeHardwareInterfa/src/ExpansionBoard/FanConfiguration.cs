@@ -41,7 +41,7 @@ namespace Jalmetor.NovaScope.HardwareInterface.ExpansionBoard
         /// </summary>
         public static FanConfiguration Default => new()
         {
-            Mode = EFanMode.Pwm,
+            Mode = EFanMode.On,
             MaxPwm = 30,
             TemperatureSetPoint = 50,
             TemperatureMinimum = 25,
@@ -88,7 +88,7 @@ namespace Jalmetor.NovaScope.HardwareInterface.ExpansionBoard
             string fan;
             switch (this.Mode)
             {
-                case EFanMode.Automatic:
+                case EFanMode.Auto:
                     fan = string.Format(
                         CultureInfo.CurrentCulture,
                         "fan max: {0}%, setPoint: {1}°C, minimum: {2}°C, gain_p: {3:0.000}, gain_i: {4:0.000}",
@@ -98,12 +98,12 @@ namespace Jalmetor.NovaScope.HardwareInterface.ExpansionBoard
                         this.ProportionalGain,
                         this.IntegralGain);
                     break;
-                case EFanMode.Pwm:
-                    // In Pwm mode only MaxPwm is shown. Equal configurations still format
+                case EFanMode.On:
+                    // In On mode only MaxPwm is shown. Equal configurations still format
                     // identically, which keeps GetHashCode consistent.
                     fan = string.Format(CultureInfo.CurrentCulture, "fan pwm: {0}%", this.MaxPwm);
                     break;
-                case EFanMode.Disabled:
+                case EFanMode.Off:
                     fan = "fan disabled";
                     break;
                 default:

@@ -83,11 +83,11 @@ namespace Jalmetor.NovaScope.HardwareInterface.HardwareDummy
             {
                 this.communicationStatus = value;
 
-                // Entering CantConnect also records its numeric value as LastErrorId, so HasError
+                // Entering Error also records its numeric value as LastErrorId, so HasError
                 // follows it when that value is positive.
-                if (this.communicationStatus == EHwCommunicationStatus.CantConnect)
+                if (this.communicationStatus == EHwCommunicationStatus.Error)
                 {
-                    this.LastErrorId = (int)EHwCommunicationStatus.CantConnect;
+                    this.LastErrorId = (int)EHwCommunicationStatus.Error;
                 }
             }
         }
@@ -125,7 +125,7 @@ namespace Jalmetor.NovaScope.HardwareInterface.HardwareDummy
             index += 4;
             this.LastErrorId = BitConverter.ToInt32(data, index);
             index += 4;
-            // This is read after LastErrorId, so a CantConnect status overrides the error id that
+            // This is read after LastErrorId, so an Error status overrides the error id that
             // was just loaded.
             this.CommunicationStatus = (EHwCommunicationStatus)data[index];
             index++;
