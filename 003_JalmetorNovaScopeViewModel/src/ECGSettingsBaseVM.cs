@@ -144,7 +144,7 @@ namespace Jalmetor.NovaScope.ViewModel
         {
             get
             {
-                return this.EcgMelrotorSettings.EcgCable == EEcgCable.FiveLead;
+                return this.EcgMelrotorSettings.EcgCable == EEcgCable.FiveLeads;
             }
         }
 
@@ -249,9 +249,9 @@ namespace Jalmetor.NovaScope.ViewModel
             // A new cable can allow different channels; Lead II is preferred, otherwise the first
             // option is used.
             this.EcgChannel.Items = new ObservableCollection<EEcgChannel>(this.EcgMelrotorSettings.EcgChannelOptions);
-            if (this.EcgChannel.Items.Contains(EEcgChannel.LeadII))
+            if (this.EcgChannel.Items.Contains(EEcgChannel.Ecg2))
             {
-                this.EcgChannel.SelectedItem = EEcgChannel.LeadII;
+                this.EcgChannel.SelectedItem = EEcgChannel.Ecg2;
             }
             else
             {

@@ -41,7 +41,7 @@ namespace Jalmetor.NovaScope.ViewModel
 			this.viewModelManager.ViewMeasurement.PropertyChanged += ViewMeasurement_PropertyChanged;
 			this.encryptedDriveManager.MountChangedEvent += EncryptedMountChangedEvent;
 
-			SettingsManager.Instance.SelectApplication(Enums.EApplication.Pc);
+			SettingsManager.Instance.SelectApplication(General.Enums.EApplication.NovaScope);
 			// Stays "DEBUG" when there is no "NOVAScope" entry, when the entry is empty, or when
 			// it has no V-number.
 			Version = "DEBUG";
@@ -70,9 +70,9 @@ namespace Jalmetor.NovaScope.ViewModel
 				}
 			}
 
-			// The licence text is prefixed for every type except Demo, including when Basic is
+			// The licence text is prefixed for every type except Trial, including when Basic is
 			// null. In that case the prefix is empty and only the spaces remain.
-			if (Jalmetor.Algorithms.License.LicenseAPI.License.Basic?.LicenseType != Jalmetor.Algorithms.License.ELicenseType.Demo)
+			if (Jalmetor.Algorithms.License.LicenseAPI.License.Basic?.LicenseType != Jalmetor.Algorithms.License.ELicenseType.Trial)
 			{
 				Version = string.Format("{0}   {1}", Jalmetor.Algorithms.License.LicenseAPI.License.Basic?.LicenseText, Version);
 			}

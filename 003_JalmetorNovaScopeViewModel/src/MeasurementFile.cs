@@ -502,7 +502,7 @@ public class MeasurementFile
         if (this.IsValidMeasurement)
         {
             this.Identifier = this.xml.Element("Identifier").ParseString("No identifier");
-            this.Application = this.xml.Element("Application").ParseEnum(EApplication.Unknown);
+            this.Application = this.xml.Element("Application").ParseEnum(EApplication.NovaScope);
             this.PatientName = patient.ValidatedFullName.Value ?? string.Empty;
             this.PatientIdentification = patient.Identification;
             this.PatientAge = patient.Age;

@@ -89,7 +89,7 @@ namespace Jalmetor.NovaScope.ViewModel
                     updateThread.Start();
                     break;
 
-                case EUpdateTimerType.Dispatcher:
+                case EUpdateTimerType.DispatcherTimer:
                     runDispatcherTimer = true;
                     // A new interval is picked up on the next tick, because tick handlers compare
                     // it and reapply it.
@@ -97,13 +97,13 @@ namespace Jalmetor.NovaScope.ViewModel
                     dispatcherTimer.Start();
                     break;
 
-                case EUpdateTimerType.System:
+                case EUpdateTimerType.SystemTimer:
                     runSystemTimer = true;
                     systemTimer.Interval = IntervalMsec;
                     systemTimer.Start();
                     break;
 
-                case EUpdateTimerType.Renderer:
+                case EUpdateTimerType.RenderingEvent:
                     runRendererEvent = true;
                     // Rendering must be subscribed on the UI thread. It fires once per rendered
                     // frame, not at IntervalMsec.

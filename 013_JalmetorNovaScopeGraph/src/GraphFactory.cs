@@ -22,9 +22,9 @@ namespace Jalmetor.NovaScope.Graph
             {
                 switch (data.ToolType)
                 {
-                    // Unknown falls through to the final return null without logging, unlike a
+                    // None falls through to the final return null without logging, unlike a
                     // null or mistyped data object.
-                    case EGraphTool.Unknown:
+                    case EGraphTool.None:
                         break;
                     // Every zoom variant expects GraphToolDataZoom; the ToolType alone picks the
                     // tool class, so a mismatched subclass is caught only by the as-cast below.
@@ -50,7 +50,7 @@ namespace Jalmetor.NovaScope.Graph
                             Logger.Error($"{nameof(GraphFactory)}.{nameof(CreateGraphTool)}: data was not of type {nameof(GraphToolDataZoom)}");
                             return null;
                         }
-                    // ZoomIn, ZoomOut and ZoomHome all build the same GraphToolZoomFactor, so the
+                    // ZoomIn, ZoomOut and ZoomTrace all build the same GraphToolZoomFactor, so the
                     // direction or reset must already be set on the data object; the tool itself
                     // only supplies the click position.
                     case EGraphTool.ZoomIn:
@@ -75,7 +75,7 @@ namespace Jalmetor.NovaScope.Graph
                             Logger.Error($"{nameof(GraphFactory)}.{nameof(CreateGraphTool)}: data was not of type {nameof(GraphToolDataZoom)}");
                             return null;
                         }
-                    case EGraphTool.ZoomHome:
+                    case EGraphTool.ZoomTrace:
                         var dataZoomHome = data as GraphToolDataZoom;
                         if (dataZoomHome != null)
                         {
@@ -110,7 +110,7 @@ namespace Jalmetor.NovaScope.Graph
                             Logger.Error($"{nameof(GraphFactory)}.{nameof(CreateGraphTool)}: data was not of type {nameof(GraphToolDataZoom)}");
                             return null;
                         }
-                    case EGraphTool.PlotPan:
+                    case EGraphTool.Pan:
                         var graphToolPan = data as GraphToolDataPan;
                         if (graphToolPan != null)
                         {
@@ -122,7 +122,7 @@ namespace Jalmetor.NovaScope.Graph
                             return null;
                         }
 
-                    case EGraphTool.PlotSelectMarker:
+                    case EGraphTool.SelectMarker:
                         var graphToolSelectMarker = data as GraphToolDataSelectMarker;
                         if (graphToolSelectMarker != null)
                         {
@@ -134,7 +134,7 @@ namespace Jalmetor.NovaScope.Graph
                             return null;
                         }
 
-                    case EGraphTool.PlotSelectRegion:
+                    case EGraphTool.SelectRegion:
                         var graphToolSelectRegion = data as GraphToolDataSelectRegion;
                         if (graphToolSelectRegion != null)
                         {
@@ -146,7 +146,7 @@ namespace Jalmetor.NovaScope.Graph
                             return null;
                         }
 
-                    case EGraphTool.PlotSetCursor:
+                    case EGraphTool.SetCursor:
                         var graphToolSetCursor = data as GraphToolDataSetCursor;
                         if (graphToolSetCursor != null)
                         {
@@ -158,7 +158,7 @@ namespace Jalmetor.NovaScope.Graph
                             return null;
                         }
 
-                    case EGraphTool.PlotSelectRange:
+                    case EGraphTool.SelectRange:
                         var graphToolSelectRange = data as GraphToolDataSelectRange;
                         if (graphToolSelectRange != null)
                         {

@@ -42,15 +42,8 @@ namespace Jalmetor.NovaScope.Model
         /// </summary>
         private readonly IEnumerable<ESignalIdentifier> skipRaw = new List<ESignalIdentifier>
         {
-            ESignalIdentifier.FloatIndex,
-            ESignalIdentifier.MeasurementSeconds,
-            ESignalIdentifier.FormattedSeconds,
-            ESignalIdentifier.BioZValue480kHz,
-            ESignalIdentifier.MsapFiltered,
-            ESignalIdentifier.BmbIdentifier,
-            ESignalIdentifier.IntegrationIdentifier,
-            ESignalIdentifier.RamBUpdateIdentifier,
-            ESignalIdentifier.WaveShape
+            ESignalIdentifier.HrSource,
+            ESignalIdentifier.HrSourceSignal
         };
         private int maxCount100 = 100;
         private string regionActiveString = String.Empty;
@@ -186,7 +179,7 @@ namespace Jalmetor.NovaScope.Model
                         // progress total.
                         if (skipRaw.All(s => s != signal.SignalIdentifier) &&
                             signal.LargeList.LastValidSourceIndex > 0 &&
-                            signal.SignalType == ESignalType.TrendData)
+                            signal.SignalType == ESignalType.Trend)
                         {
                             trendList.SignalList.Add(FindSignal(signal.SignalIdentifier));
                             allSample += signal.LargeList.LastValidSourceIndex;
@@ -200,7 +193,7 @@ namespace Jalmetor.NovaScope.Model
                     {
                         if (skipRaw.All(s => s != signal.SignalIdentifier) &&
                             signal.LargeList.LastValidSourceIndex > 0 &&
-                            signal.SignalType == ESignalType.WaveformData)
+                            signal.SignalType == ESignalType.Waveform)
                         {
                             waveformList.SignalList.Add(FindSignal(signal.SignalIdentifier));
                             allSample += signal.LargeList.LastValidSourceIndex;
@@ -260,82 +253,76 @@ namespace Jalmetor.NovaScope.Model
 
                 ExportSignalList exportsignallist = new ExportSignalList();
 
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.JalmetorHr));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.JalmetorSys));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.JalmetorDia));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.StrokeIndex));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.StrokeVolume));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Co));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.CoIndex));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.BetaIndex));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.ModelFlow2));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.ModelFlow));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Hr));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SysReBAP));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.DiaReBAP));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SVI));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SV));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.CO));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.CI));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Flow));
 
                 WriteCsvContent(storageFilePath, exportsignallist);
                 filename = LanguageStore.Instance.GetString("AdvancedHemodynamics", ResourcePrefixSignalCategory);
                 storageFilePath = Path.Combine(storageDirPath, prefix + filename + ".csv");
                 exportsignallist = new ExportSignalList();
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Svr));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SvrIndex));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SysPressureStart));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SysPressurePeak));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.DiaPressureStart));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.DiaPressureMinimum));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.DiaPressureEnd));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.MapPressure));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.PulsePressure));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.CpStart));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.CpPeak));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.CpMinimum));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.CpEnd));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.PpAmplitude));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.TpAmplitude));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.RpAmplitude));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.QpAmplitude));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.TPR));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.TPRI));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.DpDtReBAP));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SPTI));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.DPTI));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.DPTIPerSPTI));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.RPP));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.MapReBAP));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.LVET));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.ZAo));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Cwk));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.RP));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.MaxAortaArea));
 
                 WriteCsvContent(storageFilePath, exportsignallist);
 
                 filename = LanguageStore.Instance.GetString("AT", ResourcePrefixSignalCategory);
                 storageFilePath = Path.Combine(storageDirPath, prefix + filename + ".csv");
                 exportsignallist = new ExportSignalList();
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Rri));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.FeSampleSignal));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.FeTrueMaximum));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.FeTrialSolution));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.BSignal));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.MsapFiltered));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.MsapOriginal));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Msap2XPomega));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Msap2XNomega));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Msap2XPofi));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.ProcedureMaskPresent));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.ProcedureMaskDiscrete));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.ProcedureMaskContinuous));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.RamBzAdjust));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Afcrash));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.ULF));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.VLF));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.LF));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.LFNorm));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.HF));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.HFNorm));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.LF_HFRatio));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.PowerLaw));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SDNN));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SDANN));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.RMSDD));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.HRVI));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.PNN50));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.TP));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.BeatClassification));
 
                 WriteCsvContent(storageFilePath, exportsignallist);
 
                 filename = LanguageStore.Instance.GetString("ECG", ResourcePrefixSignalCategory);
                 storageFilePath = Path.Combine(storageDirPath, prefix + filename + ".csv");
                 exportsignallist = new ExportSignalList();
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.EcgIiValue));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.HrValue));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.EcgII));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.EcgHRValue));
 
                 WriteCsvContent(storageFilePath, exportsignallist);
 
                 filename = LanguageStore.Instance.GetString("Respiration", ResourcePrefixSignalCategory);
                 storageFilePath = Path.Combine(storageDirPath, prefix + filename + ".csv");
                 exportsignallist = new ExportSignalList();
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.RespirationValue));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.EcgRespRate));
 
                 WriteCsvContent(storageFilePath, exportsignallist);
 
                 filename = LanguageStore.Instance.GetString("SpO2", ResourcePrefixSignalCategory);
                 storageFilePath = Path.Combine(storageDirPath, prefix + filename + ".csv");
                 exportsignallist = new ExportSignalList();
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Spo2Percentage));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.Spo2PulseRate));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SpO2));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SpO2HR));
 
                 WriteCsvContent(storageFilePath, exportsignallist);
 
@@ -344,18 +331,18 @@ namespace Jalmetor.NovaScope.Model
                 filename = LanguageStore.Instance.GetString("ArmCuff", ResourcePrefixSignalCategory);
                 storageFilePath = Path.Combine(storageDirPath, prefix + filename + ".csv");
                 exportsignallist = new ExportSignalList();
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.ArterialPressureWaveform));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.ArterialPressure));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.CuffPressure));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.CuffPressureTarget));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.ArmCuffPressure));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.SysArmCuff));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.DiaArmCuff));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.MapArmCuff));
 
                 WriteCsvContent(storageFilePath, exportsignallist);
 
                 filename = LanguageStore.Instance.GetString("AnalogIn", ResourcePrefixSignalCategory);
                 storageFilePath = Path.Combine(storageDirPath, prefix + filename + ".csv");
                 exportsignallist = new ExportSignalList();
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.AnalogInValue1));
-                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.AnalogInValue2));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.AnaIn1));
+                exportsignallist.SignalList.Add(FindSignal(ESignalIdentifier.AnaIn2));
 
                 WriteCsvContent(storageFilePath, exportsignallist);
 
@@ -365,7 +352,7 @@ namespace Jalmetor.NovaScope.Model
         private void WriteAppData(string storageDirPath, string prefix)
         {
             // Protocol results are exported only when the CRT application is active.
-            if (measurement.ActiveApplication.AppType == EApplication.Crt)
+            if (measurement.ActiveApplication.AppType == EApplication.CRT)
             {
                 WriteAppCrtData(storageDirPath, prefix, measurement.ActiveApplication as AppCrtProtocol);
             }

@@ -236,7 +236,7 @@ public class FileIOXml : FileIOBase
 
     public static PatientSettings CreatePatientData(XContainer? measurement)
     {
-        var patientSetting = new PatientSettings(string.Empty, ESettingsType.PatientSettings, false,
+        var patientSetting = new PatientSettings(string.Empty, ESettingsType.Instrument, false,
                                                  new Collection<EApplication>());
         if (measurement != null)
         {
@@ -254,7 +254,7 @@ public class FileIOXml : FileIOBase
              patientSetting.Procedure         = xmlPatientData.Element("Procedure").ParseString(string.Empty, true);
              patientSetting.Physician         = xmlPatientData.Element("Physician").ParseString(string.Empty, true);
              patientSetting.Comments          = xmlPatientData.Element("Remarks").ParseString(string.Empty, true);
-             patientSetting.Gender            = xmlPatientData.Element("Gender").ParseEnum(EGender.NotDefined);
+             patientSetting.Gender            = xmlPatientData.Element("Gender").ParseEnum(EGender.Unknown);
              // -1 marks an age, weight or height as unknown. The flow calibration factor defaults
              // to 100.
              patientSetting.AgeInMonths       = xmlPatientData.Element("AgeInMonth").ParseNumber(-1);
@@ -275,8 +275,8 @@ public class FileIOXml : FileIOBase
         // Any unknown or missing application value falls back to AppNovaScope.
         IAppModel appModel = application switch
         {
-            EApplication.Crt => new CRT.AppCrtProtocol(),
-            EApplication.Gat => new GAT.AppGAT(),
+            EApplication.CRT => new CRT.AppCrtProtocol(),
+            EApplication.GAT => new GAT.AppGAT(),
             _                => new AppNovaScope()
         };
 
@@ -605,11 +605,11 @@ public class FileIOXml : FileIOBase
         {
             Name              = xmlSignal.Element("Name").ParseString(string.Empty),
             ShortName         = xmlSignal.Element("ShortName").ParseString(string.Empty),
-            BloodPressureType = xmlSignal.Element("BloodPressureType").ParseEnum(EBloodPressureLevel.None),
-            SignalType        = xmlSignal.Element("Type").ParseEnum(ESignalType.NotDefined),
-            Visibility        = xmlSignal.Element("Visibility").ParseEnum(ESignalVisibility.VisibleOnScreenAndInExport),
+            BloodPressureType = xmlSignal.Element("BloodPressureType").ParseEnum(EBloodPressureLevel.Empty),
+            SignalType        = xmlSignal.Element("Type").ParseEnum(ESignalType.Unknown),
+            Visibility        = xmlSignal.Element("Visibility").ParseEnum(ESignalVisibility.Always),
             SignalIdentifier  = (ESignalIdentifier)xmlSignal.Element("Identifier").ParseNumber(0),
-            SourceType        = xmlSignal.Element("SourceType").ParseEnum(ESourceType.NotDefined),
+            SourceType        = xmlSignal.Element("SourceType").ParseEnum(ESourceType.Unknown),
             Units             = xmlSignal.Element("Units").ParseString(string.Empty, true),
             ExportValueFormat = xmlSignal.Element("ExportValueFormat").ParseString(@"##0"),
             SampleRate        = xmlSignal.Element("SampleRate").ParseNumber(1000),
@@ -620,12 +620,12 @@ public class FileIOXml : FileIOBase
         if (xElement != null)
         {
             // When IncludeInExport is absent or unreadable, it defaults to true only for
-            // FlowCalibrationFactor signals. Older files without the element get the same default.
-            model.IncludeInExport = xElement.ParseBoolean(model.SignalType == ESignalType.FlowCalibrationFactor);
+            // Trend signals. Older files without the element get the same default.
+            model.IncludeInExport = xElement.ParseBoolean(model.SignalType == ESignalType.Trend);
         }
         else
         {
-            model.IncludeInExport = model.SignalType == ESignalType.FlowCalibrationFactor;
+            model.IncludeInExport = model.SignalType == ESignalType.Trend;
         }
         return model;
     }
@@ -634,10 +634,10 @@ public class FileIOXml : FileIOBase
     {
         var xAxis = xDeviceStatus.Element("XAxis");
         var xSignal = xDeviceStatus.Element("StatusSignal");
-        var deviceType = xDeviceStatus.Element("DeviceType").ParseEnum(ESignalSourceIdentifier.Invalid);
+        var deviceType = xDeviceStatus.Element("DeviceType").ParseEnum(ESignalSourceIdentifier.None);
         // A device status with no axis, no signal or an unknown device type is skipped, so the
         // rest of the measurement still loads.
-        if (xAxis == null || xSignal == null || deviceType == ESignalSourceIdentifier.Invalid)
+        if (xAxis == null || xSignal == null || deviceType == ESignalSourceIdentifier.None)
         {
             Logger.Error(CultureInfo.InvariantCulture,
                 @"FileIOXml: missing data for reconstructing DeviceStatus (DeviceType = '" +

@@ -84,21 +84,21 @@ namespace Jalmetor.NovaScope.Model
             generalSystemSettings = SettingsManager.Instance.GetSettingOnly<GeneralSystemSettings>("GeneralSystemSettings");
             measurementSettingsRef = SettingsManager.Instance.GetSetting<MeasurementSettings>("MeasurementSettings");
 
-            PatientData = new PatientSettings(string.Empty, ESettingsType.Patient, false, new Collection<EApplication>());
+            PatientData = new PatientSettings(string.Empty, ESettingsType.Instrument, false, new Collection<EApplication>());
 
             switch (applicationType)
             {
                 case EApplication.NovaScope:
                 default:
                     ActiveApplication = new AppNovaScope();
-                    // For NovaScope the model flow input is always ReVelocity, whatever value the
+                    // For NovaScope the model flow input is always FinAP, whatever value the
                     // caller passed in.
-                    modelFlowInputSignalId = ESignalIdentifier.ReVelocity;
+                    modelFlowInputSignalId = ESignalIdentifier.FinAP;
                     break;
-                case EApplication.CrtProtocol:
+                case EApplication.CRT:
                     ActiveApplication = new AppCrtProtocol();
                     break;
-                case EApplication.Gat:
+                case EApplication.GAT:
                     ActiveApplication = new GAT.AppGAT();
 
                     break;
@@ -124,8 +124,8 @@ namespace Jalmetor.NovaScope.Model
             // enumerates Instrument.Devices.
             InitialiseSignals();
 
-            Mode = ETimeBaseMode.JustLive;
-            // A new measurement always starts in JustLive mode; liveDelaySec is passed to the time
+            Mode = ETimeBaseMode.Live;
+            // A new measurement always starts in Live mode; liveDelaySec is passed to the time
             // base for that mode.
             TimeBase.UpdateMode(Mode, liveDelaySec);
 
@@ -211,7 +211,7 @@ namespace Jalmetor.NovaScope.Model
 
                 // First throws if no systolic pressure signal was restored, so a GAT results file
                 // requires that signal to be present.
-                Signal sysSignal = signals.First(s => s.SignalIdentifier == ESignalIdentifier.SystolicPressure);
+                Signal sysSignal = signals.First(s => s.SignalIdentifier == ESignalIdentifier.SysReBAP);
                 foreach (ExecutedManeuver em in AllExecutedManeuvers.ExecutedManeuvers.Where(x => !x.HideManeuver))
                 {
                     // Each visible maneuver gets a periodogram over its own span, from BeginTime
@@ -576,12 +576,12 @@ namespace Jalmetor.NovaScope.Model
         /// <summary>
         ///     Is measurement running 'just live'?
         /// </summary>
-        public bool IsJustLive => Mode == ETimeBaseMode.JustLive;
+        public bool IsJustLive => Mode == ETimeBaseMode.Live;
 
         /// <summary>
         ///     Is measure (running) live?
         /// </summary>
-        public bool IsLive => Mode is ETimeBaseMode.JustLive or ETimeBaseMode.Live;
+        public bool IsLive => Mode is ETimeBaseMode.Live;
 
         /// <summary>
         ///     Is measurement in playback mode?
@@ -796,7 +796,7 @@ namespace Jalmetor.NovaScope.Model
                 {
                     foreach (Signal signal in Signals)
                     {
-                        if (signal.SignalIdentifier == ESignalIdentifier.Respiration)
+                        if (signal.SignalIdentifier == ESignalIdentifier.EcgRespWave)
                         {
                             respiratorySignal = signal;
                         }
@@ -1155,7 +1155,7 @@ namespace Jalmetor.NovaScope.Model
 
             if (IsLive)
             {
-                if (instrumentEvent?.EventType == EInstrumentEventType.Portapres)
+                if (instrumentEvent?.EventType == EInstrumentEventType.AddMarker)
                 {
                     double eventTime = instrumentEvent.EventTime;
                     double currentDateTime = TimeBase.ActualTime;
@@ -1166,13 +1166,12 @@ namespace Jalmetor.NovaScope.Model
 
                     switch (typeData)
                     {
-                        case EInstrumentEventAddMarker.Sit:
-                        case EInstrumentEventAddMarker.Stand:
+                        case EInstrumentEventAddMarker.UserMarker:
                             AddMarker(new MarkerUser(eventTime, LanguageStore.Instance.GetFormattedString("MarkerText.InstrumentEventPortapres"), false, false, true,
-                                                     EMarkerType.Event));
+                                                     EMarkerType.Protocol));
                             break;
                         case EInstrumentEventAddMarker.PanicButtonPressed:
-                            AddMarker(new MarkerUser(eventTime, "Portapres panic button", false, false, true, EMarkerType.Event));
+                            AddMarker(new MarkerUser(eventTime, "Portapres panic button", false, false, true, EMarkerType.Protocol));
                             break;
                         case EInstrumentEventAddMarker.FastMidSlot:
                         case EInstrumentEventAddMarker.FastBottomSlot:
@@ -1180,45 +1179,45 @@ namespace Jalmetor.NovaScope.Model
                             // These event will only be send to PPMD when the message is send more than once and closely together
                             // Fast mid slot doesn't happen when the device is chronic since this slot is inaccessible
                             AddMarker(new MarkerUser(eventTime, LanguageStore.Instance.GetFormattedString("MarkerText.InstrumentEventPulsehold"), false, false, true,
-                                                     EMarkerType.Event));
+                                                     EMarkerType.Protocol));
                             break;
                         case EInstrumentEventAddMarker.PowerReconnect:
                             AddMarker(new MarkerUser(eventTime, LanguageStore.Instance.GetFormattedString("MarkerText.InstrumentEventPowerReconnect"), false, false, true,
-                                                     EMarkerType.Event));
+                                                     EMarkerType.Protocol));
                             break;
                         case EInstrumentEventAddMarker.AutomaticDownload:
                             AddMarker(new MarkerUser(eventTime, LanguageStore.Instance.GetFormattedString("MarkerText.InstrumentEventStartAutoDownload"), false, false, true,
-                                                     EMarkerType.Event));
+                                                     EMarkerType.Protocol));
                             break;
                         case EInstrumentEventAddMarker.InstrumentRunning:
 
                             //instrument running every minute again with signals again same timestamps
                             break;
-                        case EInstrumentEventAddMarker.PausedMeasurement:
-                        case EInstrumentEventAddMarker.ContinueMeasurement:
+                        case EInstrumentEventAddMarker.PauseMeasurement:
+                        case EInstrumentEventAddMarker.ResumeMeasurement:
                             AddRecordingMarker("Portapres pause measurement", eventTime);
                             break;
-                        case EInstrumentEventAddMarker.NanoNoPower:
+                        case EInstrumentEventAddMarker.PortapresDeviceTimestampsMissingNanoCoreNoPower:
                             {
                                 AddRecordingMarker("Portapres NanoCore no power", eventTime);
                                 break;
                             }
-                        case EInstrumentEventAddMarker.NoPower:
+                        case EInstrumentEventAddMarker.PortapresDeviceTimestampsMissingNanoCorePortapresNoPower:
                             {
                                 AddRecordingMarker("Portapres no power", eventTime);
                                 break;
                             }
-                        case EInstrumentEventAddMarker.NanoMissingSamples:
+                        case EInstrumentEventAddMarker.PortapresDeviceTimestampsMissingNanoCore:
                             {
                                 AddRecordingMarker("Portapres NanoCore missing samples", eventTime);
                                 break;
                             }
-                        case EInstrumentEventAddMarker.MissingSamples:
+                        case EInstrumentEventAddMarker.PortapresDeviceDataLost:
                             {
                                 AddRecordingMarker("Portapres missing samples", eventTime);
                                 break;
                             }
-                        case EInstrumentEventAddMarker.DeviceOffline:
+                        case EInstrumentEventAddMarker.PortapresDeviceNoLiveData:
                             {
                                 if (IsNibpmDeviceLiveData)
                                 {
@@ -1228,7 +1227,7 @@ namespace Jalmetor.NovaScope.Model
                                 IsNibpmDeviceLiveData = false;
                                 break;
                             }
-                        case EInstrumentEventAddMarker.DeviceOnline:
+                        case EInstrumentEventAddMarker.PortapresDeviceLiveData:
                             {
                                 // Going online closes and removes the out-of-range region opened
                                 // by OnlineChanged. The time 0 means "now".
@@ -1237,7 +1236,7 @@ namespace Jalmetor.NovaScope.Model
                                 break;
                             }
                         default:
-                            AddMarker(new MarkerUser(eventTime, $"Portapres {typeData}", false, false, true, EMarkerType.Event));
+                            AddMarker(new MarkerUser(eventTime, $"Portapres {typeData}", false, false, true, EMarkerType.Protocol));
                             break;
                     }
                 }
@@ -1348,7 +1347,7 @@ namespace Jalmetor.NovaScope.Model
 
             if (Instrument != null)
             {
-                Instrument.ExpansionBoard.NotifyMeasurementStatus(EMeasurementStatus.Recording);
+                Instrument.ExpansionBoard.NotifyMeasurementStatus(EMeasurementStatus.Running);
             }
 
             IsRunning = true;
@@ -1371,7 +1370,7 @@ namespace Jalmetor.NovaScope.Model
                     {
                     Description = "Protocol done",
                     TimeInTicks = (long)MeasurementEnd,
-                    StepType = EGATManeuverStepType.Text
+                    StepType = EGATManeuverStepType.UserControlled
                     });
                 }
             }
@@ -1387,7 +1386,7 @@ namespace Jalmetor.NovaScope.Model
 
             if (Instrument != null)
             {
-                Instrument.ExpansionBoard.NotifyMeasurementStatus(EMeasurementStatus.NotRecording);
+                Instrument.ExpansionBoard.NotifyMeasurementStatus(EMeasurementStatus.Idle);
             }
 
             IsRunning = false;
@@ -1614,7 +1613,7 @@ namespace Jalmetor.NovaScope.Model
         public void AddPressureCalibrationMarker(double calibrationSys, double calibrationDia, double deltaSys)
         {
             string label = string.Format(CultureInfo.CurrentCulture, "BraCal: {0}/{1}, Δ{2:+##0;-##0;0}", calibrationSys, calibrationDia, deltaSys);
-            AddUserMarker(label, true, EMarkerType.Overrule);
+            AddUserMarker(label, true, EMarkerType.Autogenerated);
         }
 
         public void AddArmCuffMarker(bool start)
@@ -1622,13 +1621,13 @@ namespace Jalmetor.NovaScope.Model
             AddUserMarker(LanguageStore.Instance.GetFormattedString("GAT.ArmCuffMarkerLabel", start
                                                                                                   ? LanguageStore.Instance.GetFormattedString("GAT.Button.Start")
                                                                                                   : LanguageStore.Instance.GetFormattedString("GAT.Button.Abort")), true,
-                          EMarkerType.Overrule);
+                          EMarkerType.Autogenerated);
         }
 
         public void AddArmCuffResultMarker(double armCuffSys, double armCuffDia)
         {
             string label = LanguageStore.Instance.GetFormattedString("GAT.ArmCuffMarkerResultLabel", armCuffSys, armCuffDia);
-            AddUserMarker(label, true, EMarkerType.Overrule);
+            AddUserMarker(label, true, EMarkerType.Autogenerated);
         }
 
         public void AddFlowCalibrationMarker(int factor, double externalFlow)
@@ -1649,7 +1648,7 @@ namespace Jalmetor.NovaScope.Model
 
             string label = LanguageStore.Instance.GetFormattedString("MarkerText.PhysiocalSwitchMarker", onOff);
 
-            AddUserMarker(label, true, EMarkerType.Overrule);
+            AddUserMarker(label, true, EMarkerType.Autogenerated);
 
             if (physiocal)
             {
@@ -1685,7 +1684,7 @@ namespace Jalmetor.NovaScope.Model
             return reSignal.LargeList.XAxis.FindSourceIndex(TimeBase.ScreenTime) - lastTimeIndexAfterPhysiocalEnable;
         }
 
-        public double AddUserMarker(string label, bool readOnly, EMarkerType markerType = EMarkerType.Event, double makerTime = double.NaN)
+        public double AddUserMarker(string label, bool readOnly, EMarkerType markerType = EMarkerType.Protocol, double makerTime = double.NaN)
         {
             double newMarkerTimeInTicks = double.NaN;
             if (IsJustLive)
@@ -1978,7 +1977,7 @@ namespace Jalmetor.NovaScope.Model
                         {
                             lock (MarkersLock)
                             {
-                                markers.Add(new MarkerUser(hwMarker, $"Hardware marker {hwMarkers++}", false, true, true, EMarkerType.Overrule));
+                                markers.Add(new MarkerUser(hwMarker, $"Hardware marker {hwMarkers++}", false, true, true, EMarkerType.Autogenerated));
                             }
                         }
                     }
@@ -2255,13 +2254,13 @@ namespace Jalmetor.NovaScope.Model
             }
 
             // For a Nano device the label is empty, but a marker is still added.
-            AddUserMarker(label, false, EMarkerType.Overrule);
+            AddUserMarker(label, false, EMarkerType.Autogenerated);
         }
 
         private void NIBPMCuffSwitched(object sender, CuffSwitchEventArgs e)
         {
             string label = string.Format(CultureInfo.CurrentCulture, "Cuff = {0}", e.CurrentCuff);
-            AddUserMarker(label, true, EMarkerType.Overrule);
+            AddUserMarker(label, true, EMarkerType.Autogenerated);
 
             PressureCalibration?.RestartStablePressureTimeout();
 
@@ -2313,7 +2312,7 @@ namespace Jalmetor.NovaScope.Model
             foreach (IHwDevice hwDevice in Instrument?.Devices ?? new ReadOnlyCollection<IHwDevice>(new List<IHwDevice>()))
             {
                 // Only devices that are operational when the measurement is created get signals.
-                if (hwDevice.IDeviceFunctionality != null && hwDevice.IDeviceFunctionality.CommunicationStatus == EHwCommunicationStatus.Operational)
+                if (hwDevice.IDeviceFunctionality != null && hwDevice.IDeviceFunctionality.CommunicationStatus == EHwCommunicationStatus.Ok)
                 {
                     foreach (IHwStreamSignals hwStreamSignalGroup in hwDevice.DataStreamsFromHw)
                     {

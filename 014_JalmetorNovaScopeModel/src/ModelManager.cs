@@ -135,9 +135,9 @@ namespace Jalmetor.NovaScope.Model
 
                 //Fix for existing PN-signals
                 TimeSpan measurementLength = TimeConverter.AbsoluteTimeToDateTime(measurement.MeasurementEnd) - TimeConverter.AbsoluteTimeToDateTime(measurement.MeasurementBegin);
-                // If the Pn signal is longer than the recorded span, the end is stretched to cover
+                // If the first waveform signal is longer than the recorded span, the end is stretched to cover
                 // it; e.g. 60000 samples at 100 Hz give 600000 ms.
-                Signal? pn = measurement.Signals.FirstOrDefault(signal => signal.SignalType == ESignalType.Pn);
+                Signal? pn = measurement.Signals.FirstOrDefault(signal => signal.SignalType == ESignalType.Waveform);
                 if(pn is not null)
                 {
                     double pnLengthInMs = 1000 * pn.LargeList.SourceDataCount / pn.SampleRate;

@@ -30,7 +30,7 @@ namespace Jalmetor.NovaScope.Model
 
         public Signal()
         {
-            SourceType = ESourceType.Undefined;
+            SourceType = ESourceType.Unknown;
             largeList = null;
         }
 
@@ -122,7 +122,7 @@ namespace Jalmetor.NovaScope.Model
             switch (SourceType)
             {
                 case ESourceType.Hardware:
-                case ESourceType.CompoundSignal:
+                case ESourceType.HardwarePlugin:
                     settings = settingsRoot
                         ?.Descendants("Signal")
                         .Where(signal => signal.Attribute("Id").ParseHexNumber(0) == (int)SignalIdentifier - identifierBase)
@@ -151,7 +151,7 @@ namespace Jalmetor.NovaScope.Model
                     ParseMetadata(settings);
                     break;
 
-                case ESourceType.Undefined:
+                case ESourceType.Unknown:
                 default:
                     throw new ModelException(
                         $"Dont know how to initialize signal for SourceType '{SourceType}'");
@@ -212,7 +212,7 @@ namespace Jalmetor.NovaScope.Model
             var settingsVisibility = settings.Element("Visibility");
             if (settingsVisibility != null)
             {
-                Visibility = settingsVisibility.ParseEnum(ESignalVisibility.Off);
+                Visibility = settingsVisibility.ParseEnum(ESignalVisibility.None);
             }
         }
 
@@ -303,8 +303,8 @@ namespace Jalmetor.NovaScope.Model
 
         public void SetAlarm(AlarmLevel alarmLevel)
         {
-            // Levels with NoAlert priority or an empty bound range are logged and dropped.
-            if (alarmLevel.Priority == EAlarmPriority.NoAlert || alarmLevel.LowerBound.Equals(alarmLevel.UpperBound))
+            // Levels with None priority or an empty bound range are logged and dropped.
+            if (alarmLevel.Priority == EAlarmPriority.None || alarmLevel.LowerBound.Equals(alarmLevel.UpperBound))
             {
                 Logger.Error(CultureInfo.InvariantCulture,
                     "Signal: '{0}' ignoring invalid alarm level => '{1}'", ShortName, alarmLevel);

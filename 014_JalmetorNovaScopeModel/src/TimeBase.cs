@@ -9,7 +9,7 @@ namespace Jalmetor.NovaScope.Model
     public class TimeBase
     {
         private readonly double oneSecInUnits;
-        private ETimeBaseMode actualMode = ETimeBaseMode.LiveWithDelay;
+        private ETimeBaseMode actualMode = ETimeBaseMode.Live;
         private double liveDelaySec;
         private double measurementEndUnits;
         private bool paused;
@@ -33,7 +33,7 @@ namespace Jalmetor.NovaScope.Model
             get
             {
                 double screenTime;
-                if (actualMode == ETimeBaseMode.AfterMeasurement)
+                if (actualMode == ETimeBaseMode.Review)
                 {
                     screenTime = measurementEndUnits;
                 }
@@ -68,7 +68,7 @@ namespace Jalmetor.NovaScope.Model
             get
             {
                 double actualTime;
-                if (actualMode == ETimeBaseMode.AfterMeasurement)
+                if (actualMode == ETimeBaseMode.Review)
                 {
                     actualTime = measurementEndUnits;
                 }
@@ -105,7 +105,7 @@ namespace Jalmetor.NovaScope.Model
                     }
                     else
                     {
-                        if (actualMode == ETimeBaseMode.LiveWithDelay)
+                        if (actualMode == ETimeBaseMode.Live)
                         {
                             // Resuming in live-with-delay mode drops the paused time and returns
                             // to the fixed delay behind now.
@@ -133,7 +133,7 @@ namespace Jalmetor.NovaScope.Model
 
             switch (actualMode)
             {
-                case ETimeBaseMode.LiveWithDelay:
+                case ETimeBaseMode.Live:
                     liveDelaySec = timeReference;
                     // For example, a 3 s delay gives an offset of -30000 units.
                     playbackOffsetUnits = -oneSecInUnits * liveDelaySec;
@@ -149,7 +149,7 @@ namespace Jalmetor.NovaScope.Model
                                     .CurrentTimeZoneNow);
                     break;
 
-                case ETimeBaseMode.AfterMeasurement:
+                case ETimeBaseMode.Review:
                     measurementEndUnits = timeReference;
                     break;
             }

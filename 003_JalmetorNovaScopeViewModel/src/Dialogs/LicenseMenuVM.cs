@@ -37,7 +37,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
             get => LicenseAPI.License.Basic?.LicenseText ?? string.Empty;
         }
 
-        public bool CanContinue => LicenseAPI.HasFeature(ELicenseFeature.NovaScope);
+        public bool CanContinue => LicenseAPI.HasFeature(ELicenseFeature.Basic);
 
         public ICommand Install { get; private set; }
         public ICommand GenerateSystemId { get; private set; }

@@ -249,7 +249,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
                     while (graphDataObjects.Count < nrGraphs)
                     {
                         // add Graph
-                        AddGraphData(new GraphData(screen, ESignalType.None));
+                        AddGraphData(new GraphData(screen, ESignalType.Unknown));
                     }
 
                     var index = 0;
@@ -273,7 +273,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
                     // apply settings on all graph data
                     foreach (var graphData in graphDataObjects)
                     {
-                        if (waveformGraphSettings.HorizontalRangeConfigType == EHorRangeConfigType.SpecifyScreenSize)
+                        if (waveformGraphSettings.HorizontalRangeConfigType == EHorRangeConfigType.TimeInSeconds)
                         {
                             graphData.ScaleX.PlotStrategy.SetScreenSizeSeconds(waveformGraphSettings.RollTime);
                         }
@@ -363,7 +363,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
                     while (graphDataObjects.Count < nrGraphs)
                     {
                         // add Graph
-                        AddGraphData(new GraphData(screen, ESignalType.None));
+                        AddGraphData(new GraphData(screen, ESignalType.Unknown));
                     }
 
                     var index = 0;
@@ -1320,7 +1320,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
                 }
                 else
                 {
-                    graphData.ScaleX.UpdatePlotStrategy(EGraphPlotStrategy.FollowSessionEnd);
+                    graphData.ScaleX.UpdatePlotStrategy(EGraphPlotStrategy.Scroll);
                     graphData.Interruptible = true;
                 }
             }

@@ -197,12 +197,11 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
                 {
                     try
                     {
-                        // Only active signals with a live view signal whose type is All or this
+                        // Only active signals with a live view signal whose type is this
                         // graph's type are listed; the result is a new copy each call.
                         result = new Collection<GraphSignal>(allSignals.Where(signal => (signal?.Active == true &&
                                                                                         signal.ViewSignal?.Disposed == false &&
-                                                                                        (signal.ViewSignal.Signal.SignalType == ESignalType.All ||
-                                                                                         signal.ViewSignal.Signal.SignalType == SignalType)))
+                                                                                        signal.ViewSignal.Signal.SignalType == SignalType))
                                                                        .ToList());
                     }
                     finally
@@ -233,7 +232,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
                         // Unlike ActiveSignals this filter does not skip null or disposed view
                         // signals.
                         result = new Collection<GraphSignal>(allSignals.Where(signal => signal.Active == false &&
-                                                                                        (signal.ViewSignal.Signal.SignalType == ESignalType.All || signal.ViewSignal.Signal.SignalType == SignalType))
+                                                                                        signal.ViewSignal.Signal.SignalType == SignalType)
                                                                        .ToList());
                     }
                     finally
@@ -839,11 +838,11 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
         {
             SignalType = graphSettings.SignalType;
 
-            // Live ECG plots as wide dots, other live signals connect their dots, and recorded
-            // data is reduced to min/max per step whatever the signal type.
-            EGraphPlotStrategy graphPlotStrategy = isLive ? (SignalType == ESignalType.Ecg ? EGraphPlotStrategy.RealTimeWideDots
-                                                                                           : EGraphPlotStrategy.RealTimeConnectDots)
-                                                          : EGraphPlotStrategy.CalcMinMax;
+            // Live waveforms roll, other live signals scroll, and recorded data is fitted
+            // whatever the signal type.
+            EGraphPlotStrategy graphPlotStrategy = isLive ? (SignalType == ESignalType.Waveform ? EGraphPlotStrategy.Roll
+                                                                                           : EGraphPlotStrategy.Scroll)
+                                                          : EGraphPlotStrategy.Fit;
 
             ScaleX.UpdatePlotStrategy(graphPlotStrategy);
 

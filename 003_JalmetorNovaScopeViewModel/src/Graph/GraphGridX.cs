@@ -12,7 +12,7 @@ public class GraphGridX : GraphGrid
     {
         // Scroll strategy starts with the vertical grid hidden; UpdatePlotStrategy later toggles
         // Show the same way.
-        if (graphScaleX.PlotStrategy?.Strategy == General.Enums.EGraphPlotStrategy.StrategyScroll)
+        if (graphScaleX.PlotStrategy?.Strategy == General.Enums.EGraphPlotStrategy.Scroll)
         {
             Show = false;
         }

@@ -53,14 +53,14 @@ public sealed class GraphScaleX : GraphScale
     /// </summary>
     public void InitializePlotStrategy()
     {
-        // ViewIn signals grow; all others roll.
-        if (GraphData.SignalType == ESignalType.ViewIn)
+        // Trend signals grow; all others roll.
+        if (GraphData.SignalType == ESignalType.Trend)
         {
-            UpdatePlotStrategy(EGraphPlotStrategy.StrategyGrow);
+            UpdatePlotStrategy(EGraphPlotStrategy.Grow);
         }
         else
         {
-            UpdatePlotStrategy(EGraphPlotStrategy.StrategyRoll);
+            UpdatePlotStrategy(EGraphPlotStrategy.Roll);
         }
     }
 
@@ -76,16 +76,16 @@ public sealed class GraphScaleX : GraphScale
         {
             switch (plotStrategy)
             {
-                case EGraphPlotStrategy.StrategyScroll:
+                case EGraphPlotStrategy.Scroll:
                     PlotStrategy = new GraphStrategyScroll(this);
                     break;
-                case EGraphPlotStrategy.StrategyRoll:
+                case EGraphPlotStrategy.Roll:
                     PlotStrategy = new GraphStrategyRoll(this);
                     break;
-                case EGraphPlotStrategy.StrategyFit:
+                case EGraphPlotStrategy.Fit:
                     PlotStrategy = new GraphStrategyFit(this);
                     break;
-                case EGraphPlotStrategy.StrategyGrow:
+                case EGraphPlotStrategy.Grow:
                     PlotStrategy = new GraphStrategyGrow(this);
                     break;
                 // An unknown value keeps the current strategy, yet the cursor and grid settings
@@ -97,12 +97,12 @@ public sealed class GraphScaleX : GraphScale
 
         // Only roll uses the configurable default cursor; every other strategy uses a gap.
         MovingCursorType =
-            plotStrategy != EGraphPlotStrategy.StrategyRoll ? EMovingCursorType.Gap : DefaultMovingCursorType;
+            plotStrategy != EGraphPlotStrategy.Roll ? EMovingCursorType.Gap : DefaultMovingCursorType;
         
         // GridX may not exist yet while the scale is being built.
         if (GraphData.GridX != null)
         {
-            GraphData.GridX.Show = plotStrategy != EGraphPlotStrategy.StrategyScroll;
+            GraphData.GridX.Show = plotStrategy != EGraphPlotStrategy.Scroll;
         }
 
         GraphData.MarkAllDirty();

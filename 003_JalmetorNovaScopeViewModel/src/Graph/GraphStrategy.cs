@@ -112,9 +112,9 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
             // the same value of the same type does not trigger a recalculation.
             if (traceSpeed > 0)
             {
-                if (this.horizontalRange.Type != EHorRangeConfigType.TraceSpeedMMperS || this.horizontalRange.Value != traceSpeed)
+                if (this.horizontalRange.Type != EHorRangeConfigType.TraceSpeed || this.horizontalRange.Value != traceSpeed)
                 {
-                    this.horizontalRange = new HorizontalRange(EHorRangeConfigType.TraceSpeedMMperS, traceSpeed);
+                    this.horizontalRange = new HorizontalRange(EHorRangeConfigType.TraceSpeed, traceSpeed);
 
                     SetupHorizontalRange();
                 }
@@ -153,7 +153,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
 
             switch (this.horizontalRange.Type)
             {
-                case EHorRangeConfigType.TraceSpeedMMperS:
+                case EHorRangeConfigType.TraceSpeed:
                     // The field is zeroed before the speed is stored, so the TraceSpeed getter
                     // reads the value just stored and not a stale one.
                     this.screenSizeSeconds = 0;
@@ -192,7 +192,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
         /// </summary>
         internal struct HorizontalRange
         {
-            public static readonly HorizontalRange Default = new HorizontalRange(EHorRangeConfigType.TraceSpeedMMperS, 25d);
+            public static readonly HorizontalRange Default = new HorizontalRange(EHorRangeConfigType.TraceSpeed, 25d);
 
             /// <summary>
             /// Initializes a new instance of the <see cref="HorizontalRange"/> struct.

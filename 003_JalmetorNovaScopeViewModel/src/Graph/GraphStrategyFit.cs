@@ -13,7 +13,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
         /// </summary>
         /// <param name="graphScaleX">Graph scale X.</param>
         public GraphStrategyFit(GraphScaleX graphScaleX)
-            : base(graphScaleX, EGraphPlotStrategy.ADCToTime)
+            : base(graphScaleX, EGraphPlotStrategy.Fit)
         {
             this.AlwaysRedrawAll = true;
         }

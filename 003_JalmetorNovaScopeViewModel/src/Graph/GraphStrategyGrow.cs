@@ -19,7 +19,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
         /// </summary>
         /// <param name="graphScaleX">Graph scale X.</param>
         public GraphStrategyGrow(GraphScaleX graphScaleX)
-            : base(graphScaleX, EGraphPlotStrategy.ADCToTimeGrow)
+            : base(graphScaleX, EGraphPlotStrategy.Grow)
         {
         }
 

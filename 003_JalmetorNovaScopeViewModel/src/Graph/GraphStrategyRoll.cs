@@ -14,7 +14,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
         /// </summary>
         /// <param name="graphScaleX">Graph scale X.</param>
         public GraphStrategyRoll(GraphScaleX graphScaleX)
-            : base(graphScaleX, EGraphPlotStrategy.ADCToTimeRoll)
+            : base(graphScaleX, EGraphPlotStrategy.Roll)
         {
         }
 

@@ -14,7 +14,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
         /// </summary>
         /// <param name="graphScaleX">Graph scale X.</param>
         public GraphStrategyScroll(GraphScaleX graphScaleX)
-            : base(graphScaleX, EGraphPlotStrategy.ADCToTimeScroll)
+            : base(graphScaleX, EGraphPlotStrategy.Scroll)
         {
         }
 

@@ -51,7 +51,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
                 // applications check the licence, and any exception there ends the application.
                 if (base.IsActive)
                 {
-                    if (FactorySettings.Instance.IsNovaScopeApplication && ApplicationType.TypeOfApplication == NovaScope.General.Enums.EApplicationType.NovaScope)
+                    if (FactorySettings.Instance.IsNovaScopeApplication && ApplicationType.TypeOfApplication == NovaScope.General.Enums.EApplicationType.Nova)
                     {
                         WebServerStart(false);
                     }
@@ -77,7 +77,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
                 else
                 {
                     // On deactivation the web service is stopped and the view files are disposed.
-                    if (FactorySettings.Instance.IsNovaScopeApplication && ApplicationType.TypeOfApplication == NovaScope.General.Enums.EApplicationType.NovaScope)
+                    if (FactorySettings.Instance.IsNovaScopeApplication && ApplicationType.TypeOfApplication == NovaScope.General.Enums.EApplicationType.Nova)
                     {
                         WebServerStop();
                     }

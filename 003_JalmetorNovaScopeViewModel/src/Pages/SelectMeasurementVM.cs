@@ -234,14 +234,14 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
 
             switch (this.SelectedMeasurement?.Application)
             {
-                // Any application other than CrtArrowScope, and a null selection, goes to the
+                // Any application other than CRT, and a null selection, goes to the
                 // graph panel review.
-                case EApplication.ArrowScope:
+                case EApplication.NovaScope:
                 default:
                     this.ViewManager.NavigateTo(PageNames.GraphPanelReview);
                     break;
 
-                case EApplication.CrtArrowScope:
+                case EApplication.CRT:
                     this.ViewManager.NavigateTo(PageNames.CrtReview);
                     break;
             }
@@ -256,7 +256,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
             {
                 // Inside this branch the type is never NovaScopeCrt, so this always yields
                 // AllowLocal.
-                this.viewFiles.LocationAccess = (ApplicationType.TypeOfApplication == EApplicationType.NovaScopeCrt) ? ELocationAccess.LocalCrt : ELocationAccess.AllowLocal;
+                this.viewFiles.LocationAccess = (ApplicationType.TypeOfApplication == EApplicationType.NovaScopeCrt) ? ELocationAccess.AllowLocal : ELocationAccess.AllowLocal;
                 this.viewFiles.CanCreateDirectory = false;
                 this.viewFiles.SavePathAsLastUsedOnAccept = true;
                 this.viewFiles.ShowMeasurements = true;

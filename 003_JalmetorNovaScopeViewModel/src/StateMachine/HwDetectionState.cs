@@ -113,7 +113,7 @@ namespace Jalmetor.NovaScope.ViewModel.StateMachine
             else
             {
                 // automatic connect and update instrument, because xTCS doesn't 'cold-start' like this
-                if (this.StateMachine.ViewModelManager.HwManager.CommunicateState == ECommunicateState.Update)
+                if (this.StateMachine.ViewModelManager.HwManager.CommunicateState == ECommunicateState.Updating)
                 {
                     // Firmware update takes priority over the connection checks.
                     this.StateMachine.SetState(new HwUpdateState(this.StateMachine));
@@ -121,7 +121,7 @@ namespace Jalmetor.NovaScope.ViewModel.StateMachine
                 else
                 {
                     // check DLL's communication status state
-                    var allConnected = this.StateMachine.ViewModelManager.HwManager.CommunicateState == ECommunicateState.Connected;
+                    var allConnected = this.StateMachine.ViewModelManager.HwManager.CommunicateState == ECommunicateState.Activated;
 
                     foreach (var device in this.StateMachine.ViewModelManager.HwManager.Instrument.Devices)
                     {
@@ -130,7 +130,7 @@ namespace Jalmetor.NovaScope.ViewModel.StateMachine
                         // count against a full connection.
                         if (functionality != null && functionality.IsAvailable)
                         {
-                            allConnected &= functionality.CommunicationStatus == EHwCommunicationStatus.Connected;
+                            allConnected &= functionality.CommunicationStatus == EHwCommunicationStatus.Ok;
                         }
                     }
 

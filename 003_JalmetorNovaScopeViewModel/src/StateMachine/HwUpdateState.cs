@@ -14,7 +14,7 @@ namespace Jalmetor.NovaScope.ViewModel.StateMachine
         /// </summary>
         /// <param name="stateMachine">The state machine.</param>
         public HwUpdateState(StateMachine stateMachine)
-            : base(EApplicationState.HwUpdate, stateMachine)
+            : base(EApplicationState.HwUpdating, stateMachine)
         {
         }
 
@@ -62,7 +62,7 @@ namespace Jalmetor.NovaScope.ViewModel.StateMachine
         private void DoHardwareUpdate()
         {
             // While the driver still reports Update, nothing is done and the state stays.
-            if (this.StateMachine.ViewModelManager.HwManager.CommunicateState != ECommunicateState.Update)
+            if (this.StateMachine.ViewModelManager.HwManager.CommunicateState != ECommunicateState.Updating)
             {
                 if (this.StateMachine.ViewModelManager.HwManager.CommunicateState == ECommunicateState.Error)
                 {

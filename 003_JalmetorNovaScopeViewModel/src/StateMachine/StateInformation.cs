@@ -207,7 +207,7 @@ namespace Jalmetor.NovaScope.ViewModel.StateMachine
             // A missing DateTime gives DateTime's default, which makes a Live state look very old,
             // so the age check fails unless it is turned off.
             this.DateTime = doc.Root.Element("DateTime").ParseDateTime(default(DateTime));
-            this.CurrentApplicationId = doc.Root.Element("CurrentApplicationId").ParseEnum(EApplication.None);
+            this.CurrentApplicationId = doc.Root.Element("CurrentApplicationId").ParseEnum(EApplication.NovaScope);
             this.CurrentState = doc.Root.Element("CurrentState").ParseEnum(EApplicationState.Idle);
             this.HasMeasurement = doc.Root.Element("HasMeasurement").ParseBoolean(false);
             this.IsOpen = doc.Root.Element("IsOpen").ParseBoolean(false);

@@ -229,7 +229,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 				{
 					// On the NovaScope instrument, paths outside the measurement root are not
 					// browsed directly; the remote-save directory is used in their place.
-					if (FactorySettings.Instance.IsNovaScopeApplication && ApplicationType.TypeOfApplication != Enums.EApplicationType.Monitor)
+					if (FactorySettings.Instance.IsNovaScopeApplication && ApplicationType.TypeOfApplication != EApplicationType.Monitor)
 					{
 						if (value.StartsWith(FactorySettings.Instance.MeasurementRootDirectory, StringComparison.OrdinalIgnoreCase))
 						{
@@ -489,7 +489,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 
 					if (AllowLocal)
 					{
-						if (FactorySettings.Instance.IsNovaScopeApplication && !FactorySettings.Instance.IsRunningOnPc && ApplicationType.TypeOfApplication != Enums.EApplicationType.Monitor)
+						if (FactorySettings.Instance.IsNovaScopeApplication && !FactorySettings.Instance.IsRunningOnPc && ApplicationType.TypeOfApplication != EApplicationType.Monitor)
 						{
 							allowedDirectories.Add(new MyDirectoryInfo(FactorySettings.Instance.MeasurementRootDirectory, "local data storage", ShowMeasurements, ShowLicenseFiles));
 						}
@@ -563,9 +563,9 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 
 		public bool AllowLocalPDF => LocationAccess.HasFlag(ELocationAccess.AllowLocalPDF);
 
-		public bool AllowRemote => LocationAccess.HasFlag(ELocationAccess.AllowRemote) && (!FactorySettings.Instance.IsRunningOnPc || ApplicationType.TypeOfApplication == Enums.EApplicationType.Monitor);
+		public bool AllowRemote => LocationAccess.HasFlag(ELocationAccess.AllowRemote) && (!FactorySettings.Instance.IsRunningOnPc || ApplicationType.TypeOfApplication == EApplicationType.Monitor);
 
-		public bool AllowNetwork => LocationAccess.HasFlag(ELocationAccess.AllowNetwork) && (ApplicationType.TypeOfApplication != Enums.EApplicationType.Monitor);
+		public bool AllowNetwork => LocationAccess.HasFlag(ELocationAccess.AllowNetwork) && (ApplicationType.TypeOfApplication != EApplicationType.Monitor);
 
 		public bool ShowMeasurements { get; set; }
 
@@ -1149,7 +1149,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 
 		private static string CreateRootName(LogicalDisk disk, string path)
 		{
-			if (FactorySettings.Instance.IsNovaScopeApplication && ApplicationType.TypeOfApplication != Enums.EApplicationType.Monitor)
+			if (FactorySettings.Instance.IsNovaScopeApplication && ApplicationType.TypeOfApplication != EApplicationType.Monitor)
 			{
 				if (path.StartsWith(FactorySettings.Instance.MeasurementRootDirectory, StringComparison.OrdinalIgnoreCase))
 				{

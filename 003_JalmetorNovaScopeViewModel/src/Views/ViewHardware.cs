@@ -85,12 +85,12 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                     if (device.IDeviceFunctionality != null)
                     {
                         // At least one device reporting Ok is enough. The manager-level
-                        // communication state must also be CommOk.
+                        // communication state must also be Activated.
                         iDeviceConnected |= device.IDeviceFunctionality.CommunicationStatus == EHwCommunicationStatus.Ok;
                     }
                 }
 
-                return ViewModelManager.HwManager.CommunicateState == ECommunicateState.CommOk && iDeviceConnected;
+                return ViewModelManager.HwManager.CommunicateState == ECommunicateState.Activated && iDeviceConnected;
             }
         }
 
@@ -322,7 +322,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                 var status = NIBPMHardwareStatus;
                 if (status != null)
                 {
-                    return status.HcuStatus == NibpmHcuStatus.ZeroFailed;
+                    return status.HcuStatus == NibpmHcuStatus.Failed;
                 }
                 return false;
             }
@@ -335,8 +335,8 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                 var status = NIBPMHardwareStatus;
                 if (status != null)
                 {
-                    // The raw values -1 and -2 are excluded along with None.
-                    return status.CuffUsage != ECuffUsage.None && (int)(status.CuffUsage) != -1 && (int)(status.CuffUsage) != -2;
+                    // The raw values -1 and -2 are excluded along with Unknown.
+                    return status.CuffUsage != ECuffUsage.Unknown && (int)(status.CuffUsage) != -1 && (int)(status.CuffUsage) != -2;
                 }
                 return false;
             }
@@ -447,7 +447,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 
         public bool EcgChannelSelectionRequired
         {
-            get { return EcgDevice.ConnectedCable == EEcgCable.AaMiniLead; }
+            get { return EcgDevice.ConnectedCable == EEcgCable.ThreeLeads; }
         }
 
         public ISpO2 SpO2Device

@@ -51,7 +51,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
             {
                 // All three conditions are required: the platform, the application type, and the
                 // NONFIN_HIS license feature.
-                return CanRunOnPlatform && FactorySettings.Instance.IsNovaScopeApplication && LicenseAPI.HasFeature(ELicenseFeature.NONFIN_HIS);
+                return CanRunOnPlatform && FactorySettings.Instance.IsNovaScopeApplication && LicenseAPI.HasFeature(ELicenseFeature.HIS);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
             {
                 // An open listener is stopped first so that Init can be called again, for example
                 // after the port changes, without a second listener.
-                if (this.hl7Interface.ListenerStatus == EHisListenerState.OpenConnection)
+                if (this.hl7Interface.ListenerStatus == EHisListenerState.Started)
                 {
                     this.hl7Interface.StopListening();
                 }

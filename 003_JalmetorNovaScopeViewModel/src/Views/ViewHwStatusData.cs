@@ -98,10 +98,10 @@ public class ViewHwStatusData : ViewBase
     {
         get
         {
-            // Without status data or an origin, the device type is reported as NotDefined.
+            // Without status data or an origin, the device type is reported as None.
             if (hwStatusData?.Origin == null)
             {
-                return ESignalSourceIdentifier.NotDefined;
+                return ESignalSourceIdentifier.None;
             }
 
             return hwStatusData.Origin.DeviceType;
@@ -295,17 +295,9 @@ public class ViewHwStatusData : ViewBase
         {
             case ESignalSourceIdentifier.Ecg:
                 return 100;
-            case ESignalSourceIdentifier.Petco2:
-                return 90;
-            case ESignalSourceIdentifier.RespFlow:
-                return 80;
-            case ESignalSourceIdentifier.Hb:
-                return 70;
             case ESignalSourceIdentifier.SpO2:
                 return 60;
-            case ESignalSourceIdentifier.Temperature:
-                return 30;
-            case ESignalSourceIdentifier.Bp:
+            case ESignalSourceIdentifier.NIBPM:
                 return 20;
             case ESignalSourceIdentifier.ExpansionBoard:
                 return 10;

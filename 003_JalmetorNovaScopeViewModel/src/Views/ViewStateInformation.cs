@@ -91,9 +91,9 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 
                 if (this.state.Read())
                 {
-                    // Only Live or LiveReview states are checked against the age limit. Any other
+                    // Only Live or Recording states are checked against the age limit. Any other
                     // stored state, Review included, makes this return false.
-                    if (this.state.CurrentState == EApplicationState.Live || this.state.CurrentState == EApplicationState.LiveReview)
+                    if (this.state.CurrentState == EApplicationState.Live || this.state.CurrentState == EApplicationState.Recording)
                     {
                         var regionalSettings = SettingsManager.Instance.GetSettingOnly<RegionalSettings>("RegionalSettings");
 
@@ -233,7 +233,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                 switch (state.CurrentState)
                 {
                     case EApplicationState.Live:
-                    case EApplicationState.LiveReview:
+                    case EApplicationState.Recording:
                         {
                             if (state.IsOpen)
                             {
@@ -295,7 +295,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                         break;
 
                     // Review is never selected by IsRestoreRequired, which returns true only for
-                    // Live or LiveReview.
+                    // Live or Recording.
                     case EApplicationState.Review:
                         {
                             Logger.Info(CultureInfo.InvariantCulture, "StateInformation: restoring Review state for '{0}'",

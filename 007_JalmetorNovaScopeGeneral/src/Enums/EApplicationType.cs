@@ -14,5 +14,14 @@ namespace Jalmetor.NovaScope.General.Enums
         /// HP4510 with 800x600 screenformat
         /// </summary>
         Portapres,
+
+        #region Running program (ApplicationType.TypeOfApplication)
+
+        NovaScopeCrt,
+        Adding,
+        LicenseManager,
+        Monitor,
+
+        #endregion
     }
 }

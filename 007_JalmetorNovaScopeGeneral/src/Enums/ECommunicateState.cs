@@ -54,6 +54,16 @@ namespace Jalmetor.NovaScope.General.Enums
         /// <summary>
         /// There was an error during connection.
         /// </summary>
-        Error
+        Error,
+
+        /// <summary>
+        /// No licence: the hardware view shows a single NoLicense status and no internal communication.
+        /// </summary>
+        NoLicense,
+
+        /// <summary>
+        /// Trace mode: no internal communication.
+        /// </summary>
+        Trace
     }
 }

@@ -40,6 +40,11 @@ namespace Jalmetor.NovaScope.General.Enums
         /// An unspecific error has occurred (which may be too general to determine whether
         /// communication is still running etc.)
         /// </summary>
-        Error = 100
+        Error = 100,
+
+        /// <summary>
+        /// No licence for the hardware (status of the hardware view's dummy row)
+        /// </summary>
+        NoLicense = 101
     }
 }

@@ -117,5 +117,38 @@ namespace Jalmetor.NovaScope.General.Enums
         /// </summary>
         PortapresDeviceDataLost = 229,
         #endregion
+
+        #region Portapres device events handled in Measurement.HardwareSignalEvent
+
+        /// <summary>
+        /// Portapres - panic button pressed
+        /// </summary>
+        PanicButtonPressed = 230,
+
+        /// <summary>
+        /// Portapres - fast mid slot (pulse hold) event
+        /// </summary>
+        FastMidSlot = 231,
+
+        /// <summary>
+        /// Portapres - fast bottom slot (pulse hold) event
+        /// </summary>
+        FastBottomSlot = 232,
+
+        /// <summary>
+        /// Portapres - power reconnected
+        /// </summary>
+        PowerReconnect = 233,
+
+        /// <summary>
+        /// Portapres - automatic download started
+        /// </summary>
+        AutomaticDownload = 234,
+
+        /// <summary>
+        /// Portapres - instrument running, repeated every minute
+        /// </summary>
+        InstrumentRunning = 235,
+        #endregion
     }
 }

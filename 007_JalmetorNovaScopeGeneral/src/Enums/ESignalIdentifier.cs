@@ -191,6 +191,15 @@ namespace Jalmetor.NovaScope.General.Enums
         /// </summary>
         Hr = 0x1000A000,
         HrSource = 0x1000A001,
-        HrSourceSignal = 0x1000A002
+        HrSourceSignal = 0x1000A002,
+
+        /// <summary>
+        /// ECG chest leads C2..C6 (EEcgChannels C2..C6, twelve-lead cable), after the ECG block.
+        /// </summary>
+        EcgC2 = 0x70,
+        EcgC3 = 0x71,
+        EcgC4 = 0x72,
+        EcgC5 = 0x73,
+        EcgC6 = 0x74
     }
 }

@@ -25,6 +25,11 @@ namespace Jalmetor.NovaScope.General.Enums
         /// <summary>
         /// The massage is carried out on the left hand side of the neck only.
         /// </summary>
-        Left = 4
+        Left = 4,
+
+        /// <summary>
+        /// No configuration selected (default of the configuration control).
+        /// </summary>
+        None = 0
     }
 }

@@ -34,8 +34,8 @@ public class ElectrodeToBrushConverter : IValueConverter
         // brush.
         return colorCoding switch
         {
-            EEcgColorCodingScheme.Iec => IecColor(electrode.Value),
-            EEcgColorCodingScheme.Aha => AhaColor(electrode.Value),
+            EEcgColorCodingScheme.IEC => IecColor(electrode.Value),
+            EEcgColorCodingScheme.AHA => AhaColor(electrode.Value),
             _ => throw new ArgumentException("invalid ECG color scheme!"),
         };
     }
@@ -50,16 +50,16 @@ public class ElectrodeToBrushConverter : IValueConverter
 
     /// <summary>
     /// Each electrode position gets a distinct colour per scheme, and the same position differs
-    /// between schemes, e.g. Right is red here but green under IEC.
+    /// between schemes, e.g. LeftLeg is red here but green under IEC.
     /// </summary>
     private static SolidColorBrush AhaColor(EEcgElectrodes electrode)
     {
         return electrode switch
         {
-            EEcgElectrodes.Right => Brushes.Red,
-            EEcgElectrodes.Left => Brushes.Green,
-            EEcgElectrodes.Buttock => Brushes.Black,
-            EEcgElectrodes.Neck => Brushes.White,
+            EEcgElectrodes.LeftLeg => Brushes.Red,
+            EEcgElectrodes.RightLeg => Brushes.Green,
+            EEcgElectrodes.LeftArm => Brushes.Black,
+            EEcgElectrodes.RightArm => Brushes.White,
             EEcgElectrodes.Chest => Brushes.Brown,
             _ => throw new ArgumentException("invalid ECG electrode!"),
         };
@@ -69,10 +69,10 @@ public class ElectrodeToBrushConverter : IValueConverter
     {
         return electrode switch
         {
-            EEcgElectrodes.Right => Brushes.Green,
-            EEcgElectrodes.Left => Brushes.Black,
-            EEcgElectrodes.Buttock => Brushes.Yellow,
-            EEcgElectrodes.Neck => Brushes.Red,
+            EEcgElectrodes.LeftLeg => Brushes.Green,
+            EEcgElectrodes.RightLeg => Brushes.Black,
+            EEcgElectrodes.LeftArm => Brushes.Yellow,
+            EEcgElectrodes.RightArm => Brushes.Red,
             EEcgElectrodes.Chest => Brushes.White,
             _ => throw new ArgumentException("invalid ECG electrode!"),
         };

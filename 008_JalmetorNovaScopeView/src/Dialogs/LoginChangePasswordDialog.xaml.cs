@@ -125,7 +125,7 @@ public partial class LoginChangePasswordDialog : INotifyPropertyChanged
     {
         ELoginUserType.User => "LoginChangePassword.TitleUser",
         ELoginUserType.Admin => "LoginChangePassword.TitleAdmin",
-        ELoginUserType.None or ELoginUserType.Service => "Unknown",
+        ELoginUserType.None => "Unknown",
         _ => throw new ArgumentOutOfRangeException(nameof(UserType))
     };
 

@@ -16,10 +16,10 @@ namespace Jalmetor.NovaScope.View.Dialogs
         /// </summary>
         public static readonly DependencyProperty SitOrLayDownConfigurationsProperty = DependencyProperty.Register(nameof(SitOrLayDownConfigurations), typeof(ObservableCollection<EFirstStepOfStandTestConfiguration>), typeof(SitOrLayDownConfiguration), new PropertyMetadata(new ObservableCollection<EFirstStepOfStandTestConfiguration>()));
         /// <summary>
-        /// Changes to the selection are pushed to the view model through the callback; LayingDown
+        /// Changes to the selection are pushed to the view model through the callback; Supine
         /// is the starting value when nothing is loaded.
         /// </summary>
-        public static readonly DependencyProperty SelectedSitOrLayDownConfigurationProperty = DependencyProperty.Register(nameof(SelectedSitOrLayDownConfiguration), typeof(EFirstStepOfStandTestConfiguration), typeof(SitOrLayDownConfiguration), new PropertyMetadata(EFirstStepOfStandTestConfiguration.LayingDown, SelectedSitOrLayDownConfigurationPropertyChangedCallback));
+        public static readonly DependencyProperty SelectedSitOrLayDownConfigurationProperty = DependencyProperty.Register(nameof(SelectedSitOrLayDownConfiguration), typeof(EFirstStepOfStandTestConfiguration), typeof(SitOrLayDownConfiguration), new PropertyMetadata(EFirstStepOfStandTestConfiguration.Supine, SelectedSitOrLayDownConfigurationPropertyChangedCallback));
 
         private ManeuverSettingsVM typedDataContext;
 
@@ -96,11 +96,11 @@ namespace Jalmetor.NovaScope.View.Dialogs
         private void UpdateSitOrLayDownConfiguration()
         {
             // Throws if a view model is present but no maneuver is selected; with no view model
-            // the result falls back to LayingDown.
+            // the result falls back to Supine.
             var maneuverConfiguration = typedDataContext?.ManeuversList.SelectedItem.DetermineCurrentStandTestConfiguration();
             // Setting this raises the change callback, which writes the value back to the view
             // model.
-            SelectedSitOrLayDownConfiguration = maneuverConfiguration ?? EFirstStepOfStandTestConfiguration.LayingDown;
+            SelectedSitOrLayDownConfiguration = maneuverConfiguration ?? EFirstStepOfStandTestConfiguration.Supine;
         }
     }
 }

@@ -181,8 +181,8 @@ public partial class StepSettingsPartArmCuff : UserControl
         EGATStepName stepName = (DataContext as ManeuverStepSettings)?.StepName ?? EGATStepName.Start;
 
         // These two steps show only the interval; their count is hidden but still validated.
-        if (stepName == EGATStepName.MMTPressureIncr ||
-            stepName == EGATStepName.MMTPressureDecr)
+        if (stepName == EGATStepName.StepStandUpFromSitting ||
+            stepName == EGATStepName.StepStandUpFromSupine)
         {
             CountGrid.Visibility = Visibility.Collapsed;
             return;

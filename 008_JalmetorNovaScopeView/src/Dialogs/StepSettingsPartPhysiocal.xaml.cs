@@ -50,12 +50,12 @@ namespace Jalmetor.NovaScope.View.Dialogs
       IsPhysiocalEnabled = typedDataContext?.IsPhysiocalEnabled ?? false;
 
       var detailsType = typedDataContext?.GetType();
-      // Stabilize steps and the listed height and stabilization steps do not allow this option.
+      // Stabilize steps and the listed calibration and stabilization steps do not allow this option.
       if (detailsType != null && detailsType != typeof(StabilizeStepDetails) &&
-        stepSettingsContext is not { StepName: EGATStepName.BaselineHeight } &&
-        stepSettingsContext is not { StepName: EGATStepName.PascHeight } &&
-        stepSettingsContext is not { StepName: EGATStepName.PaseStabilization } &&
-        stepSettingsContext is not { StepName: EGATStepName.PasvStabilization })
+        stepSettingsContext is not { StepName: EGATStepName.Calibrate } &&
+        stepSettingsContext is not { StepName: EGATStepName.StepCalibratePressure } &&
+        stepSettingsContext is not { StepName: EGATStepName.StepConditionalCalibratePressure } &&
+        stepSettingsContext is not { StepName: EGATStepName.StepStabilize })
       {
         Visibility = Visibility.Visible;
         IsEnabled = true;

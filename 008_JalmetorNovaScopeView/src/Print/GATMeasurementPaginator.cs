@@ -123,14 +123,14 @@ public sealed class GATMeasurementPaginator : CustomPaginator
             }
 
             var result = printFrontPage ? 1 : 0;
-            var executedResponseToVmVavleManeuver = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Buerger && x.HideManeuver == false).ToList();
-            var executedResponseToTiltTable = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.TiltTest && x.HideManeuver == false).ToList();
-            var executedResponseToDrugAdministration = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DrugAdministration && x.HideManeuver == false).ToList();
+            var executedResponseToVmVavleManeuver = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.CarotidSinusMassageTest && x.HideManeuver == false).ToList();
+            var executedResponseToTiltTable = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.TiltTableTest && x.HideManeuver == false).ToList();
+            var executedResponseToDrugAdministration = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DrugsAdministrationTest && x.HideManeuver == false).ToList();
             var executedResponseToValsalva = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Valsalva && x.HideManeuver == false).ToList();
-            var executedResponseToBreathhold73Discipline = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Breathhold && x.HideManeuver == false).ToList();
-            var executedResponseToBreathhold745Discipline = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Breathhold7_4_5 && x.HideManeuver == false).ToList();
-            var executedResponseToCoolTest = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Cold_Face_Test && x.HideManeuver == false).ToList();
-            var executedResponseTo32Discipline = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver._32 && x.HideManeuver == false).ToList();
+            var executedResponseToBreathhold73Discipline = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DeepBreathingTest && x.HideManeuver == false).ToList();
+            var executedResponseToBreathhold745Discipline = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.StandTest && x.HideManeuver == false).ToList();
+            var executedResponseToCoolTest = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.ColdPressorTest && x.HideManeuver == false).ToList();
+            var executedResponseTo32Discipline = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HandGripTest && x.HideManeuver == false).ToList();
 
             // Page count per maneuver type: one occurrence takes 2 pages, n > 1 take 2n - 1. For
             // example, 3 hidden-free runs give 5 pages.
@@ -240,15 +240,15 @@ public sealed class GATMeasurementPaginator : CustomPaginator
             return CreateFrontPage();
         }
 
-        var executedResponseToVmVavleManeuver = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Buerger && x.HideManeuver == false).ToList();
-        var executedResponseToTiltTable = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.TiltTest && x.HideManeuver == false).ToList();
-        var executedResponseToDrugAdministration = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DrugAdministration && x.HideManeuver == false).ToList();
+        var executedResponseToVmVavleManeuver = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.CarotidSinusMassageTest && x.HideManeuver == false).ToList();
+        var executedResponseToTiltTable = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.TiltTableTest && x.HideManeuver == false).ToList();
+        var executedResponseToDrugAdministration = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DrugsAdministrationTest && x.HideManeuver == false).ToList();
 
         var executedResponseToValsalva = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Valsalva && x.HideManeuver == false).ToList();
-        var executedResponseToBreathhold73Discipline = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Breathhold && x.HideManeuver == false).ToList();
-        var executedResponseToBreathhold745Discipline = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Breathhold7_4_5 && x.HideManeuver == false).ToList();
-        var executedResponseToCoolTest = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Cold_Face_Test && x.HideManeuver == false).ToList();
-        var executedResponseTo32Discipline = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver._32 && x.HideManeuver == false).ToList();
+        var executedResponseToBreathhold73Discipline = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DeepBreathingTest && x.HideManeuver == false).ToList();
+        var executedResponseToBreathhold745Discipline = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.StandTest && x.HideManeuver == false).ToList();
+        var executedResponseToCoolTest = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.ColdPressorTest && x.HideManeuver == false).ToList();
+        var executedResponseTo32Discipline = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HandGripTest && x.HideManeuver == false).ToList();
 
         ExecutedManeuver? maneuverToPrint = null;
         var executedManeuversofMaxSize = 0;
@@ -418,7 +418,7 @@ public sealed class GATMeasurementPaginator : CustomPaginator
 
             var page = new GATTemplateResultsGraphs(fillData, paperSize, index, maneuverToPrint, maneuverIndex, 0);
 
-            if (maneuverToPrint.Name == EGATManeuver.TiltTest)
+            if (maneuverToPrint.Name == EGATManeuver.TiltTableTest)
             {
                 // The results table holds the first 6 tilt steps. Each further block of 6 gets an
                 // extra table, starting at step 6, 12 and so on.
@@ -446,7 +446,7 @@ public sealed class GATMeasurementPaginator : CustomPaginator
                     this.printMarkersHrv = true;
                 }
             }
-            else if (maneuverToPrint.Name == EGATManeuver.DrugAdministration)
+            else if (maneuverToPrint.Name == EGATManeuver.DrugsAdministrationTest)
             {
                 // drugAdministrationStepIndex keeps its value across GetPage calls. The first page
                 // shows steps 0 to 4, so the first extra table starts at 5 and later ones advance
@@ -517,7 +517,7 @@ public sealed class GATMeasurementPaginator : CustomPaginator
 
                 this.printMarkersHrv = true;
             }
-            else if (maneuverToPrint.Name == EGATManeuver.Breathhold)
+            else if (maneuverToPrint.Name == EGATManeuver.DeepBreathingTest)
             {
                 if (this.printHrvGraphs)
                 {
@@ -532,7 +532,7 @@ public sealed class GATMeasurementPaginator : CustomPaginator
 
                 this.printMarkersHrv = true;
             }
-            else if (maneuverToPrint.Name == EGATManeuver._32)
+            else if (maneuverToPrint.Name == EGATManeuver.HandGripTest)
             {
                 var graph = this.CreateFourManeuverGraphs(
                     maneuverToPrint.BeginTime - 20000,
@@ -664,14 +664,14 @@ public sealed class GATMeasurementPaginator : CustomPaginator
             // Set before the drug administration branch, which can clear it again so the same run
             // keeps producing summary pages.
             maneuverToPrint.IsWholeManeuverPrinted = true;
-            if (maneuverToPrint.Name == EGATManeuver.TiltTest)
+            if (maneuverToPrint.Name == EGATManeuver.TiltTableTest)
             {
                 for (var i = 6; i < maneuverToPrint.ManeuverResults.ManeuverStepResults.Count; i += 6)
                 {
                     page.AddExtraTiltTableResultTable(maneuverToPrint, i);
                 }
             }
-            else if (maneuverToPrint.Name == EGATManeuver.DrugAdministration)
+            else if (maneuverToPrint.Name == EGATManeuver.DrugsAdministrationTest)
             {
                 this.drugAdministrationStepIndex = this.drugAdministrationStepIndex + (this.drugAdministrationStepIndex == 0 ? 5 : 4);
                 if (this.drugAdministrationStepIndex < maneuverToPrint.ManeuverResults.ManeuverStepResults.Count)

@@ -3,7 +3,6 @@ using System.Windows.Markup;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Jalmetor.NovaScope.Settings.LanguageStore;
-using Jalmetor.NovaScope.Properties;
 
 namespace Jalmetor.NovaScope.View.Print
 {

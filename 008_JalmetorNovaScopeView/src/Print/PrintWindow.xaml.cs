@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Jalmetor.NovaScope.Settings.LanguageStore;
 using System.Windows.Markup;
-using Jalmetor.NovaScope.Properties;
 
 namespace Jalmetor.NovaScope.View.Print
 {

@@ -482,7 +482,7 @@ namespace Jalmetor.NovaScope.View.Print
          get => printRangeType;
          set
          {
-            if (value == EPrintRange.Undefined)
+            if (value == EPrintRange.Unknown)
             {
                return;
             }
@@ -848,27 +848,27 @@ namespace Jalmetor.NovaScope.View.Print
                totalPageCount++;
             }
 
-            if (viewMeasurement.ActiveMeasurement?.ActiveApplication.AppType == EApplication.PhysioCal)
+            if (viewMeasurement.ActiveMeasurement?.ActiveApplication.AppType == EApplication.CRT)
             {
                totalPageCount++;
             }
-            if (viewMeasurement.ActiveMeasurement?.ActiveApplication.AppType == EApplication.Gat && viewMeasurement.ActiveMeasurement.AllExecutedManeuvers != null && printGAT)
+            if (viewMeasurement.ActiveMeasurement?.ActiveApplication.AppType == EApplication.GAT && viewMeasurement.ActiveMeasurement.AllExecutedManeuvers != null && printGAT)
             {
-               var autoBp = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.RecordingAutonomicFunctionTest && !x.HideManeuver).ToList();
+               var autoBp = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DrugsAdministrationTest && !x.HideManeuver).ToList();
 
-               var rempBp = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.AmsRempStandingTest && !x.HideManeuver).ToList();
+               var rempBp = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.StandTest && !x.HideManeuver).ToList();
 
-               var threelbh = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.ThreeLbh && !x.HideManeuver).ToList();
+               var threelbh = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.ColdPressorTest && !x.HideManeuver).ToList();
 
-               var hyper = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Hyperventilation && !x.HideManeuver).ToList();
+               var hyper = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.CarotidSinusMassageTest && !x.HideManeuver).ToList();
 
-               var fallOnsetHRV = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HeartRateVariationForFallOnset && !x.HideManeuver).ToList();
+               var fallOnsetHRV = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DeepBreathingTest && !x.HideManeuver).ToList();
 
-               var fallRateHRV = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HeartRateVariationForFallRate && !x.HideManeuver).ToList();
+               var fallRateHRV = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Valsalva && !x.HideManeuver).ToList();
 
-               var BP = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.BloodPressureRecovery && !x.HideManeuver).ToList();
+               var BP = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.TiltTableTest && !x.HideManeuver).ToList();
 
-               var PHR = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.PostHandGripRecovery && !x.HideManeuver).ToList(); //harde handknijp met herstel
+               var PHR = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HandGripTest && !x.HideManeuver).ToList(); //harde handknijp met herstel
 
                // One maneuver of a kind takes two pages; each extra one adds two more, less one
                // shared page. Example: three maneuvers give 3 * 2 - 1 = 5 pages.
@@ -1201,7 +1201,7 @@ namespace Jalmetor.NovaScope.View.Print
                {
                   switch (sendResult.Value)
                   {
-                     case ESendResult.Sent:
+                     case ESendResult.Successful:
                         {
                            var activeReportToUpdate = viewMeasurement.ActiveMeasurement.UserReports.FirstOrDefault(x => x.ReportTime == activeReport?.ReportTime);
 
@@ -1219,14 +1219,8 @@ namespace Jalmetor.NovaScope.View.Print
                            break;
                         }
 
-                     case ESendResult.NoValidPatientId:
-                     case ESendResult.NoPatientFound:
-                     case ESendResult.MultiplePatientsFound:
-                     case ESendResult.PatientHasNoBirthday:
-                     case ESendResult.NoPatientPrivacyAuthorization:
-                     case ESendResult.OrderRequired:
-                     case ESendResult.OtherError:
-                     case ESendResult.Timeout:
+                     case ESendResult.Unknown:
+                     case ESendResult.ReceiveResponseProblem:
                         {
                            Logger.Info($"PDF not sent to HIS; Reason: {sendResult}");
                            viewManager.ShowInformationWindow(LanguageStore.Instance.GetString("SoftwareHL7.ReportSendTitle"), LanguageStore.Instance.GetFormattedString("SoftwareHL7.ReportSendError", sendResult));
@@ -1957,8 +1951,8 @@ namespace Jalmetor.NovaScope.View.Print
 
          viewFiles.LocationAccess =
             FactorySettings.Instance.IsNovaScopeApplication
-               ? ELocationAccess.Export 
-               : ELocationAccess.ExportChart;
+               ? ELocationAccess.AllowRemoteAndLocal 
+               : ELocationAccess.AllowLocalPDF;
          viewFiles.CanCreateDirectory = true;
          viewFiles.SavePathAsLastUsedOnAccept = false;
          viewFiles.ClearAllowedDirectories();
@@ -1995,7 +1989,7 @@ namespace Jalmetor.NovaScope.View.Print
          pageSettings.Add(new XAttribute("UnitsPerPage", UnitsPerPage));
          pageSettings.Add(new XAttribute("MmPerSec", MmPerSec));
          pageSettings.Add(new XAttribute("PrintFrontPage", PrintFrontPage));
-         pageSettings.Add(new XAttribute("PrintCRTPage", viewMeasurement.ActiveMeasurement?.ActiveApplication.AppType == EApplication.PhysioCal));
+         pageSettings.Add(new XAttribute("PrintCRTPage", viewMeasurement.ActiveMeasurement?.ActiveApplication.AppType == EApplication.CRT));
          pageSettings.Add(new XAttribute("PrintMarkers", PrintEventMarkers));
          pageSettings.Add(new XAttribute("PrintRecordingMarkers", PrintRecordingMarkers));
          pageSettings.Add(new XAttribute("PrintWaveformGraphs", PrintWaveformGraphs));

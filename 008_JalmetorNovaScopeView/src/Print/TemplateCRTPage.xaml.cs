@@ -293,7 +293,7 @@ namespace Jalmetor.NovaScope.View.Print
             {
                 if (ViewMeasurement.ActiveMeasurement != null)
                     return ViewMeasurement.ActiveMeasurement.PatientData.Gender.ToString();
-                return General.Enums.EGender.M.ToString();
+                return General.Enums.EGender.Male.ToString();
             }
         }
 
@@ -570,7 +570,7 @@ namespace Jalmetor.NovaScope.View.Print
             {
                 if (ViewMeasurement.ActiveMeasurement != null)
                     return ViewMeasurement.ActiveMeasurement.PatientData.Gender.ToString();
-                return General.Enums.EGender.M.ToString();
+                return General.Enums.EGender.Male.ToString();
             }
         }
 
@@ -609,7 +609,7 @@ namespace Jalmetor.NovaScope.View.Print
         /// case, including missing results, a new empty ProtocolResults is returned, so callers
         /// never get null. Each such read creates a new instance.
         /// </summary>
-        public ProtocolResults ProtocolResults => ViewMeasurement?.ActiveMeasurement?.ActiveApplication is { AppType: General.Enums.EApplication.CRTApp } ? ((Model.CRT.AppCrtProtocol)ViewMeasurement.ActiveMeasurement.ActiveApplication).ProtocolResults ?? new ProtocolResults() : new ProtocolResults();
+        public ProtocolResults ProtocolResults => ViewMeasurement?.ActiveMeasurement?.ActiveApplication is { AppType: General.Enums.EApplication.CRT } ? ((Model.CRT.AppCrtProtocol)ViewMeasurement.ActiveMeasurement.ActiveApplication).ProtocolResults ?? new ProtocolResults() : new ProtocolResults();
 
         /// <summary>
         /// The cast to int drops the fraction of each actual AV delay: 120.7 becomes 120.

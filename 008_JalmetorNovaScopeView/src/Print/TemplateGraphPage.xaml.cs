@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Jalmetor.NovaScope.Settings.Helpers;
-using Jalmetor.NovaScope.ViewModel.Template;
 using Jalmetor.NovaScope.Graph;
 using Jalmetor.NovaScope.ViewModel.Graph;
-using Jalmetor.NovaScope.ViewModel.Graph.Layer;
 
 namespace Jalmetor.NovaScope.View.Print
 {

@@ -53,7 +53,7 @@ namespace Jalmetor.NovaScope.Graph.Layer
                 // Incremental updates repaint fully only when the remove-overlap strategy has
                 // swapped its bitmap buffers.
                 DrawMarkersInBitmap(graphBitmapDrawing,
-                    graphBitmapDrawing.ScaleX.PlotStrategy.Strategy == EGraphPlotStrategy.RemoveOverlap && graphBitmapDrawing.Data.Swapped);
+                    graphBitmapDrawing.ScaleX.PlotStrategy.Strategy == EGraphPlotStrategy.Roll && graphBitmapDrawing.Data.Swapped);
             }
         }
 
@@ -144,7 +144,7 @@ namespace Jalmetor.NovaScope.Graph.Layer
                                 {
                                     using var font = new System.Drawing.Font(
                                         graphBitmapDrawing.ScaleX.FontFamily, graphBitmapDrawing.ScaleX.FontSize);
-                                    using var pen = new System.Drawing.Pen(SystemDrawingConverter.Convert(MarkerColors.MarkerTypeColorBrightness(EMarkerType.UIAutomation, gm.Visible ? 0 : -0.8f)), 2);
+                                    using var pen = new System.Drawing.Pen(SystemDrawingConverter.Convert(MarkerColors.MarkerTypeColorBrightness(EMarkerType.Recording, gm.Visible ? 0 : -0.8f)), 2);
                                     var sizeInPixels = graphBitmapDrawing.MeasureString(gm.Label, font);
                                     var x1Px = graphBitmapDrawing.Data.UnitsToPixelsInNew(x1);
                                     // A caption starting left of the previous caption's right edge

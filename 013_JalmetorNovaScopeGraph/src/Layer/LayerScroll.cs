@@ -121,8 +121,8 @@ namespace Jalmetor.NovaScope.Graph.Layer
         {
             switch (Scroll.ScrollType)
             {
-                case EScrollType.BothXAxes:
-                    // For BothXAxes the bar shows only when the view is narrower than the recorded
+                case EScrollType.Visible:
+                    // For Visible the bar shows only when the view is narrower than the recorded
                     // range, i.e. some recorded time lies outside it.
                     if ((Scroll?.Show ?? false) && Scroll.GraphScale?.TotalUnitRange?.Min > 0)
                     {
@@ -132,10 +132,10 @@ namespace Jalmetor.NovaScope.Graph.Layer
 
                     return false;
 
-                case EScrollType.Arbitrary:
+                case EScrollType.Auto:
                     return Scroll.Show;
 
-                case EScrollType.None:
+                case EScrollType.Hide:
                 default:
                     return false;
             }

@@ -206,7 +206,7 @@ namespace Jalmetor.NovaScope.Graph.Layer
                     }
 
                     // draw min-max line
-                    if (signalType == ESignalType.Periodic && currentRangeBetweenPointsNormalized > currentRangeBetweenPoints)
+                    if (signalType == ESignalType.Waveform && currentRangeBetweenPointsNormalized > currentRangeBetweenPoints)
                     {
                         DrawMinMax(graphBitmapDrawing, drawMinMax ? gdiPenMinMax : gdiPen, unitsX, pointsMin[index], pointsMax[index], clippingRectangle);
                     }

@@ -416,7 +416,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                 var dataZoom = this.Data as GraphToolDataZoom;
                 if (dataZoom != null)
                 {
-                    dataZoom.ZoomStrategy = EZoomStrategy.Center;
+                    dataZoom.ZoomStrategy = EZoomStrategy.Factor;
                     dataZoom.ZoomCenterPixel = (int)(pos.X + 0.5);
                     dataZoom.ZoomFactor = e.Delta > 0 ? 1.0 / ZoomFactor : ZoomFactor;
                     dataZoom.Execute();
@@ -444,7 +444,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                                     // zoom; otherwise Min and Max are ordered so Min <= Max.
                                     if (zoomEndPixel != this.zoomStartPixel)
                                     {
-                                        dataZoom.ZoomStrategy = EZoomStrategy.Range;
+                                        dataZoom.ZoomStrategy = EZoomStrategy.PixelRange;
                                         if (this.zoomStartPixel <= zoomEndPixel)
                                         {
                                             dataZoom.ZoomPixelRange.Min = this.zoomStartPixel;
@@ -485,7 +485,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                     var dataZoom = this.Data as GraphToolDataZoom;
                     if (dataZoom != null)
                     {
-                        dataZoom.ZoomStrategy = EZoomStrategy.Undo;
+                        dataZoom.ZoomStrategy = EZoomStrategy.ViewAll;
                         dataZoom.Execute();
                         // Marked handled so the undo is not processed again further up.
                         e.Handled = true;

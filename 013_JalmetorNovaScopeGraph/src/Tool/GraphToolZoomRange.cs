@@ -121,7 +121,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                                         // zoom to an empty range.
                                         if (zoomEndPixel != this.zoomStartPixel)
                                         {
-                                            zoom.ZoomStrategy = EZoomStrategy.ZoomSetRange;
+                                            zoom.ZoomStrategy = EZoomStrategy.PixelRange;
                                             // The pixel range is ordered so Min is never greater
                                             // than Max, whichever way the user dragged.
                                             if (this.zoomStartPixel <= zoomEndPixel)

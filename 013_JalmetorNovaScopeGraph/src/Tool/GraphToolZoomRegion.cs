@@ -156,7 +156,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                                     {
                                         if (this.Data is GraphToolDataZoom zoom)
                                         {
-                                            zoom.ZoomStrategy = EZoomStrategy.ZoomSetRange;
+                                            zoom.ZoomStrategy = EZoomStrategy.PixelRange;
                                             // The pixel range is ordered so Min is never greater
                                             // than Max, whichever way the user dragged.
                                             if (this.zoomStartPixel <= zoomEndPixel)

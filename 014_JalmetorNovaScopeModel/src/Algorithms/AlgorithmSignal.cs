@@ -25,7 +25,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
         /// </summary>
         public AlgorithmSignal()
         {
-            SourceType = ESourceType.AlgorithmType;
+            SourceType = ESourceType.Algorithm;
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
         {
             Licensed = calcModule.CheckLicense(algorithmIdentifier);
             SignalIdentifier = algorithmIdentifier;
-            SourceType = ESourceType.AlgorithmType;
+            SourceType = ESourceType.Algorithm;
             Init();
 
         }

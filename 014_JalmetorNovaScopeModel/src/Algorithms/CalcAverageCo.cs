@@ -15,12 +15,12 @@ namespace Jalmetor.NovaScope.Model.Algorithms
         /// <summary>
         /// Name of the input signal that is read from DataIn and registered as the required input.
         /// </summary>
-        private const ESignalIdentifier CoAlgorithmIdentifier = ESignalIdentifier.Co;
+        private const ESignalIdentifier CoAlgorithmIdentifier = ESignalIdentifier.AverageCO;
         private AlgorithmSignal algoSignal;
         private WalkingAverage avgCo;
         private bool running;
 
-        public CalcAverageCo(AlgorithmManager algorithmManager) : base(algorithmManager, ESignalSourceIdentifier.Task)
+        public CalcAverageCo(AlgorithmManager algorithmManager) : base(algorithmManager, ESignalSourceIdentifier.AverageCO)
         {
             // to be used as input in Task
         }

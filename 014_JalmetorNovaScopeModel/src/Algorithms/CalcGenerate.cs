@@ -4,7 +4,6 @@ using System.Threading;
 using System.Windows;
 using Jalmetor.NovaScope.Model.LargeList;
 using Jalmetor.NovaScope.General.Enums;
-using Jalmetor.NovaScope.General.TimeSync;
 using Jalmetor.NovaScope.Logging;
 using Jalmetor.NovaScope.Settings;
 using Math = System.Math;
@@ -50,19 +49,19 @@ namespace Jalmetor.NovaScope.Model.Algorithms
 
             if (GeneralSystemSettings.GenerateConstant)
             {
-                constantSignal = new AlgorithmSignal(this, ESignalIdentifier.GenConstant);
+                constantSignal = new AlgorithmSignal(this, ESignalIdentifier.Constant);
                 Algorithms.Add(constantSignal);
             }
 
             if (GeneralSystemSettings.GenerateSine)
             {
-                sineWaveSignal = new AlgorithmSignal(this, ESignalIdentifier.GenSine);
+                sineWaveSignal = new AlgorithmSignal(this, ESignalIdentifier.SineWave);
                 Algorithms.Add(sineWaveSignal);
             }
 
             if (GeneralSystemSettings.GenerateBlock)
             {
-                blockWaveSignal = new AlgorithmSignal(this, ESignalIdentifier.GenBlock);
+                blockWaveSignal = new AlgorithmSignal(this, ESignalIdentifier.BlockWave);
                 Algorithms.Add(blockWaveSignal);
             }
 

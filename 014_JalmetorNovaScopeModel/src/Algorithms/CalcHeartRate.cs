@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 
-using Jalmetor.NovaScope.Debug.Wpf.Wpf2DChart;
 using Jalmetor.NovaScope.General;
 using Jalmetor.NovaScope.General.Enums;
 using Jalmetor.NovaScope.HardwareInterface;
@@ -31,12 +30,12 @@ namespace Jalmetor.NovaScope.Model.Algorithms
         private int previousSourceSignalId;
 
         public CalcHeartRate(AlgorithmManager algorithmManager)
-            : base(algorithmManager, ESignalSourceIdentifier.SystemCalc)
+            : base(algorithmManager, ESignalSourceIdentifier.HeartRate)
         {
             // Select modelflow or beat-by-beat input
             inputSignalIdAp = GeneralSystemSettings.CalcHrUseHrModelflow
-                ? ESignalIdentifier.HrModelflow1Hz
-                : ESignalIdentifier.Hr;
+                ? ESignalIdentifier.HrMF
+                : ESignalIdentifier.HrAP;
             Logger.Info(CultureInfo.InvariantCulture, $"CalcHeartRate: AP input signal = 0x{(int)inputSignalIdAp:x2} ({inputSignalIdAp.ToString()})");
         }
 
@@ -47,9 +46,9 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 if (hrOutputSource == null)
                 {
                     // Until InitializeAlgorithms creates the signal, the measurement's existing
-                    // HeartRateSource signal is used. The result is null if that signal is missing
+                    // HrSource signal is used. The result is null if that signal is missing
                     // or is not an AlgorithmSignal.
-                    return Measurement.Signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.HeartRateSource) as AlgorithmSignal;
+                    return Measurement.Signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.HrSource) as AlgorithmSignal;
                 }
                 return hrOutputSource;
             }
@@ -62,7 +61,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 if (hrOutputSourceSignalId == null)
                 {
                     // Same fallback as HrSource, for the signal-id trace.
-                    return Measurement.Signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.HeartRateSourceSignalId) as AlgorithmSignal;
+                    return Measurement.Signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.HrSourceSignal) as AlgorithmSignal;
                 }
                 return hrOutputSourceSignalId;
             }
@@ -80,8 +79,8 @@ namespace Jalmetor.NovaScope.Model.Algorithms
             if (Algorithms.Count == 0)
             {
                 hrOutput = new HeartRateSignal(this);
-                hrOutputSource = new AlgorithmSignal(this, ESignalIdentifier.HeartRateSource);
-                hrOutputSourceSignalId = new AlgorithmSignal(this, ESignalIdentifier.HeartRateSourceSignalId);
+                hrOutputSource = new AlgorithmSignal(this, ESignalIdentifier.HrSource);
+                hrOutputSourceSignalId = new AlgorithmSignal(this, ESignalIdentifier.HrSourceSignal);
 
                 Algorithms.Add(hrOutput);
                 Algorithms.Add(hrOutputSource);
@@ -120,9 +119,9 @@ namespace Jalmetor.NovaScope.Model.Algorithms
             // and the output id Unknown. Add throws if this method runs twice on the same
             // instance.
             sources.Add(EHeartRateSource.None, new HeartRateSource(null, null));
-            sources.Add(EHeartRateSource.Ecg, new HeartRateSource(instrument?.Ecg, signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.Hr_Ecg)));
+            sources.Add(EHeartRateSource.Ecg, new HeartRateSource(instrument?.Ecg, signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.EcgHR)));
             sources.Add(EHeartRateSource.AP, new HeartRateSource(instrument?.Nibpm, signals.FirstOrDefault(s => s.SignalIdentifier == inputSignalIdAp)));
-            sources.Add(EHeartRateSource.SpO2, new HeartRateSource(instrument?.SpO2, signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.HrSpO2)));
+            sources.Add(EHeartRateSource.SpO2, new HeartRateSource(instrument?.SpO2, signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.SpO2HR)));
 
             #endregion Initialize heart rate sources
 
@@ -324,7 +323,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                           hrInput.Signal.AsILargeListDouble.SourceDataCount - 1);
 
                 hrOutput.CurrentSource = bestSource;
-                hrOutput.CurrentSourceSignalId = hrInput?.Signal != null ? hrInput.Signal.SignalIdentifier : ESignalIdentifier.Unknown;
+                hrOutput.CurrentSourceSignalId = hrInput?.Signal != null ? hrInput.Signal.SignalIdentifier : ESignalIdentifier.Undefined;
 
                 DataIn.Add(hrInputDataBuffer);
             }

@@ -29,7 +29,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
         {
             // A stored input signal id of zero or less means none was chosen, so finger pressure
             // is used as the default.
-            this.inputSignalId = (int)algorithmManager.Measurement.ModelFlowInputSignalId > 0 ? algorithmManager.Measurement.ModelFlowInputSignalId : ESignalIdentifier.FingerPressure;
+            this.inputSignalId = (int)algorithmManager.Measurement.ModelFlowInputSignalId > 0 ? algorithmManager.Measurement.ModelFlowInputSignalId : ESignalIdentifier.FinAP;
             // Log them
             Logger.Info(CultureInfo.InvariantCulture, "CalcModelFlow: ModelFlow version = {0}", this.modelFlow.Version);
             Logger.Info(CultureInfo.InvariantCulture, "CalcModelFlow: ModelFlow input signal = 0x{0:x2} ({1})", (int)this.inputSignalId, this.inputSignalId.ToString());
@@ -61,37 +61,37 @@ namespace Jalmetor.NovaScope.Model.Algorithms
 
             this.Algorithms.AddRange(new List<AlgorithmSignal>()
             {
-                new AlgorithmSignal(this, ESignalIdentifier.PressureWaveBrachial),
-                new AlgorithmSignal(this, ESignalIdentifier.PressureWaveAorta),
+                new AlgorithmSignal(this, ESignalIdentifier.ReBAP),
+                new AlgorithmSignal(this, ESignalIdentifier.ReAoP),
                 new AlgorithmSignal(this, ESignalIdentifier.Flow),
-                new AlgorithmSignal(this, ESignalIdentifier.PhysioActive),
-                new AlgorithmSignal(this, ESignalIdentifier.DetectionNoPulse),
+                new AlgorithmSignal(this, ESignalIdentifier.Physiocal),
+                new AlgorithmSignal(this, ESignalIdentifier.NoBeat),
                 new AlgorithmSignal(this, ESignalIdentifier.SysReBAP),
                 new AlgorithmSignal(this, ESignalIdentifier.DiaReBAP),
                 new AlgorithmSignal(this, ESignalIdentifier.MapReBAP),
-                new AlgorithmSignal(this, ESignalIdentifier.SysFinAp),
-                new AlgorithmSignal(this, ESignalIdentifier.DiaFinAp),
-                new AlgorithmSignal(this, ESignalIdentifier.MapFinAp),
-                new AlgorithmSignal(this, ESignalIdentifier.IBI),
-                new AlgorithmSignal(this, ESignalIdentifier.HR),
-                new AlgorithmSignal(this, ESignalIdentifier.dpdt),
+                new AlgorithmSignal(this, ESignalIdentifier.SysFinAPModelFlow),
+                new AlgorithmSignal(this, ESignalIdentifier.DiaFinAPModelFlow),
+                new AlgorithmSignal(this, ESignalIdentifier.MapFinAPModelFlow),
+                new AlgorithmSignal(this, ESignalIdentifier.IbiMF),
+                new AlgorithmSignal(this, ESignalIdentifier.HrMF),
+                new AlgorithmSignal(this, ESignalIdentifier.DpDtReBAP),
                 new AlgorithmSignal(this, ESignalIdentifier.SPTI),
                 new AlgorithmSignal(this, ESignalIdentifier.RPP),
                 new AlgorithmSignal(this, ESignalIdentifier.DPTI),
-                new AlgorithmSignal(this, ESignalIdentifier.DPTIByDt),
-                new AlgorithmSignal(this, ESignalIdentifier.SVFromCalc),
-                new AlgorithmSignal(this, ESignalIdentifier.COFromCalc),
+                new AlgorithmSignal(this, ESignalIdentifier.DPTIPerSPTI),
+                new AlgorithmSignal(this, ESignalIdentifier.SV),
+                new AlgorithmSignal(this, ESignalIdentifier.CO),
                 new AlgorithmSignal(this, ESignalIdentifier.LVET),
-                new AlgorithmSignal(this, ESignalIdentifier.Zao),
+                new AlgorithmSignal(this, ESignalIdentifier.ZAo),
                 new AlgorithmSignal(this, ESignalIdentifier.Cwk),
-                new AlgorithmSignal(this, ESignalIdentifier.Rp),
-                new AlgorithmSignal(this, ESignalIdentifier.TPRFromCalc),
+                new AlgorithmSignal(this, ESignalIdentifier.RP),
+                new AlgorithmSignal(this, ESignalIdentifier.TPR),
                 new AlgorithmSignal(this, ESignalIdentifier.MaxAortaArea),
-                new AlgorithmSignal(this, ESignalIdentifier.PatientDuBoisBSA),
+                new AlgorithmSignal(this, ESignalIdentifier.BSA),
 
-                new AlgorithmSignal(this, ESignalIdentifier.SVIDuBois),
-                new AlgorithmSignal(this, ESignalIdentifier.CIDuBois),
-                new AlgorithmSignal(this, ESignalIdentifier.TPRIDuBois)
+                new AlgorithmSignal(this, ESignalIdentifier.SVI),
+                new AlgorithmSignal(this, ESignalIdentifier.CI),
+                new AlgorithmSignal(this, ESignalIdentifier.TPRI)
             });
         }
 
@@ -125,12 +125,12 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 // When licensed, create a signal and add it to and algorithm container and create (virtual) path to export values
                 switch (algoSignal.SignalIdentifier)
                 {
-                    case ESignalIdentifier.PressureWaveAorta:
+                    case ESignalIdentifier.ReAoP:
                         algoSignal.Initialize(aortaLargeListContainer);
                         aorta.Add(algoSignal);
                         break;
 
-                    case ESignalIdentifier.PressureWaveBrachial:
+                    case ESignalIdentifier.ReBAP:
                         algoSignal.Initialize(brachialLargeListContainer);
                         brachial.Add(algoSignal);
                         break;
@@ -140,8 +140,8 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                         flow.Add(algoSignal);
                         break;
 
-                    case ESignalIdentifier.PhysioActive:
-                    case ESignalIdentifier.DetectionNoPulse:
+                    case ESignalIdentifier.Physiocal:
+                    case ESignalIdentifier.NoBeat:
                         algoSignal.Initialize(detectLargeListContainer);
                         detection.Add(algoSignal);
                         break;
@@ -153,31 +153,31 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                         derived.Add(algoSignal);
                         break;
 
-                    case ESignalIdentifier.IBI:
-                    case ESignalIdentifier.HR:
-                    case ESignalIdentifier.dpdt:
+                    case ESignalIdentifier.IbiMF:
+                    case ESignalIdentifier.HrMF:
+                    case ESignalIdentifier.DpDtReBAP:
                     case ESignalIdentifier.SPTI:
                     case ESignalIdentifier.RPP:
                     case ESignalIdentifier.DPTI:
-                    case ESignalIdentifier.DPTIByDt:
-                    case ESignalIdentifier.SysFinAp:
-                    case ESignalIdentifier.DiaFinAp:
-                    case ESignalIdentifier.MapFinAp:
+                    case ESignalIdentifier.DPTIPerSPTI:
+                    case ESignalIdentifier.SysFinAPModelFlow:
+                    case ESignalIdentifier.DiaFinAPModelFlow:
+                    case ESignalIdentifier.MapFinAPModelFlow:
                         algoSignal.Initialize(derived2LargeListContainer);
                         derived2.Add(algoSignal);
                         break;
 
-                    case ESignalIdentifier.SVFromCalc:
-                    case ESignalIdentifier.COFromCalc:
-                    case ESignalIdentifier.SVIDuBois:
-                    case ESignalIdentifier.CIDuBois:
+                    case ESignalIdentifier.SV:
+                    case ESignalIdentifier.CO:
+                    case ESignalIdentifier.SVI:
+                    case ESignalIdentifier.CI:
                     case ESignalIdentifier.LVET:
-                    case ESignalIdentifier.Zao:
+                    case ESignalIdentifier.ZAo:
                     case ESignalIdentifier.Cwk:
-                    case ESignalIdentifier.Rp:
-                    case ESignalIdentifier.TPRFromCalc:
-                    case ESignalIdentifier.PatientDuBoisBSA:
-                    case ESignalIdentifier.TPRIDuBois:
+                    case ESignalIdentifier.RP:
+                    case ESignalIdentifier.TPR:
+                    case ESignalIdentifier.BSA:
+                    case ESignalIdentifier.TPRI:
                     case ESignalIdentifier.MaxAortaArea:
                         algoSignal.Initialize(hemoLargeListContainer);
                         hemodynamics.Add(algoSignal);
@@ -192,7 +192,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
             UpdateMeasurementProperties();
 
             // Add extra parameters
-            this.modelFlow.PressureType = EPressureType.Tonometry;
+            this.modelFlow.PressureType = EPressureType.Finger;
 
             // Add all the derived physiological signals (finaps + advanced)
             Measurement.AddAlgorithmSignals(brachialLargeListContainer, brachial.ToArray());
@@ -310,11 +310,11 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                     {
                         switch (algorithmSignal.SignalIdentifier)
                         {
-                            case ESignalIdentifier.PressureWaveAorta:
+                            case ESignalIdentifier.ReAoP:
                                 EnqueueNewSample(algorithmSignal, output.Reconstructed.ReAoP_mmHg, output.Reconstructed.ReAoPDelay_samples);
                                 break;
 
-                            case ESignalIdentifier.PressureWaveBrachial:
+                            case ESignalIdentifier.ReBAP:
                                 EnqueueNewSample(algorithmSignal, output.Reconstructed.ReBAP_mmHg, output.Reconstructed.ReBAPDelay_samples);
                                 break;
 
@@ -338,35 +338,35 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                         {
                             switch (algorithmSignal.SignalIdentifier)
                             {
-                                case ESignalIdentifier.PhysioActive:
+                                case ESignalIdentifier.Physiocal:
                                     EnqueueNewSample(algorithmSignal, output.Detection.DetectPhysiocalActive ? 1 : 0, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.DetectionNoPulse:
+                                case ESignalIdentifier.NoBeat:
                                     EnqueueNewSample(algorithmSignal, output.Detection.DetectNoBeat ? 1 : 0, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.SysFinAp:
+                                case ESignalIdentifier.SysFinAPModelFlow:
                                     EnqueueNewSample(algorithmSignal, output.PressureDerived.SysFinAP_mmHg, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.DiaFinAp:
+                                case ESignalIdentifier.DiaFinAPModelFlow:
                                     EnqueueNewSample(algorithmSignal, output.PressureDerived.DiaFinAP_mmHg, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.MapFinAp:
+                                case ESignalIdentifier.MapFinAPModelFlow:
                                     EnqueueNewSample(algorithmSignal, output.PressureDerived.MapFinAP_mmHg, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.IBI:
+                                case ESignalIdentifier.IbiMF:
                                     EnqueueNewSample(algorithmSignal, output.PressureDerived.IBI_ms, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.HR:
+                                case ESignalIdentifier.HrMF:
                                     EnqueueNewSample(algorithmSignal, output.PressureDerived.HR_beats_per_min, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.dpdt:
+                                case ESignalIdentifier.DpDtReBAP:
                                     EnqueueNewSample(algorithmSignal, output.PressureDerived.Dpdt_mmHg_per_s, delayInSamples);
                                     break;
 
@@ -382,7 +382,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                                     EnqueueNewSample(algorithmSignal, output.PressureDerived.DPTI_mmHg_s, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.DPTIByDt:
+                                case ESignalIdentifier.DPTIPerSPTI:
                                     EnqueueNewSample(algorithmSignal, output.PressureDerived.DPTI_per_SPTI, delayInSamples);
                                     break;
                             }
@@ -417,11 +417,11 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                                     EnqueueNewSample(algorithmSignal, output.PressureDerived.MapReBAP_mmHg, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.SVFromCalc:
+                                case ESignalIdentifier.SV:
                                     EnqueueNewSample(algorithmSignal, output.Hemodynamics.SV_ml, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.COFromCalc:
+                                case ESignalIdentifier.CO:
                                     EnqueueNewSample(algorithmSignal, output.Hemodynamics.CO_l_per_min, delayInSamples);
                                     break;
 
@@ -429,7 +429,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                                     EnqueueNewSample(algorithmSignal, output.Hemodynamics.LVET_ms, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.Zao:
+                                case ESignalIdentifier.ZAo:
                                     EnqueueNewSample(algorithmSignal, output.Hemodynamics.Zao_MU, delayInSamples);
                                     break;
 
@@ -437,11 +437,11 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                                     EnqueueNewSample(algorithmSignal, output.Hemodynamics.Cwk_ml_per_mmHg, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.Rp:
+                                case ESignalIdentifier.RP:
                                     EnqueueNewSample(algorithmSignal, output.Hemodynamics.Rp_MU, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.TPRFromCalc:
+                                case ESignalIdentifier.TPR:
                                     EnqueueNewSample(algorithmSignal, output.Hemodynamics.TPR_MU, delayInSamples);
                                     break;
 
@@ -449,19 +449,19 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                                     EnqueueNewSample(algorithmSignal, output.Hemodynamics.MaxAortaArea_mm2, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.PatientDuBoisBSA:
+                                case ESignalIdentifier.BSA:
                                     EnqueueNewSample(algorithmSignal, output.Indexed.BSA_m2, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.SVIDuBois:
+                                case ESignalIdentifier.SVI:
                                     EnqueueNewSample(algorithmSignal, output.Indexed.SVI_ml_per_m2, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.CIDuBois:
+                                case ESignalIdentifier.CI:
                                     EnqueueNewSample(algorithmSignal, output.Indexed.CI_l_per_min_m2, delayInSamples);
                                     break;
 
-                                case ESignalIdentifier.TPRIDuBois:
+                                case ESignalIdentifier.TPRI:
                                     EnqueueNewSample(algorithmSignal, output.Indexed.TPRI_MU_m2, delayInSamples);
                                     break;
                             }
@@ -481,7 +481,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
             {
                 EGender.Male => ModelFlowGender.Male,
                 EGender.Female => ModelFlowGender.Female,
-                _ => ModelFlowGender.Unknown,
+                _ => ModelFlowGender.Unspecified,
             };
             // Age is given in whole years by integer division, so 23 months becomes 1 year. An age
             // under 12 months gives 0, and CalculateModule then skips all calculation.

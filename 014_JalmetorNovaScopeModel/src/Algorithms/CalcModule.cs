@@ -216,12 +216,12 @@ namespace Jalmetor.NovaScope.Model.Algorithms
         /// <returns></returns>
         protected static string GetString(int signalId)
         {
-            // Identifiers up to AlgorithmStart are used as they are; larger values have
-            // AlgorithmStart subtracted before conversion, so the result names the offset value.
-            if (signalId <= (int)ESignalIdentifier.AlgorithmStart)
+            // Identifiers up to AlgorithmIdentifierBase are used as they are; larger values have
+            // AlgorithmIdentifierBase subtracted before conversion, so the result names the offset value.
+            if (signalId <= (int)ESignalSourceIdentifier.AlgorithmIdentifierBase)
                 return ((ESignalIdentifier)signalId).ToString();
 
-            return ((ESignalIdentifier)(signalId - (int)ESignalIdentifier.AlgorithmStart)).ToString();
+            return ((ESignalIdentifier)(signalId - (int)ESignalSourceIdentifier.AlgorithmIdentifierBase)).ToString();
         }
 
 
@@ -301,9 +301,9 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 ContinuousDataBuffer continuousDataBuffer = item.Value; // Keep NULL when DataInCont is not used
 
                 Signal signal = null;
-                // Identifiers above AlgorithmStart are looked up among other modules' algorithm
+                // Identifiers above AlgorithmIdentifierBase are looked up among other modules' algorithm
                 // signals first; if none is found there, the measurement signals are searched.
-                if ((int)signalIdentifier > (int)ESignalIdentifier.AlgorithmStart)
+                if ((int)signalIdentifier > (int)ESignalSourceIdentifier.AlgorithmIdentifierBase)
                     signal = this.AlgorithmManager.FindSignal(signalIdentifier);
                 if (signal == null)
                     signal =

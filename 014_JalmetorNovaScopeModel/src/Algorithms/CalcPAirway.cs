@@ -6,7 +6,7 @@ using Jalmetor.NovaScope.Settings;
 namespace Jalmetor.NovaScope.Model.Algorithms
 {
     /// <summary>
-    /// Passes PAirwayDevice samples through to the PAirway algorithm signal with gaps filled;
+    /// Passes ArmCuffPressure samples through to the PAirway algorithm signal with gaps filled;
     /// samples are discarded unless EnableSignal is set.
     /// </summary>
     public class CalcPAirway : CalcModule
@@ -14,7 +14,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
         private AlgorithmSignal algoSignal;
         private DeviceIdentificationResults deviceIdentificationResults;
 
-        public CalcPAirway(AlgorithmManager algorithmManager) : base(algorithmManager, ESignalSourceIdentifier.PAirway)
+        public CalcPAirway(AlgorithmManager algorithmManager) : base(algorithmManager, ESignalSourceIdentifier.GAT)
         {
             this.deviceIdentificationResults =
                 SettingsManager.Instance.GetSettingOnly<DeviceIdentificationResults>(
@@ -31,7 +31,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 return; // Only called once; when measurement model has been created. Not when signal library is updated.
 
             // Add the required input signals to the base container:
-            this.AddRequiredInputSignal(ESignalIdentifier.PAirwayDevice,
+            this.AddRequiredInputSignal(ESignalIdentifier.ArmCuffPressure,
                 new ContinuousDataBuffer(0.005, maxMissingSamplesToInterpolate: 10, defaultValue: 0));
 
             // Algorithm signals:
@@ -55,7 +55,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
 
         protected override void CalculateModule(System.Threading.CancellationToken ct, bool calcAllSamples)
         {
-            var impSignal = this.DataIn.Find(s => s.ModelSignal?.SignalIdentifier == ESignalIdentifier.PAirwayDevice);
+            var impSignal = this.DataIn.Find(s => s.ModelSignal?.SignalIdentifier == ESignalIdentifier.ArmCuffPressure);
             if (this.algoSignal == null || impSignal == null)
                 return;
 

@@ -9,7 +9,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
     /// </summary>
     public class HeartRateSignal : AlgorithmSignal
     {
-        public const ESignalIdentifier HrAlgorithmIdentifier = ESignalIdentifier.HeartRate;
+        public const ESignalIdentifier HrAlgorithmIdentifier = ESignalIdentifier.Hr;
 
         private EHeartRateSource source;
 

@@ -1,5 +1,3 @@
-using Jalmetor.Algorithms.ModelFlow_CS.Data.HeartBeatData;
-using FiSMan.Classes;
 using Jalmetor.NovaScope.General;
 using Jalmetor.NovaScope.Logging;
 using Jalmetor.NovaScope.General.Enums.GAT;
@@ -140,19 +138,19 @@ namespace Jalmetor.NovaScope.Model.GAT
             }
 
             // Store absolute DateTime (primary, precise - stored in UTC)
-            maneuverNode.Descendants().FirstOrDefault()?.SetAttributeValue(GATSettings.XmlNames.GATQueryDateTimeBegin.ToString(), beginDateTime.ToString("yyyy-MM-dd HH:mm:ss.ffff"));
-            maneuverNode.Descendants().FirstOrDefault()?.SetAttributeValue(GATSettings.XmlNames.GATQueryDateTimeEnd.ToString(), endDateTime.ToString("yyyy-MM-dd HH:mm:ss.ffff"));
+            maneuverNode.Descendants().FirstOrDefault()?.SetAttributeValue(GATSettings.XmlNames.BeginTime.ToString(), beginDateTime.ToString("yyyy-MM-dd HH:mm:ss.ffff"));
+            maneuverNode.Descendants().FirstOrDefault()?.SetAttributeValue(GATSettings.XmlNames.EndTime.ToString(), endDateTime.ToString("yyyy-MM-dd HH:mm:ss.ffff"));
 
             // The executed steps go directly under the root node, which is where ParseSettingsNode
             // looks for them on the element it is given.
-            XElement stepsNode = new(GATSettings.XmlNames.GATExecutedSteps.ToString());
+            XElement stepsNode = new(GATSettings.XmlNames.ExecutedSteps.ToString());
             maneuverNode.Add(stepsNode);
             foreach (ExecutedManeuverStep step in ExecutedManeuverSteps)
             {
-                XElement innerStepNode = new(GATSettings.XmlNames.GATExecutedStep.ToString());
+                XElement innerStepNode = new(GATSettings.XmlNames.Step.ToString());
                 stepsNode.Add(innerStepNode);
-                innerStepNode.SetAttributeValue(GATSettings.XmlNames.GATQueryDescription.ToString(), step.Description);
-                innerStepNode.SetAttributeValue(GATSettings.XmlNames.GATStepType.ToString(), step.StepType.ToString());
+                innerStepNode.SetAttributeValue(GATSettings.XmlNames.Description.ToString(), step.Description);
+                innerStepNode.SetAttributeValue(GATSettings.XmlNames.StepType.ToString(), step.StepType.ToString());
                 
                 // Store absolute DateTime (primary, precise - stored in UTC)
                 DateTime stepDateTime = TimeConverter.AbsoluteTimeToDateTime(step.TimeInTicks);
@@ -160,17 +158,17 @@ namespace Jalmetor.NovaScope.Model.GAT
                 DateTime stepDateTimeUtc = stepDateTime.ToUniversalTime();
                 // Only the absolute time is written, never the numeric step time, so files written
                 // here always use the date form.
-                innerStepNode.SetAttributeValue(GATSettings.XmlNames.GATStepAbsoluteTime.ToString(), 
+                innerStepNode.SetAttributeValue(GATSettings.XmlNames.Time.ToString(), 
                     stepDateTimeUtc.ToString("yyyy-MM-dd HH:mm:ss.ffff"));
                 
-                innerStepNode.SetAttributeValue(GATSettings.XmlNames.GATStepValue.ToString(), step.ValueUsedForStepDescription);
+                innerStepNode.SetAttributeValue(GATSettings.XmlNames.ValueUsedForStepDescription.ToString(), step.ValueUsedForStepDescription);
             }
             return maneuverNode;
         }
 
         internal void ParseSettingsNode(XElement elem)
         {
-            XElement? maneuverNode = elem.Element(GATSettings.XmlNames.GATIndividualManeuverResults.ToString());
+            XElement? maneuverNode = elem.Element(GATSettings.XmlNames.Results.ToString());
             // The element name has to match an EGATManeuver member exactly, or Enum.Parse throws
             // before any other parsing takes place.
             Name = (EGATManeuver)Enum.Parse(typeof(EGATManeuver), elem.Name.ToString());
@@ -181,19 +179,19 @@ namespace Jalmetor.NovaScope.Model.GAT
                     case EGATManeuver.Valsalva:
                         ValsalvaManeuverResults valsalvaResults = new()
                         {
-                            ValsalvaRatio = maneuverNode.Attribute(GATSettings.XmlNames.GATResultValsalvaRatio.ToString()).ParseDouble(double.NaN),
+                            ValsalvaRatio = maneuverNode.Attribute(GATSettings.XmlNames.ValsalvaRatio.ToString()).ParseDouble(double.NaN),
                         };
                         // The recovery time is expected as four colon-separated integers
                         // (minutes:seconds:milliseconds after a zero day count becomes hours). For
                         // example, "0:1:30:250" gives 1 h 30 s 250 ms. A missing attribute yields
                         // one empty part, so the indexing below throws.
-                        string[] valsalvaRecoveryTimeStr = maneuverNode.Attribute(GATSettings.XmlNames.GATResultValsalvaMaxRecoveryValue.ToString()).ParseString(string.Empty).Split(':');
+                        string[] valsalvaRecoveryTimeStr = maneuverNode.Attribute(GATSettings.XmlNames.PressureRecoveryTime.ToString()).ParseString(string.Empty).Split(':');
                         // The arguments map to days = 0, hours = part 0, minutes = part 1, seconds
                         // = part 2 and milliseconds = part 3.
                         valsalvaResults.PressureRecoveryTime = new TimeSpan(0, Convert.ToInt32(valsalvaRecoveryTimeStr[0]), Convert.ToInt32(valsalvaRecoveryTimeStr[1]), Convert.ToInt32(valsalvaRecoveryTimeStr[2]), Convert.ToInt32(valsalvaRecoveryTimeStr[3]));
                         ManeuverResults = valsalvaResults;
                         // readin the executed steps
-                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.GATSingleValsalvaStep.ToString()))
+                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.ValsalvaResults.ToString()))
                         {
                             ValsalvaManeuverStepResults temp = new();
                             temp.ParseSettingsNode(innerNode);
@@ -201,74 +199,74 @@ namespace Jalmetor.NovaScope.Model.GAT
                         }
                         break;
 
-                    case EGATManeuver.Breathing:
+                    case EGATManeuver.DeepBreathingTest:
                         ManeuverResults = new DeepBreathingManeuverResults
                         {
-                            RespiratorySinusArrhythmiaRatio = maneuverNode.Attribute(GATSettings.XmlNames.GATRespiratorySinusArrhythmiaRatio.ToString()).ParseDouble(double.NaN),
-                            AreThereAtLeastFiveBreathCycles = maneuverNode.Attribute(GATSettings.XmlNames.GATRespiratorySinusArrhythmiaAreThereRequiredFiveBreathCycles.ToString()).ParseBoolean()
+                            RespiratorySinusArrhythmiaRatio = maneuverNode.Attribute(GATSettings.XmlNames.RespiratorySinusArrhythmiaRatio.ToString()).ParseDouble(double.NaN),
+                            AreThereAtLeastFiveBreathCycles = maneuverNode.Attribute(GATSettings.XmlNames.AreThereAtLeastFiveBreathCycles.ToString()).ParseBoolean()
                         };
                         // readin the executed steps
-                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.GATSingleBreathCycle.ToString()))
+                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.DeepBreathingResults.ToString()))
                         {
                             DeepBreathingManeuverStepResults temp = new();
                             temp.ParseSettingsNode(innerNode);
                             ManeuverResults.ManeuverStepResults.Add(temp);
                         }
                         break;
-                    case EGATManeuver.ColdPressor:
+                    case EGATManeuver.ColdPressorTest:
                         ManeuverResults = new ColdPressorManeuverResults();
                         // readin the executed steps
-                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.GATSingleColdPressor.ToString()))
+                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.ColdPressorResults.ToString()))
                         {
                             ColdPressorManeuverStepResults temp = new();
                             temp.ParseSettingsNode(innerNode);
                             ManeuverResults.ManeuverStepResults.Add(temp);
                         }
                         break;
-                    case EGATManeuver.HandGrip:
+                    case EGATManeuver.HandGripTest:
                         ManeuverResults = new HandGripManeuverResults();
                         // readin the executed steps
-                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.GATSingleHandGrip.ToString()))
+                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.HandGripResults.ToString()))
                         {
                             HandGripManeuverStepResults temp = new();
                             temp.ParseSettingsNode(innerNode);
                             ManeuverResults.ManeuverStepResults.Add(temp);
                         }
                         break;
-                    case EGATManeuver.Stand:
+                    case EGATManeuver.StandTest:
                         ManeuverResults = new StandManeuverResults();
                         // readin the executed steps
-                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.GATSingleStand.ToString()))
+                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.StandResults.ToString()))
                         {
                             StandManeuverStepResults temp = new();
                             temp.ParseSettingsNode(innerNode);
                             ManeuverResults.ManeuverStepResults.Add(temp);
                         }
                         break;
-                    case EGATManeuver.TiltTable:
+                    case EGATManeuver.TiltTableTest:
                         ManeuverResults = new TiltTableManeuverResults();
                         // readin the executed steps
-                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.GATSingleTableTilt.ToString()))
+                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.TiltTableResults.ToString()))
                         {
                             TiltTableManeuverStepResults temp = new();
                             temp.ParseSettingsNode(innerNode);
                             ManeuverResults.ManeuverStepResults.Add(temp);
                         }
                         break;
-                    case EGATManeuver.DrugInjection:
+                    case EGATManeuver.DrugsAdministrationTest:
                         ManeuverResults = new DrugAdministrationManeuverResults();
                         // readin the executed steps
-                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.GATSingleDrugInjection.ToString()))
+                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.DrugAdministrationResults.ToString()))
                         {
                             DrugAdministrationManeuverStepResults temp = new();
                             temp.ParseSettingsNode(innerNode);
                             ManeuverResults.ManeuverStepResults.Add(temp);
                         }
                         break;
-                    case EGATManeuver.CarotidSinusMassage:
+                    case EGATManeuver.CarotidSinusMassageTest:
                         ManeuverResults = new CarotidSinusMassageManeuverResults();
                         // readin the executed steps
-                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.GATSingleCarotidSinusMassage.ToString()))
+                        foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.CarotidSinusMassageResults.ToString()))
                         {
                             CarotidSinusMassageManeuverStepResults temp = new();
                             temp.ParseSettingsNode(innerNode);
@@ -278,13 +276,13 @@ namespace Jalmetor.NovaScope.Model.GAT
 
                     // These maneuver kinds are never written with results, so reading one is
                     // treated as a bad file.
-                    case EGATManeuver.ManualMeasurement:
-                    case EGATManeuver.Other:
+                    case EGATManeuver.Idle:
+                    case EGATManeuver.Unknown:
                     default:
                         throw new ArgumentException($"Name was not found {Name}", nameof(Name));
                 }
                 // Read start time info - use absolute DateTime if available (primary, precise)
-                DateTime absoluteBeginDateTime = maneuverNode.Attribute(GATSettings.XmlNames.GATQueryDateTimeBegin.ToString()).ParseDateTime(DateTime.MinValue);
+                DateTime absoluteBeginDateTime = maneuverNode.Attribute(GATSettings.XmlNames.BeginTime.ToString()).ParseDateTime(DateTime.MinValue);
                 if (absoluteBeginDateTime != DateTime.MinValue)
                 {
                     BeginTime = (long)TimeConverter.DateTimeToAbsoluteTime(absoluteBeginDateTime);
@@ -294,11 +292,11 @@ namespace Jalmetor.NovaScope.Model.GAT
                 {
                     // Older files keep a plain number in the same attribute. That number fails
                     // ParseDateTime and is taken as raw absolute time, or 0 when absent.
-                    BeginTime = maneuverNode.Attribute(GATSettings.XmlNames.GATQueryDateTimeBegin.ToString()).ParseLong(0L);
+                    BeginTime = maneuverNode.Attribute(GATSettings.XmlNames.BeginTime.ToString()).ParseLong(0L);
                 }
 
                 // Read end time info - use absolute DateTime if available (primary, precise)
-                DateTime absoluteEndDateTime = maneuverNode.Attribute(GATSettings.XmlNames.GATQueryDateTimeEnd.ToString()).ParseDateTime(DateTime.MinValue);
+                DateTime absoluteEndDateTime = maneuverNode.Attribute(GATSettings.XmlNames.EndTime.ToString()).ParseDateTime(DateTime.MinValue);
                 if (absoluteEndDateTime != DateTime.MinValue)
                 {
                     EndTime = (long)TimeConverter.DateTimeToAbsoluteTime(absoluteEndDateTime);
@@ -306,9 +304,9 @@ namespace Jalmetor.NovaScope.Model.GAT
                 // Backward compatibility: fallback to a numeric time value if no date is stored
                 else
                 {
-                    EndTime = maneuverNode.Attribute(GATSettings.XmlNames.GATQueryDateTimeEnd.ToString()).ParseLong(0L);
+                    EndTime = maneuverNode.Attribute(GATSettings.XmlNames.EndTime.ToString()).ParseLong(0L);
                 }
-                XElement? hrvNode = maneuverNode.Element(GATSettings.XmlNames.GATResultHRV.ToString());
+                XElement? hrvNode = maneuverNode.Element(GATSettings.XmlNames.HRV.ToString());
                 // The executed steps are read only if the HRV node exists, so a file without HRV
                 // loses its step list as well.
                 if (hrvNode == null)
@@ -321,21 +319,21 @@ namespace Jalmetor.NovaScope.Model.GAT
                 // duplicate steps.
                 ExecutedManeuverSteps = new List<ExecutedManeuverStep>();
                 // The steps are looked up on the outer element, not on the results node.
-                XElement? executedStepsNode = elem.Element(GATSettings.XmlNames.GATExecutedSteps.ToString());
+                XElement? executedStepsNode = elem.Element(GATSettings.XmlNames.ExecutedSteps.ToString());
                 if (executedStepsNode == null)
                 {
                     Logger.Error("ExecutedManeuver.ParseSettingsNode: executedStepsNode was null");
                     return;
                 }
-                foreach (var innerNode in executedStepsNode.Elements().Where(x => x.Name == GATSettings.XmlNames.GATExecutedStep.ToString()))
+                foreach (var innerNode in executedStepsNode.Elements().Where(x => x.Name == GATSettings.XmlNames.Step.ToString()))
                 {
                     ExecutedManeuverStep innerManeuverStep = new()
                     {
-                        Description = innerNode.Attribute(GATSettings.XmlNames.GATQueryDescription.ToString()).ParseString(string.Empty),
-                        StepType = innerNode.Attribute(GATSettings.XmlNames.GATStepType.ToString()).ParseEnum(EGATManeuverStepType.Invalid)
+                        Description = innerNode.Attribute(GATSettings.XmlNames.Description.ToString()).ParseString(string.Empty),
+                        StepType = innerNode.Attribute(GATSettings.XmlNames.StepType.ToString()).ParseEnum(EGATManeuverStepType.UserControlled)
                     };
                     // Parse step time - prefer absolute DateTime if available
-                    XAttribute? absoluteTimeAttr = innerNode.Attribute(GATSettings.XmlNames.GATStepAbsoluteTime.ToString());
+                    XAttribute? absoluteTimeAttr = innerNode.Attribute(GATSettings.XmlNames.Time.ToString());
                     if (absoluteTimeAttr != null)
                     {
                         DateTime absoluteStepDateTime = absoluteTimeAttr.ParseDateTime(DateTime.MinValue);
@@ -347,15 +345,15 @@ namespace Jalmetor.NovaScope.Model.GAT
                     // Fallback to relative time if absolute time not available
                     if (innerManeuverStep.TimeInTicks == 0)
                     {
-                        innerManeuverStep.TimeInTicks = innerNode.Attribute(GATSettings.XmlNames.GATStepTime.ToString()).ParseLong(0L);
+                        innerManeuverStep.TimeInTicks = innerNode.Attribute(GATSettings.XmlNames.TimeInTicks.ToString()).ParseLong(0L);
                     }
-                    innerManeuverStep.ValueUsedForStepDescription = innerNode.Attribute(GATSettings.XmlNames.GATStepValue.ToString()).ParseString(string.Empty);
+                    innerManeuverStep.ValueUsedForStepDescription = innerNode.Attribute(GATSettings.XmlNames.ValueUsedForStepDescription.ToString()).ParseString(string.Empty);
                     ExecutedManeuverSteps.Add(innerManeuverStep);
                 }
             }
             else 
             {
-                Logger.Error($"Can't find node {GATSettings.XmlNames.GATIndividualManeuverResults} in {Name}. Parsing aborted.");
+                Logger.Error($"Can't find node {GATSettings.XmlNames.Results} in {Name}. Parsing aborted.");
             }
         }
     }

@@ -116,12 +116,12 @@ namespace Jalmetor.NovaScope.Model.GAT
             set
             {
                 this.isBraCalPopupOpen = value;
-                // Closing the calibration popup during an ISMVC5 feedback step asks the cuff for
+                // Closing the calibration popup during a Valsalva feedback step asks the cuff for
                 // pressure readings again.
-                if (this.Name == EGATManeuver.ISMVC5 && value == false)
+                if (this.Name == EGATManeuver.Valsalva && value == false)
                 {
-                    if (this.ActiveStep.StepType == EGATManeuverStepType.FeedBack ||
-                        this.ActiveStep.StepType == EGATManeuverStepType.FeedBackRest)
+                    if (this.ActiveStep.StepType == EGATManeuverStepType.PressureFeedback ||
+                        this.ActiveStep.StepType == EGATManeuverStepType.PressureFeedbackRest)
                     {
                         this.ArmCuff?.RequestOnlyPressureMeasurement();
                     }
@@ -150,14 +150,14 @@ namespace Jalmetor.NovaScope.Model.GAT
         public ManeuverStepSettings ActiveStep
         {
             // Reading this property has a side effect. When the current step is
-            // PressureCalibration and the measurement is already calibrated, or calibration is not
+            // StepCalibratePressure and the measurement is already calibrated, or calibration is not
             // enabled, ActiveStepNr is advanced past it and the following step is returned.
             get
             {
                 // An index outside the list returns an empty ManeuverStepSettings, never null, so
                 // callers can read StepType and StepDetails without a null check.
                 if (0 <= this.ActiveStepNr && this.ActiveStepNr < this.Settings.StepSettingsList.Count &&
-                    this.Settings.StepSettingsList[this.ActiveStepNr].StepName == EGATStepName.PressureCalibration)
+                    this.Settings.StepSettingsList[this.ActiveStepNr].StepName == EGATStepName.StepCalibratePressure)
                 {
                     if (this.ActiveMeasurement?.IsPressureCalibrated == true ||
                         this.ActiveMeasurement?.IsCalibrateEnabled != true)
@@ -184,7 +184,7 @@ namespace Jalmetor.NovaScope.Model.GAT
                 ManeuverStepSettings nextStep = null;
                 var nextStepNr = this.ActiveStepNr + 1;
                 if (0 <= nextStepNr && nextStepNr < this.Settings.StepSettingsList.Count &&
-                    this.Settings.StepSettingsList[nextStepNr].StepName == EGATStepName.PressureCalibration)
+                    this.Settings.StepSettingsList[nextStepNr].StepName == EGATStepName.StepCalibratePressure)
                 {
                     if (this.ActiveMeasurement?.IsPressureCalibrated == true ||
                         this.ActiveMeasurement?.IsCalibrateEnabled != true)
@@ -336,7 +336,7 @@ namespace Jalmetor.NovaScope.Model.GAT
             this.ManageCalcPAirwaySignal();
             //Do General step behaviour
             if (this.ActiveStep.StepDetails is IDurationDetails &&
-                this.ActiveStep.StepType != EGATManeuverStepType.FeedBack)
+                this.ActiveStep.StepType != EGATManeuverStepType.PressureFeedback)
             {
                 this.DoStepTimeControlled();
             }
@@ -347,16 +347,16 @@ namespace Jalmetor.NovaScope.Model.GAT
                 case EGATManeuverStepType.UserControlled:
                     this.DoStepUserControlled();
                     break;
-                case EGATManeuverStepType.PressureCalibration:
+                case EGATManeuverStepType.CalibratePressure:
                     this.DoCalibratePressure();
                     break;
                 case EGATManeuverStepType.ArmCuffMeasuring:
                     this.DoArmCuffMeasuring();
                     break;
-                case EGATManeuverStepType.FeedBack:
+                case EGATManeuverStepType.PressureFeedback:
                     this.DoStepFeedback();
                     break;
-                case EGATManeuverStepType.FeedBackRest:
+                case EGATManeuverStepType.PressureFeedbackRest:
                     this.DoStepFeedbackRest();
                     break;
                 case EGATManeuverStepType.DeepBreathing:
@@ -393,8 +393,8 @@ namespace Jalmetor.NovaScope.Model.GAT
                     this.ActiveMeasurement.AllExecutedManeuvers = new AllExecutedManeuvers();
                 }
 
-                // MaxGripForce and DeepBreathing get no ExecutedManeuver entry.
-                if (this.Name != EGATManeuver.MaxGripForce && this.Name != EGATManeuver.DeepBreathing)
+                // Idle and StabilizeAndCalibrate get no ExecutedManeuver entry.
+                if (this.Name != EGATManeuver.Idle && this.Name != EGATManeuver.StabilizeAndCalibrate)
                 {
                     this.ActiveMeasurement.AllExecutedManeuvers?.ExecutedManeuvers.Add(new ExecutedManeuver
                     {
@@ -437,15 +437,15 @@ namespace Jalmetor.NovaScope.Model.GAT
 
         private void ManageCalcPAirwaySignal()
         {
-            if (this.ActiveMeasurement?.AlgorithmManager?.FindModule(ESignalSourceIdentifier.Gat_Pairway_ID) is
+            if (this.ActiveMeasurement?.AlgorithmManager?.FindModule(ESignalSourceIdentifier.GAT) is
                 CalcPAirway calcPAirway)
             {
-                // The computed airway pressure signal is on only in ISMVC5 feedback steps while
+                // The computed airway pressure signal is on only in Valsalva feedback steps while
                 // the calibration popup is closed. This is re-evaluated on every loop pass and on
                 // Abort.
-                calcPAirway.EnableSignal = this.Name == EGATManeuver.ISMVC5 && !this.IsBraCalPopupOpen &&
-                                           (this.ActiveStep.StepType == EGATManeuverStepType.FeedBack ||
-                                            this.ActiveStep.StepType == EGATManeuverStepType.FeedBackRest);
+                calcPAirway.EnableSignal = this.Name == EGATManeuver.Valsalva && !this.IsBraCalPopupOpen &&
+                                           (this.ActiveStep.StepType == EGATManeuverStepType.PressureFeedback ||
+                                            this.ActiveStep.StepType == EGATManeuverStepType.PressureFeedbackRest);
             }
         }
 
@@ -668,7 +668,7 @@ namespace Jalmetor.NovaScope.Model.GAT
                         break;
                     case 2:
                         // Crossing the configured threshold marks the start. The marker time is
-                        // copied onto the last step of the most recent ISMVC5 executed maneuver,
+                        // copied onto the last step of the most recent Valsalva executed maneuver,
                         // if there is one.
                         if (this.AirwayPressureValue > details.PressureThreshold.Value)
                         {
@@ -677,9 +677,9 @@ namespace Jalmetor.NovaScope.Model.GAT
                                     $"{LanguageStore.Instance.GetString("ShortManeuverName." + this.Name.ToString())}" +
                                     ": '" + LanguageStore.Instance.GetString("GAT.StartValsalvaExhale") + "'",
                                     true,
-                                    EMarkerType.StageTest, double.NaN);
+                                    EMarkerType.Recording, double.NaN);
                             var shortGripForceManeuver = this.ActiveMeasurement.AllExecutedManeuvers?.ExecutedManeuvers
-                                .LastOrDefault(em => em.Name == EGATManeuver.ISMVC5);
+                                .LastOrDefault(em => em.Name == EGATManeuver.Valsalva);
                             var textGripForceManeuver = shortGripForceManeuver?.ExecutedManeuverSteps.LastOrDefault();
                             if (textGripForceManeuver != null)
                             {

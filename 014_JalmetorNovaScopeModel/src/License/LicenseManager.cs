@@ -66,7 +66,7 @@ public class LicenseManager
         }
         else
         {
-            if (ApplicationType.TypeOfApplication == EApplicationType.PortaPres)
+            if (ApplicationType.TypeOfApplication == EApplicationType.Portapres)
             {
                 // PortaPres-classic
                 string baseDir           = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -113,7 +113,7 @@ public class LicenseManager
             try
             {
                 LicenseAPI.ELicenseAPIResult copyResult = LicenseAPI.CopyLicenseFile(LicenseImportPath);
-                licenseFileValid = (copyResult == LicenseAPI.ELicenseAPIResult.Success);
+                licenseFileValid = (copyResult == LicenseAPI.ELicenseAPIResult.OK);
                 if (! licenseFileValid)
                 {
                     Logger.Info(CultureInfo.InvariantCulture,"LicenseManager: importLicenseFile Failed: " + copyResult);
@@ -366,16 +366,16 @@ public class LicenseManager
         var availableApps = new List<EApplication>();
 
         // The normal application is always listed; the others depend on license features.
-        availableApps.Add(EApplication.NovaScopeNormal);
+        availableApps.Add(EApplication.NovaScope);
 
-        if (LicenseAPI.HasFeature(ELicenseFeature.LowBPApp))
+        if (LicenseAPI.HasFeature(ELicenseFeature.CRTTrueMax))
         {
-            availableApps.Add(EApplication.LowBPApp);
+            availableApps.Add(EApplication.CRT);
         }
 
-        if (LicenseAPI.HasFeature(ELicenseFeature.LowBPTrendApp))
+        if (LicenseAPI.HasFeature(ELicenseFeature.GAT))
         {
-            availableApps.Add(EApplication.LowBPTrendApp);
+            availableApps.Add(EApplication.GAT);
         }
 
         return availableApps;

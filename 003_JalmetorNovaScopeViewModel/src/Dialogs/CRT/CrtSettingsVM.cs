@@ -128,27 +128,26 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.CRT
                 return;
 
             var connectedCable = EcgDriver.ConnectedCable;
-            // A Tolles cable offers the same leads as a five-lead cable. Unrecognised cables map
-            // to NONE.
+            // A six-lead cable offers the same leads as a five-lead cable. Unrecognised cables map
+            // to None.
             var availableChannels = connectedCable switch
             {
-                EEcgCable.ThreeLeads => EEcgChannels.ThreeLeadsAll,
-                EEcgCable.FiveLeads => EEcgChannels.FiveLeadsAll,
-                EEcgCable.Tolles => EEcgChannels.FiveLeadsAll,
-                EEcgCable.ExtendedElectrodeSystem => EEcgChannels.ESSLeadsAll,
-                EEcgCable.None => EEcgChannels.NONE,
-                _ => EEcgChannels.NONE,
+                EEcgCable.ThreeLeads => EEcgChannels.ThreeLeads,
+                EEcgCable.FiveLeads => EEcgChannels.FiveLeads,
+                EEcgCable.SixLeads => EEcgChannels.FiveLeads,
+                EEcgCable.TwelveLeads => EEcgChannels.TwelveLeads,
+                EEcgCable.None => EEcgChannels.None,
+                _ => EEcgChannels.None,
             };
 
             foreach (var channel in Enum.GetValues(typeof(EEcgChannels)))
             {
                 switch ((EEcgChannels)channel)
                 {
-                    // Composite masks and V8 are never offered as selectable leads.
-                    case EEcgChannels.ThreeLeadsAll:
-                    case EEcgChannels.FiveLeadsAll:
-                    case EEcgChannels.ESSLeadsAll:
-                    case EEcgChannels.V8:
+                    // Composite masks are never offered as selectable leads.
+                    case EEcgChannels.ThreeLeads:
+                    case EEcgChannels.FiveLeads:
+                    case EEcgChannels.TwelveLeads:
                         continue;
                     default:
                         {
@@ -183,30 +182,30 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.CRT
         /// </summary>
         private ESignalIdentifier ChannelToSignalIdentifier(EEcgChannels channel)
         {
-            var returnValue = ESignalIdentifier.ECG_II;
+            var returnValue = ESignalIdentifier.EcgII;
 
             switch (channel)
             {
-                case EEcgChannels.Lead_I:
-                    returnValue = ESignalIdentifier.ECG_I;
+                case EEcgChannels.I:
+                    returnValue = ESignalIdentifier.EcgI;
                     break;
-                case EEcgChannels.Lead_II:
-                    returnValue = ESignalIdentifier.ECG_II;
+                case EEcgChannels.II:
+                    returnValue = ESignalIdentifier.EcgII;
                     break;
-                case EEcgChannels.Lead_III:
-                    returnValue = ESignalIdentifier.ECG_III;
+                case EEcgChannels.III:
+                    returnValue = ESignalIdentifier.EcgIII;
                     break;
-                case EEcgChannels.V1:
-                    returnValue = ESignalIdentifier.ECG_V1;
+                case EEcgChannels.C1:
+                    returnValue = ESignalIdentifier.EcgC1;
                     break;
-                case EEcgChannels.V2:
-                    returnValue = ESignalIdentifier.ECG_V2;
+                case EEcgChannels.C2:
+                    returnValue = ESignalIdentifier.EcgC2;
                     break;
-                case EEcgChannels.V3:
-                    returnValue = ESignalIdentifier.ECG_V3;
+                case EEcgChannels.C3:
+                    returnValue = ESignalIdentifier.EcgC3;
                     break;
-                case EEcgChannels.V4:
-                    returnValue = ESignalIdentifier.ECG_V4;
+                case EEcgChannels.C4:
+                    returnValue = ESignalIdentifier.EcgC4;
                     break;
             }
 
@@ -214,35 +213,35 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.CRT
         }
 
         /// <summary>
-        /// Signals not matched below fall back to Lead_II, so an unmapped signal shows Lead_II as
+        /// Signals not matched below fall back to II, so an unmapped signal shows II as
         /// selected.
         /// </summary>
         private EEcgChannels SignalIdentifierToChannel(ESignalIdentifier signal)
         {
-            var returnValue = EEcgChannels.Lead_II;
+            var returnValue = EEcgChannels.II;
 
             switch (signal)
             {
-                case ESignalIdentifier.ECG_I:
-                    returnValue = EEcgChannels.Lead_I;
+                case ESignalIdentifier.EcgI:
+                    returnValue = EEcgChannels.I;
                     break;
-                case ESignalIdentifier.ECG_II:
-                    returnValue = EEcgChannels.Lead_II;
+                case ESignalIdentifier.EcgII:
+                    returnValue = EEcgChannels.II;
                     break;
-                case ESignalIdentifier.ECG_III:
-                    returnValue = EEcgChannels.Lead_III;
+                case ESignalIdentifier.EcgIII:
+                    returnValue = EEcgChannels.III;
                     break;
-                case ESignalIdentifier.ECG_V1:
-                    returnValue = EEcgChannels.V1;
+                case ESignalIdentifier.EcgC1:
+                    returnValue = EEcgChannels.C1;
                     break;
-                case ESignalIdentifier.ECG_V2:
-                    returnValue = EEcgChannels.V2;
+                case ESignalIdentifier.EcgC2:
+                    returnValue = EEcgChannels.C2;
                     break;
-                case ESignalIdentifier.ECG_V3:
-                    returnValue = EEcgChannels.V3;
+                case ESignalIdentifier.EcgC3:
+                    returnValue = EEcgChannels.C3;
                     break;
-                case ESignalIdentifier.ECG_V4:
-                    returnValue = EEcgChannels.V4;
+                case ESignalIdentifier.EcgC4:
+                    returnValue = EEcgChannels.C4;
                     break;
             }
 
@@ -273,7 +272,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.CRT
             if (this.expansionBoard == null)
                 return;
 
-            expansionBoard.SoundSpeakerAlert(ESpeakerAlertTune.Regular, ESpeakerAlertPriority.Notification, false);
+            expansionBoard.SoundSpeakerAlert(ESpeakerAlertTune.General, ESpeakerAlertPriority.Low, false);
         }
         #endregion Private methods
     }

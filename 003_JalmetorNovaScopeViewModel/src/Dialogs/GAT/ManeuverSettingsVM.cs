@@ -75,9 +75,9 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.GAT
 
         public bool ShowAddRemoveStepControls
         {
-            // Add and remove step buttons are shown only for Valsalva and SustainedHandgrip; with
+            // Add and remove step buttons are shown only for Valsalva and HandGripTest; with
             // no selection both comparisons are false.
-            get => this.ManeuversList.SelectedItem?.ManeuverName == EGATManeuver.Valsalva || this.ManeuversList.SelectedItem?.ManeuverName == EGATManeuver.SustainedHandgrip;
+            get => this.ManeuversList.SelectedItem?.ManeuverName == EGATManeuver.Valsalva || this.ManeuversList.SelectedItem?.ManeuverName == EGATManeuver.HandGripTest;
         }
 
         public bool ShowAddRestStepControl
@@ -97,7 +97,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.GAT
         {
             get
             {
-                if (this.ManeuversList.SelectedItem?.ManeuverName == EGATManeuver.SinusMassage)
+                if (this.ManeuversList.SelectedItem?.ManeuverName == EGATManeuver.CarotidSinusMassageTest)
                 {
                     // The configuration is editable only when no measurement is running; with no
                     // active measurement it counts as not running.
@@ -112,7 +112,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.GAT
         {
             get
             {
-                if (this.ManeuversList.SelectedItem?.ManeuverName == EGATManeuver.Stand)
+                if (this.ManeuversList.SelectedItem?.ManeuverName == EGATManeuver.StandTest)
                 {
                     return this.activeMeasurement?.IsRunning != true;
                 }
@@ -131,9 +131,9 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.GAT
                     // Set the value and signal the change
                     this.ManeuversList.SelectedItem.IsEnabled = value;
 
-                    // Turning Calibrate off also clears CalibrateEnable on the selected step, but
+                    // Turning StabilizeAndCalibrate off also clears CalibrateEnable on the selected step, but
                     // only when that step holds StabilizeStepDetails.
-                    if (this.ManeuversList.SelectedItem.ManeuverName == EGATManeuver.Calibrate && value == false &&
+                    if (this.ManeuversList.SelectedItem.ManeuverName == EGATManeuver.StabilizeAndCalibrate && value == false &&
                         this.StepSettingsList.SelectedItem?.StepDetails is StabilizeStepDetails stepDetails)
                     {
                         stepDetails.CalibrateEnable = false;
@@ -206,8 +206,8 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.GAT
             // discarded list from calling back.
             this.ManeuversList.SelectedItemChanged -= this.ManeuversList_SelectedItemChanged;
 
-            // Synchronize and Validation maneuvers are never offered in this dialog.
-            this.ManeuversList = new OptionEnumList<ManeuverSettings>("ManeuversList", new ObservableCollection<ManeuverSettings>(this.gatSettings.ManeuverSettingsList.Where(ms => ms.ManeuverName != EGATManeuver.Synchronize && ms.ManeuverName != EGATManeuver.Validation)), true);
+            // Idle and Unknown maneuvers are never offered in this dialog.
+            this.ManeuversList = new OptionEnumList<ManeuverSettings>("ManeuversList", new ObservableCollection<ManeuverSettings>(this.gatSettings.ManeuverSettingsList.Where(ms => ms.ManeuverName != EGATManeuver.Idle && ms.ManeuverName != EGATManeuver.Unknown)), true);
 
             this.ManeuversList.SelectedItemChanged += this.ManeuversList_SelectedItemChanged;
 
@@ -224,9 +224,9 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.GAT
             this.StepSettingsList.Items.Clear();
             if (this.ManeuversList.SelectedItem != null)
             {
-                // ProlongedApnea, Rest and StartDataCollection steps stay in the maneuver but are
+                // StepRelax and Start steps stay in the maneuver but are
                 // hidden here.
-                this.StepSettingsList.Items = new ObservableCollection<ManeuverStepSettings>(this.ManeuversList.SelectedItem.StepSettingsList.Where(ms => ms.StepName != EGATStepName.ProlongedApnea && ms.StepName != EGATStepName.Rest && ms.StepName != EGATStepName.StartDataCollection));
+                this.StepSettingsList.Items = new ObservableCollection<ManeuverStepSettings>(this.ManeuversList.SelectedItem.StepSettingsList.Where(ms => ms.StepName != EGATStepName.StepRelax && ms.StepName != EGATStepName.Start));
                 // A newly inserted step is selected only if it is one of the shown steps;
                 // otherwise the first shown step is chosen.
                 if (theStepSettings == null || !this.StepSettingsList.Items.Contains(theStepSettings))
@@ -253,7 +253,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.GAT
             var msIndex = 1;
             // Numbering starts at 1 in display order; for three shown steps the indexes become 1,
             // 2 and 3.
-            foreach (var mss in this.StepSettingsList.Items.Where(mss => mss.StepName != EGATStepName.Rest && mss.StepName != EGATStepName.StartDataCollection))
+            foreach (var mss in this.StepSettingsList.Items.Where(mss => mss.StepName != EGATStepName.StepRelax && mss.StepName != EGATStepName.Start))
             {
                 mss.StepIndex = msIndex;
                 msIndex++;

@@ -170,7 +170,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
 				// this type, sorted by group and then by id, minus the signals the graph already
 				// shows.
 				availableSignalLists[i].AddRange(ViewSignalDataSettings.ViewSignalDatas
-					.Where(vsd => vsd.SignalType == signalType && vsd.SignalVisibility != ESignalVisibility.NotVisible && SignalChecker.CheckLicenseAndHardware(vsd.SignalId))
+					.Where(vsd => vsd.SignalType == signalType && vsd.SignalVisibility != ESignalVisibility.None && SignalChecker.CheckLicenseAndHardware(vsd.SignalId))
 					.OrderBy(vsd => vsd.GroupId)
 					.ThenBy(vsd => vsd.SignalId));
 
@@ -236,7 +236,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
 				GraphOptions.SelectedItemChanged -= this.GraphOptions_SelectedItemChanged;
 				// Writes the visible signals being edited back into the graph being left, before
 				// the new graph's lists are loaded.
-				GraphOptions.Items[SelectedGraphIndex].SignalList = new SettingsBaseList<ViewSignalData>("VisibleSignals", ESettingsType.Settings, VisibleSignals.Items);
+				GraphOptions.Items[SelectedGraphIndex].SignalList = new SettingsBaseList<ViewSignalData>("VisibleSignals", ESettingsType.Profile, VisibleSignals.Items);
 				GraphOptions.SelectedItemChanged += this.GraphOptions_SelectedItemChanged;
 			}
 
@@ -335,7 +335,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
 			// Unlike GetAllGraphInformation, this list is not sorted; the sorting on the
 			// collection view orders it for display.
 			AvailableSignalLists.Add(ViewSignalDataSettings.ViewSignalDatas
-				.Where(vsd => vsd.SignalVisibility != ESignalVisibility.NotVisible && vsd.SignalType == signalType
+				.Where(vsd => vsd.SignalVisibility != ESignalVisibility.None && vsd.SignalType == signalType
 				&& SignalChecker.CheckLicenseAndHardware(vsd.SignalId)).ToList());
 
 			// Detached so the add does not save edits under an index that no longer matches the

@@ -50,12 +50,12 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
 			if (GraphOptions.Items.Count > 0 && GraphOptions.Items[SelectedGraphIndex] != null)
 			{
 
-				GraphOptions.Items[SelectedGraphIndex].SignalList = new SettingsBaseList<ViewSignalData>("VisibleSignals", ESettingsType.Settings, VisibleSignals.Items);
+				GraphOptions.Items[SelectedGraphIndex].SignalList = new SettingsBaseList<ViewSignalData>("VisibleSignals", ESettingsType.Profile, VisibleSignals.Items);
 			}
 
 			// Replaces the stored trend graphs with the dialog's list, including its order,
 			// additions and deletions.
-			TrendGraphSettings.TrendGraphs = new SettingsBaseList<GraphSettings>("TrendGraphs", ESettingsType.Settings, GraphOptions.Items);
+			TrendGraphSettings.TrendGraphs = new SettingsBaseList<GraphSettings>("TrendGraphs", ESettingsType.Profile, GraphOptions.Items);
 		}
 
 		/// <summary>

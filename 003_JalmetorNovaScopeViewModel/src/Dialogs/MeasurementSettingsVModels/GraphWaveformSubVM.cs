@@ -54,7 +54,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
 
             // Fills GraphOptions, AvailableSignalsOptionList and VisibleSignals for waveform
             // signals; it must run before the handlers below are attached.
-            GetAllGraphInformation(ESignalType.TypeWaveform);
+            GetAllGraphInformation(ESignalType.Waveform);
 
             // Only the value for the stored range mode is loaded; the other control keeps whatever
             // state it already had.
@@ -90,7 +90,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
             {
                 // The visible list is copied into the selected graph here because it is held only
                 // in VisibleSignals until the user switches graph or accepts.
-                GraphOptions.Items[SelectedGraphIndex].SignalList = new SettingsBaseList<Jalmetor.NovaScope.Settings.Helpers.ViewSignalData>(nameof(VisibleSignals), ESettingsType.Assessment, VisibleSignals.Items);
+                GraphOptions.Items[SelectedGraphIndex].SignalList = new SettingsBaseList<Jalmetor.NovaScope.Settings.Helpers.ViewSignalData>(nameof(VisibleSignals), ESettingsType.Profile, VisibleSignals.Items);
             }
 
             // need to distinguish between the Ruler/ComboBox controls, if the UserControl or its code changes this must be fixed.
@@ -105,7 +105,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
 
             // All graphs are written back as a new list, so edits made on other graphs also take
             // effect on accept.
-            WaveformGraphSettings.WaveformGraphs = new SettingsBaseList<GraphSettings>(nameof(WaveformGraphSettings.WaveformGraphs), ESettingsType.Assessment, GraphOptions.Items);
+            WaveformGraphSettings.WaveformGraphs = new SettingsBaseList<GraphSettings>(nameof(WaveformGraphSettings.WaveformGraphs), ESettingsType.Profile, GraphOptions.Items);
         }
 
         /// <summary>

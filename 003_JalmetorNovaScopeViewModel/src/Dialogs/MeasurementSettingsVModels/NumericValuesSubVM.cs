@@ -66,7 +66,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
             // Offers only signals that are not Invisible and that pass the license and hardware
             // check, sorted by group and then by ID.
             AvailableSignalsOptionList = new OptionEnumList<ViewSignalData>("AvailableNumericSignals", ViewSignalDataSettings.ViewSignalDatas
-                .Where(vsd => (vsd.SignalVisibility != ESignalVisibility.Invisible) && SignalChecker.CheckLicenseAndHardware(vsd.SignalId)).OrderBy(vsd => vsd.GroupId).ThenBy(vsd => vsd.SignalId));
+                .Where(vsd => (vsd.SignalVisibility != ESignalVisibility.None) && SignalChecker.CheckLicenseAndHardware(vsd.SignalId)).OrderBy(vsd => vsd.GroupId).ThenBy(vsd => vsd.SignalId));
             // Signals that are already visible are removed from the available list so that no
             // signal appears in both.
             foreach (ViewSignalData item in optionItems)
@@ -100,7 +100,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
         {
             // The stored list is replaced with the visible signals in their current order, which
             // sets the display order.
-            numericalValueSettings.NumericalValues = new SettingsBaseList<ViewSignalData>("NumericalValues", ESettingsType.Assessment, VisibleSignals.Items);
+            numericalValueSettings.NumericalValues = new SettingsBaseList<ViewSignalData>("NumericalValues", ESettingsType.Profile, VisibleSignals.Items);
 
             AvailableSignalsOptionList.SelectedItemChanged -= AvailableSignalsOptionList_SelectedItemChanged;
             VisibleSignals.SelectedItemChanged -= VisibleSignals_SelectedItemChanged;

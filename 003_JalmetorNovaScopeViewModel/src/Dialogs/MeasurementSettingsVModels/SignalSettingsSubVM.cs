@@ -246,7 +246,7 @@ public class SignalSettingsSubVM:ViewModelBase
         this.viewSignalDataSettings = viewSignalDataSettings;
 
         // Fill the signal dropdown list
-        this.SignalsOptionList = new OptionEnumList<ViewSignalData>("AvailableNumericSignals", this.viewSignalDataSettings.ViewSignalDatas.Where(vsd => vsd.SignalVisibility != ESignalVisibility.Never && SignalChecker.CheckLicenseAndHardware(vsd.SignalId)).OrderBy(vsd => vsd.GroupId).ThenBy(vsd => vsd.SignalId));
+        this.SignalsOptionList = new OptionEnumList<ViewSignalData>("AvailableNumericSignals", this.viewSignalDataSettings.ViewSignalDatas.Where(vsd => vsd.SignalVisibility != ESignalVisibility.None && SignalChecker.CheckLicenseAndHardware(vsd.SignalId)).OrderBy(vsd => vsd.GroupId).ThenBy(vsd => vsd.SignalId));
         // Linked names are refreshed from the filtered list. A link to a signal that was filtered
         // out gets an empty name.
         foreach (var viewSignalDataItem in this.SignalsOptionList.Items)

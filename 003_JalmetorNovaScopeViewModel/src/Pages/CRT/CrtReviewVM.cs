@@ -73,9 +73,9 @@ namespace Jalmetor.NovaScope.ViewModel.Pages.CRT
     {
       get
       {
-        // Only a CRTP application carries protocol results; any other state yields an empty, fresh
+        // Only a CRT application carries protocol results; any other state yields an empty, fresh
         // result set.
-        if (ViewMeasurement is { ActiveMeasurement.ActiveApplication.AppType: General.Enums.EApplication.CRTP })
+        if (ViewMeasurement is { ActiveMeasurement.ActiveApplication.AppType: General.Enums.EApplication.CRT })
         {
           return (ViewMeasurement.ActiveMeasurement.ActiveApplication as AppCrtProtocol)?.ProtocolResults ?? new ProtocolResults();
         }

@@ -237,7 +237,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages.SystemSettingsSoftwareVModels
         /// </summary>
         private void DoBrowse()
         {
-            this.ViewFiles.LocationAccess = (FactorySettings.Instance.IsNovaScopeApplication) ? ELocationAccess.LocalNovaScope : ELocationAccess.LocalCrt;
+            this.ViewFiles.LocationAccess = (FactorySettings.Instance.IsNovaScopeApplication) ? ELocationAccess.AllowLocal : ELocationAccess.AllowLocal;
             this.ViewFiles.CanCreateDirectory = false;
             this.ViewFiles.SavePathAsLastUsedOnAccept = false;
             this.ViewFiles.ShowMeasurements = false;

@@ -231,7 +231,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 }
 
                 // With no active measurement, Male is printed by default.
-                return Enums.EGender.Male.ToString();
+                return General.Enums.EGender.Male.ToString();
             }
         }
 
@@ -281,7 +281,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                     // Counts only non-null, visible Valsalva manoeuvres.
                     int count =
                         this.ViewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Count(x =>
-                            x != null && x.Name == Enums.GAT.EGATManeuver.Valsalva && !x.HideManeuver);
+                            x != null && x.Name == General.Enums.GAT.EGATManeuver.Valsalva && !x.HideManeuver);
                     // Two or more are reported as one fewer, e.g. 3 gives 2. One stays 1 and none
                     // stays 0.
                     return count > 1 ? count - 1 : count;
@@ -299,7 +299,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 {
                     int count =
                         this.ViewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Count(x =>
-                            x != null && x.Name == Enums.GAT.EGATManeuver.DeepBreathing && !x.HideManeuver);
+                            x != null && x.Name == General.Enums.GAT.EGATManeuver.DeepBreathingTest && !x.HideManeuver);
                     // Same rule as Valsalva: a count of n > 1 is printed as n - 1.
                     return count > 1 ? count - 1 : count;
                 }
@@ -316,7 +316,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 {
                     int count =
                         this.ViewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Count(x =>
-                            x != null && x.Name == Enums.GAT.EGATManeuver.Stand && !x.HideManeuver);
+                            x != null && x.Name == General.Enums.GAT.EGATManeuver.StandTest && !x.HideManeuver);
                     // Same rule: n > 1 becomes n - 1, while 0 and 1 are unchanged.
                     return count > 1 ? count - 1 : count;
                 }
@@ -333,7 +333,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 {
                     int count =
                         this.ViewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Count(x =>
-                            x != null && x.Name == Enums.GAT.EGATManeuver.TiltTable && !x.HideManeuver);
+                            x != null && x.Name == General.Enums.GAT.EGATManeuver.TiltTableTest && !x.HideManeuver);
                     // Same rule: n > 1 becomes n - 1, while 0 and 1 are unchanged.
                     return count > 1 ? count - 1 : count;
                 }
@@ -350,7 +350,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 {
                     int count =
                         this.ViewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Count(x =>
-                            x != null && x.Name == Enums.GAT.EGATManeuver.Handgrip && !x.HideManeuver);
+                            x != null && x.Name == General.Enums.GAT.EGATManeuver.HandGripTest && !x.HideManeuver);
                     // Same rule: n > 1 becomes n - 1, while 0 and 1 are unchanged.
                     return count > 1 ? count - 1 : count;
                 }
@@ -367,7 +367,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 {
                     int count =
                         this.ViewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Count(x =>
-                            x != null && x.Name == Enums.GAT.EGATManeuver.ColdPressor && !x.HideManeuver);
+                            x != null && x.Name == General.Enums.GAT.EGATManeuver.ColdPressorTest && !x.HideManeuver);
                     // Same rule: n > 1 becomes n - 1, while 0 and 1 are unchanged.
                     return count > 1 ? count - 1 : count;
                 }
@@ -384,7 +384,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 {
                     int count =
                         this.ViewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Count(x =>
-                            x != null && x.Name == Enums.GAT.EGATManeuver.Drugs && !x.HideManeuver);
+                            x != null && x.Name == General.Enums.GAT.EGATManeuver.DrugsAdministrationTest && !x.HideManeuver);
                     // Same rule: n > 1 becomes n - 1, while 0 and 1 are unchanged.
                     return count > 1 ? count - 1 : count;
                 }
@@ -401,7 +401,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 {
                     int count =
                         this.ViewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Count(x =>
-                            x != null && x.Name == Enums.GAT.EGATManeuver.CarotidSinusMassage && !x.HideManeuver);
+                            x != null && x.Name == General.Enums.GAT.EGATManeuver.CarotidSinusMassageTest && !x.HideManeuver);
                     // Same rule: n > 1 becomes n - 1, while 0 and 1 are unchanged.
                     return count > 1 ? count - 1 : count;
                 }

@@ -9,7 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Jalmetor.NovaScope.General;
 using Jalmetor.NovaScope.Settings.LanguageStore;
-using static Jalmetor.NovaScope.General.Enums;
+using Jalmetor.NovaScope.General.Enums.GAT;
 
 namespace Jalmetor.NovaScope.View.Print.GAT
 {
@@ -60,7 +60,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 // also appends its unit pairs to the shared list, in the fixed order of these
                 // blocks.
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.Valsalva}"), 
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{EGATManeuver.Valsalva}"), 
                     templateData.NumberOfPerformedValsalvaManeuvers.ToString());
                 ValsalvaResultsTable.ValsalvaUnits(addabbreviationsList);
             }
@@ -68,7 +68,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedStandManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.Stand}"), 
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{EGATManeuver.StandTest}"), 
                     templateData.NumberOfPerformedStandManeuvers.ToString());
                 StandResultsTable.StandResultsUnits(addabbreviationsList);
             }
@@ -76,7 +76,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedDeepBreathingManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.DeepBreathing}"), 
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{EGATManeuver.DeepBreathingTest}"), 
                     templateData.NumberOfPerformedDeepBreathingManeuvers.ToString());
                 DeepBreathingResultsTable.DeepBreathingResultsUnits(addabbreviationsList);
             }
@@ -84,7 +84,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedTiltTableManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.TiltTable}"), 
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{EGATManeuver.TiltTableTest}"), 
                     templateData.NumberOfPerformedTiltTableManeuvers.ToString());
                 // The tilt table block calls DeepBreathingResultsUnits on TiltTableResultsTable,
                 // so its legend entries come from whatever that method appends.
@@ -94,7 +94,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedColdPressorManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.ColdPressor}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{EGATManeuver.ColdPressorTest}"),
                     templateData.NumberOfPerformedColdPressorManeuvers.ToString());
                 ColdPressorResultsTable.ColdPressorResultsUnits(addabbreviationsList);
             }
@@ -104,14 +104,14 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 // Handgrip adds an overview row but contributes no entries to the abbreviation
                 // list.
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.Handgrip}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{EGATManeuver.HandGripTest}"),
                     templateData.NumberOfPerformedHandgripManeuvers.ToString());
             }
 
             if (templateData?.NumberOfPerformedDrugsAdministrationManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.DrugAdministration}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{EGATManeuver.DrugsAdministrationTest}"),
                     templateData.NumberOfPerformedDrugsAdministrationManeuvers.ToString());
                 DrugAdministrationResultsTable.DrugAdministrationResultsUnits(addabbreviationsList);
             }
@@ -119,7 +119,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedCarotidSinusMassageManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.SinusCarotidMassage}"), 
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{EGATManeuver.CarotidSinusMassageTest}"), 
                     templateData.NumberOfPerformedCarotidSinusMassageManeuvers.ToString());
                 SinusCarotidMassageResultsTable.SinusCarotidMassageResultsUnits(addabbreviationsList);
             }

@@ -58,7 +58,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             {
                 this.AddPerformedManeuverLine(
                     LanguageStore.Instance.GetFormattedString("EGATManeuver." +
-                                                              General.Enums.GAT.EGATManeuver.Stand),
+                                                              General.Enums.GAT.EGATManeuver.StandTest),
                     templateData.NumberOfPerformedStandManeuvers.ToString());
                 StandResultsTable.StandResultsUnits(abbreviations);
             }
@@ -67,7 +67,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             {
                 this.AddPerformedManeuverLine(
                     LanguageStore.Instance.GetFormattedString("EGATManeuver." +
-                                                              General.Enums.GAT.EGATManeuver.DeepBreathing),
+                                                              General.Enums.GAT.EGATManeuver.DeepBreathingTest),
                     templateData.NumberOfPerformedDeepBreathingManeuvers.ToString());
                 DeepBreathingResultsTable.DeepBreathingResultsUnits(abbreviations);
             }
@@ -76,7 +76,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             {
                 this.AddPerformedManeuverLine(
                     LanguageStore.Instance.GetFormattedString("EGATManeuver." +
-                                                              General.Enums.GAT.EGATManeuver.TiltTable),
+                                                              General.Enums.GAT.EGATManeuver.TiltTableTest),
                     templateData.NumberOfPerformedTiltTableManeuvers.ToString());
                 TiltTableResultsTable.DeepBreathingResultsUnits(abbreviations);
             }
@@ -85,7 +85,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             {
                 this.AddPerformedManeuverLine(
                     LanguageStore.Instance.GetFormattedString("EGATManeuver." +
-                                                              General.Enums.GAT.EGATManeuver.ColdPressor),
+                                                              General.Enums.GAT.EGATManeuver.ColdPressorTest),
                     templateData.NumberOfPerformedColdPressorManeuvers.ToString());
                 ColdPressorResultsTable.ColdPressorResultsUnits(abbreviations);
             }
@@ -94,7 +94,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             {
                 this.AddPerformedManeuverLine(
                     LanguageStore.Instance.GetFormattedString("EGATManeuver." +
-                                                              General.Enums.GAT.EGATManeuver.Handgrip),
+                                                              General.Enums.GAT.EGATManeuver.HandGripTest),
                     templateData.NumberOfPerformedHandgripManeuvers.ToString());
             }
 
@@ -102,7 +102,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             {
                 this.AddPerformedManeuverLine(
                     LanguageStore.Instance.GetFormattedString("EGATManeuver." +
-                                                              General.Enums.GAT.EGATManeuver.Drugs),
+                                                              General.Enums.GAT.EGATManeuver.DrugsAdministrationTest),
                     templateData.NumberOfPerformedDrugsAdministrationManeuvers.ToString());
                 DrugAdministrationResultsTable.DrugAdministrationResultsUnits(abbreviations);
             }
@@ -111,7 +111,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             {
                 this.AddPerformedManeuverLine(
                     LanguageStore.Instance.GetFormattedString("EGATManeuver." +
-                                                              General.Enums.GAT.EGATManeuver.CarotidSinusMassage),
+                                                              General.Enums.GAT.EGATManeuver.CarotidSinusMassageTest),
                     templateData.NumberOfPerformedCarotidSinusMassageManeuvers.ToString());
                 SinusCarotidMassageResultsTable.SinusCarotidMassageResultsUnits(abbreviations);
             }

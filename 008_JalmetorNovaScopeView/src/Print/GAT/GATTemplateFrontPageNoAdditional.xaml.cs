@@ -61,7 +61,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 // also appends its unit pairs to the shared list, in the fixed order of these
                 // blocks.
                 AddPerformedManeuverLine (
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.Valsalva}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{General.Enums.GAT.EGATManeuver.Valsalva}"),
                     templateData.NumberOfPerformedValsalvaManeuvers.ToString());
                 ValsalvaResultsTable.ValsalvaUnits(addabbreviationsList);
             }
@@ -69,7 +69,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedStandManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.Stand}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{General.Enums.GAT.EGATManeuver.StandTest}"),
                     templateData.NumberOfPerformedStandManeuvers.ToString());
                 StandResultsTable.StandResultsUnits(addabbreviationsList);
             }
@@ -77,7 +77,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedDeepBreathingManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.DeepBreathing}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{General.Enums.GAT.EGATManeuver.DeepBreathingTest}"),
                     templateData.NumberOfPerformedDeepBreathingManeuvers.ToString());
                 DeepBreathingResultsTable.DeepBreathingResultsUnits(addabbreviationsList);
             }
@@ -85,7 +85,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedTiltTableManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.TiltTable}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{General.Enums.GAT.EGATManeuver.TiltTableTest}"),
                     templateData.NumberOfPerformedTiltTableManeuvers.ToString());
                 // The tilt table block calls DeepBreathingResultsUnits on TiltTableResultsTable,
                 // so its legend entries come from whatever that method appends.
@@ -95,7 +95,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedColdPressorManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.ColdPressor}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{General.Enums.GAT.EGATManeuver.ColdPressorTest}"),
                     templateData.NumberOfPerformedColdPressorManeuvers.ToString());
                 ColdPressorResultsTable.ColdPressorResultsUnits(addabbreviationsList);
             }
@@ -105,14 +105,14 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 // Handgrip adds an overview row but contributes no entries to the abbreviation
                 // list.
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.Handgrip}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{General.Enums.GAT.EGATManeuver.HandGripTest}"),
                     templateData.NumberOfPerformedHandgripManeuvers.ToString());
             }
 
             if (templateData?.NumberOfPerformedDrugsAdministrationManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.DrugAdministration}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{General.Enums.GAT.EGATManeuver.DrugsAdministrationTest}"),
                     templateData.NumberOfPerformedDrugsAdministrationManeuvers.ToString());
                 DrugAdministrationResultsTable.DrugAdministrationResultsUnits(addabbreviationsList);
             }
@@ -120,7 +120,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedCarotidSinusMassageManeuvers > 0)
             {
                 AddPerformedManeuverLine(
-                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{Enums.GAT.EGATManeuver.SinusCarotidMassage}"),
+                    LanguageStore.Instance.GetFormattedString($"EGATManeuver.{General.Enums.GAT.EGATManeuver.CarotidSinusMassageTest}"),
                     templateData.NumberOfPerformedCarotidSinusMassageManeuvers.ToString());
                 SinusCarotidMassageResultsTable.SinusCarotidMassageResultsUnits(addabbreviationsList);
             }

@@ -53,19 +53,19 @@ namespace Jalmetor.NovaScope.View.Print.GAT
 
             if (templateData?.NumberOfPerformedStandManeuvers > 0)
             {
-                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.Stand), templateData.NumberOfPerformedStandManeuvers.ToString());
+                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.StandTest), templateData.NumberOfPerformedStandManeuvers.ToString());
                 StandResultsTable.StandResultsUnits(addabbreviationsList);
             }
 
             if (templateData?.NumberOfPerformedDeepBreathingManeuvers > 0)
             {
-                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.DeepBreathing), templateData.NumberOfPerformedDeepBreathingManeuvers.ToString());
+                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.DeepBreathingTest), templateData.NumberOfPerformedDeepBreathingManeuvers.ToString());
                 DeepBreathingResultsTable.DeepBreathingResultsUnits(addabbreviationsList);
             }
 
             if (templateData?.NumberOfPerformedTiltTableManeuvers > 0)
             {
-                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.TiltTable), templateData.NumberOfPerformedTiltTableManeuvers.ToString());
+                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.TiltTableTest), templateData.NumberOfPerformedTiltTableManeuvers.ToString());
                 // Tilt table units come from TiltTableResultsTable.DeepBreathingResultsUnits as
                 // named here.
                 TiltTableResultsTable.DeepBreathingResultsUnits(addabbreviationsList);
@@ -73,25 +73,25 @@ namespace Jalmetor.NovaScope.View.Print.GAT
 
             if (templateData?.NumberOfPerformedColdPressorManeuvers > 0)
             {
-                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.ColdPressor), templateData.NumberOfPerformedColdPressorManeuvers.ToString());
+                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.ColdPressorTest), templateData.NumberOfPerformedColdPressorManeuvers.ToString());
                 ColdPressorResultsTable.ColdPressorResultsUnits(addabbreviationsList);
             }
 
             // Handgrip adds an overview row but contributes no unit abbreviations.
             if (templateData?.NumberOfPerformedHandgripManeuvers > 0)
             {
-                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.HandGrip), templateData.NumberOfPerformedHandgripManeuvers.ToString());
+                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.HandGripTest), templateData.NumberOfPerformedHandgripManeuvers.ToString());
             }
 
             if (templateData?.NumberOfPerformedDrugsAdministrationManeuvers > 0)
             {
-                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.DrugsAdministration), templateData.NumberOfPerformedDrugsAdministrationManeuvers.ToString());
+                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.DrugsAdministrationTest), templateData.NumberOfPerformedDrugsAdministrationManeuvers.ToString());
                 DrugAdministrationResultsTable.DrugAdministrationResultsUnits(addabbreviationsList);
             }
 
             if (templateData?.NumberOfPerformedCarotidSinusMassageManeuvers > 0)
             {
-                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.CarotidSinusMassage), templateData.NumberOfPerformedCarotidSinusMassageManeuvers.ToString());
+                AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.CarotidSinusMassageTest), templateData.NumberOfPerformedCarotidSinusMassageManeuvers.ToString());
                 SinusCarotidMassageResultsTable.SinusCarotidMassageResultsUnits(addabbreviationsList);
             }
 

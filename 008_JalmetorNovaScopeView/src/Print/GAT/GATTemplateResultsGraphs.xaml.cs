@@ -32,7 +32,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             // The property pattern is false for null, so each branch runs only for a matching
             // Name. The checks are exclusive by value, so at most one table is added to
             // ResultsTable.
-            if (executedManeuver is { Name: EGATManeuver.TiltTable })
+            if (executedManeuver is { Name: EGATManeuver.TiltTableTest })
             {
                 // Create the table and add it to the Grid
                 TiltTableResultsTable tiltTableResultsTable = new(
@@ -58,7 +58,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 ResultsTable.Children.Add(valsalvaResultsTable);
             }
 
-            if (executedManeuver is { Name: EGATManeuver.DeepBreathing })
+            if (executedManeuver is { Name: EGATManeuver.DeepBreathingTest })
             {
                 DeepBreathingManeuverResults results = (DeepBreathingManeuverResults)executedManeuver.ManeuverResults;
 
@@ -78,7 +78,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 ResultsTable.Children.Add(deepBreathingResultsTable);
             }
 
-            if (executedManeuver is { Name: EGATManeuver.Stand })
+            if (executedManeuver is { Name: EGATManeuver.StandTest })
             {
                 // Create the table and add it to the Grid
                 StandResultsTable standResultsTable = new(
@@ -90,7 +90,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 ResultsTable.Children.Add(standResultsTable);
             }
 
-            if (executedManeuver is { Name: EGATManeuver.ColdPressor })
+            if (executedManeuver is { Name: EGATManeuver.ColdPressorTest })
             {
                 // Create the table and add it to the Grid
                 ColdPressorResultsTable coldResultsTable = new(
@@ -102,7 +102,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 ResultsTable.Children.Add(coldResultsTable);
             }
 
-            if (executedManeuver is { Name: EGATManeuver.Handgrip })
+            if (executedManeuver is { Name: EGATManeuver.HandGripTest })
             {
                 // Create the table and add it to the Grid
                 HandgripResultsTable handResultstable = new(
@@ -114,7 +114,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 ResultsTable.Children.Add(handResultstable);
             }
 
-            if (executedManeuver is { Name: EGATManeuver.Drugs })
+            if (executedManeuver is { Name: EGATManeuver.DrugsAdministrationTest })
             {
                 // Create the table and add it to the Grid
                 DrugAdministrationResultsTable drugsResultsTable = new(
@@ -128,7 +128,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 ResultsTable.Children.Add(drugsResultsTable);
             }
 
-            if (executedManeuver is { Name: EGATManeuver.CarotidSinusMassage })
+            if (executedManeuver is { Name: EGATManeuver.CarotidSinusMassageTest })
             {
                 // Create the table and add it to the Grid
                 SinusCarotidMassageResultsTable carotidResultsTable = new(

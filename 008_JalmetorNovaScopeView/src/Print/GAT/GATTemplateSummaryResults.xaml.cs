@@ -36,7 +36,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             Title1.Text = LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.ResultsTitle", mName,
                 totalExecutedTestsOfSpecificType.ToString());
 
-            if (executedManeuver.Name == EGATManeuver.TiltTable)
+            if (executedManeuver.Name == EGATManeuver.TiltTableTest)
             {
                 // Create the table and add it to the Grid
                 TiltTableResultsTable tiltTableResultsTable = new(
@@ -52,7 +52,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 Table1.Children.Add(valsalvaResultsTable);
             }
 
-            if (executedManeuver.Name == EGATManeuver.DeepBreathing)
+            if (executedManeuver.Name == EGATManeuver.DeepBreathingTest)
             {
                 // Create the table and add it to the Grid
                 DeepBreathingResultsTable deepBreathingResultsTable =
@@ -60,14 +60,14 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 Table1.Children.Add(deepBreathingResultsTable);
             }
 
-            if (executedManeuver.Name == EGATManeuver.Stand)
+            if (executedManeuver.Name == EGATManeuver.StandTest)
             {
                 // Create the table and add it to the Grid
                 StandResultsTable standResultsTable = new((StandManeuverResults)executedManeuver.ManeuverResults);
                 Table1.Children.Add(standResultsTable);
             }
 
-            if (executedManeuver.Name == EGATManeuver.ColdPressor)
+            if (executedManeuver.Name == EGATManeuver.ColdPressorTest)
             {
                 // Create the table and add it to the Grid
                 ColdPressorResultsTable coldResultsTable =
@@ -75,7 +75,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 Table1.Children.Add(coldResultsTable);
             }
 
-            if (executedManeuver.Name == EGATManeuver.Handgrip)
+            if (executedManeuver.Name == EGATManeuver.HandGripTest)
             {
                 // Create the table and add it to the Grid
                 HandgripResultsTable handResultstable =
@@ -83,7 +83,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 Table1.Children.Add(handResultstable);
             }
 
-            if (executedManeuver.Name == EGATManeuver.Drugs)
+            if (executedManeuver.Name == EGATManeuver.DrugsAdministrationTest)
             {
                 // Create the table and add it to the Grid
                 DrugAdministrationResultsTable drugsResultsTable = new(
@@ -91,7 +91,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 Table1.Children.Add(drugsResultsTable);
             }
 
-            if (executedManeuver.Name == EGATManeuver.CarotidSinusMassage)
+            if (executedManeuver.Name == EGATManeuver.CarotidSinusMassageTest)
             {
                 // Create the table and add it to the Grid
                 SinusCarotidMassageResultsTable carotidResultsTable = new(

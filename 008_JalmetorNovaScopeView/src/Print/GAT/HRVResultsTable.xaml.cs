@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Jalmetor.NovaScope.Helpers;
 using Jalmetor.NovaScope.Model.GAT.Results;
 using Jalmetor.NovaScope.Settings.Helpers;
 using System.Collections.Generic;

@@ -53,7 +53,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 // row.
                 switch (t.StandManeuver)
                 {
-                    case EStandManeuverTable.StandTest:
+                    case EStandManeuverTable.At:
                         {
                             TableCell cell0 = new TableCell()
                             {
@@ -110,8 +110,8 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                                 Background = deltaColorStand
                             };
                             // The HR, SBP, MAP and DBP rows of the first table are always printed
-                            // in full. Repeated values are only replaced in the StandWithin and
-                            // StandMomentary table.
+                            // in full. Repeated values are only replaced in the Within and
+                            // Delta table.
                             var hr = new TextBlock()
                             {
                                 Text = Math.Round(t.CommonSingleValuesOfSignalManeuverStepResults.HR, 0).ToString()
@@ -175,15 +175,15 @@ namespace Jalmetor.NovaScope.View.Print.GAT
 
                             break;
                         }
-                    case EStandManeuverTable.StandWithin:
-                    case EStandManeuverTable.StandMomentary:
+                    case EStandManeuverTable.Within:
+                    case EStandManeuverTable.Delta:
                         {
-                            // previous is the last step of the same kind seen so far: StandWithin
-                            // is compared with StandWithin, and StandMomentary with
-                            // StandMomentary. For the first step of a kind it is null, so every
+                            // previous is the last step of the same kind seen so far: Within
+                            // is compared with Within, and Delta with
+                            // Delta. For the first step of a kind it is null, so every
                             // value is printed.
-                            if (t.StandManeuver == EStandManeuverTable.StandWithin) previous = withinStand;
-                            if (t.StandManeuver == EStandManeuverTable.StandMomentary) previous = minHR;
+                            if (t.StandManeuver == EStandManeuverTable.Within) previous = withinStand;
+                            if (t.StandManeuver == EStandManeuverTable.Delta) previous = minHR;
 
                             //Description1
                             TableCell cell0 = new TableCell()
@@ -236,7 +236,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                             };
 
                             // A value equal to the one in the previous step of the same kind is
-                            // not repeated. StandWithin shows "*" instead, and StandMomentary
+                            // not repeated. Within shows "*" instead, and Delta
                             // shows an empty cell. The comparison uses the exact unrounded
                             // doubles, so 72.4 and 72.0 both print "72" but still count as
                             // different.
@@ -249,9 +249,9 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                                 };
                                 hr.Style = styleValue;
 
-                                // A heart rate above 120 is printed bold, but only in StandWithin
+                                // A heart rate above 120 is printed bold, but only in Within
                                 // columns and only when the value is printed rather than replaced.
-                                if (t.CommonSingleValuesOfSignalManeuverStepResults.HR > 120 && t.StandManeuver == EStandManeuverTable.StandWithin)
+                                if (t.CommonSingleValuesOfSignalManeuverStepResults.HR > 120 && t.StandManeuver == EStandManeuverTable.Within)
                                     hr.FontWeight = FontWeights.Bold;
                             }
                             else
@@ -348,8 +348,8 @@ namespace Jalmetor.NovaScope.View.Print.GAT
 
                             // The kind's tracker is updated only after all four values have been
                             // compared, so each comparison sees the step before this one.
-                            if (t.StandManeuver == EStandManeuverTable.StandWithin) withinStand = t;
-                            if (t.StandManeuver == EStandManeuverTable.StandMomentary) minHR = t;
+                            if (t.StandManeuver == EStandManeuverTable.Within) withinStand = t;
+                            if (t.StandManeuver == EStandManeuverTable.Delta) minHR = t;
                             break;
                         }
                 }
@@ -659,7 +659,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
         }
 
         /// <summary>
-        /// return text block with '*' if StandManeuver is StandWithin
+        /// return text block with '*' if StandManeuver is Within
         /// </summary>
         /// <param name="stepResultStandManeuver"></param>
         /// <param name="style"></param>
@@ -668,7 +668,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
         {
             TextBlock textBlock = new TextBlock()
             {
-                Text = stepResultStandManeuver == EStandManeuverTable.StandWithin ? "*" : string.Empty
+                Text = stepResultStandManeuver == EStandManeuverTable.Within ? "*" : string.Empty
             };
             textBlock.Style = style;
             return textBlock;

@@ -30,8 +30,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
             {
                 switch (executedSerializableManeuverStep.StepType)
                 {
-                    case EGATManeuverStepType.NoNytecom:
-                    case EGATManeuverStepType.Nytecom:
+                    case EGATManeuverStepType.TimeControlled:
                         var descriptionBaseline = LanguageStore.Instance.GetFormattedString(
                             "GATReport.ResultTable.Baseline");
                         // A baseline row is built only when at least two steps follow the current
@@ -50,7 +49,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                         }
 
                         break;
-                    case EGATManeuverStepType.SwitchPushButton:
+                    case EGATManeuverStepType.SinusMassage:
                     {
                         var description = LanguageStore.Instance.GetFormattedString(
                             "GATReport.ResultTable.Massage",
@@ -106,7 +105,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
         {
             var averageExecutedManeuver = new ExecutedManeuver
             {
-                Name = EGATManeuver.CarotidSinusMassage,
+                Name = EGATManeuver.CarotidSinusMassageTest,
                 ManeuverResults = new CarotidSinusMassageManeuverResults()
             };
 
@@ -158,10 +157,10 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
             // RR intervals are taken only when the first ten source values of the pulse interval
             // signal are not empty; otherwise RRIntervals keeps its default.
-            if (signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.PulseIntervalBeats)?.LargeList
+            if (signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.IbiAP)?.LargeList
                 .GetSourceValues(0, 10).Any() == true)
                 carotidSinusMassageManeuverStepResults.RRIntervals = signals
-                    .FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.PulseIntervalBeats)
+                    .FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.IbiAP)
                     ?.LargeList.GetSourceValuesAt(executedManeuverStep.TimeInTicks, nextExecutedManeuverStep.TimeInTicks)
                     .Select(x => (double) x).ToArray().Max() ?? double.NaN;
 
@@ -184,10 +183,10 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                         nextExecutedManeuverStep, signals)
             };
 
-            if (signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.PulseIntervalBeats)?.LargeList
+            if (signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.IbiAP)?.LargeList
                 .GetSourceValues(0, 10).Any() == true)
                 carotidSinusMassageManeuverStepResults.RRIntervals = signals
-                    .FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.PulseIntervalBeats)
+                    .FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.IbiAP)
                     ?.LargeList.GetSourceValuesAt(executedManeuverStep.TimeInTicks, nextExecutedManeuverStep.TimeInTicks)
                     .Select(x => (double) x).ToArray().Average() ?? double.NaN;
 

@@ -25,8 +25,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
                 switch (executedSerializableManeuverStep.StepType)
                 {
-                    case EGATManeuverStepType.Nytecom:
-                    case EGATManeuverStepType.NoNytecom:
+                    case EGATManeuverStepType.TimeControlled:
                         // Only positions 0, 1 and 2 get a label; steps at any other position add
                         // no row.
                         switch (index)
@@ -136,7 +135,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
         {
             var averageExecutedManeuver = new ExecutedManeuver
             {
-                Name = EGATManeuver.ColdPressor,
+                Name = EGATManeuver.ColdPressorTest,
                 ManeuverResults = new ColdPressorManeuverResults()
             };
 

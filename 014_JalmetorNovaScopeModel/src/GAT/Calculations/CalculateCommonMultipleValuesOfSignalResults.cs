@@ -11,7 +11,7 @@ internal static class CalculateCommonMultipleValuesOfSignalResults
         var commonMultipleValuesOfSignalManeuverStepResults = new CommonMultipleValuesOfSignalManeuverStepResults();
         // Only the start of the HR signal is checked for data. Without any HR values, every
         // statistic for the step, blood pressure included, and Duration keep their defaults.
-        var hasHeartRateValues = signals.FirstOrDefault(x => x.SignalIdentifier == General.Enums.ESignalIdentifier.HR)?.LargeList?.GetSourceValues(0, 10).Any() ?? false;
+        var hasHeartRateValues = signals.FirstOrDefault(x => x.SignalIdentifier == General.Enums.ESignalIdentifier.Hr)?.LargeList?.GetSourceValues(0, 10).Any() ?? false;
         if (hasHeartRateValues)
         {
             // This fills the static value arrays read below, so it must run before any statistic
@@ -69,10 +69,10 @@ internal static class CalculateCommonMultipleValuesOfSignalResults
     {
         // NaN samples are dropped so that Average, Max and Min don't turn into NaN. A missing
         // signal or LargeList gives an empty array.
-        hrValues = signals.FirstOrDefault(x => x.SignalIdentifier == General.Enums.ESignalIdentifier.HR)?.LargeList?.GetSourceValuesAt(beginTime, endTime).Select(x => (double)x).ToArray().Where(d => !double.IsNaN(d)).ToArray() ?? [];
-        sbpValues = signals.FirstOrDefault(x => x.SignalIdentifier == General.Enums.ESignalIdentifier.SBP)?.LargeList?.GetSourceValuesAt(beginTime, endTime).Select(x => (double)x).ToArray().Where(d => !double.IsNaN(d)).ToArray() ?? [];
-        dbpValues = signals.FirstOrDefault(x => x.SignalIdentifier == General.Enums.ESignalIdentifier.DBP)?.LargeList?.GetSourceValuesAt(beginTime, endTime).Select(x => (double)x).ToArray().Where(d => !double.IsNaN(d)).ToArray() ?? [];
-        mapValues = signals.FirstOrDefault(x => x.SignalIdentifier == General.Enums.ESignalIdentifier.MAP)?.LargeList?.GetSourceValuesAt(beginTime, endTime).Select(x => (double)x).ToArray().Where(d => !double.IsNaN(d)).ToArray() ?? [];
+        hrValues = signals.FirstOrDefault(x => x.SignalIdentifier == General.Enums.ESignalIdentifier.Hr)?.LargeList?.GetSourceValuesAt(beginTime, endTime).Select(x => (double)x).ToArray().Where(d => !double.IsNaN(d)).ToArray() ?? [];
+        sbpValues = signals.FirstOrDefault(x => x.SignalIdentifier == General.Enums.ESignalIdentifier.SysReBAP)?.LargeList?.GetSourceValuesAt(beginTime, endTime).Select(x => (double)x).ToArray().Where(d => !double.IsNaN(d)).ToArray() ?? [];
+        dbpValues = signals.FirstOrDefault(x => x.SignalIdentifier == General.Enums.ESignalIdentifier.DiaReBAP)?.LargeList?.GetSourceValuesAt(beginTime, endTime).Select(x => (double)x).ToArray().Where(d => !double.IsNaN(d)).ToArray() ?? [];
+        mapValues = signals.FirstOrDefault(x => x.SignalIdentifier == General.Enums.ESignalIdentifier.MapReBAP)?.LargeList?.GetSourceValuesAt(beginTime, endTime).Select(x => (double)x).ToArray().Where(d => !double.IsNaN(d)).ToArray() ?? [];
     }
 
     /// <summary>

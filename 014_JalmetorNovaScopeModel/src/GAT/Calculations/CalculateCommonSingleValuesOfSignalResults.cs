@@ -37,7 +37,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
         List<Signal> signals)
     {
         CommonSingleValuesOfSignalManeuverStepResults commonSingleValuesOfSignalManeuverStepResults = new();
-        Signal? hr = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.HR);
+        Signal? hr = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.Hr);
         // Only the first 10 HR source values are probed. If HR is absent or empty, nothing is
         // computed and every result keeps its default value.
         if (hr != null
@@ -76,7 +76,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
         List<Signal> signals)
     {
         CommonSingleValuesOfSignalManeuverStepResults commonSingleValuesOfSignalManeuverStepResults = new();
-        Signal? hr = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.HR);
+        Signal? hr = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.Hr);
         if (hr != null
             && hr.LargeList != null
             && hr.LargeList.GetSourceValues(0, 10).Any() == true)
@@ -107,7 +107,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
         List<Signal> signals)
     {
         CommonSingleValuesOfSignalManeuverStepResults commonSingleValuesOfSignalManeuverStepResults = new();
-        Signal? hr = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.HR);
+        Signal? hr = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.Hr);
         if (hr != null
             && hr.LargeList != null
             && hr.LargeList.GetSourceValues(0, 10).Any() == true)
@@ -162,7 +162,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
         bool invertHr = false)
     {
         CommonSingleValuesOfSignalManeuverStepResults commonSingleValuesOfSignalManeuverStepResults = new();
-        Signal? hr = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.HR);
+        Signal? hr = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.Hr);
         if (hr != null
             && hr.LargeList != null
             && hr.LargeList.GetSourceValues(0, 10).Any() == true)
@@ -195,7 +195,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
         bool invertHr = false)
     {
         CommonSingleValuesOfSignalManeuverStepResults commonSingleValuesOfSignalManeuverStepResults = new();
-        Signal? hr = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.HR);
+        Signal? hr = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.Hr);
         if (hr != null
             && hr.LargeList != null
             && hr.LargeList.GetSourceValues(0, 10).Any() == true)
@@ -219,10 +219,10 @@ internal static class CalculateCommonSingleValuesOfSignalResults
     /// </summary>
     private static void GetValues(long beginTime, long endTime, List<Signal> signals)
     {
-        hrValues = SelectX(signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.HR)?.LargeList?.GetSourceValuesAt(beginTime, endTime));
-        sbpValues = SelectX(signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.SBP)?.LargeList?.GetSourceValuesAt(beginTime, endTime));
-        dbpValues = SelectX(signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.DBP)?.LargeList?.GetSourceValuesAt(beginTime, endTime));
-        mapValues = SelectX(signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.MAP)?.LargeList?.GetSourceValuesAt(beginTime, endTime));
+        hrValues = SelectX(signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.Hr)?.LargeList?.GetSourceValuesAt(beginTime, endTime));
+        sbpValues = SelectX(signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.SysReBAP)?.LargeList?.GetSourceValuesAt(beginTime, endTime));
+        dbpValues = SelectX(signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.DiaReBAP)?.LargeList?.GetSourceValuesAt(beginTime, endTime));
+        mapValues = SelectX(signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.MapReBAP)?.LargeList?.GetSourceValuesAt(beginTime, endTime));
     }
 
     /// <summary>

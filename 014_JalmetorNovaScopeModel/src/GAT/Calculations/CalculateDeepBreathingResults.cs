@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Data;
 using Jalmetor.NovaScope.General.Enums;
 using Jalmetor.NovaScope.General.Enums.GAT;
-using Jalmetor.NovaScope.GeneralAlgorithms;
 using Jalmetor.NovaScope.Model.LargeList;
 using Jalmetor.NovaScope.Settings.LanguageStore;
 using Jalmetor.NovaScope.Model.GAT.Results;
@@ -22,7 +21,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
             foreach (var executedManeuverStep in executedManeuver.ExecutedManeuverSteps.Skip(baselineIndex))
             {
-                if (executedManeuverStep.StepType == EGATManeuverStepType.ExecutePaceAndFillOutFields)
+                if (executedManeuverStep.StepType == EGATManeuverStepType.DeepBreathing)
                 {
                     // Add descriptions and resulttable headers
                     string description;
@@ -148,7 +147,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
             List<MarkerUser> markers = new List<MarkerUser>();
             // Only a filtered signal that actually holds samples is used; without one no breath
             // cycles, markers or five-cycle results are produced.
-            Signal? resFilteredSignal = signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.ResFilteredRRConvertedToPhysicalValues && s.LargeList?.GetSourceValues(0, 10).Any() == true);
+            Signal? resFilteredSignal = signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.EcgRespWave && s.LargeList?.GetSourceValues(0, 10).Any() == true);
             if (resFilteredSignal != null)
             {
                 var selectedValues = resFilteredSignal.LargeList.GetSourceValuesAt(beginTimeInTicks, endTimeInTicks)
@@ -259,7 +258,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                 CommonSingleValuesOfSignalManeuverStepResults commonSingleValuesOfSignalManeuverStepResultsForMax =
                     CalculateCommonSingleValuesOfSignalResults.CalculateMax(response.BeginTimeInTicks, response.EndTimeInTicks, signals, true);
 
-                Signal? rrIntervalSignal = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.RRInterval);
+                Signal? rrIntervalSignal = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.EcgRR);
                 // RR minima and maxima are collected only when the RR signal holds samples;
                 // otherwise RRIntervals of both results keep their default.
                 if (rrIntervalSignal?.LargeList.GetSourceValues(0, 10).Any() == true)
@@ -301,7 +300,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
         private static double[] GetRrValues(long beginTime, long endTime, List<Signal> signals)
         {
-            var rrIntervalSignal = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.RRInterval);
+            var rrIntervalSignal = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.EcgRR);
             return rrIntervalSignal?.LargeList.GetSourceValuesAt(beginTime, endTime).Select(x => (double)x).Where(d => !double.IsNaN(d)).ToArray() ?? [];
         }
 

@@ -30,15 +30,14 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 			// step, so that index + 1 always points at the step following the current one.
 			int indexStepBaseline = CalculateBaselineIndex.Calculate(executedManeuver, "GAT.StepBaseline");
 			DrugAdministrationManeuverStepResults drugAdministrationsParent = null;
-			// The first Baseline or BreatheNormally step becomes the reference step. Every later
+			// The first TimeControlled step becomes the reference step. Every later
 			// one of these is labelled as a response and compared against it.
 			bool findFirst = false;
 			foreach (ExecutedManeuverStep executedManeuverStep in executedManeuver.ExecutedManeuverSteps.Skip(indexStepBaseline))
 			{
 				switch (executedManeuverStep.StepType)
 				{
-					case EGATManeuverStepType.Baseline:
-					case EGATManeuverStepType.BreatheNormally:
+					case EGATManeuverStepType.TimeControlled:
 						if (!findFirst)
 						{
 							// The following step passed here is taken at indexStepBaseline + 1. If
@@ -73,14 +72,14 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 						}
 
 						break;
-					case EGATManeuverStepType.AfterDrugAdministration:
+					case EGATManeuverStepType.DrugAdministration:
 						// The step description includes ValueUsedForStepDescription, so each
 						// administration step gets its own label. The averaging over tests later
 						// matches on that label.
 						DrugAdministrationManeuverStepResults response1 = CalculateBreatheNormallyStepResult(LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.Administration", new object[]{executedManeuverStep.ValueUsedForStepDescription}), executedManeuverStep, executedManeuver.ExecutedManeuverSteps[indexStepBaseline + 1], signals);
 						executedManeuver.ManeuverResults.ManeuverStepResults.Add(response1);
 
-						// If no Baseline or BreatheNormally step came before this one, the step
+						// If no TimeControlled step came before this one, the step
 						// result is still added, but the delta row is skipped and an error is
 						// logged.
 						if (drugAdministrationsParent != null)
@@ -136,7 +135,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 			// never computed from signals.
 			ExecutedManeuver executedManeuverDrugAdministrationTestsAverageOverAll = new ExecutedManeuver
 			{
-				Name = EGATManeuver.DrugAdministrationTest,
+				Name = EGATManeuver.DrugsAdministrationTest,
 				ManeuverResults = new DrugAdministrationManeuverResults()
 			};
 

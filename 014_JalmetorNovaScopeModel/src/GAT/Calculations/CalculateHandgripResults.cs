@@ -32,10 +32,9 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 			{
 				switch (executedManeuverStep.StepType)
 				{
-					case EGATManeuverStepType.Baseline:
-					case EGATManeuverStepType.BreatheNormally:
+					case EGATManeuverStepType.TimeControlled:
 						// The label depends on whether any result row exists yet. Only the very
-						// first row is labelled as baseline, and every later BreatheNormally step
+						// first row is labelled as baseline, and every later TimeControlled step
 						// is labelled as post hand grip.
 						string stepDescription = executedManeuver.ManeuverResults.ManeuverStepResults.Count == 0 ? LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.Baseline") : LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.PostHandGrip");
 						// The following step passed here is taken at indexStepBaseline + 1. If the
@@ -44,7 +43,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 						HandGripManeuverStepResults breatheNormally = CalculateBreatheNormallyStepResult(stepDescription, executedManeuverStep, executedManeuver.ExecutedManeuverSteps[indexStepBaseline + 1], signals);
                         executedManeuver.ManeuverResults.ManeuverStepResults.Add(breatheNormally);
 
-						// The first Baseline or BreatheNormally step becomes the reference step.
+						// The first TimeControlled step becomes the reference step.
 						// Every later one produces a post minus baseline delta row.
 						if (baseLineResult == null)
 						{
@@ -59,21 +58,21 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 							});
 						}
 						break;
-					// The HandGripMaintenance step adds no delta row. Only its own statistics are
+					// The MaxGripForce step adds no delta row. Only its own statistics are
 					// reported.
-					case EGATManeuverStepType.HandGripMaintenance:
+					case EGATManeuverStepType.MaxGripForce:
 						string description = LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.MaxForce");
 						executedManeuver.ManeuverResults.ManeuverStepResults.Add(CalculateBreatheNormallyStepResult(description, executedManeuverStep, executedManeuver.ExecutedManeuverSteps[indexStepBaseline + 1], signals));
 						break;
-					case EGATManeuverStepType.AfterHandGrip2:
+					case EGATManeuverStepType.ControlledGripForce:
 						// The step description includes ValueUsedForStepDescription, so each
-						// AfterHandGrip2 step gets its own label. The averaging over tests later
+						// ControlledGripForce step gets its own label. The averaging over tests later
 						// matches on that label.
 						string description1 = LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.HandGrip", new object[]{ executedManeuverStep.ValueUsedForStepDescription });
                         HandGripManeuverStepResults breatheNormally1 = CalculateBreatheNormallyStepResult(description1, executedManeuverStep, executedManeuver.ExecutedManeuverSteps[indexStepBaseline + 1], signals);
 						executedManeuver.ManeuverResults.ManeuverStepResults.Add(breatheNormally1);
 
-						// If no Baseline or BreatheNormally step came before this one, the step
+						// If no TimeControlled step came before this one, the step
 						// result is still added, but the delta row is skipped and an error is
 						// logged.
 						if (baseLineResult != null)

@@ -43,9 +43,9 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
         internal static void Calculate(ExecutedManeuver executedManeuver, TimeConverter timeConverter, List<Signal> signals)
         {
-            // Without the HrvAnalysis feature nothing is computed and any existing results stay as
+            // Without the AT feature nothing is computed and any existing results stay as
             // they are.
-            if (LicenseAPI.HasFeature(ELicenseFeature.HrvAnalysis))
+            if (LicenseAPI.HasFeature(ELicenseFeature.AT))
             {
                 // The analysis window runs from the first step's time to the last step's time.
                 var steps = executedManeuver.ExecutedManeuverSteps;
@@ -58,21 +58,21 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
                     if (firstStep != null && lastStep != null && signals != null)
                     {
-                        var rrSignal = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.RRinterval);
+                        var rrSignal = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.EcgRR);
 
                         // Reading only the first 10 values is a cheap check that the RR signal
                         // holds any data before the full step range is fetched.
                         if (rrSignal?.LargeList.GetSourceValues(0, 10).Any() == true)
                         {
                             var rrValues = Array.Empty<double>();
-                            var rrValuesAtTime = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.RRinterval)?.LargeList.GetSourceValuesAt(firstStep.TimeInTicks, lastStep.TimeInTicks) ?? Array.Empty<object>();
+                            var rrValuesAtTime = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.EcgRR)?.LargeList.GetSourceValuesAt(firstStep.TimeInTicks, lastStep.TimeInTicks) ?? Array.Empty<object>();
                             if (rrValuesAtTime != null && rrValuesAtTime.Count() > 0)
                             {
                                 rrValues = rrValuesAtTime?.Select(x => (double)x).ToArray();
                             }
 
                             var rrXValues = Array.Empty<double>();
-                            var rrXValuesAtTime = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.RRinterval)?.LargeList.XAxis.GetSourceValuesAt(firstStep.TimeInTicks, lastStep.TimeInTicks) ?? Array.Empty<object>();
+                            var rrXValuesAtTime = signals.FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.EcgRR)?.LargeList.XAxis.GetSourceValuesAt(firstStep.TimeInTicks, lastStep.TimeInTicks) ?? Array.Empty<object>();
                             if (rrXValuesAtTime != null && rrXValuesAtTime.Count() > 0)
                             {
                                 rrXValues = rrXValuesAtTime?.Select(x => (double)x).ToArray();
@@ -136,8 +136,8 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                                 hrvResults.LFPowerLog = Math.Log(hrvResults.LFPowerMs2);
                                 hrvResults.VLFPowerLog = Math.Log(hrvResults.VLFPowerMs2);
 
-                                hrvResults.MeanHR = GetAverageOfSignalRange(signals, ESignalIdentifier.HAND_P, firstStep.TimeInTicks, lastStep.TimeInTicks);
-                                hrvResults.MeanRR = GetAverageOfSignalRange(signals, ESignalIdentifier.RRinterval, firstStep.TimeInTicks, lastStep.TimeInTicks);
+                                hrvResults.MeanHR = GetAverageOfSignalRange(signals, ESignalIdentifier.Hr, firstStep.TimeInTicks, lastStep.TimeInTicks);
+                                hrvResults.MeanRR = GetAverageOfSignalRange(signals, ESignalIdentifier.EcgRR, firstStep.TimeInTicks, lastStep.TimeInTicks);
 
                                 // nrOfBeats is passed by ref, so it is reset before the second
                                 // filter call. The periodogram gets its own filtered list instead
@@ -160,10 +160,10 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
                         // BRS is computed even when the RR branch found no usable data, so a
                         // result can carry BRS with every other figure left at its default.
-                        var baroreflexSlopeSignal = signals.FirstOrDefault(x => (int)x.SignalIdentifier == (int)ESignalIdentifier.BRSPlot);
+                        var baroreflexSlopeSignal = signals.FirstOrDefault(x => (int)x.SignalIdentifier == (int)ESignalIdentifier.BRS);
                         if (baroreflexSlopeSignal?.LargeList.GetSourceValues(0, 10).Any() == true)
                         {
-                            hrvResults.BRS = GetAverageOfSignalRange(signals, ESignalIdentifier.BRSPlot, firstStep.TimeInTicks, lastStep.TimeInTicks);
+                            hrvResults.BRS = GetAverageOfSignalRange(signals, ESignalIdentifier.BRS, firstStep.TimeInTicks, lastStep.TimeInTicks);
                         }
                     }
 

@@ -76,40 +76,40 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                     executedManeuver.HideManeuver = recordingMarkers.Any(x => Math.Abs(x.MarkerTime - executedManeuver.BeginTime) < 100 && !x.Visible);
                     // Each case first assigns a fresh results object of the matching type, because
                     // the calculator that follows fills ManeuverResults in place. Names without a
-                    // case, such as Age, Gender and General, get no results object.
+                    // case, such as Unknown, Idle and StabilizeAndCalibrate, get no results object.
                     switch (executedManeuver.Name)
                     {
-                        case EGATManeuver.ValSalvaManeuver:
+                        case EGATManeuver.Valsalva:
                             executedManeuver.ManeuverResults = new ValsalvaManeuverResults();
                             // Only the Valsalva, stand and deep breathing calculations return
                             // marker users; the other calculators add none to the returned list.
                             users.AddRange(CalculateValsalvaResults.Calculate(executedManeuver, signals, markers));
                             break;
-                        case EGATManeuver.TiltManeuver:
+                        case EGATManeuver.TiltTableTest:
                             executedManeuver.ManeuverResults = new TiltTableManeuverResults();
                             CalculateTiltTableResults.Calculate(executedManeuver, signals);
                             break;
-                        case EGATManeuver.StandManeuver:
+                        case EGATManeuver.StandTest:
                             executedManeuver.ManeuverResults = new StandManeuverResults();
                             users.AddRange(CalculateStandResults.Calculate(executedManeuver, signals, markers));
                             break;
-                        case EGATManeuver.HandGripManeuver:
+                        case EGATManeuver.HandGripTest:
                             executedManeuver.ManeuverResults = new HandGripManeuverResults();
                             CalculateHandgripResults.Calculate(executedManeuver, signals);
                             break;
-                        case EGATManeuver.DrugAdministration:
+                        case EGATManeuver.DrugsAdministrationTest:
                             executedManeuver.ManeuverResults = new DrugAdministrationManeuverResults();
                             CalculateDrugAdministrationResults.Calculate(executedManeuver, signals);
                             break;
-                        case EGATManeuver.DeepBreathingManeuver:
+                        case EGATManeuver.DeepBreathingTest:
                             executedManeuver.ManeuverResults = new DeepBreathingManeuverResults();
                             users.AddRange(CalculateDeepBreathingResults.Calculate(executedManeuver, signals));
                             break;
-                        case EGATManeuver.ColdPressorTestManeuver:
+                        case EGATManeuver.ColdPressorTest:
                             executedManeuver.ManeuverResults = new ColdPressorManeuverResults();
                             CalculateColdPressorResults.Calculate(executedManeuver, signals);
                             break;
-                        case EGATManeuver.CarotidSinusMassage:
+                        case EGATManeuver.CarotidSinusMassageTest:
                             executedManeuver.ManeuverResults = new CarotidSinusMassageManeuverResults();
                             CalculateCarotidSinusMassageResults.Calculate(executedManeuver, signals);
                             break;
@@ -127,10 +127,10 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                         exception.Message);
                 }
 
-                // Do not calculate the hrv-parameters for Age, Gender & General
-                if (executedManeuver.Name != EGATManeuver.Age &&
-                    executedManeuver.Name != EGATManeuver.Gender &&
-                    executedManeuver.Name != EGATManeuver.General)
+                // Do not calculate the hrv-parameters for Unknown, Idle & StabilizeAndCalibrate
+                if (executedManeuver.Name != EGATManeuver.Unknown &&
+                    executedManeuver.Name != EGATManeuver.Idle &&
+                    executedManeuver.Name != EGATManeuver.StabilizeAndCalibrate)
                 {
                     // HRV results run outside the try block, so an exception here is not caught
                     // and ends the whole calculation.
@@ -139,70 +139,70 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
             }
 
             // CARDIAC AUTONOMIC ARREST REFLEX
-            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.CarotidSinusMassage && !x.HideManeuver))
+            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.CarotidSinusMassageTest && !x.HideManeuver))
             {
                 // Each per-type average is computed only over visible, non-null maneuvers of that
                 // type and is called only when at least one exists, so the averaging methods never
                 // receive an empty list.
                 CalculateCarotidSinusMassageResults.CalculateAverageOverAllResults(
-                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.CarotidSinusMassage && !z.HideManeuver).ToList(),
+                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.CarotidSinusMassageTest && !z.HideManeuver).ToList(),
                     allExecutedManeuvers);
             }
 
             // DEEP BREATHING
             // Average over all results
-            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.DeepBreathingManeuver && !x.HideManeuver))
+            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.DeepBreathingTest && !x.HideManeuver))
             {
                 CalculateDeepBreathingResults.CalculateAverageOverAllResults(
-                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.DeepBreathingManeuver && !z.HideManeuver).ToList(),
+                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.DeepBreathingTest && !z.HideManeuver).ToList(),
                     allExecutedManeuvers);
             }
 
             // VALSALVA-TEST
-            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.ValSalvaManeuver && !x.HideManeuver))
+            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.Valsalva && !x.HideManeuver))
             {
                 CalculateValsalvaResults.CalculateAverageOverAllResults(
-                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.ValSalvaManeuver && !z.HideManeuver).ToList(),
+                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.Valsalva && !z.HideManeuver).ToList(),
                     allExecutedManeuvers);
             }
 
             // STAND-TEST
-            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.StandManeuver && !x.HideManeuver))
+            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.StandTest && !x.HideManeuver))
             {
                 CalculateStandResults.CalculateAverageOverAllResults(
-                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.StandManeuver && !z.HideManeuver).ToList(),
+                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.StandTest && !z.HideManeuver).ToList(),
                     allExecutedManeuvers);
             }
 
             // TILT TEST
-            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.TiltManeuver && !x.HideManeuver))
+            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.TiltTableTest && !x.HideManeuver))
             {
                 CalculateTiltTableResults.CalculateAverageOverAllResults(
-                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.TiltManeuver && !z.HideManeuver).ToList(),
+                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.TiltTableTest && !z.HideManeuver).ToList(),
                     allExecutedManeuvers);
             }
 
             // COLD PRESSOR TEST
-            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.ColdPressorTestManeuver && !x.HideManeuver))
+            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.ColdPressorTest && !x.HideManeuver))
             {
                 CalculateColdPressorResults.CalculateAverageOverAllResults(
-                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.ColdPressorTestManeuver && !z.HideManeuver).ToList(),
+                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.ColdPressorTest && !z.HideManeuver).ToList(),
                     allExecutedManeuvers);
             }
 
             // HANDGRIP TEST
-            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.HandGripManeuver && !x.HideManeuver))
+            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.HandGripTest && !x.HideManeuver))
             {
                 CalculateHandgripResults.CalculateAverageOverAllResults(
-                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.HandGripManeuver && !z.HideManeuver).ToList(),
+                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.HandGripTest && !z.HideManeuver).ToList(),
                     allExecutedManeuvers);
             }
 
             // DRUG ADMINISTRATION TEST
-            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.DrugAdministration && !x.HideManeuver))
+            if (executedManeuvers.Any(x => x != null && x.Name == EGATManeuver.DrugsAdministrationTest && !x.HideManeuver))
             {
                 CalculateDrugAdministrationResults.CalculateAverageOverAllResults(
-                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.DrugAdministration && !z.HideManeuver).ToList(),
+                    executedManeuvers.Where(z => z != null && z.Name == EGATManeuver.DrugsAdministrationTest && !z.HideManeuver).ToList(),
                     allExecutedManeuvers);
             }
 

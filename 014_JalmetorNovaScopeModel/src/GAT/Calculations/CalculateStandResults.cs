@@ -46,12 +46,10 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                 switch (executedManeuverStep.StepType)
                 {
                     // Stand steps
-                    case EGATManeuverStepType.WaitDuringDefaultDuration:
-                    case EGATManeuverStepType.WaitDuringFixedDuration:
-                    case EGATManeuverStepType.WaitForInputDevice:
+                    case EGATManeuverStepType.ArmCuffMeasuring:
                         {
-                            // k counts only the wait-type steps. The first is the baseline and the
-                            // second is the first stand; any later wait steps are passed over
+                            // k counts only the arm-cuff stand steps. The first is the baseline and the
+                            // second is the first stand; any later stand steps are passed over
                             // without producing rows.
                             switch (k)
                             {
@@ -61,7 +59,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                                     position = BaselinePosition(executedManeuverStep.TimeInTicks, markers);
 
                                     // The baseline averages its signals from this step's start to
-                                    // the next step's start. The last wait step in the list would
+                                    // the next step's start. The last stand step in the list would
                                     // make [i + 1] go out of range.
                                     baseLineResult = CalculateSitDownStepResult(LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.Baseline") + " Position: " +
                                                                                 position, executedManeuverStep, executedManeuver.ExecutedManeuverSteps[i + 1], signals);
@@ -131,7 +129,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
         internal static void CalculateAverageOverAllResults(List<ExecutedManeuver> allExecutedStandTests, AllExecutedManeuvers allExecutedManeuvers)
          {
-            var allResultsExecutedStandTests = new ExecutedManeuver {Name = EGATManeuver.StandTotalAverage, ManeuverResults = new StandManeuverResults()};
+            var allResultsExecutedStandTests = new ExecutedManeuver {Name = EGATManeuver.StandTest, ManeuverResults = new StandManeuverResults()};
             // Rows are matched across tests by Description, using the first test's row list as the
             // template. A row that only other tests have is dropped, and an empty test list
             // throws.
@@ -202,9 +200,9 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
         private static void NadirAndBaseline(StandManeuverStepResults baseLineResult, long beginTimeInTicks, long endTimeInTicks, List<Signal> signals)
         {
-            baseLineResult.NadirAndBaselineSbp = GetTimeOfNadirAndBaseline(beginTimeInTicks, endTimeInTicks, signals, ESignalIdentifier.SBP, baseLineResult.CommonSingleValuesOfSignalManeuverStepResults.SBP);
-            baseLineResult.NadirAndBaselineMap = GetTimeOfNadirAndBaseline(beginTimeInTicks, endTimeInTicks, signals, ESignalIdentifier.MAP, baseLineResult.CommonSingleValuesOfSignalManeuverStepResults.MAP);
-            baseLineResult.NadirAndBaselineDbp = GetTimeOfNadirAndBaseline(beginTimeInTicks, endTimeInTicks, signals, ESignalIdentifier.DBP, baseLineResult.CommonSingleValuesOfSignalManeuverStepResults.DBP);
+            baseLineResult.NadirAndBaselineSbp = GetTimeOfNadirAndBaseline(beginTimeInTicks, endTimeInTicks, signals, ESignalIdentifier.SysReBAP, baseLineResult.CommonSingleValuesOfSignalManeuverStepResults.SBP);
+            baseLineResult.NadirAndBaselineMap = GetTimeOfNadirAndBaseline(beginTimeInTicks, endTimeInTicks, signals, ESignalIdentifier.MapReBAP, baseLineResult.CommonSingleValuesOfSignalManeuverStepResults.MAP);
+            baseLineResult.NadirAndBaselineDbp = GetTimeOfNadirAndBaseline(beginTimeInTicks, endTimeInTicks, signals, ESignalIdentifier.DiaReBAP, baseLineResult.CommonSingleValuesOfSignalManeuverStepResults.DBP);
         }
 
         private static IEnumerable<MarkerUser> HrParameters(StandManeuverStepResults baseLineResult, long beginTimeInTicks, long endTimeInTicks, List<Signal> signals, List<Marker> markers)
@@ -214,7 +212,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
             List<double> timeAxes = new List<double>();
 
             // RRmax and RRmin
-            var rrSignal = signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.RR && s.LargeList.GetSourceValues(0, 10).Any());
+            var rrSignal = signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.EcgRR && s.LargeList.GetSourceValues(0, 10).Any());
 
             if (rrSignal != null)
             {
@@ -239,7 +237,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
             }
 
             // HRrecovery
-            rrSignal = signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.HR && s.LargeList.GetSourceValues(0, 10).Any());
+            rrSignal = signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.Hr && s.LargeList.GetSourceValues(0, 10).Any());
             if (rrSignal != null)
             {
                 // The heart-rate window starts AtTime seconds before the stand begins, so a peak
@@ -352,7 +350,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
             }
             else
             {
-                calculatedMarkers.Add(new MarkerUser(markerTime, label, false, true, true, EMarkerType.Normal));
+                calculatedMarkers.Add(new MarkerUser(markerTime, label, false, true, true, EMarkerType.Autogenerated));
             }
         }
 

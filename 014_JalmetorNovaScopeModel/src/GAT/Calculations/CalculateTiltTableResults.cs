@@ -31,8 +31,7 @@ internal static class CalculateTiltTableResults
             switch (executedManeuverStep.StepType)
             {
                 // only show these (other are ignored)
-                case EGATManeuverStepType.StepStandUpActively:
-                case EGATManeuverStepType.StepTiltTable:
+                case EGATManeuverStepType.TiltTable:
 
                     // Only the first matching step after the baseline index becomes the baseline
                     // row; every later matching step is treated as a tilt, so the counter reaches
@@ -128,7 +127,7 @@ internal static class CalculateTiltTableResults
     {
         ExecutedManeuver executedManeuverSummary = new()
         {
-            Name = EGATManeuver.TiltTable,
+            Name = EGATManeuver.TiltTableTest,
             ManeuverResults = new TiltTableManeuverResults(),
         };
 

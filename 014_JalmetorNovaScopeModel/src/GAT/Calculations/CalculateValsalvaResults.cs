@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using Jalmetor.NovaScope.General.Enums;
 using Jalmetor.NovaScope.General.Enums.GAT;
-using Jalmetor.NovaScope.General.Formatting;
 using Jalmetor.NovaScope.Logging;
 using Jalmetor.NovaScope.Model.GAT.Results;
 using Jalmetor.NovaScope.Settings.LanguageStore;
@@ -32,7 +31,7 @@ internal static class CalculateValsalvaResults
     private static readonly long ExtraTimeBeforeValsalvaStepForCalculation = TimeSpan.FromSeconds(2).Ticks / TicksPerTimeUnit;
 
     /// <summary>
-    /// Static, so the first baseline result survives from the baseline step to the later Signals2
+    /// Static, so the first baseline result survives from the baseline step to the later PressureFeedback
     /// step within one Calculate run. Calculate resets it at the start, and
     /// CalculateValsalvaStepResult reads it, so runs must not interleave.
     /// </summary>
@@ -51,10 +50,9 @@ internal static class CalculateValsalvaResults
         {
             switch (executedManeuverStep.StepType)
             {
-                case EGATManeuverStepType.Signals:
-                case EGATManeuverStepType.BreatheNormally:
+                case EGATManeuverStepType.PressureFeedbackRest:
                     // Only the first baseline step yields a result. Once the field is set, later
-                    // Signals or BreatheNormally steps are skipped.
+                    // PressureFeedbackRest steps are skipped.
                     if (valsalvaBaselineManeuverStepResults == null)
                     {
                         // Make sure are dealing with the first baseline, nothing will be calculated for following baselines
@@ -66,7 +64,7 @@ internal static class CalculateValsalvaResults
                         executedManeuver.ManeuverResults.ManeuverStepResults.Add(valsalvaBaselineManeuverStepResult);
                     }
                     break;
-                case EGATManeuverStepType.Signals2:
+                case EGATManeuverStepType.PressureFeedback:
                     // On the back of the first baseline, breathe normal step there must 
                     // be a valsalva step with two steps after that (valsalva and recovery)
                     if (valsalvaBaselineManeuverStepResults != null && executedManeuver.ExecutedManeuverSteps.Count > index + 2
@@ -240,7 +238,7 @@ internal static class CalculateValsalvaResults
             exhaleStopTime,
             valsalvaEndRecoveryTime,
             signals,
-            ESignalIdentifier.MilCntHighOrder_BP,
+            ESignalIdentifier.SysReBAP,
             valsalvaBaselineManeuverStepResults.CommonSingleValuesOfSignalManeuverStepResults.SBP
         );
 

@@ -35,9 +35,9 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         internal XElement CreateSettingsNode()
         {
             var elem = CommonMultipleValuesOfSignalManeuverStepResults.CreateSettingsNode(
-                GATSettings.XmlNames.CpStepElement.ToString(), CommonMultipleValuesOfSignalManeuverStepResults);
+                GATSettings.XmlNames.ColdPressorResults.ToString(), CommonMultipleValuesOfSignalManeuverStepResults);
 
-            elem.Add(new XAttribute(GATSettings.XmlNames.DescriptionAttribute.ToString(), Description));
+            elem.Add(new XAttribute(GATSettings.XmlNames.Description.ToString(), Description));
 
             return elem;
         }
@@ -49,7 +49,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         internal void ParseSettingsNode(XElement elem)
         {
             CommonMultipleValuesOfSignalManeuverStepResults = new CommonMultipleValuesOfSignalManeuverStepResults();
-            Description = elem.Attribute(GATSettings.XmlNames.DescriptionAttribute.ToString()).ParseString(string.Empty);
+            Description = elem.Attribute(GATSettings.XmlNames.Description.ToString()).ParseString(string.Empty);
             CommonMultipleValuesOfSignalManeuverStepResults.ParseSettingsNode(elem, CommonMultipleValuesOfSignalManeuverStepResults);
         }
     }

@@ -51,35 +51,35 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
             // written as "02:00:00:0".
             elemMain.Add(
                 new XAttribute(
-                    GATSettings.XmlNames.DurationAttribute.ToString(),
+                    GATSettings.XmlNames.Duration.ToString(),
                     $"{duration.Hours:00}:{duration.Minutes:00}:{duration.Seconds:00}:{duration.Milliseconds}"));
 
-            var elemHr = new XElement(GATSettings.XmlNames.HrAttribute.ToString());
-            elemHr.Add(new XAttribute(GATSettings.XmlNames.AverageAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.HR.Average));
-            elemHr.Add(new XAttribute(GATSettings.XmlNames.SdAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.HR.SD));
-            elemHr.Add(new XAttribute(GATSettings.XmlNames.MaxAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.HR.Max));
-            elemHr.Add(new XAttribute(GATSettings.XmlNames.MinAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.HR.Min));
+            var elemHr = new XElement(GATSettings.XmlNames.HR.ToString());
+            elemHr.Add(new XAttribute(GATSettings.XmlNames.Average.ToString(), commonMultipleValuesOfSignalManeuverStepResults.HR.Average));
+            elemHr.Add(new XAttribute(GATSettings.XmlNames.SD.ToString(), commonMultipleValuesOfSignalManeuverStepResults.HR.SD));
+            elemHr.Add(new XAttribute(GATSettings.XmlNames.Max.ToString(), commonMultipleValuesOfSignalManeuverStepResults.HR.Max));
+            elemHr.Add(new XAttribute(GATSettings.XmlNames.Min.ToString(), commonMultipleValuesOfSignalManeuverStepResults.HR.Min));
             elemMain.Add(elemHr);
 
-            var elemSbp = new XElement(GATSettings.XmlNames.SbpAttribute.ToString());
-            elemSbp.Add(new XAttribute(GATSettings.XmlNames.AverageAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.SBP.Average));
-            elemSbp.Add(new XAttribute(GATSettings.XmlNames.SdAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.SBP.SD));
-            elemSbp.Add(new XAttribute(GATSettings.XmlNames.MaxAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.SBP.Max));
-            elemSbp.Add(new XAttribute(GATSettings.XmlNames.MinAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.SBP.Min));
+            var elemSbp = new XElement(GATSettings.XmlNames.SBP.ToString());
+            elemSbp.Add(new XAttribute(GATSettings.XmlNames.Average.ToString(), commonMultipleValuesOfSignalManeuverStepResults.SBP.Average));
+            elemSbp.Add(new XAttribute(GATSettings.XmlNames.SD.ToString(), commonMultipleValuesOfSignalManeuverStepResults.SBP.SD));
+            elemSbp.Add(new XAttribute(GATSettings.XmlNames.Max.ToString(), commonMultipleValuesOfSignalManeuverStepResults.SBP.Max));
+            elemSbp.Add(new XAttribute(GATSettings.XmlNames.Min.ToString(), commonMultipleValuesOfSignalManeuverStepResults.SBP.Min));
             elemMain.Add(elemSbp);
 
-            var elemMap = new XElement(GATSettings.XmlNames.MapAttribute.ToString());
-            elemMap.Add(new XAttribute(GATSettings.XmlNames.AverageAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.MAP.Average));
-            elemMap.Add(new XAttribute(GATSettings.XmlNames.SdAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.MAP.SD));
-            elemMap.Add(new XAttribute(GATSettings.XmlNames.MaxAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.MAP.Max));
-            elemMap.Add(new XAttribute(GATSettings.XmlNames.MinAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.MAP.Min));
+            var elemMap = new XElement(GATSettings.XmlNames.MAP.ToString());
+            elemMap.Add(new XAttribute(GATSettings.XmlNames.Average.ToString(), commonMultipleValuesOfSignalManeuverStepResults.MAP.Average));
+            elemMap.Add(new XAttribute(GATSettings.XmlNames.SD.ToString(), commonMultipleValuesOfSignalManeuverStepResults.MAP.SD));
+            elemMap.Add(new XAttribute(GATSettings.XmlNames.Max.ToString(), commonMultipleValuesOfSignalManeuverStepResults.MAP.Max));
+            elemMap.Add(new XAttribute(GATSettings.XmlNames.Min.ToString(), commonMultipleValuesOfSignalManeuverStepResults.MAP.Min));
             elemMain.Add(elemMap);
 
-            var elemDbp = new XElement(GATSettings.XmlNames.DbpAttribute.ToString());
-            elemDbp.Add(new XAttribute(GATSettings.XmlNames.AverageAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.DBP.Average));
-            elemDbp.Add(new XAttribute(GATSettings.XmlNames.SdAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.DBP.SD));
-            elemDbp.Add(new XAttribute(GATSettings.XmlNames.MaxAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.DBP.Max));
-            elemDbp.Add(new XAttribute(GATSettings.XmlNames.MinAttribute.ToString(), commonMultipleValuesOfSignalManeuverStepResults.DBP.Min));
+            var elemDbp = new XElement(GATSettings.XmlNames.DBP.ToString());
+            elemDbp.Add(new XAttribute(GATSettings.XmlNames.Average.ToString(), commonMultipleValuesOfSignalManeuverStepResults.DBP.Average));
+            elemDbp.Add(new XAttribute(GATSettings.XmlNames.SD.ToString(), commonMultipleValuesOfSignalManeuverStepResults.DBP.SD));
+            elemDbp.Add(new XAttribute(GATSettings.XmlNames.Max.ToString(), commonMultipleValuesOfSignalManeuverStepResults.DBP.Max));
+            elemDbp.Add(new XAttribute(GATSettings.XmlNames.Min.ToString(), commonMultipleValuesOfSignalManeuverStepResults.DBP.Min));
             elemMain.Add(elemDbp);
 
             return elemMain;
@@ -92,7 +92,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         /// </summary>
         internal void ParseSettingsNode(XElement elem, CommonMultipleValuesOfSignalManeuverStepResults commonMultipleValuesOfSignalManeuverStepResults)
         {
-            var durationAttribute = elem.Attribute(GATSettings.XmlNames.DurationAttribute.ToString())
+            var durationAttribute = elem.Attribute(GATSettings.XmlNames.Duration.ToString())
                 .ParseString(string.Empty);
             // A missing attribute gives an empty string, which splits into a single element, so
             // the index access below throws.
@@ -107,7 +107,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
                 Convert.ToInt32(durationAttributeArray[3]));
 
             // Descendants searches at any depth and only the first match is used.
-            var hrElement = elem.Descendants(GATSettings.XmlNames.HrAttribute.ToString()).FirstOrDefault();
+            var hrElement = elem.Descendants(GATSettings.XmlNames.HR.ToString()).FirstOrDefault();
 
             try
             {
@@ -120,56 +120,56 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
 
                 // Each missing or unparsable statistic becomes NaN.
                 commonMultipleValuesOfSignalManeuverStepResults.HR.Average =
-                    hrElement.Attribute(GATSettings.XmlNames.AverageAttribute.ToString()).ParseDouble(double.NaN);
+                    hrElement.Attribute(GATSettings.XmlNames.Average.ToString()).ParseDouble(double.NaN);
                 commonMultipleValuesOfSignalManeuverStepResults.HR.SD =
-                    hrElement.Attribute(GATSettings.XmlNames.SdAttribute.ToString()).ParseDouble(double.NaN);
+                    hrElement.Attribute(GATSettings.XmlNames.SD.ToString()).ParseDouble(double.NaN);
                 commonMultipleValuesOfSignalManeuverStepResults.HR.Max =
-                    hrElement.Attribute(GATSettings.XmlNames.MaxAttribute.ToString()).ParseDouble(double.NaN);
+                    hrElement.Attribute(GATSettings.XmlNames.Max.ToString()).ParseDouble(double.NaN);
                 commonMultipleValuesOfSignalManeuverStepResults.HR.Min =
-                    hrElement.Attribute(GATSettings.XmlNames.MinAttribute.ToString()).ParseDouble(double.NaN);
+                    hrElement.Attribute(GATSettings.XmlNames.Min.ToString()).ParseDouble(double.NaN);
 
-                var sbpElement = elem.Descendants(GATSettings.XmlNames.SbpAttribute.ToString()).FirstOrDefault();
+                var sbpElement = elem.Descendants(GATSettings.XmlNames.SBP.ToString()).FirstOrDefault();
 
                 // SBP, MAP and DBP are optional: an absent element leaves that signal's values
                 // unchanged.
                 if (sbpElement != null)
                 {
                     commonMultipleValuesOfSignalManeuverStepResults.SBP.Average =
-                        sbpElement.Attribute(GATSettings.XmlNames.AverageAttribute.ToString()).ParseDouble(double.NaN);
+                        sbpElement.Attribute(GATSettings.XmlNames.Average.ToString()).ParseDouble(double.NaN);
                     commonMultipleValuesOfSignalManeuverStepResults.SBP.SD =
-                        sbpElement.Attribute(GATSettings.XmlNames.SdAttribute.ToString()).ParseDouble(double.NaN);
+                        sbpElement.Attribute(GATSettings.XmlNames.SD.ToString()).ParseDouble(double.NaN);
                     commonMultipleValuesOfSignalManeuverStepResults.SBP.Max =
-                        sbpElement.Attribute(GATSettings.XmlNames.MaxAttribute.ToString()).ParseDouble(double.NaN);
+                        sbpElement.Attribute(GATSettings.XmlNames.Max.ToString()).ParseDouble(double.NaN);
                     commonMultipleValuesOfSignalManeuverStepResults.SBP.Min =
-                        sbpElement.Attribute(GATSettings.XmlNames.MinAttribute.ToString()).ParseDouble(double.NaN);
+                        sbpElement.Attribute(GATSettings.XmlNames.Min.ToString()).ParseDouble(double.NaN);
                 }
 
-                var mapElement = elem.Descendants(GATSettings.XmlNames.MapAttribute.ToString()).FirstOrDefault();
+                var mapElement = elem.Descendants(GATSettings.XmlNames.MAP.ToString()).FirstOrDefault();
 
                 if (mapElement != null)
                 {
                     commonMultipleValuesOfSignalManeuverStepResults.MAP.Average =
-                        mapElement.Attribute(GATSettings.XmlNames.AverageAttribute.ToString()).ParseDouble(double.NaN);
+                        mapElement.Attribute(GATSettings.XmlNames.Average.ToString()).ParseDouble(double.NaN);
                     commonMultipleValuesOfSignalManeuverStepResults.MAP.SD =
-                        mapElement.Attribute(GATSettings.XmlNames.SdAttribute.ToString()).ParseDouble(double.NaN);
+                        mapElement.Attribute(GATSettings.XmlNames.SD.ToString()).ParseDouble(double.NaN);
                     commonMultipleValuesOfSignalManeuverStepResults.MAP.Max =
-                        mapElement.Attribute(GATSettings.XmlNames.MaxAttribute.ToString()).ParseDouble(double.NaN);
+                        mapElement.Attribute(GATSettings.XmlNames.Max.ToString()).ParseDouble(double.NaN);
                     commonMultipleValuesOfSignalManeuverStepResults.MAP.Min =
-                        mapElement.Attribute(GATSettings.XmlNames.MinAttribute.ToString()).ParseDouble(double.NaN);
+                        mapElement.Attribute(GATSettings.XmlNames.Min.ToString()).ParseDouble(double.NaN);
                 }
 
-                var dbpElement = elem.Descendants(GATSettings.XmlNames.DbpAttribute.ToString()).FirstOrDefault();
+                var dbpElement = elem.Descendants(GATSettings.XmlNames.DBP.ToString()).FirstOrDefault();
 
                 if (dbpElement != null)
                 {
                     commonMultipleValuesOfSignalManeuverStepResults.DBP.Average =
-                        dbpElement.Attribute(GATSettings.XmlNames.AverageAttribute.ToString()).ParseDouble(double.NaN);
+                        dbpElement.Attribute(GATSettings.XmlNames.Average.ToString()).ParseDouble(double.NaN);
                     commonMultipleValuesOfSignalManeuverStepResults.DBP.SD =
-                        dbpElement.Attribute(GATSettings.XmlNames.SdAttribute.ToString()).ParseDouble(double.NaN);
+                        dbpElement.Attribute(GATSettings.XmlNames.SD.ToString()).ParseDouble(double.NaN);
                     commonMultipleValuesOfSignalManeuverStepResults.DBP.Max =
-                        dbpElement.Attribute(GATSettings.XmlNames.MaxAttribute.ToString()).ParseDouble(double.NaN);
+                        dbpElement.Attribute(GATSettings.XmlNames.Max.ToString()).ParseDouble(double.NaN);
                     commonMultipleValuesOfSignalManeuverStepResults.DBP.Min =
-                        dbpElement.Attribute(GATSettings.XmlNames.MinAttribute.ToString()).ParseDouble(double.NaN);
+                        dbpElement.Attribute(GATSettings.XmlNames.Min.ToString()).ParseDouble(double.NaN);
                 }
             }
             catch (Exception exception)

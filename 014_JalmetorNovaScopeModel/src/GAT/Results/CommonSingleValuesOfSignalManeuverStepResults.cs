@@ -55,13 +55,13 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
             // ms is written as "45", not "045".
             elemMain.Add(
                 new XAttribute(
-                    GATSettings.XmlNames.DurationAttribute.ToString(),
+                    GATSettings.XmlNames.Duration.ToString(),
                     $"{duration.Hours:00}:{duration.Minutes:00}:{duration.Seconds:00}:{duration.Milliseconds}"));
 
-            elemMain.Add(new XAttribute(GATSettings.XmlNames.HrAttribute.ToString(), commonSingleValuesOfSignalManeuverStepResults.HR));
-            elemMain.Add(new XAttribute(GATSettings.XmlNames.SbpAttribute.ToString(), commonSingleValuesOfSignalManeuverStepResults.SBP));
-            elemMain.Add(new XAttribute(GATSettings.XmlNames.MapAttribute.ToString(), commonSingleValuesOfSignalManeuverStepResults.MAP));
-            elemMain.Add(new XAttribute(GATSettings.XmlNames.DbpAttribute.ToString(), commonSingleValuesOfSignalManeuverStepResults.DBP));
+            elemMain.Add(new XAttribute(GATSettings.XmlNames.HR.ToString(), commonSingleValuesOfSignalManeuverStepResults.HR));
+            elemMain.Add(new XAttribute(GATSettings.XmlNames.SBP.ToString(), commonSingleValuesOfSignalManeuverStepResults.SBP));
+            elemMain.Add(new XAttribute(GATSettings.XmlNames.MAP.ToString(), commonSingleValuesOfSignalManeuverStepResults.MAP));
+            elemMain.Add(new XAttribute(GATSettings.XmlNames.DBP.ToString(), commonSingleValuesOfSignalManeuverStepResults.DBP));
 
             return elemMain;
         }
@@ -71,7 +71,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         /// </summary>
         internal void ParseSettingsNode(XElement elem, CommonSingleValuesOfSignalManeuverStepResults commonSingleValuesOfSignalManeuverStepResults)
         {
-            var durationAttribute = elem.Attribute(GATSettings.XmlNames.DurationAttribute.ToString())
+            var durationAttribute = elem.Attribute(GATSettings.XmlNames.Duration.ToString())
                 .ParseString(string.Empty);
             var durationAttributeArray = durationAttribute.Split(':');
             // Days are fixed at zero, as the writer never stores them.
@@ -84,13 +84,13 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
 
             // Each missing or unparsable value becomes NaN, matching the constructor default.
             commonSingleValuesOfSignalManeuverStepResults.HR =
-                elem.Attribute(GATSettings.XmlNames.HrAttribute.ToString()).ParseDouble(double.NaN);
+                elem.Attribute(GATSettings.XmlNames.HR.ToString()).ParseDouble(double.NaN);
             commonSingleValuesOfSignalManeuverStepResults.SBP =
-                elem.Attribute(GATSettings.XmlNames.SbpAttribute.ToString()).ParseDouble(double.NaN);
+                elem.Attribute(GATSettings.XmlNames.SBP.ToString()).ParseDouble(double.NaN);
             commonSingleValuesOfSignalManeuverStepResults.MAP =
-                elem.Attribute(GATSettings.XmlNames.MapAttribute.ToString()).ParseDouble(double.NaN);
+                elem.Attribute(GATSettings.XmlNames.MAP.ToString()).ParseDouble(double.NaN);
             commonSingleValuesOfSignalManeuverStepResults.DBP =
-                elem.Attribute(GATSettings.XmlNames.DbpAttribute.ToString()).ParseDouble(double.NaN);
+                elem.Attribute(GATSettings.XmlNames.DBP.ToString()).ParseDouble(double.NaN);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         #region Constructor placeholder
 
         public DeepBreathingManeuverResults()
-            : base(EGATManeuver.DeepBreathing)
+            : base(EGATManeuver.DeepBreathingTest)
         {
             RespiratorySinusArrhythmiaRatio = double.NaN;
             AreThereAtLeastFiveBreathCycles = false;
@@ -44,7 +44,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         {
             var maneuversNode = new XElement(ManeuverType.ToString());
 
-            var stepsNode = new XElement(GATSettings.XmlNames.DBStepsList.ToString());
+            var stepsNode = new XElement(GATSettings.XmlNames.Results.ToString());
             maneuversNode.Add(stepsNode);
 
             foreach (var stepResult in ManeuverStepResults)
@@ -61,12 +61,12 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
             // element; the other breath cycle properties are not written.
             stepsNode.Add(
                 new XAttribute(
-                    GATSettings.XmlNames.DbRespiratorySinusArrhythmiaRatioAttribute.ToString(),
+                    GATSettings.XmlNames.RespiratorySinusArrhythmiaRatio.ToString(),
                     RespiratorySinusArrhythmiaRatio));
 
             stepsNode.Add(
                 new XAttribute(
-                    GATSettings.XmlNames.DbAtLeastFiveBcAttribute.ToString(),
+                    GATSettings.XmlNames.AreThereAtLeastFiveBreathCycles.ToString(),
                     AreThereAtLeastFiveBreathCycles));
 
             return maneuversNode;

@@ -42,10 +42,10 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         internal XElement CreateSettingsNode()
         {
             var elem = CommonSingleValuesOfSignalManeuverStepResults.CreateSettingsNode(
-                GATSettings.XmlNames.DbStepElement.ToString(), CommonSingleValuesOfSignalManeuverStepResults);
+                GATSettings.XmlNames.DeepBreathingResults.ToString(), CommonSingleValuesOfSignalManeuverStepResults);
 
-            elem.Add(new XAttribute(GATSettings.XmlNames.DescriptionAttribute.ToString(), Description));
-            elem.Add(new XAttribute(GATSettings.XmlNames.ImRrIntervalStepAttribute.ToString(), RRIntervals));
+            elem.Add(new XAttribute(GATSettings.XmlNames.Description.ToString(), Description));
+            elem.Add(new XAttribute(GATSettings.XmlNames.RRInterval.ToString(), RRIntervals));
 
             return elem;
         }
@@ -58,9 +58,9 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         {
             CommonSingleValuesOfSignalManeuverStepResults = new CommonSingleValuesOfSignalManeuverStepResults();
 
-            Description = elem.Attribute(GATSettings.XmlNames.DescriptionAttribute.ToString()).ParseString(string.Empty);
+            Description = elem.Attribute(GATSettings.XmlNames.Description.ToString()).ParseString(string.Empty);
             // A missing or unparsable RR interval becomes NaN.
-            RRIntervals = elem.Attribute(GATSettings.XmlNames.ImRrIntervalStepAttribute.ToString()).ParseDouble(double.NaN);
+            RRIntervals = elem.Attribute(GATSettings.XmlNames.RRInterval.ToString()).ParseDouble(double.NaN);
 
             CommonSingleValuesOfSignalManeuverStepResults
                 .ParseSettingsNode(elem, CommonSingleValuesOfSignalManeuverStepResults);

@@ -14,7 +14,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         #region Constructor placeholder
 
         public DrugAdministrationManeuverResults()
-            : base(EGATManeuver.DrugAdministration)
+            : base(EGATManeuver.DrugsAdministrationTest)
         {
         }
 
@@ -28,7 +28,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         {
             var maneuversNode = new XElement(ManeuverType.ToString());
 
-            var stepsNode = new XElement(GATSettings.XmlNames.DBStepsList.ToString());
+            var stepsNode = new XElement(GATSettings.XmlNames.Results.ToString());
             maneuversNode.Add(stepsNode);
 
             foreach (var stepResult in ManeuverStepResults)

@@ -76,33 +76,28 @@ public class HRVResults
         internal XElement CreateSettingsNode()
         {
             XElement hrvRoot = new(GATSettings.XmlNames.HRV.ToString());
-            // The attribute names differ from the property names here. For example, VLFPowerMs2 is
-            // written under VLFAbsoluteMs2, VLFPowerLog under VLFLogarithmic and VLFPowerNu under
-            // VLFPowerNorm. Renaming either side breaks reading of existing files.
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.VLFAbsoluteMs2.ToString(), VLFPowerMs2));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LFAbsoluteMs2.ToString(), LFPowerMs2));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.HFAbsoluteMs2.ToString(), HFPowerMs2));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.VLFPowerMs2.ToString(), VLFPowerMs2));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LFPowerMs2.ToString(), LFPowerMs2));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.HFPowerMs2.ToString(), HFPowerMs2));
             hrvRoot.Add(new XAttribute(GATSettings.XmlNames.VLFPeakHz.ToString(), VLFPeakHz));
             hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LFPeakHz.ToString(), LFPeakHz));
             hrvRoot.Add(new XAttribute(GATSettings.XmlNames.HFPeakHz.ToString(), HFPeakHz));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.VLFLogarithmic.ToString(), VLFPowerLog));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LFLogarithmic.ToString(), LFPowerLog));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.HFLogarithmic.ToString(), HFPowerLog));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.VLFPercentage.ToString(), VLFPowerPercentage));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LFPercentage.ToString(), LFPowerPercentage));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.HFPercentage.ToString(), HFPowerPercentage));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.VLFPowerNorm.ToString(), VLFPowerNu));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LFPowerNorm.ToString(), LFPowerNu));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.HFPowerNorm.ToString(), HFPowerNu));
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.TotalPowerMs2.ToString(), TotalPowerMs2));
-            // The LF/HF ratio is stored under the LF_HF attribute.
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LF_HF.ToString(), LFHFRatioPower));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.VLFPowerLog.ToString(), VLFPowerLog));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LFPowerLog.ToString(), LFPowerLog));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.HFPowerLog.ToString(), HFPowerLog));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.VLFPowerPercentage.ToString(), VLFPowerPercentage));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LFPowerPercentage.ToString(), LFPowerPercentage));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.HFPowerPercentage.ToString(), HFPowerPercentage));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.VLFPowerNu.ToString(), VLFPowerNu));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LFPowerNu.ToString(), LFPowerNu));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.HFPowerNu.ToString(), HFPowerNu));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.Total.ToString(), TotalPowerMs2));
+            // The LF/HF ratio is stored under the LFHF attribute.
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.LFHF.ToString(), LFHFRatioPower));
             hrvRoot.Add(new XAttribute(GATSettings.XmlNames.MeanRR.ToString(), MeanRR));
             hrvRoot.Add(new XAttribute(GATSettings.XmlNames.MeanHR.ToString(), MeanHR));
             hrvRoot.Add(new XAttribute(GATSettings.XmlNames.SDNN.ToString(), SDNN));
-            // The property RMSDD is written under the XML name RMSSD. Keep this pairing when
-            // renaming, since the parser reads the same attribute.
-            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.RMSSD.ToString(), RMSDD));
+            hrvRoot.Add(new XAttribute(GATSettings.XmlNames.RMSDD.ToString(), RMSDD));
             hrvRoot.Add(new XAttribute(GATSettings.XmlNames.PNN50.ToString(), PNN50));
             hrvRoot.Add(new XAttribute(GATSettings.XmlNames.HRVI.ToString(), HRVI));
             hrvRoot.Add(new XAttribute(GATSettings.XmlNames.BRS.ToString(), BRS));
@@ -120,25 +115,24 @@ public class HRVResults
             VLFPeakHz = elem.Attribute(GATSettings.XmlNames.VLFPeakHz.ToString()).ParseDouble(double.NaN);
             LFPeakHz = elem.Attribute(GATSettings.XmlNames.LFPeakHz.ToString()).ParseDouble(double.NaN);
             HFPeakHz = elem.Attribute(GATSettings.XmlNames.HFPeakHz.ToString()).ParseDouble(double.NaN);
-            VLFPowerMs2 = elem.Attribute(GATSettings.XmlNames.VLFAbsoluteMs2.ToString()).ParseDouble(double.NaN);
-            LFPowerMs2 = elem.Attribute(GATSettings.XmlNames.LFAbsoluteMs2.ToString()).ParseDouble(double.NaN);
-            HFPowerMs2 = elem.Attribute(GATSettings.XmlNames.HFAbsoluteMs2.ToString()).ParseDouble(double.NaN);
-            VLFPowerLog = elem.Attribute(GATSettings.XmlNames.VLFLogarithmic.ToString()).ParseDouble(double.NaN);
-            LFPowerLog = elem.Attribute(GATSettings.XmlNames.LFLogarithmic.ToString()).ParseDouble(double.NaN);
-            HFPowerLog = elem.Attribute(GATSettings.XmlNames.HFLogarithmic.ToString()).ParseDouble(double.NaN);
-            VLFPowerPercentage = elem.Attribute(GATSettings.XmlNames.VLFPercentage.ToString()).ParseDouble(double.NaN);
-            LFPowerPercentage = elem.Attribute(GATSettings.XmlNames.LFPercentage.ToString()).ParseDouble(double.NaN);
-            HFPowerPercentage = elem.Attribute(GATSettings.XmlNames.HFPercentage.ToString()).ParseDouble(double.NaN);
-            VLFPowerNu = elem.Attribute(GATSettings.XmlNames.VLFPowerNorm.ToString()).ParseDouble(double.NaN);
-            LFPowerNu = elem.Attribute(GATSettings.XmlNames.LFPowerNorm.ToString()).ParseDouble(double.NaN);
-            HFPowerNu = elem.Attribute(GATSettings.XmlNames.HFPowerNorm.ToString()).ParseDouble(double.NaN);
-            TotalPowerMs2 = elem.Attribute(GATSettings.XmlNames.TotalPowerMs2.ToString()).ParseDouble(double.NaN);
-            LFHFRatioPower = elem.Attribute(GATSettings.XmlNames.LF_HF.ToString()).ParseDouble(double.NaN);
+            VLFPowerMs2 = elem.Attribute(GATSettings.XmlNames.VLFPowerMs2.ToString()).ParseDouble(double.NaN);
+            LFPowerMs2 = elem.Attribute(GATSettings.XmlNames.LFPowerMs2.ToString()).ParseDouble(double.NaN);
+            HFPowerMs2 = elem.Attribute(GATSettings.XmlNames.HFPowerMs2.ToString()).ParseDouble(double.NaN);
+            VLFPowerLog = elem.Attribute(GATSettings.XmlNames.VLFPowerLog.ToString()).ParseDouble(double.NaN);
+            LFPowerLog = elem.Attribute(GATSettings.XmlNames.LFPowerLog.ToString()).ParseDouble(double.NaN);
+            HFPowerLog = elem.Attribute(GATSettings.XmlNames.HFPowerLog.ToString()).ParseDouble(double.NaN);
+            VLFPowerPercentage = elem.Attribute(GATSettings.XmlNames.VLFPowerPercentage.ToString()).ParseDouble(double.NaN);
+            LFPowerPercentage = elem.Attribute(GATSettings.XmlNames.LFPowerPercentage.ToString()).ParseDouble(double.NaN);
+            HFPowerPercentage = elem.Attribute(GATSettings.XmlNames.HFPowerPercentage.ToString()).ParseDouble(double.NaN);
+            VLFPowerNu = elem.Attribute(GATSettings.XmlNames.VLFPowerNu.ToString()).ParseDouble(double.NaN);
+            LFPowerNu = elem.Attribute(GATSettings.XmlNames.LFPowerNu.ToString()).ParseDouble(double.NaN);
+            HFPowerNu = elem.Attribute(GATSettings.XmlNames.HFPowerNu.ToString()).ParseDouble(double.NaN);
+            TotalPowerMs2 = elem.Attribute(GATSettings.XmlNames.Total.ToString()).ParseDouble(double.NaN);
+            LFHFRatioPower = elem.Attribute(GATSettings.XmlNames.LFHF.ToString()).ParseDouble(double.NaN);
             MeanRR = elem.Attribute(GATSettings.XmlNames.MeanRR.ToString()).ParseDouble(double.NaN);
             MeanHR = elem.Attribute(GATSettings.XmlNames.MeanHR.ToString()).ParseDouble(double.NaN);
             SDNN = elem.Attribute(GATSettings.XmlNames.SDNN.ToString()).ParseDouble(double.NaN);
-            // The property RMSDD is read from the RMSSD attribute, mirroring CreateSettingsNode.
-            RMSDD = elem.Attribute(GATSettings.XmlNames.RMSSD.ToString()).ParseDouble(double.NaN);
+            RMSDD = elem.Attribute(GATSettings.XmlNames.RMSDD.ToString()).ParseDouble(double.NaN);
             PNN50 = elem.Attribute(GATSettings.XmlNames.PNN50.ToString()).ParseDouble(double.NaN);
             HRVI = elem.Attribute(GATSettings.XmlNames.HRVI.ToString()).ParseDouble(double.NaN);
             BRS = elem.Attribute(GATSettings.XmlNames.BRS.ToString()).ParseDouble(double.NaN);

@@ -12,7 +12,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results;
 public class HandGripManeuverResults : ManeuverResults
 {
     public HandGripManeuverResults()
-        : base(EGATManeuver.Handgrip)
+        : base(EGATManeuver.HandGripTest)
     {
     }
     internal XElement CreateSettingsNode()
@@ -20,8 +20,8 @@ public class HandGripManeuverResults : ManeuverResults
         XElement maneuver = new XElement(ManeuverType.ToString());
 
         // The step container is added even when no step matches, so the output always holds an
-        // empty ManeuverStep element at least.
-        XElement stepRoot = new(GATSettings.XmlNames.ManeuverStep.ToString());
+        // empty Results element at least.
+        XElement stepRoot = new(GATSettings.XmlNames.Results.ToString());
         maneuver.Add(stepRoot);
         foreach (ManeuverStepResults maneuverStepResults in ManeuverStepResults)
         {

@@ -24,7 +24,7 @@ public class HandGripManeuverStepResults : ManeuverStepResults
     {
         // The common results build the step element themselves, and the description is added
         // afterwards as an extra attribute.
-        XElement step = CommonMultipleValuesOfSignalManeuverStepResults.CreateSettingsNode(GATSettings.XmlNames.ManeuverSubStepHandgrip.ToString(), CommonMultipleValuesOfSignalManeuverStepResults);
+        XElement step = CommonMultipleValuesOfSignalManeuverStepResults.CreateSettingsNode(GATSettings.XmlNames.HandGripResults.ToString(), CommonMultipleValuesOfSignalManeuverStepResults);
         step.Add(new XAttribute(GATSettings.XmlNames.Description.ToString(), Description));
         return step;
     }

@@ -8,13 +8,13 @@ namespace Jalmetor.NovaScope.Model.GAT.Results;
 
 /// <summary>
 /// Results of the stand maneuver. The element is named after the maneuver type, with the steps
-/// under a ManeuverStep child.
+/// under a Results child.
 /// </summary>
 public class StandManeuverResults : ManeuverResults
 {
     #region Constructor & destructor.
     public StandManeuverResults()
-        : base(EGATManeuver.Stand)
+        : base(EGATManeuver.StandTest)
     {
     }
     #endregion
@@ -27,7 +27,7 @@ public class StandManeuverResults : ManeuverResults
         XElement maneuver = new(this.ManeuverType.ToString());
 
         // The container is always present, even when it ends up empty.
-        XElement stepRoot = new(GATSettings.XmlNames.ManeuverStep.ToString());
+        XElement stepRoot = new(GATSettings.XmlNames.Results.ToString());
         maneuver.Add(stepRoot);
         foreach (ManeuverStepResults maneuverStepResults in this.ManeuverStepResults)
         {

@@ -49,8 +49,8 @@ public class StandManeuverStepResults : ManeuverStepResults
     public double Hrr { get; set; }
 
     /// <summary>
-    /// Item1 is written to the ...Beg... attribute and Item2 to the ...End... attribute. The same
-    /// mapping holds for MAP and DBP.
+    /// Item1 (nadir) is written to the ...Sbpn attribute and Item2 (baseline) to the ...Sbpb
+    /// attribute. The same mapping holds for MAP and DBP.
     /// </summary>
     public Tuple<double, double> NadirAndBaselineSbp { get; set; }
     
@@ -66,18 +66,18 @@ public class StandManeuverStepResults : ManeuverStepResults
 
     internal XElement CreateSettingsNode()
     {
-        XElement step = this.CommonSingleValuesOfSignalManeuverStepResults.CreateSettingsNode(GATSettings.XmlNames.ManeuverSubStepTable.ToString(), this.CommonSingleValuesOfSignalManeuverStepResults);
+        XElement step = this.CommonSingleValuesOfSignalManeuverStepResults.CreateSettingsNode(GATSettings.XmlNames.StandResults.ToString(), this.CommonSingleValuesOfSignalManeuverStepResults);
 
         step.Add(new XAttribute(GATSettings.XmlNames.Description.ToString(), this.Description));
         // A null pair is written as "-". Values are formatted with the current culture, so the
         // text depends on the machine's locale. The NaN double attributes below are written by
         // XAttribute, not through this formatting.
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirBaselineBegSbp.ToString(), this.NadirAndBaselineSbp == null ? "-" : NadirAndBaselineSbp.Item1.ToString(CultureInfo.CurrentCulture)));
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirBaselineBegMap.ToString(), this.NadirAndBaselineMap == null ? "-" : NadirAndBaselineMap.Item1.ToString(CultureInfo.CurrentCulture)));
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirBaselineBegDbp.ToString(), this.NadirAndBaselineDbp == null ? "-" : NadirAndBaselineDbp.Item1.ToString(CultureInfo.CurrentCulture)));
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirBaselineEndSbp.ToString(), this.NadirAndBaselineSbp == null ? "-" : NadirAndBaselineSbp.Item2.ToString(CultureInfo.CurrentCulture)));
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirBaselineEndMap.ToString(), this.NadirAndBaselineMap == null ? "-" : NadirAndBaselineMap.Item2.ToString(CultureInfo.CurrentCulture)));
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirBaselineEndDbp.ToString(), this.NadirAndBaselineDbp == null ? "-" : NadirAndBaselineDbp.Item2.ToString(CultureInfo.CurrentCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineSbpn.ToString(), this.NadirAndBaselineSbp == null ? "-" : NadirAndBaselineSbp.Item1.ToString(CultureInfo.CurrentCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineMapn.ToString(), this.NadirAndBaselineMap == null ? "-" : NadirAndBaselineMap.Item1.ToString(CultureInfo.CurrentCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineDbpn.ToString(), this.NadirAndBaselineDbp == null ? "-" : NadirAndBaselineDbp.Item1.ToString(CultureInfo.CurrentCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineSbpb.ToString(), this.NadirAndBaselineSbp == null ? "-" : NadirAndBaselineSbp.Item2.ToString(CultureInfo.CurrentCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineMapb.ToString(), this.NadirAndBaselineMap == null ? "-" : NadirAndBaselineMap.Item2.ToString(CultureInfo.CurrentCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineDbpb.ToString(), this.NadirAndBaselineDbp == null ? "-" : NadirAndBaselineDbp.Item2.ToString(CultureInfo.CurrentCulture)));
         step.Add(new XAttribute(GATSettings.XmlNames.StandManeuver.ToString(), this.StandManeuver.ToString()));
         step.Add(new XAttribute(GATSettings.XmlNames.RrAt15ThBeat.ToString(), this.RrAt15ThBeat));
         step.Add(new XAttribute(GATSettings.XmlNames.RrAt30ThBeat.ToString(), this.RrAt30ThBeat));
@@ -100,9 +100,9 @@ public class StandManeuverStepResults : ManeuverStepResults
         // survives.
         this.CommonSingleValuesOfSignalManeuverStepResults = new CommonSingleValuesOfSignalManeuverStepResults();
         this.Description = elem.Attribute(GATSettings.XmlNames.Description.ToString()).ParseString(string.Empty);
-        this.NadirAndBaselineSbp = new Tuple<double, double>(elem.Attribute(GATSettings.XmlNames.NadirBaselineBegSbp.ToString()).ParseDouble(double.NaN), elem.Attribute(GATSettings.XmlNames.NadirBaselineEndSbp.ToString()).ParseDouble(double.NaN));
-        this.NadirAndBaselineMap = new Tuple<double, double> (elem.Attribute(GATSettings.XmlNames.NadirBaselineBegMap.ToString()).ParseDouble(double.NaN), elem.Attribute(GATSettings.XmlNames.NadirBaselineEndMap.ToString()).ParseDouble(double.NaN));
-        this.NadirAndBaselineDbp = new Tuple<double, double>(elem.Attribute(GATSettings.XmlNames.NadirBaselineBegDbp.ToString()).ParseDouble(double.NaN), elem.Attribute(GATSettings.XmlNames.NadirBaselineEndDbp.ToString()).ParseDouble(double.NaN));
+        this.NadirAndBaselineSbp = new Tuple<double, double>(elem.Attribute(GATSettings.XmlNames.NadirAndBaselineSbpn.ToString()).ParseDouble(double.NaN), elem.Attribute(GATSettings.XmlNames.NadirAndBaselineSbpb.ToString()).ParseDouble(double.NaN));
+        this.NadirAndBaselineMap = new Tuple<double, double> (elem.Attribute(GATSettings.XmlNames.NadirAndBaselineMapn.ToString()).ParseDouble(double.NaN), elem.Attribute(GATSettings.XmlNames.NadirAndBaselineMapb.ToString()).ParseDouble(double.NaN));
+        this.NadirAndBaselineDbp = new Tuple<double, double>(elem.Attribute(GATSettings.XmlNames.NadirAndBaselineDbpn.ToString()).ParseDouble(double.NaN), elem.Attribute(GATSettings.XmlNames.NadirAndBaselineDbpb.ToString()).ParseDouble(double.NaN));
         // Matching ignores case. A missing attribute maps to Unknown, but an unrecognised name
         // makes Enum.Parse throw.
         this.StandManeuver = (EStandManeuverTable)System.Enum.Parse(typeof(EStandManeuverTable), elem.Attribute(GATSettings.XmlNames.StandManeuver.ToString())?.Value ?? "Unknown", true);

@@ -6,13 +6,13 @@ using Jalmetor.NovaScope.Settings.Gat;
 namespace Jalmetor.NovaScope.Model.GAT.Results;
 
 /// <summary>
-/// Results of the tilt table maneuver. The steps are written under a ManeuverStep child of an
+/// Results of the tilt table maneuver. The steps are written under a Results child of an
 /// element named after the maneuver type.
 /// </summary>
 public class TiltTableManeuverResults : ManeuverResults
 {
     public TiltTableManeuverResults()
-        : base(EGATManeuver.TiltTable)
+        : base(EGATManeuver.TiltTableTest)
     {
     }
     internal XElement CreateSettingsNode()
@@ -20,7 +20,7 @@ public class TiltTableManeuverResults : ManeuverResults
         XElement maneuver = new XElement(ManeuverType.ToString());
 
         // The container is added before the loop, so it exists even when no step matches.
-        XElement stepRoot = new(GATSettings.XmlNames.ManeuverStep.ToString());
+        XElement stepRoot = new(GATSettings.XmlNames.Results.ToString());
         maneuver.Add(stepRoot);
         foreach (ManeuverStepResults maneuverStepResults in ManeuverStepResults)
         {

@@ -21,9 +21,9 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
 
         internal XElement CreateSettingsNode()
         {
-            // The element name comes from ManeuverSubStepTitlTable as spelled. Changing that enum
+            // The element name comes from TiltTableResults as spelled. Changing that enum
             // member changes the element name written here.
-            XElement step = CommonMultipleValuesOfSignalManeuverStepResults.CreateSettingsNode(GATSettings.XmlNames.ManeuverSubStepTitlTable.ToString(), CommonMultipleValuesOfSignalManeuverStepResults);
+            XElement step = CommonMultipleValuesOfSignalManeuverStepResults.CreateSettingsNode(GATSettings.XmlNames.TiltTableResults.ToString(), CommonMultipleValuesOfSignalManeuverStepResults);
             step.Add(new XAttribute(GATSettings.XmlNames.Description.ToString(), Description));
             return step;
         }

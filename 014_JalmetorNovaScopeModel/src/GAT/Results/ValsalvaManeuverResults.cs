@@ -26,7 +26,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
         internal XElement CreateSettingsNode()
         {
             var element = new XElement(ManeuverType.ToString());
-            var node = new XElement(GATSettings.XmlNames.ManeuverStepResults.ToString());
+            var node = new XElement(GATSettings.XmlNames.Results.ToString());
             element.Add(node);
 
             foreach (var result in ManeuverStepResults)

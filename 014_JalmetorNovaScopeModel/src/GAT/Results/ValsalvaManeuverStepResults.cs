@@ -24,7 +24,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Results
             // The common per-signal values produce the element itself, so Description and
             // PulsePressure are added as attributes onto it.
             var element = CommonSingleValuesOfSignalManeuverStepResults.CreateSettingsNode(
-                GATSettings.XmlNames.ValsalvaManeuverStepResults.ToString(),
+                GATSettings.XmlNames.ValsalvaResults.ToString(),
                 CommonSingleValuesOfSignalManeuverStepResults);
             element.Add(new XAttribute(GATSettings.XmlNames.Description.ToString(), Description));
             element.Add(new XAttribute(GATSettings.XmlNames.PulsePressure.ToString(), PulsePressure));
