@@ -24,5 +24,14 @@ namespace Jalmetor.NovaScope.General.Enums
         /// Calibration program
         /// </summary>
         Calibration,
+
+        #region Running program (ApplicationType.TypeOfApplication)
+
+        NovaScopeCrt,
+        Adding,
+        LicenseManager,
+        Monitor,
+
+        #endregion
     }
 }

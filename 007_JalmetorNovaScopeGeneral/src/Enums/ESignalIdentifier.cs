@@ -197,6 +197,15 @@ namespace Jalmetor.NovaScope.General.Enums
         /// Status stream of the ECG module, which also carries its pacing pulses. It takes the last
         /// id of the ECG 0x60 range.
         /// </summary>
-        EcgStatus = 0x7F
+        EcgStatus = 0x7F,
+
+        /// <summary>
+        /// ECG chest leads C2..C6 (EEcgChannels C2..C6, twelve-lead cable), after the ECG block.
+        /// </summary>
+        EcgC2 = 0x70,
+        EcgC3 = 0x71,
+        EcgC4 = 0x72,
+        EcgC5 = 0x73,
+        EcgC6 = 0x74
     }
 }
