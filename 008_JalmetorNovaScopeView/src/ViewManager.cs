@@ -498,6 +498,27 @@ namespace Jalmetor.NovaScope.View
 
             OnNavigationStateChanged();
         }
+
+        /// <summary>
+        /// Undoes PageReadyForInput. It runs twice for a page (by hand on navigation and from
+        /// Unloaded), so it is harmless to repeat; a null sender does nothing.
+        /// </summary>
+        private void PageClosed(object? sender, EventArgs e)
+        {
+            if (sender is UserControl pageControl)
+            {
+                pageControl.Loaded -= PageReadyForInput;
+                pageControl.Unloaded -= PageClosed;
+
+                if (pageControl.DataContext is IViewModelBase pageVM)
+                {
+                    pageVM.IsActive = false;
+
+                    MainWindow.FunctionKeyPressed -= pageVM.FunctionKeyPressed;
+                }
+            }
+        }
+
         /// <summary>
         /// The dialog and its view model are pushed as a pair, so both stacks always keep the same
         /// depth. ShowDialog blocks until the dialog closes, and DialogClosed pops them.

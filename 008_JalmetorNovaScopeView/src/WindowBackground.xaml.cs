@@ -43,12 +43,8 @@ namespace Jalmetor.NovaScope.View
             set => SetValue(IconWidthProperty, value);
         }
 
-        /// <summary>
-        /// The registered name differs from the CLR property name, so XAML and bindings that use
-        /// "IconHeight" go through the wrapper and never reach this property by name.
-        /// </summary>
         public static readonly DependencyProperty IconHeightProperty = DependencyProperty.Register(
-            "IconHeigth",
+            nameof(IconHeight),
             typeof(double),
             typeof(WindowBackground),
             new FrameworkPropertyMetadata(40d, OnIconHeightPropertyChanged)

@@ -42,7 +42,7 @@ public class InvertBooleanToVisibilityConverter : IValueConverter, IMultiValueCo
                           object     parameter,
                           CultureInfo culture)
     {
-        var nullable = NullableBooleanConverter.ConvertToNullableBool(value);
+        var nullable = NullableBooleanConverter.ConvertToNullableBool(value, null);
 
         // Null input returns the parameter's visibility directly, e.g. "Visible" keeps a
         // null-bound element shown.

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Jalmetor.NovaScope.View.Pages
+{
+    public partial class MainMenuPcApp : UserControl
+    {
+        /// <summary>
+        /// Layout only; behaviour comes from the XAML and its bindings.
+        /// </summary>
+        public MainMenuPcApp()
+        {
+            InitializeComponent();
+        }
+    }
+}

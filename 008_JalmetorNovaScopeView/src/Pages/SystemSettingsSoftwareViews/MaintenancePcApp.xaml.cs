@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Jalmetor.NovaScope.View.Pages.SystemSettingsSoftwareViews
+{
+    public partial class MaintenancePcApp : UserControl
+    {
+        /// <summary>
+        /// Layout only; behaviour comes from the XAML and its bindings.
+        /// </summary>
+        public MaintenancePcApp()
+        {
+            InitializeComponent();
+        }
+    }
+}
