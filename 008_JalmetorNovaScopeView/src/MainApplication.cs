@@ -389,12 +389,10 @@ namespace Jalmetor.NovaScope.View
         /// </summary>
         private void HandleUnhandledExcpetion(Exception? e)
         {
-            if (Logger.IsAvailable)
+            if (Logger.IsAvailable && e != null)
             {
                 var ex = e;
-                // The null-forgiving operator does not guard anything; a null argument throws
-                // here.
-                var message = $"NovaScope: Unhandled {ex!.GetType()}." + "\r\n";
+                var message = $"NovaScope: Unhandled {ex.GetType()}." + "\r\n";
                 message += $"Source: {ex.Source}." + "\r\n";
                 while (ex != null)
                 {
@@ -402,7 +400,7 @@ namespace Jalmetor.NovaScope.View
                     ex = ex.InnerException;
                 }
 
-                message += e!.StackTrace + "\r\n\r\n";
+                message += e.StackTrace + "\r\n\r\n";
 
                 Logger.Error(message);
             }

@@ -109,14 +109,12 @@ namespace Jalmetor.NovaScope.View.Pages
                     if (videoWindow == null)
                     {
                         videoWindow = new VideoWindow();
+                        videoWindow.Closed += VideoWindow_Closed;
                     }
 
                     videoWindow.DataContext = DataContext;
 
                     videoWindow.Show();
-                    // Subscribes on each play click, so a reused window collects repeated
-                    // handlers; all of them only clear the field.
-                    videoWindow.Closed += VideoWindow_Closed;
                     #endregion
                 }
 
