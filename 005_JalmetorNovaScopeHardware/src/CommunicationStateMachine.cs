@@ -257,7 +257,8 @@ namespace Jalmetor.NovaScope.Hardware
                 PortConfig expansionBoardPortConfig = new PortConfig(
                     config.PortName,
                     config.BaudRate,
-                    config.DeviceType);
+                    config.DeviceType,
+                    config.IpAddress);
 
                 Logger.Info(
                     CultureInfo.InvariantCulture,
@@ -271,7 +272,7 @@ namespace Jalmetor.NovaScope.Hardware
                 }
                 else
                 {
-                    communicator = new SerialCommunicator(
+                    communicator = new ExpansionBoard.SerialCommunicator(
                     expansionBoardPortConfig);
                 }
 			}
@@ -359,8 +360,8 @@ namespace Jalmetor.NovaScope.Hardware
         public void Connect()
         {
             // The thread starts before the request is set, and it then sits in Disconnected until
-            // the next cycle sees connectRequest. StartThread does nothing if a thread already
-            // exists.
+            // the next cycle sees connectRequest. StartThread does nothing while the thread is
+            // running.
             this.StartThread();
             this.connectRequest = true;
             this.armCuff.Connect();
@@ -554,8 +555,11 @@ namespace Jalmetor.NovaScope.Hardware
         /// </summary>
         private void StartThread()
         {
-            if (this.thread == null)
+            if (this.thread == null || !this.isRunning)
             {
+                // A thread that has left Disconnecting ends after its current cycle; it is awaited
+                // so that two threads never run the state machine at once.
+                this.thread?.Join();
                 this.isRunning = true;
                 this.thread = new Thread(this.DoStateMachineThread) { IsBackground = false, Name = "CommunicationThread" };
                 this.thread.Start();
@@ -786,6 +790,7 @@ namespace Jalmetor.NovaScope.Hardware
             while (this.isRunning)
             {
                 loopTimer.Restart();
+                int nPercent = 0;
 
                 try
                 {
@@ -795,6 +800,8 @@ namespace Jalmetor.NovaScope.Hardware
                     {
                         this.armCuff.DoStateMachine();
                     }
+
+                    nPercent = this.instrument.Nibpm.FirmwareUpdateProgress;
                 }
                 catch (Exception ex)
                 {
@@ -827,14 +834,17 @@ namespace Jalmetor.NovaScope.Hardware
                     // The reboot should be done after a few cycles.
                     if (this.expansionBoard.IsWatchdogEnabled && timeToWork >= this.generalSystemSettings.WatchdogMsec)
                     {
-                        Collection<byte> errorCode = new Collection<byte>()
+                        // The status bytes carry no flags; the error goes in as the status's error id.
+                        Collection<byte> statusData = new Collection<byte>()
                             {
-                                (byte)EExpansionBoardError.SoftwareChecksum,
-                                0x00, 0x00, 0x00, 0x00
+                                0x00, 0x00, 0x00, 0x00, 0x00
                             };
 
                         ExpansionBoardStatus s = new ExpansionBoardStatus(this.expansionBoard, this.expansionBoard.HwTimeConverter.CurrentAbsoluteTime(),
-                            EHwCommunicationStatus.ShuttingDown, errorCode);
+                            EHwCommunicationStatus.ShuttingDown, statusData)
+                            {
+                                LastErrorId = (int)EExpansionBoardError.SoftwareChecksum
+                            };
                         this.expansionBoard.StatusList.PushStatusData(s);
 
                         Logger.Error(
@@ -848,14 +858,13 @@ namespace Jalmetor.NovaScope.Hardware
 
                         DriveHelper.Sync(FactorySettings.Instance.LogDrive, FactorySettings.Instance.DataDrive);
 
-                        // Starting with an exception is a bit questionable, but this will terminate the 
-                        // watch dog thread without killing the entire NovaScope software
-                        throw new ThreadStateException("DoStateMachineThread: System reboot due to unforeseen error.");
+                        // Leaving the thread ends the heartbeat, so the hardware watchdog reboots the
+                        // system, without ending the rest of the NovaScope software.
+                        return;
                     }
 
                 }
 
-                int nPercent = this.instrument.Nibpm.FirmwareUpdateProgress;
                 // While the NIBPM firmware update is between 50% and 99%, the loop sleeps only
                 // 1ms, so the cycle runs as fast as the work allows.
                 bool updateFirmware = nPercent >= 50 && nPercent < 100;
@@ -1201,8 +1210,7 @@ namespace Jalmetor.NovaScope.Hardware
             {
                 this.CommunicateState = ECommunicateState.Disconnected;
                 // Clearing isRunning ends DoStateMachineThread after this cycle and releases the
-                // wait in Disconnect. Because thread is never set back to null, a later Connect
-                // will not start a new thread.
+                // wait in Disconnect. A later Connect starts a new thread.
                 this.isRunning = false;
             }
         }

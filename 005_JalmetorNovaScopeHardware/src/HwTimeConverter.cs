@@ -90,8 +90,8 @@ public class HwTimeConverter : IHwTimeConverter
 
     internal double PcbTimeToAbsoluteTime(int currentPcbTime, ESignalSourceIdentifier origin, bool isPortapresTime = false)
     {
-        // One counter wrap equals 0xFFFFFF units, about 28 minutes at 0.1 ms per unit.
-        const int pcbTimeRange = 0x00FFFFFF; // currentPcbTime is a 24 bit counter
+        // One counter wrap equals 0x1000000 units, about 28 minutes at 0.1 ms per unit.
+        const int pcbTimeRange = 0x01000000; // currentPcbTime is a 24 bit counter
         const int rolloverThreshold = 0x00F00000;
         const int oldSampleThreshold = 0x000F0000;
         const int oldSampleWindow = 10 * 60 * 1000;

@@ -18,21 +18,69 @@ using Jalmetor.NovaScope.HardwareInterface.NIBPM;
 using Jalmetor.NovaScope.HardwareInterface.Ohmeda;
 using Jalmetor.NovaScope.HardwareInterface.SpO2;
 using Jalmetor.NovaScope.Logging;
+using Jalmetor.NovaScope.Settings;
 
 namespace Jalmetor.NovaScope.Hardware;
 
 /// <summary>
-/// Instrument with no devices attached: it always reports disconnected, lists no devices and its
-/// commands do nothing.
+/// The instrument: creates the drivers from the port configuration, wraps them as devices and runs
+/// them through the communication state machine.
 /// </summary>
-public sealed class Instrument : IInstrument
+public sealed class Instrument : IInstrument, IDisposable
 {
+    private readonly CommunicationStateMachine communicationStateMachine;
+
     public Instrument()
     {
+        PortConfigurationSettings portConfiguration =
+            SettingsManager.Instance.GetSettingOnly<PortConfigurationSettings>("PortConfigurationSettings");
+
+        // Without an enabled expansion board port the drivers run as stubs on the CommunicatorStub.
+        bool useStub = !portConfiguration.ExpansionBoardPortConfig.IsEnabled;
+
+        ExpansionBoardDriver expansionBoard = new(useStub);
+        NibpmStub nibpm = new(useStub);
+        EcgDriver ecg = new(useStub, SettingsManager.Instance.GetSetting<EcgMelrotorSettings>("EcgMelrotorSettings"));
+        SpO2Driver spO2 = new(useStub);
+        AnalogIoDriver anaIo = new(useStub);
+        OhmedaDriver ohmeda = new(portConfiguration.OhmedaPortConfig);
+        ArmCuffStateMachine armCuff = new(portConfiguration.ArmCuffPortConfig);
+
+        ExpansionBoard = expansionBoard;
+        Nibpm = nibpm;
+        Ecg = ecg;
+        SpO2 = spO2;
+        AnaIo = anaIo;
+        Ohmeda = ohmeda;
+        ArmCuff = armCuff;
+
+        Collection<IHwDevice> devices =
+        [
+            new HwDevice("ExpansionBoard", expansionBoard),
+            new HwDevice("NIBPM", nibpm),
+            new HwDevice("ECG", ecg),
+            new HwDevice("SpO2", spO2),
+            new HwDevice("AnalogIO", anaIo),
+            new HwDevice("Ohmeda", ohmeda)
+        ];
+
+        // A disabled arm cuff has no driver, and so no device.
+        if (armCuff.HwDeviceFunctionality != null)
+        {
+            devices.Add(new HwDevice("ArmCuff", armCuff.HwDeviceFunctionality));
+        }
+
+        foreach (IHwDevice device in devices)
+        {
+            device.IDeviceFunctionality.HwDeviceSignalEvent += NIBPM_HWDeviceSignalEvent;
+        }
+
+        communicationStateMachine = new CommunicationStateMachine(portConfiguration.ExpansionBoardPortConfig, devices, armCuff, this);
     }
 
     public void Dispose()
     {
+        communicationStateMachine.Dispose();
         GC.SuppressFinalize(this);
     }
 
@@ -40,13 +88,10 @@ public sealed class Instrument : IInstrument
 
     public event EventHandler<Jalmetor.NovaScope.General.EventArgs<InstrumentEvent>>? InstrumentSignalEvent;
 
-    public ECommunicateState CommunicateState => ECommunicateState.Disconnected;
+    public ECommunicateState CommunicateState => communicationStateMachine.CommunicateState;
 
-    public ReadOnlyCollection<IHwDevice> Devices => new([]);
+    public ReadOnlyCollection<IHwDevice> Devices => communicationStateMachine.Devices;
 
-    /// <summary>
-    /// These device properties are never assigned here and stay null despite their non-null types.
-    /// </summary>
     public IExpansionBoard ExpansionBoard { get; }
 
     public INibpm Nibpm { get; }
@@ -61,29 +106,17 @@ public sealed class Instrument : IInstrument
 
     public IArmCuff ArmCuff { get; }
 
-    public void Disconnect()
-    {
-    }
+    public void Disconnect() => communicationStateMachine.Disconnect();
 
-    public void DoPowerDown()
-    {
-    }
+    public void DoPowerDown() => communicationStateMachine.DoPowerDown();
 
-    public void Connect()
-    {
-    }
+    public void Connect() => communicationStateMachine.Connect();
 
-    public void InitializeAllDevices()
-    {
-    }
+    public void InitializeAllDevices() => communicationStateMachine.InitializeAllDevices();
 
-    public void StartAllDevices()
-    {
-    }
+    public void StartAllDevices() => communicationStateMachine.StartAllDevices();
 
-    public void StopAllDevices()
-    {
-    }
+    public void StopAllDevices() => communicationStateMachine.StopAllDevices();
 
     public void Reset()
     {

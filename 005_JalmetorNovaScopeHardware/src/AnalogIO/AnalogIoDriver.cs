@@ -270,7 +270,7 @@ internal class AnalogIoDriver : HwDeviceFunctionality, IAnalogIo
                     // to 12 hold the offset.
                     if (message.MessageData.Count == 13)
                     {
-                        var gain = ByteConverter.ToDouble(message.MessageData.ToArray(), start: 1);
+                        var gain = ByteConverter.ToDouble(message.MessageData.ToArray(), offset: 1);
                         // The offset bytes are reversed before conversion, so byte 9 becomes the
                         // most significant byte of the little-endian Int32.
                         double offset = BitConverter.ToInt32([

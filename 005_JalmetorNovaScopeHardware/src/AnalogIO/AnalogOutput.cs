@@ -275,9 +275,9 @@ internal class AnalogOutput
 
     private PcbSample ConvertSample(Point sample)
     {
-        // A result of zero or less is treated as pcb time not yet available.
+        // A negative result means pcb time not yet available or the sample is too late.
         var timestamp = HwTimeConverter.AbsoluteTimeToPcbTime(sample.X);
-        if (timestamp > 0)
+        if (timestamp >= 0)
         {
             var magnitude = sample.Y;
             var voltage = UserScaling.UnitsToVolts(magnitude);

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Jalmetor.NovaScope.General;
+using Jalmetor.NovaScope.General.Constants;
 using Jalmetor.NovaScope.General.Enums;
 using Jalmetor.NovaScope.HardwareInterface.ArmCuff;
 using Jalmetor.NovaScope.Logging;

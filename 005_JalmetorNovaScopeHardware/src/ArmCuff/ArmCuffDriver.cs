@@ -173,7 +173,7 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 			{
 				// The first FTDI 4232H port whose description ends in " A" overrides the
 				// configured port name; the configured name is used only if no such port is found.
-				if (info.FtdiInfo != null && info.FtdiInfo.Type == "4232H" && info.FtdiInfo.Description.EndsWith(" A", StringComparison.Ordinal))
+				if (info.FtdiInfo != null && info.FtdiInfo.DeviceType == "4232H" && info.FtdiInfo.Description.EndsWith(" A", StringComparison.Ordinal))
 				{
 					Logger.Info(CultureInfo.InvariantCulture, "ArmCuffDriver: Found arm cuff port by description and type: " + info.Name);
 					comPort = info.Name;
@@ -241,6 +241,7 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 	public void DisconnectDevice()
 	{
 		CommunicationStatus = EHwCommunicationStatus.Disconnecting;
+		Communicator.ClosePort();
 		CuffPressure = 0;
 		AirLeakage = -1;
 		CommunicationStatus = EHwCommunicationStatus.Unavailable;

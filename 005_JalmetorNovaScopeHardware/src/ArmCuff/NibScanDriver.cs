@@ -78,8 +78,10 @@ internal class NibScanDriver : ArmCuffDriver
 
                 case Cr when startOfMessageReceived:
                     // Drops the last byte collected before the carriage return, so the length
-                    // checks in the handlers count the payload without that trailing byte.
-                    receivingMessage.RemoveAt(receivingMessage.Count - 1);
+                    // checks in the handlers count the payload without that trailing byte. An
+                    // empty frame has none.
+                    if (receivingMessage.Count > 0)
+                        receivingMessage.RemoveAt(receivingMessage.Count - 1);
                     // Tried in order: 7-byte cuff pressure, 3-byte "999" end marker, then the
                     // 39-byte status message; the first match wins.
                     if (!HandleCuffPressure())

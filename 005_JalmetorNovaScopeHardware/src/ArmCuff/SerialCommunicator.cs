@@ -112,7 +112,7 @@ internal class SerialCommunicator : IDisposable
         }
     }
 
-    private void ClosePort()
+    internal void ClosePort()
     {
         if (port != null)
         {

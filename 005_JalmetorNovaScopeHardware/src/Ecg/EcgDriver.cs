@@ -638,8 +638,9 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
                 return;
             }
 
+            // The device reports no warning or error id in this message.
             EcgStatus status = new EcgStatus(this, HwTimeConverter.CurrentAbsoluteTime(), CommunicationStatus == EHwCommunicationStatus.Ok,
-                                             pacingPulsesPerMinute, transmissionFrequency, CommunicationStatus, cable,
+                                             0, 0, CommunicationStatus, cable,
                                              (EEcgElectrodes)electrodeMask, channelMask, ekgStatus, devStatus);
             StatusList.PushStatusData(status);
          }

@@ -81,7 +81,7 @@ internal class AnalogStub : ICommunicator
         result.Enqueue(
             new Message(
                 ESignalSourceIdentifier.Ecg,
-                (byte)EMessageType.WaveData,
+                (byte)EHwCommand.ReceiveSampleData,
                 new Collection<byte>
                 {
                     // MSB
@@ -90,7 +90,7 @@ internal class AnalogStub : ICommunicator
                     (byte)((hcuTimestamp & 65280) >> (1 * 8)),
                     // LSB
                     (byte)(hcuTimestamp & 255),
-                    0, //respirationcounter,
+                    0, // signal mask MSB
                     (byte)EWaveArrayIndex.Ecg,
                     // MSB
                     (byte)(((sample - 15) & 65280) >> (1 * 8)),
@@ -106,7 +106,7 @@ internal class AnalogStub : ICommunicator
         result.Enqueue(
             new Message(
                 ESignalSourceIdentifier.NIBPM,
-                (byte)EMessageType.WaveData,
+                (byte)EHwCommand.ReceiveSampleData,
                 new Collection<byte>
                 {
                     // MSB
@@ -115,7 +115,7 @@ internal class AnalogStub : ICommunicator
                     (byte)((hcuTimestamp & 16711680) >> (2 * 8)),
                     (byte)((hcuTimestamp & 65280) >> (1 * 8)),
                     (byte)(hcuTimestamp & 255),
-                    0, //respirationcounter,
+                    0, // signal mask MSB
                     (byte)EWaveArrayIndex.PressureWave,
                     (byte)(((sample + 20) & 65280) >> (1 * 8)),
                     (byte)((sample + 20) & 255)
@@ -130,4 +130,13 @@ internal class AnalogStub : ICommunicator
     {
     }
     #endregion
+
+    /// <summary>
+    /// Signal mask (LSB) of a sample message: ECG leads I and II, or the finger pressure.
+    /// </summary>
+    private enum EWaveArrayIndex : byte
+    {
+        PressureWave = 0x01,
+        Ecg = 0x03
+    }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Diagnostics;
 
 using Jalmetor.NovaScope.General.Enums;
 using Jalmetor.NovaScope.HardwareInterface.ExpansionBoard;
@@ -7,11 +8,29 @@ using Jalmetor.NovaScope.HardwareInterface.ExpansionBoard;
 namespace Jalmetor.NovaScope.Hardware.ExpansionBoard;
 
 /// <summary>
-/// Test link that returns the same fixed set of sensor status messages on every call.
+/// Test link that returns the same fixed set of status messages on every call, followed by the
+/// samples that came due since the previous call for each module the reference number lists.
 /// </summary>
 internal class CommunicatorStub : ICommunicator
 {
+    /// <summary>
+    /// 100 Hz, in device time units of 0.1 ms.
+    /// </summary>
+    private const long SamplePeriod = 100;
+
+    /// <summary>
+    /// DateTime ticks per device time unit.
+    /// </summary>
+    private const long TicksPerTimeUnit = 1000;
+
+    /// <summary>
+    /// The waves repeat once a second.
+    /// </summary>
+    private const long WavePeriod = 10000;
+
     private readonly SystemInfo systemInfo;
+    private readonly Stopwatch clock = Stopwatch.StartNew();
+    private long nextSampleTime = -1;
 
     public CommunicatorStub(SystemInfo systemInfo)
     {
@@ -57,16 +76,16 @@ internal class CommunicatorStub : ICommunicator
         var result = new Queue<Message>();
 
         var msgSystem = new Message(
-            eSender: ESignalSourceIdentifier.ExpansionBoard,
-            type: (byte)EMessageType.SensorStatusMsg,
+            device: ESignalSourceIdentifier.ExpansionBoard,
+            command: (byte)ESystemCommand.ReceiveStatus,
             data: new Collection<byte>
             {
                 0, 20, 16, 0, 32
             }
         );
         var msgAnalog = new Message(
-            eSender: ESignalSourceIdentifier.AnalogIO,
-            type: (byte)EMessageType.SensorStatusMsg,
+            device: ESignalSourceIdentifier.AnalogIO,
+            command: (byte)EHwCommand.ReceiveDeviceState,
             data: new Collection<byte>
             {
                 CommStatus(EHwModules.AnalogIo),
@@ -74,8 +93,8 @@ internal class CommunicatorStub : ICommunicator
             }
         );
         var msgSpO2 = new Message(
-            eSender: ESignalSourceIdentifier.SpO2,
-            type: (byte)EMessageType.SensorStatusMsg,
+            device: ESignalSourceIdentifier.SpO2,
+            command: (byte)EHwCommand.ReceiveDeviceState,
             data: new Collection<byte>
             {
                 CommStatus(EHwModules.SpO2),
@@ -83,29 +102,22 @@ internal class CommunicatorStub : ICommunicator
             }
         );
         var msgEcg = new Message(
-            eSender: ESignalSourceIdentifier.Ecg,
-            type: (byte)EMessageType.SensorStatusMsg,
+            device: ESignalSourceIdentifier.Ecg,
+            command: (byte)EHwCommand.ReceiveDeviceState,
             data: new Collection<byte>
             {
                 CommStatus(EHwModules.Ecg),
                 0, 0, 0
             }
         );
-        // Reports the HCU as not connected by sending the value 4, so a device using this link
-        // will never see a reconnect.
+        // The NIBPM module is always present and reports communication status 4, Ok.
         var msgNibpm = new Message(
-            eSender: ESignalSourceIdentifier.NIBPM,
-            type: (byte)EMessageType.SensorStatusMsg,
+            ESignalSourceIdentifier.NIBPM,
+            (byte)EHwCommand.ReceiveDeviceState,
             new Collection<byte> {
-                4, // HcuStatus: 0=disconnected, 1=busy, 2=connected, 3=simulation, 4=not connected (no HCU configured)
+                4,
                 0, 0, 0
             }
-        );
-
-        var bubbleMsg = new Message(
-            ESignalSourceIdentifier.NIBPM,
-            (byte)EMessageType.NibpmBubble,
-            new Collection<byte> { 255, 0, 255 }
         );
 
         result.Enqueue(msgSystem);
@@ -113,8 +125,9 @@ internal class CommunicatorStub : ICommunicator
         result.Enqueue(msgSpO2);
         result.Enqueue(msgEcg);
         result.Enqueue(msgNibpm);
-        result.Enqueue(bubbleMsg);
-        
+
+        AddSampleData(result);
+
         return result;
     }
 
@@ -135,5 +148,49 @@ internal class CommunicatorStub : ICommunicator
             return 4;
         }
         return 0;
+    }
+
+    /// <summary>
+    /// Adds a sample data message per module and due sample: ECG leads I to C1, the SpO2 wave and
+    /// both analog inputs carry a sine wave. The time stamp is the stub's 24-bit device clock.
+    /// </summary>
+    private void AddSampleData(Queue<Message> result)
+    {
+        long now = clock.Elapsed.Ticks / TicksPerTimeUnit;
+        // The first call, or one after more than a wave period without a call, starts at now.
+        if (nextSampleTime < 0 || now - nextSampleTime > WavePeriod)
+        {
+            nextSampleTime = now;
+        }
+
+        for (; nextSampleTime <= now; nextSampleTime += SamplePeriod)
+        {
+            double wave = Math.Sin(2 * Math.PI * nextSampleTime / WavePeriod);
+            AddSample(result, EHwModules.Ecg, ESignalSourceIdentifier.Ecg, 0x007F, (short)(16000 * wave));
+            AddSample(result, EHwModules.SpO2, ESignalSourceIdentifier.SpO2, 0x0004, (short)(10000 * wave));
+            AddSample(result, EHwModules.AnalogIo, ESignalSourceIdentifier.AnalogIO, 0x0003, (short)(5 * wave));
+        }
+    }
+
+    /// <summary>
+    /// Sample data payload: time stamp (3 bytes) and signal mask (2 bytes), MSB first, then the
+    /// value (MSB first) of every signal in the mask.
+    /// </summary>
+    private void AddSample(Queue<Message> result, EHwModules module, ESignalSourceIdentifier device, ushort mask, short value)
+    {
+        if (CommStatus(module) == 0)
+        {
+            return;
+        }
+
+        int time = (int)(nextSampleTime & 0xFFFFFF);
+        var data = new Collection<byte> { (byte)(time >> 16), (byte)(time >> 8), (byte)time, (byte)(mask >> 8), (byte)mask };
+        for (int i = 0; i < BitCount.GetBitCount(mask); i++)
+        {
+            data.Add((byte)(value >> 8));
+            data.Add((byte)value);
+        }
+
+        result.Enqueue(new Message(device, (byte)EHwCommand.ReceiveSampleData, data));
     }
 }

@@ -453,7 +453,7 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
             Logger.Info(CultureInfo.InvariantCulture, $"ExpansionBoardDriver: (DoPowerDown) WatchdogTimeoutMs command sent, restored Watchdog down in {generalSystemSettingsRef.Setting.WatchdogMsec}ms");
             SetParameterValue(ESystemParam.WatchdogTimeoutMs, (short)generalSystemSettingsRef.Setting.WatchdogMsec);
             Logger.Info(CultureInfo.InvariantCulture, $"ExpansionBoardDriver: (DoPowerDown) PowerDown command sent, powering down in {generalSystemSettingsRef.Setting.PowerDownMsec}ms");
-            messagesToSend.Add(new Message(ESignalSourceIdentifier.ExpansionBoard, (byte)ESystemCommand.ReceiveStartStopRequest, new Collection<byte> { ((byte)EStartStopRequest.PowerDown) }));
+            messagesToSend.Add(new Message(ESignalSourceIdentifier.ExpansionBoard, (byte)ESystemCommand.SendStartStopRequest, new Collection<byte> { ((byte)EStartStopRequest.PowerDown) }));
             return false;
         }
         else
@@ -564,7 +564,7 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
             return;
         }
 
-        if (HwTimeConverter is not HwTimeConverter)
+        if (HwTimeConverter is not Hardware.HwTimeConverter)
         {
             Logger.Error($"ExpansionBoardDriver.HandleReceivedStatus: HandleStatusData was not HwTimeConverter");
             return;
@@ -685,7 +685,7 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
             time = (timeNova[0] << 16) + (timeNova[1] << 8) + timeNova[2];
         }
 
-        if (HwTimeConverter is not HwTimeConverter)
+        if (HwTimeConverter is not Hardware.HwTimeConverter)
         {
             Logger.Error($"ExpansionBoardDriver.SyncNewRelativeTime: HwTimeConverter was not HwTimeConverter");
         }

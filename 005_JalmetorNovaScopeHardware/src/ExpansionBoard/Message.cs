@@ -23,12 +23,12 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
 		/// </summary>
 		/// <param name="device">Device address</param>
 		/// <param name="command">The command byte.</param>
-		/// <param name="data">Additional data for this message.</param>
-		public Message(ESignalSourceIdentifier device, byte command, Collection<byte> data)
+		/// <param name="data">Additional data for this message; none when left out.</param>
+		public Message(ESignalSourceIdentifier device, byte command, Collection<byte>? data = null)
 		{
 			Device        = device;
 			RawCommand    = command;
-			MessageData   = data;
+			MessageData   = data ?? new Collection<byte>();
 		}
 
 		/// <summary>

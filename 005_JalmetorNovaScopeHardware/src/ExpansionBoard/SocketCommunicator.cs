@@ -18,7 +18,7 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard;
 /// Communicator for connecting with the expansion board via sockets.
 /// </summary>
 #pragma warning disable CA1001
-public class SocketCommunicator : ICommunicator
+public class SocketCommunicator : ICommunicator, IDisposable
 #pragma warning restore CA1001
 {
     /// <summary>
@@ -143,13 +143,13 @@ public class SocketCommunicator : ICommunicator
                         socketClientSend.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, 500);
                         socketClientSend.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendBuffer, 16384);
 
-                        if (portConfig?.IpAddress is { } address)
+                        if (IPAddress.TryParse(portConfig?.IpAddress, out IPAddress? address))
                         {
                             // Client and server use mirrored port pairs: the client sends on port
                             // and reads on port+1, the server the reverse, e.g. port 5000 gives
                             // client send 5000 and read 5001.
                             iPcSendEndPoint = new IPEndPoint(
-                                IPAddress.Parse(address),
+                                address,
                                 (isClient ? socketPort : socketPort + 1));
                         }
                     }
@@ -182,7 +182,7 @@ public class SocketCommunicator : ICommunicator
                     Logger.Info(
                         CultureInfo.InvariantCulture,
                         $"{nameof(SocketCommunicator)}: Using expansion board port from " +
-                        $"{nameof(SystemSettings)}: {portConfig?.PortName}, {portConfig?.BaudRate}");
+                        $"SystemSettings: {portConfig?.PortName}, {portConfig?.BaudRate}");
 
                     connectionState = EConnectionState.Error;
                 }
@@ -244,7 +244,7 @@ public class SocketCommunicator : ICommunicator
                         Logger.Info(
                             CultureInfo.InvariantCulture,
                             $"{nameof(SocketCommunicator)}: Using expansion board port from " +
-                            $"{nameof(SystemSettings)}: {portConfig?.PortName}");
+                            $"SystemSettings: {portConfig?.PortName}");
 
                         connectionState = EConnectionState.Error;
                     }

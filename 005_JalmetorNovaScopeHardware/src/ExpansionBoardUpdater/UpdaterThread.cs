@@ -138,6 +138,8 @@ public class UpdaterThread
         // Baud rate 115200 and 14746 are passed to lpc21isp as its last two arguments.
         cmd += " 115200 14746";
 
+        int exitCode;
+
         try
         {
             var processInfo = new ProcessStartInfo("cmd", "/c " + cmd )
@@ -169,8 +171,9 @@ public class UpdaterThread
             var standardOutput = process.StandardOutput.ReadToEndAsync();
             var standardError = process.StandardError.ReadToEndAsync();
             process.WaitForExit();
+            exitCode = process.ExitCode;
 
-            // A non-zero exit code is only logged; the update is still reported as Successful.
+            // A non-zero exit code means the tool failed, and the update is reported as Failed.
             Logger.Info(
                 CultureInfo.InvariantCulture,
                 $"ExpansionBoardUpdater.UpdaterThread update result code {process.ExitCode}");
@@ -196,7 +199,7 @@ public class UpdaterThread
 
         ftdiController.Reset(false);
 
-        UpdateState = EUpdateState.Successful;
+        UpdateState = exitCode == 0 ? EUpdateState.Successful : EUpdateState.Failed;
     }
 
     /// <summary>

@@ -194,8 +194,8 @@ internal class SpO2Driver : SpO2
 
     private void HandleLiteralData(Collection<byte> data)
     {
-        // Replies of three bytes or fewer are ignored, but the error and status cases index
-        // further than that and throw on short replies.
+        // Replies of two bytes or fewer are ignored; each case below also checks that its own
+        // fields are present.
         if (data.Count <= 2)
         {
             return;
@@ -211,12 +211,15 @@ internal class SpO2Driver : SpO2
             case CH_ERROR:
                 // Error id is big-endian in bytes 3 and 4, e.g. 0x01, 0x2C gives 300. It is kept
                 // until the next status record.
-                this.receivedErrorId = (data[3] << 8) | data[4];
+                if (data.Count > 4)
+                {
+                    this.receivedErrorId = (data[3] << 8) | data[4];
+                }
                 break;
             case CH_VERSION_MESSAGE:
                 // Byte 1 holds the text length from byte 2 on; it is capped to the bytes present,
-                // e.g. declared 20 with 10 bytes gives 7.
-                int length = Math.Min(data[1], data.Count - 3);
+                // e.g. declared 20 with 10 bytes gives 8.
+                int length = Math.Min(data[1], data.Count - 2);
                 this.Identification =
                     Encoding.ASCII.GetString(new List<byte>(data).ToArray(), 2, length);
                 FactorySettings.Instance.AddVersionInformation("SpO2", this.Identification);
@@ -226,7 +229,10 @@ internal class SpO2Driver : SpO2
                 break;
             case CH_STATUS_DATA:
                 // Status flags are in bytes 6 (high) and 7 (low).
-                this.HandleStatus(data[6], data[7]);
+                if (data.Count > 7)
+                {
+                    this.HandleStatus(data[6], data[7]);
+                }
                 break;
         }
     }
@@ -234,7 +240,7 @@ internal class SpO2Driver : SpO2
     private void HandleStatus(byte msb, byte lsb)
     {
         // A status needs an absolute timestamp; without this converter no record is made.
-        if (this.HwTimeConverter is not HwTimeConverter)
+        if (this.HwTimeConverter is not Hardware.HwTimeConverter)
         {
             Logger.Error("SpO2Driver.HandleStatus: HandleStatusData was not HwTimeConverter");
             return;
