@@ -16,6 +16,16 @@ public sealed class FingerCuffSettings : SettingsBase, ISettings
 
     private ECuffUsage currentCuffUsage;
 
+    public FingerCuffSettings(string name, ESettingsType settingType, bool profileSpecific,
+        System.Collections.ObjectModel.Collection<EApplication> supportedApps)
+        : base(name, settingType, profileSpecific, supportedApps)
+    {
+    }
+
+    public FingerCuffSettings(FingerCuffSettings other)
+        : base(other.Name, other.SettingType, other.IsProfileSpecific, other.SupportedApplications) =>
+        CopyFrom(other);
+
     public ECuffUsage CuffUsage
     {
         get => currentCuffUsage;

@@ -18,6 +18,29 @@ public sealed class PredefinedMarkerSetting : SettingsBase
     private EMarkerType type;
 
     /// <summary>
+    ///     Initialises a new marker of the operator without a key
+    /// </summary>
+    public PredefinedMarkerSetting(string label)
+        : this(label, Keys.None, EMarkerType.Operator)
+    {
+    }
+
+    public PredefinedMarkerSetting(string label, Keys functionKey, EMarkerType type)
+        : base(nameof(PredefinedMarkerSetting), SettingsFiles.ESettingsType.Profile, true, new())
+    {
+        this.label = label;
+        this.functionKey = functionKey;
+        this.type = type;
+        KeyOptions = [Keys.None, .. Enumerable.Range(0, 12).Select(i => Keys.F1 + i)];
+        MarkerTypeOptions = [.. Enum.GetValues<EMarkerType>()];
+    }
+
+    public PredefinedMarkerSetting(PredefinedMarkerSetting other)
+        : this(other.label, other.functionKey, other.type)
+    {
+    }
+
+    /// <summary>
     ///     Defines the label
     /// </summary>
     public string Label

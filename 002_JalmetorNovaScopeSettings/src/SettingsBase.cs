@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Jalmetor.NovaScope.General.Enums;
 using Jalmetor.NovaScope.Settings.Properties;
 using Jalmetor.NovaScope.Settings.SettingsFiles;
+using JetBrains.Annotations;
 
 // ReSharper disable once CheckNamespace
 namespace Jalmetor.NovaScope.Settings;

@@ -100,6 +100,24 @@ namespace Jalmetor.NovaScope.Settings
         }
 
         /// <summary>
+        /// Gets or sets a value indicating whether the setting is in use; an unused setting is not
+        /// written to the settings file.
+        /// </summary>
+        public bool IsUsed { get; set; } = true;
+
+        /// <summary>
+        /// The values this setting stores for the given settings type: its value, when it is in
+        /// use and of that type.
+        /// </summary>
+        public IEnumerable<T> GetSettingsChildren(ESettingsType settingsToStore)
+        {
+            if (IsUsed && IsSettingType(settingsToStore))
+            {
+                yield return Value;
+            }
+        }
+
+        /// <summary>
         /// CopyFrom will overwrite the settings from these settings with another <see cref="SettingsBase"/>(-derived) instance
         /// of the same type.
         /// </summary>
@@ -125,6 +143,7 @@ namespace Jalmetor.NovaScope.Settings
             actualValue = other.actualValue;
             min = other.min;
             max = other.max;
+            IsUsed = other.IsUsed;
         }
 
         /// <summary>

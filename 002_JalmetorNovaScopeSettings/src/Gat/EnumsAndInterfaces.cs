@@ -76,4 +76,9 @@ namespace Jalmetor.NovaScope.Settings.Gat
     {
         SettingsValueMinMax<TimeSpan> Duration { get; set; }
     }
+
+    public interface IDurationWithConditionDetails : IDurationDetails
+    {
+        SettingsValueMinMax<TimeSpan> MaximumDuration { get; set; }
+    }
 }

@@ -14,6 +14,7 @@ public class ManeuverStepDetails : SettingsBase
     private string instructions = string.Empty;
     private string patientInstructions = string.Empty;
     private string secondaryInstructions = string.Empty;
+    private string standUpInstructions = string.Empty;
 
     private bool armCuffEnable;
 
@@ -133,6 +134,21 @@ public class ManeuverStepDetails : SettingsBase
         }
     }
 
+    /// <summary>
+    /// The instructions for standing up from sitting; the operator text while unset.
+    /// </summary>
+    public string StandUpInstructions
+    {
+        get => string.IsNullOrWhiteSpace(standUpInstructions) ? Instructions : standUpInstructions;
+        set
+        {
+            if (CheckEditable())
+            {
+                standUpInstructions = value;
+            }
+        }
+    }
+
     public string Icon
     {
         get => icon;
@@ -157,6 +173,7 @@ public class ManeuverStepDetails : SettingsBase
         // unset in the copy and keeps following the copy's own operator text.
         patientInstructions = settingsToCopy.patientInstructions;
         secondaryInstructions = settingsToCopy.secondaryInstructions;
+        standUpInstructions = settingsToCopy.standUpInstructions;
         icon = settingsToCopy.icon;
     }
 

@@ -3,6 +3,7 @@ namespace Jalmetor.NovaScope.Settings.Properties
     #region Namespaces
 
     using System;
+    using JetBrains.Annotations;
 
     #endregion Namespaces
 
