@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Jalmetor.Tests;
 
+[Collection(nameof(FactorySettings))]
 public class GeneralTests
 {
     private static string NewFolder() => Path.Combine(Path.GetTempPath(), "general-" + Guid.NewGuid());

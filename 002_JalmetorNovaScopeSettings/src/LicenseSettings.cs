@@ -184,12 +184,12 @@ namespace Jalmetor.NovaScope.Settings
 
 		public void CopyFrom(License license)
 		{
-			this.hasBasic = license.Basic.Active;
-			this.hasAdvancedHemodynamics = license.AdvancedHemodynamics.Active;
-			this.hasAT = license.AT.Active;
-			this.HasGAT = license.GAT.Active;
-			this.hasCRTTrueMax = license.CRTTrueMax.Active;
-			this.hasRemoteConnection = license.RemoteConnection.Active;
+			this.hasBasic = license.Basic?.Active == true;
+			this.hasAdvancedHemodynamics = license.AdvancedHemodynamics?.Active == true;
+			this.hasAT = license.AT?.Active == true;
+			this.HasGAT = license.GAT?.Active == true;
+			this.hasCRTTrueMax = license.CRTTrueMax?.Active == true;
+			this.hasRemoteConnection = license.RemoteConnection?.Active == true;
 		}
 
 		#endregion Methods

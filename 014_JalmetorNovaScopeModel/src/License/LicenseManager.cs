@@ -59,8 +59,8 @@ public class LicenseManager
         {
             // NovaScope (embedded or runs on Windows (alternative hardware))
             string factoryPath       = "C:\\OEM";
-            string licenseFilePath   = FactorySettings.Instance.SystemDirectory + "LicenseFiles";
-            string licenseUpdatePath = FactorySettings.Instance.SystemDirectory + "LicenseUpdateFiles";
+            string licenseFilePath   = Path.Combine(FactorySettings.Instance.SystemDirectory, "LicenseFiles");
+            string licenseUpdatePath = Path.Combine(FactorySettings.Instance.SystemDirectory, "LicenseUpdateFiles");
             LicensePaths.SetLicensePaths(factoryPath, licenseFilePath, licenseUpdatePath);
             InitializeLicenseInfo();
         }
@@ -334,6 +334,7 @@ public class LicenseManager
                     
                     // save license settings to file
                     LicenseSettings newLicense = new LicenseSettings(licenseSettingsRef.Setting);
+                    LicenseAPI.Refresh();
                     newLicense.CopyFrom(LicenseAPI.License);
                     licenseSettingsRef.Setting = newLicense;
 

@@ -124,6 +124,22 @@ namespace Jalmetor.Algorithms.License
         private static int dllPresent = -1;
 
         /// <summary>
+        /// Set by Refresh: the next read asks the native side to refresh the license.
+        /// </summary>
+        private static bool refreshLicense;
+
+        /// <summary>
+        /// Drops the cached license, so that the next read gets the license as it is now, for
+        /// example after a license was installed.
+        /// </summary>
+        public static void Refresh()
+        {
+            license = null;
+            features = null;
+            refreshLicense = true;
+        }
+
+        /// <summary>
         /// The license object. If no license was avilable a new License
         /// will be returned with all possible license objects so that
         /// ModelFlow works only in it'sNoLicense mode.
@@ -132,8 +148,7 @@ namespace Jalmetor.Algorithms.License
         {
             get
             {
-                // The first result is cached for the life of the process, so later license changes
-                // are not seen here.
+                // The result is cached until Refresh is called.
                 if (license != null)
                 {
                     return license;
@@ -153,9 +168,8 @@ namespace Jalmetor.Algorithms.License
                     while (attempts > 0)
                     {
                         SLicense sLicense = new SLicense();
-                        // The refresh flag is false, so this reads the license without asking the
-                        // native side to refresh it.
-                        HaspStatusLicense nRetVal = (HaspStatusLicense)NativeMethods.finGetLicense(false, ref sLicense);
+                        // The native side refreshes the license only after Refresh was called.
+                        HaspStatusLicense nRetVal = (HaspStatusLicense)NativeMethods.finGetLicense(refreshLicense, ref sLicense);
                         if (nRetVal != HaspStatusLicense.Success)
                         {
                             // The logged count is the number left before this failure is counted,
@@ -167,6 +181,7 @@ namespace Jalmetor.Algorithms.License
                         else
                         {
                             license = new License(sLicense);
+                            refreshLicense = false;
                             // Setting attempts to zero ends the loop right after the first
                             // successful read.
                             attempts = 0;
