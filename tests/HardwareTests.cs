@@ -1,0 +1,105 @@
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
+using Jalmetor.NovaScope.General.Enums;
+using Jalmetor.NovaScope.Hardware;
+using Jalmetor.NovaScope.Hardware.ExpansionBoard;
+using Jalmetor.NovaScope.Settings.Helpers;
+using Xunit;
+
+namespace Jalmetor.Tests;
+
+/// <summary>
+/// Part 005 on the paths that stay clear of WPF types: the expansion board link. The device clock
+/// and the communication state machine read their settings through SettingsManager, and the drivers
+/// hold signals of WPF points; neither loads here.
+/// </summary>
+public class HardwareTests
+{
+    [Fact]
+    public void TheSocketLinkFramesEscapesAndChecksMessagesAndDropsADamagedOne()
+    {
+        int port = FreePortPair();
+        using var board = new SocketCommunicator(new PortConfig(port.ToString(CultureInfo.InvariantCulture), 0, string.Empty, "127.0.0.1"), isClient: false);
+        using var pc = new SocketCommunicator(new PortConfig(port.ToString(CultureInfo.InvariantCulture), 0, string.Empty, "127.0.0.1"), isClient: true);
+        Connect(board);
+        Connect(pc);
+
+        // Data bytes equal to the frame start, the frame end and the escape byte.
+        Collection<byte> data = [0x02, 0x03, 0xFF, 0x41];
+        pc.BufferMessage(new Message(ESignalSourceIdentifier.Ecg, (byte)EHwCommand.SendLiteralCommand, data));
+        pc.WriteBuffer(Heartbeat());
+
+        var received = Receive(board, 2);
+        Assert.Equal(ESignalSourceIdentifier.ExpansionBoard, received[0].Device);
+        Assert.Equal(ESystemCommand.SendStatusRequest, received[0].SystemCommand);
+        Assert.Equal(ESignalSourceIdentifier.Ecg, received[1].Device);
+        Assert.Equal(EHwCommand.SendLiteralCommand, received[1].HwCommand);
+        Assert.Equal(data, received[1].MessageData);
+        Assert.Equal(1, received[1].MessageIndexNbr);
+
+        // A frame whose data byte was changed on the way keeps the check byte of the original; its
+        // index 2 is sent escaped.
+        Collection<byte> body = [2, (byte)ESignalSourceIdentifier.Ecg | (byte)EHwCommand.ReceiveLiteralCommand, 0x41];
+        byte check = MessageCrc.CreateCrc(body);
+        using (var peer = new UdpClient())
+        {
+            byte[] frame = [0x02, 0xFF, 0xFD, body[1], 0x40, check, 0x03];
+            peer.Send(frame, frame.Length, new IPEndPoint(IPAddress.Loopback, port));
+        }
+
+        pc.WriteBuffer(Heartbeat());
+        var after = Receive(board, 1);
+        Assert.Single(after);
+        Assert.Equal(ESystemCommand.SendStatusRequest, after[0].SystemCommand);
+    }
+
+    private static Message Heartbeat() =>
+        new(ESignalSourceIdentifier.ExpansionBoard, (byte)ESystemCommand.SendStatusRequest, [0]);
+
+    private static void Connect(SocketCommunicator communicator)
+    {
+        communicator.InitConnectStateMachine(10);
+        for (int i = 0; i < 100 && !communicator.IsConnected; i++)
+        {
+            communicator.DoConnectStateMachine();
+        }
+
+        Assert.True(communicator.IsConnected);
+    }
+
+    private static List<Message> Receive(SocketCommunicator communicator, int count)
+    {
+        List<Message> messages = [];
+        for (int i = 0; i < 200 && messages.Count < count; i++)
+        {
+            messages.AddRange(communicator.ReceiveMessages());
+            Thread.Sleep(10);
+        }
+
+        return messages;
+    }
+
+    /// <summary>
+    /// The link uses two ports, a free one and the next.
+    /// </summary>
+    private static int FreePortPair()
+    {
+        for (int attempt = 0; attempt < 20; attempt++)
+        {
+            using var first = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            int port = ((IPEndPoint)first.Client.LocalEndPoint!).Port;
+            try
+            {
+                using var second = new UdpClient(new IPEndPoint(IPAddress.Loopback, port + 1));
+                return port;
+            }
+            catch (SocketException)
+            {
+            }
+        }
+
+        throw new InvalidOperationException("no two adjacent free ports");
+    }
+}
