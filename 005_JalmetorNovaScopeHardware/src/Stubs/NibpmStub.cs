@@ -165,9 +165,11 @@ internal sealed class NibpmStub : Nibpm
 
         if (StatusList.LastStatus is not NIBPMStatus status || status.CommunicationStatus != CommunicationStatus || status.Mode != Mode)
         {
+            // A negative usage is a fixed cuff; with cuff switching no cuff is chosen.
+            ECuff cuff = (int)CuffUsage < 0 ? (ECuff)CuffUsage : ECuff.Unknown;
             StatusList.PushStatusData(new NIBPMStatus(this, now, false, 0, 0, CommunicationStatus, Mode,
                 new PhysiocalStatus(0, 0, 0, BeatsToNextPhysiocal, beats),
-                new CuffStatus(CuffUsage, (ECuff)CuffUsage, (ECuff)CuffUsage, 0, 0), HcuStatus));
+                new CuffStatus(CuffUsage, cuff, cuff, 0, 0), HcuStatus));
         }
 
         return true;
