@@ -81,7 +81,7 @@ namespace Jalmetor.NovaScope.Model
                 double sample = 0.0;
                 if (!Done)
                 {
-                    sample = Content.LargeList.GetSourceValue(SampleIndex);
+                    sample = (double)Content.LargeList.GetSourceValue(SampleIndex)!;
                 }
 
                 return sample;

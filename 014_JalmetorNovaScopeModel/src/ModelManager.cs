@@ -99,7 +99,7 @@ namespace Jalmetor.NovaScope.Model
                 if (functionality is not null && functionality.IsAvailable)
                 {
                     // Only devices that expose available functionality get a status entry.
-                    _ = instrumentStatus.AddHwStatus(functionality.DeviceType, device.IDeviceFunctionality.StatusList);
+                    instrumentStatus.AddHwStatus(functionality.DeviceType, device.IDeviceFunctionality.StatusList);
                 }
             }
         }
@@ -306,7 +306,7 @@ namespace Jalmetor.NovaScope.Model
             {
                 // Each Ohmeda output is attached to the measurement signal with the same hardware
                 // identifier; outputs without a match are ignored.
-                _ = measurement.Signals.FirstOrDefault(signal => signal.HwSignal?.SignalIdentifier == ohmedaOutputSignal.SignalIdentifier)?.AddOutput(ohmedaOutputSignal);
+                measurement.Signals.FirstOrDefault(signal => signal.HwSignal?.SignalIdentifier == ohmedaOutputSignal.SignalIdentifier)?.AddOutput(ohmedaOutputSignal);
             }
         }
 

@@ -2,6 +2,7 @@ using Jalmetor.NovaScope.General.Enums;
 using System;
 using System.Collections.Generic;
 using Jalmetor.NovaScope.Logging;
+using Jalmetor.NovaScope.Settings;
 
 namespace Jalmetor.NovaScope.Model.Algorithms
 {
@@ -24,6 +25,20 @@ namespace Jalmetor.NovaScope.Model.Algorithms
         public AlgorithmManager(Measurement measurement)
         {
             calcModules = new List<CalcModule>();
+            Measurement = measurement;
+
+            // ModelFlow first: it adds its heart rate to the measurement's signals while initialising, where
+            // CalcHeartRate looks for it
+            AddModule(new CalcModelFlow(this));
+            AddModule(new CalcHeartRate(this));
+            AddModule(new CalcAverageCo(this));
+            AddModule(new CalcPAirway(this));
+
+            var generalSystemSettings = SettingsManager.Instance.GetSettingOnly<GeneralSystemSettings>("GeneralSystemSettings");
+            if (generalSystemSettings.GenerateConstant || generalSystemSettings.GenerateSine || generalSystemSettings.GenerateBlock)
+            {
+                AddModule(new CalcGenerate(this));
+            }
         }
 
         #region Dispose, Initialize, Uninitialize

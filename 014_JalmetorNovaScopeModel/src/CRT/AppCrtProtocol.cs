@@ -82,7 +82,7 @@ namespace Jalmetor.NovaScope.Model.CRT
             if (pacingDetect != null)
             {
                 // A missing or unparsable VV delay falls back to 16.0.
-                VvDelay = pacingDetect.Attribute(VvDelayXAttributeName).ParseNumber(16.0);
+                VvDelay = pacingDetect.Attribute(VvDelayXAttributeName).ParseDouble(16.0);
             }
 
             var allSteps = node.Element(AllStepsXNodeName);
@@ -97,8 +97,8 @@ namespace Jalmetor.NovaScope.Model.CRT
                 {
                     // A missing delay attribute falls back to 120.0. Both delays then become
                     // equal.
-                    double referenceAvDelay = stepResult.Attribute(ReferenceAvDelayXAttributeName).ParseNumber(120.0);
-                    double actualAvDelay = stepResult.Attribute(ActualAvDelayXAttributeName).ParseNumber(120.0);
+                    double referenceAvDelay = stepResult.Attribute(ReferenceAvDelayXAttributeName).ParseDouble(120.0);
+                    double actualAvDelay = stepResult.Attribute(ActualAvDelayXAttributeName).ParseDouble(120.0);
                     var psr = new ProtocolStepResult(referenceAvDelay, actualAvDelay);
                     foreach (var step in stepResult.Elements(StepXNodeName))
                     {

@@ -203,7 +203,7 @@ namespace Jalmetor.NovaScope.Model.GAT
                         ManeuverResults = new DeepBreathingManeuverResults
                         {
                             RespiratorySinusArrhythmiaRatio = maneuverNode.Attribute(GATSettings.XmlNames.RespiratorySinusArrhythmiaRatio.ToString()).ParseDouble(double.NaN),
-                            AreThereAtLeastFiveBreathCycles = maneuverNode.Attribute(GATSettings.XmlNames.AreThereAtLeastFiveBreathCycles.ToString()).ParseBoolean()
+                            AreThereAtLeastFiveBreathCycles = maneuverNode.Attribute(GATSettings.XmlNames.AreThereAtLeastFiveBreathCycles.ToString()).ParseBoolean(false)
                         };
                         // readin the executed steps
                         foreach (var innerNode in maneuverNode.Elements().Where(x => x.Name == GATSettings.XmlNames.DeepBreathingResults.ToString()))

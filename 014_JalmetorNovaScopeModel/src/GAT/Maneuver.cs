@@ -554,7 +554,7 @@ namespace Jalmetor.NovaScope.Model.GAT
                             throw new NullReferenceException($"{nameof(this.systemSettingsRef)} was null");
                         }
                         this.ArmCuff.RequestArmMeasurement(this.systemSettingsRef.Setting.ArmCuffStartPressure);
-                        this.ActiveMeasurement.AddArmCuffMarker();
+                        this.ActiveMeasurement.AddArmCuffMarker(true);
                         this.armCuffMeasureMoments.RemoveAt(0);
                     }
 

@@ -6,7 +6,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
   /// SourceDataCountOnlyOnDisk. Clear also clears the disk, while Flush frees the buffer for reuse
   /// and starts a new data file.
   /// </summary>
-  public interface ILargeList
+  public interface ILargeList : IDisposable
   {
     /// <summary>
     /// Number of samples in the source data store (including disk)

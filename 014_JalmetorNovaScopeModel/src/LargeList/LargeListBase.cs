@@ -49,7 +49,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
 
         protected abstract T InvalidValue { get; }
 
-        protected ICollection<T> SourceDataBuffer { get; }
+        protected List<T> SourceDataBuffer { get; }
 
         protected int FirstVolatileSampleIndex { get; set; }
 

@@ -1,12 +1,9 @@
 namespace Jalmetor.NovaScope.Model.GAT.Calculations
 {
-    using Algorithms.AT.Model;
+    using Jalmetor.Algorithms.AT.Model;
     using Jalmetor.Algorithms.AT;
     using General.Enums.GAT;
     using Logging;
-    using Manager.GAT;
-    using NovaScope.Model.Managers;
-    using NovaScope.Model.Managers.GAT;
     using Results;
     using System;
     using System.Collections.Generic;
@@ -123,7 +120,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                     // remaining maneuvers are still calculated.
                     Logger.Error(
                         CultureInfo.InvariantCulture,
-                        "Calculation of a maneuver result went wrong with message: ",
+                        "Calculation of a maneuver result went wrong with message: {0}",
                         exception.Message);
                 }
 
@@ -259,7 +256,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
                     var beat = new Beat
                     {
-                        X = timepoint,
+                        X = signalvalues[i],
                         Position = Convert.ToInt32(relativeTimePoint),
                         Classification = 1
                     };
