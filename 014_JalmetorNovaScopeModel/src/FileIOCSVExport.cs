@@ -130,7 +130,7 @@ namespace Jalmetor.NovaScope.Model
                     LanguageStore.Instance.GetString("Time", ResourcePrefixHeader), Separator,
                     LanguageStore.Instance.GetString("Label", ResourcePrefixHeader));
                 // Marker times are written relative to measurement start, like the sample rows.
-                foreach (MarkerUser marker in measurement.UserMarkers)
+                foreach (MarkerUser marker in measurement.UserMarkers.OfType<MarkerUser>())
                 {
                     writer.WriteLine("{0}{1}{2}",
                         ConvertAbsoluteTimeToString(marker.MarkerTime), Separator, marker.Label);

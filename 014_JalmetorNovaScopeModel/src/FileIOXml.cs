@@ -175,7 +175,11 @@ public class FileIOXml : FileIOBase
         // The XML is written to a .tmp file first and then copied over Measurement.xml. A failed
         // or half-written generation therefore does not leave a truncated Measurement.xml.
         var tmpConfigFile = configFile + @".tmp";
-        XmlGenerateConfigFile(measurement, tmpConfigFile);
+        if (!XmlGenerateConfigFile(measurement, tmpConfigFile))
+        {
+            return configFile;
+        }
+
         try
         {
             File.Copy(tmpConfigFile, configFile, true);
@@ -657,7 +661,7 @@ public class FileIOXml : FileIOBase
 
     private static readonly object xmlGenerateConfigFileLock = new();
 
-    private static void XmlGenerateConfigFile(Measurement measurement, string measurementConfigPath)
+    private static bool XmlGenerateConfigFile(Measurement measurement, string measurementConfigPath)
     {
         var directoryPath = Path.GetDirectoryName(measurementConfigPath);
         if (directoryPath == null)
@@ -669,14 +673,13 @@ public class FileIOXml : FileIOBase
         try
         {
             // Saves from all instances are serialised by one static lock, with a wait of at most
-            // one second. On timeout nothing is written to the .tmp file, and StoreFile still goes
-            // on to copy it.
+            // one second. On timeout nothing is written and false is returned.
             lockTaken = Monitor.TryEnter(xmlGenerateConfigFileLock, 1000);
             if (!lockTaken)
             {
                 Logger.Error(CultureInfo.InvariantCulture,
                              "FileIOXml: Timeout on saving the config file {0}; file is already being saved by another process.", measurementConfigPath);
-                return;
+                return false;
             }
             using (var writer = XmlWriter.Create(measurementConfigPath, XmlSettings))
             {
@@ -698,11 +701,13 @@ public class FileIOXml : FileIOBase
                 writer.Close();
             }
 
+            return true;
         }
         catch (Exception ex)
         {
             Logger.Error(CultureInfo.InvariantCulture,
                          "FileIOXml: Saving config file {0} failed: {1}", measurementConfigPath, ex.Message);
+            return false;
         }
         finally
         {

@@ -197,25 +197,20 @@ namespace Jalmetor.NovaScope.Model
             var markerTimeAbsolute =
                     new XElement("MarkerTimeAbs", reader.GetAttribute("MarkerTimeAbs")).ParseDateTime(DateTime.MinValue);
 
-            if (markerTimeAbsolute.Date == DateTime.MinValue)
+            if (markerTimeAbsolute.Date != DateTime.MinValue)
             {
-                this.markerTime = 0;
+                this.markerTime = TimeConverter.DateTimeToAbsoluteTime(markerTimeAbsolute);
             }
             else
             {
-                if (markerTimeAbsolute.Ticks != 0)
+                // Older files have no absolute time: take the MarkerTime attribute
+                this.markerTime = 0;
+                if (double.TryParse(reader.GetAttribute("MarkerTime"),
+                                    NumberStyles.Any,
+                                    CultureInfo.InvariantCulture,
+                                    out var time))
                 {
-                    this.markerTime = TimeConverter.DateTimeToAbsoluteTime(markerTimeAbsolute);
-                }
-                else
-                {
-                    if (double.TryParse(reader.GetAttribute("MarkerTime"),
-                                        NumberStyles.Any,
-                                        CultureInfo.InvariantCulture,
-                                        out var time))
-                    {
-                        this.markerTime = time;
-                    }
+                    this.markerTime = time;
                 }
             }
 

@@ -284,11 +284,14 @@ namespace Jalmetor.NovaScope.Model
         /// </summary>
         protected override void WriteTo(XmlWriter writer)
         {
-            DateTime endTimeAbs = TimeConverter.AbsoluteTimeToDateTime(EndTime).ToUniversalTime();
-
             // Both absolute and relative end times are written; on reading, the absolute one wins
-            // when present.
-            writer?.WriteAttributeString("EndTimeAbs", endTimeAbs.ToString("yyyy-MM-dd HH:mm:ss.ffff"));
+            // when present. An open region (no end yet) has only the relative one, NaN.
+            if (!double.IsNaN(EndTime))
+            {
+                DateTime endTimeAbs = TimeConverter.AbsoluteTimeToDateTime(EndTime).ToUniversalTime();
+                writer?.WriteAttributeString("EndTimeAbs", endTimeAbs.ToString("yyyy-MM-dd HH:mm:ss.ffff"));
+            }
+
             writer?.WriteAttributeString("EndTime", EndTime.ToString(CultureInfo.InvariantCulture));
             writer?.WriteAttributeString("Label", Label);
 

@@ -13,6 +13,7 @@ using Jalmetor.NovaScope.HardwareInterface.NIBPM;
 using Jalmetor.NovaScope.HardwareInterface.Ohmeda;
 using Jalmetor.NovaScope.Hardware;
 using Jalmetor.NovaScope.Logging;
+using Jalmetor.NovaScope.Model.LargeList;
 using Jalmetor.NovaScope.Settings;
 using Jalmetor.NovaScope.Settings.LanguageStore;
 
@@ -190,6 +191,7 @@ namespace Jalmetor.NovaScope.Model
             {
                 storagePath = CreateCroppedStoragePath(storagePath);
                 ActiveMeasurement.IsCropped = false;
+                MoveDataStorage(ActiveMeasurement, storagePath);
             }
 
             return Path.GetDirectoryName(fileIO.StoreFile(ActiveMeasurement, storagePath))!;
@@ -262,6 +264,28 @@ namespace Jalmetor.NovaScope.Model
         /// </summary>
         /// <param name="storagePath">Path to base the new path on.</param>
         /// <returns>New storage path for cropped measurement.</returns>
+        /// <summary>
+        /// Copies the (cropped) data files into the new directory and points the data lists at the copies
+        /// </summary>
+        private static void MoveDataStorage(Measurement measurement, string directory)
+        {
+            measurement.DisconnectFromStorage();
+            MeasurementDirectory.CreateDirectory(directory);
+
+            foreach (LargeListContainer container in measurement.SignalContainers.Select(sc => sc.LargeListContainer)
+                         .Concat(measurement.DeviceStatuses.Select(ds => ds.Data.Container)))
+            {
+                foreach (string dataFile in container.YData.Select(y => y.DataStoragePath).Append(container.XData.DataStoragePath).Where(File.Exists))
+                {
+                    File.Copy(dataFile, Path.Combine(directory, Path.GetFileName(dataFile)), true);
+                }
+
+                container.ChangeDataStorageDirectory(directory);
+            }
+
+            measurement.ConnectDataStorage();
+        }
+
         private static string CreateCroppedStoragePath(string storagePath)
         {
             // Examples: "a" becomes "a_cropped", or "a_cropped (1)" if that exists; "a_cropped

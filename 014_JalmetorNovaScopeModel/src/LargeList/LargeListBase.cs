@@ -821,10 +821,13 @@ namespace Jalmetor.NovaScope.Model.LargeList
                                 try
                                 {
                                     this.binReader.BaseStream.Position = startIndex * this.InternalDataSize;
+                                    long remaining = (long)amountToDelete * this.InternalDataSize;
 
-                                    while ((length = this.binReader.Read(buf, 0, buf.Length)) > 0)
+                                    // Only the kept samples are copied, up to endIndex
+                                    while (remaining > 0 && (length = this.binReader.Read(buf, 0, (int)Math.Min(buf.Length, remaining))) > 0)
                                     {
                                         outputWriter.Write(buf, 0, length);
+                                        remaining -= length;
                                     }
                                 }
                                 finally

@@ -269,10 +269,6 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                     maximumRrIntervals.Add(GetRrValues(response.BeginTimeInTicks, response.EndTimeInTicks, signals).Max());
                 }
 
-                // Swapping heart rate
-                (commonSingleValuesOfSignalManeuverStepResultsForMin.HR, commonSingleValuesOfSignalManeuverStepResultsForMax.HR) =
-                    (commonSingleValuesOfSignalManeuverStepResultsForMax.HR, commonSingleValuesOfSignalManeuverStepResultsForMin.HR);
-
                 resultsForMinimumFiveCycleAverage.Add(commonSingleValuesOfSignalManeuverStepResultsForMin);
                 resultsForMaximumFiveCycleAverage.Add(commonSingleValuesOfSignalManeuverStepResultsForMax);
             }
