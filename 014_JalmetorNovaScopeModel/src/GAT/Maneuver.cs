@@ -292,6 +292,12 @@ namespace Jalmetor.NovaScope.Model.GAT
 
                 this.IsRunning = true;
                 this.StartThread();
+                var executedManeuver = this.RecordStep($"{this.ShortName}1: Start", $"{this.ShortName}1: Start", this.ActiveStep.StepType);
+                if (executedManeuver != null)
+                {
+                    executedManeuver.BeginTime = executedManeuver.ExecutedManeuverSteps.Last().TimeInTicks;
+                }
+
                 this.GoToNextStep();
             }
         }
@@ -304,6 +310,13 @@ namespace Jalmetor.NovaScope.Model.GAT
             {
                 this.IsAborted = true;
                 this.IsAbortedByUser = byUser;
+
+                var label = $"{this.ShortName}{this.ActiveStepNr}: {(byUser ? "User abort" : "Protocol done")}";
+                var executedManeuver = this.RecordStep(label, label, EGATManeuverStepType.UserControlled);
+                if (executedManeuver != null)
+                {
+                    executedManeuver.EndTime = executedManeuver.ExecutedManeuverSteps.Last().TimeInTicks;
+                }
             }
 
             this.IsRunning = false;
@@ -860,8 +873,62 @@ namespace Jalmetor.NovaScope.Model.GAT
 
             if (this.ActiveStepNr > 0) // Avoid call the first time the GAT is started
             {
+                this.RecordActiveStep();
                 this.StepChanged.Invoke(this, new EventArgs<ManeuverStepSettings>(this.ActiveStep));
             }
+        }
+
+        private string ShortName => LanguageStore.Instance.GetString("ShortManeuverName." + this.Name);
+
+        /// <summary>
+        /// Records the step that has just become active: a marker with its instructions, and an executed step
+        /// named after it, carrying the value its description shows (massage side, table angle, drug).
+        /// </summary>
+        private void RecordActiveStep()
+        {
+            var step = this.ActiveStep;
+            var key = $"{this.ShortName}{this.ActiveStepNr}";
+            var value = step.StepDetails switch
+            {
+                SinusMassageStepDetails massage => LanguageStore.Instance.GetString("ESide." + massage.Side),
+                TiltTableStepDetails tilt => tilt.TableAngle.Value.ToString(InvariantCulture),
+                DrugAdministrationStepDetails drug => drug.DrugName,
+                _ => string.Empty
+            };
+
+            this.RecordStep(
+                LanguageStore.Instance.GetFormattedString("GAT.MarkerText", key, LanguageStore.Instance.GetFormattedString("GAT." + step.StepName, value)),
+                LanguageStore.Instance.GetFormattedString("GAT.MarkerText", key, step.Instructions),
+                step.StepType,
+                value);
+        }
+
+        /// <summary>
+        /// Adds a recording marker and, to this maneuver's executed maneuver, a step at the marker's time.
+        /// </summary>
+        private ExecutedManeuver RecordStep(string description, string markerLabel, EGATManeuverStepType stepType, string value = "")
+        {
+            if (this.ActiveMeasurement == null)
+            {
+                return null;
+            }
+
+            var time = this.ActiveMeasurement.AddUserMarker(markerLabel, true, EMarkerType.Recording);
+            if (double.IsNaN(time))
+            {
+                time = this.ActiveMeasurement.TimeBase.ActualTime;
+            }
+
+            var executedManeuver = this.ActiveMeasurement.AllExecutedManeuvers?.ExecutedManeuvers.LastOrDefault(em => em.Name == this.Name);
+            executedManeuver?.ExecutedManeuverSteps.Add(new ExecutedManeuverStep
+            {
+                Description = description,
+                StepType = stepType,
+                TimeInTicks = (long)time,
+                ValueUsedForStepDescription = value
+            });
+
+            return executedManeuver;
         }
 
         private void BufferAirwayPressures()
