@@ -881,8 +881,9 @@ namespace Jalmetor.NovaScope.Model.GAT
         private string ShortName => LanguageStore.Instance.GetString("ShortManeuverName." + this.Name);
 
         /// <summary>
-        /// Records the step that has just become active: a marker with its instructions, and an executed step
-        /// named after it, carrying the value its description shows (massage side, table angle, drug).
+        /// Records the step that has just become active: a marker "&lt;short name&gt;&lt;step&gt;: '&lt;instructions&gt;'",
+        /// and an executed step named after it, with the value its description shows (massage side, table angle,
+        /// drug).
         /// </summary>
         private void RecordActiveStep()
         {
@@ -897,8 +898,8 @@ namespace Jalmetor.NovaScope.Model.GAT
             };
 
             this.RecordStep(
-                LanguageStore.Instance.GetFormattedString("GAT.MarkerText", key, LanguageStore.Instance.GetFormattedString("GAT." + step.StepName, value)),
-                LanguageStore.Instance.GetFormattedString("GAT.MarkerText", key, step.Instructions),
+                LanguageStore.Instance.GetFormattedString("GAT.MarkerText", key, $"'{LanguageStore.Instance.GetFormattedString("GAT." + step.StepName, value)}'"),
+                LanguageStore.Instance.GetFormattedString("GAT.MarkerText", key, $"'{step.Instructions}'"),
                 step.StepType,
                 value);
         }
