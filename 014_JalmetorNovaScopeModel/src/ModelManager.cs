@@ -52,6 +52,8 @@ namespace Jalmetor.NovaScope.Model
             patientSettingsRef = this.settingsManager.GetSetting<PatientSettings>("PatientSettings");
 
             HwManager = new HwManager();
+            // Instrument events (Portapres) become markers of the active measurement
+            HwManager.HardwareSignalEvent += (sender, e) => ActiveMeasurement?.HardwareSignalEvent(sender, e);
         }
 
         /// <summary>
