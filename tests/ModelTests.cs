@@ -1,0 +1,120 @@
+using System.Reflection;
+using System.Xml.Linq;
+using Jalmetor.NovaScope.General.Enums.GAT;
+using Jalmetor.NovaScope.Model;
+using Jalmetor.NovaScope.Model.CRT;
+using Jalmetor.NovaScope.Model.GAT;
+using Jalmetor.NovaScope.Model.GAT.Results;
+using Jalmetor.NovaScope.Model.License;
+using Xunit;
+
+namespace Jalmetor.Tests;
+
+/// <summary>
+/// Part 014 on the paths clear of WPF types: the CRT optimisation, the GAT results file and the licence install.
+/// </summary>
+public class ModelTests
+{
+    // One CRT protocol step: 8 beats at the reference delay, then 8 at the tested delay that are diff higher
+    private static ProtocolStep CrtStep(double avDelay, double diff)
+    {
+        ResultData<ResultSample> before = new(), after = new();
+        for (int beat = 0; beat < 8; beat++)
+        {
+            before.Add(beat, new ResultSample(beat, true, 100));
+            after.Add(10 + beat, new ResultSample(10 + beat, true, 100 + diff));
+        }
+
+        return new ProtocolStep(null, 120, avDelay, true, 9.5, before, after, true);
+    }
+
+    [Fact]
+    public void CrtCurveFitFindsTheOptimalAvDelayOfAParabola()
+    {
+        // The pressure gain peaks at 140 ms: diff = 5 - 0.002 (d - 140)^2, each delay measured twice, +/-0.5 mmHg apart
+        ProtocolResults results = new();
+        foreach (double delay in new[] { 80.0, 100, 120, 140, 160, 180, 200 })
+        {
+            double diff = 5 - 0.002 * (delay - 140) * (delay - 140);
+            results.AddProtocolStep(CrtStep(delay, diff - 0.5));
+            results.AddProtocolStep(CrtStep(delay, diff + 0.5));
+        }
+
+        results.CalculateStatistics();
+
+        Assert.Equal(7, results.IncludedStepResults.Count);
+        Assert.True(results.CurveFit.HasValidCurve);
+        Assert.Equal(140, results.OptimalAVDelay, 0.01);
+        Assert.Equal(-0.002, results.Curvature, 1e-6);
+        Assert.Equal(results.IncludedStepResults[0].StandardDeviation, results.Scatter, 1e-9);
+        Assert.True(results.Scatter > 0);
+        Assert.InRange(140, results.ConfidenceInterval95Min, results.ConfidenceInterval95Max);
+        Assert.Equal(140 - results.ConfidenceInterval95Min, results.ConfidenceInterval95Max - 140, 1e-6);
+
+        // Fewer than three delays give no curve: the results stay NaN
+        ProtocolResults tooFew = new();
+        tooFew.AddProtocolStep(CrtStep(100, 1));
+        tooFew.AddProtocolStep(CrtStep(140, 2));
+        tooFew.CalculateStatistics();
+        Assert.True(double.IsNaN(tooFew.OptimalAVDelay));
+    }
+
+    [Fact]
+    public void GatResultsFileIsReadBackAsWritten()
+    {
+        long begin = (long)TimeConverter.DateTimeToAbsoluteTime(new DateTime(2026, 3, 4, 10, 20, 30, 250));
+        ExecutedManeuver valsalva = new()
+        {
+            Name = EGATManeuver.Valsalva,
+            BeginTime = begin,
+            EndTime = begin + 1_200_000,
+            ManeuverResults = new ValsalvaManeuverResults { ValsalvaRatio = 1.45, PressureRecoveryTime = new TimeSpan(0, 0, 0, 7, 500) },
+        };
+        valsalva.ExecutedManeuverSteps.Add(new ExecutedManeuverStep { Description = "Valsalva1: Start", StepType = EGATManeuverStepType.UserControlled, TimeInTicks = begin });
+        valsalva.ExecutedManeuverSteps.Add(new ExecutedManeuverStep { Description = "Valsalva2: 'Baseline'", StepType = EGATManeuverStepType.PressureFeedbackRest, TimeInTicks = begin + 10_000, ValueUsedForStepDescription = "40" });
+        valsalva.ManeuverResults.ManeuverStepResults.Add(new ValsalvaManeuverStepResults { Description = "Phase II", PulsePressure = 31.5 });
+        valsalva.ManeuverResults.HRVResults.SDNN = 42.25;
+        AllExecutedManeuvers written = new();
+        written.ExecutedManeuvers.Add(valsalva);
+
+        // As the measurement does: GATResults.xml written from the settings node, read back through ParseSettingsNode
+        string file = Path.Combine(Path.GetTempPath(), $"GATResults-{Guid.NewGuid()}.xml");
+        var node = (XElement)typeof(AllExecutedManeuvers).GetMethod("CreateSettingsNode", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(written, null)!;
+        node.Save(file);
+        AllExecutedManeuvers read = new();
+        read.ParseSettingsNode(XDocument.Load(file).Element(nameof(AllExecutedManeuvers))!);
+        File.Delete(file);
+
+        ExecutedManeuver back = Assert.Single(read.ExecutedManeuvers);
+        var results = Assert.IsType<ValsalvaManeuverResults>(back.ManeuverResults);
+        Assert.Equal(EGATManeuver.Valsalva, back.Name);
+        Assert.Equal(begin, back.BeginTime);
+        Assert.Equal(begin + 1_200_000, back.EndTime);
+        Assert.Equal(1.45, results.ValsalvaRatio);
+        Assert.Equal(new TimeSpan(0, 0, 0, 7, 500), results.PressureRecoveryTime);
+        Assert.Equal(31.5, Assert.IsType<ValsalvaManeuverStepResults>(Assert.Single(results.ManeuverStepResults)).PulsePressure);
+        Assert.Equal(42.25, results.HRVResults.SDNN);
+        Assert.Equal(
+            valsalva.ExecutedManeuverSteps.Select(s => (s.Description, s.StepType, s.TimeInTicks, s.ValueUsedForStepDescription)),
+            back.ExecutedManeuverSteps.Select(s => (s.Description, s.StepType, s.TimeInTicks, s.ValueUsedForStepDescription)));
+    }
+
+    [Fact]
+    public void ALicenceFileInstallIsRefusedWithoutAKey()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), $"licence-{Guid.NewGuid()}");
+        Directory.CreateDirectory(folder);
+        string licenceFile = Path.Combine(folder, "update.v2c");
+        File.WriteAllText(licenceFile, "<hasp_info/>");
+        // Its constructor reads the system settings, which hold WPF types; the install does not use them
+        var manager = (LicenseManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(LicenseManager));
+
+        LicenseInstallResult result = manager.InstallLicenseFile(folder, out string resultText);
+
+        Assert.Equal(LicenseInstallResult.LicenseInstallFailed, result);
+        Assert.Equal("KeyNotFound", resultText);
+        Assert.False(manager.LicenseFileInstalled);
+        Assert.True(File.Exists(licenceFile));
+        Directory.Delete(folder, true);
+    }
+}
