@@ -193,7 +193,7 @@ namespace Jalmetor.NovaScope.Model
             {
                 storagePath = CreateCroppedStoragePath(storagePath);
                 ActiveMeasurement.IsCropped = false;
-                MoveDataStorage(ActiveMeasurement, storagePath);
+                CopyDataStorage(ActiveMeasurement, storagePath);
             }
 
             return Path.GetDirectoryName(fileIO.StoreFile(ActiveMeasurement, storagePath))!;
@@ -269,7 +269,7 @@ namespace Jalmetor.NovaScope.Model
         /// <summary>
         /// Copies the (cropped) data files into the new directory and points the data lists at the copies
         /// </summary>
-        private static void MoveDataStorage(Measurement measurement, string directory)
+        private static void CopyDataStorage(Measurement measurement, string directory)
         {
             measurement.DisconnectFromStorage();
             MeasurementDirectory.CreateDirectory(directory);
