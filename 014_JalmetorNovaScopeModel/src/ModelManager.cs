@@ -13,6 +13,7 @@ using Jalmetor.NovaScope.HardwareInterface.NIBPM;
 using Jalmetor.NovaScope.HardwareInterface.Ohmeda;
 using Jalmetor.NovaScope.Hardware;
 using Jalmetor.NovaScope.Logging;
+using Jalmetor.NovaScope.Model.LargeList;
 using Jalmetor.NovaScope.Settings;
 using Jalmetor.NovaScope.Settings.LanguageStore;
 
@@ -51,6 +52,8 @@ namespace Jalmetor.NovaScope.Model
             patientSettingsRef = this.settingsManager.GetSetting<PatientSettings>("PatientSettings");
 
             HwManager = new HwManager();
+            // Instrument events (Portapres) become markers of the active measurement
+            HwManager.HardwareSignalEvent += (sender, e) => ActiveMeasurement?.HardwareSignalEvent(sender, e);
         }
 
         /// <summary>
@@ -99,7 +102,7 @@ namespace Jalmetor.NovaScope.Model
                 if (functionality is not null && functionality.IsAvailable)
                 {
                     // Only devices that expose available functionality get a status entry.
-                    _ = instrumentStatus.AddHwStatus(functionality.DeviceType, device.IDeviceFunctionality.StatusList);
+                    instrumentStatus.AddHwStatus(functionality.DeviceType, device.IDeviceFunctionality.StatusList);
                 }
             }
         }
@@ -190,6 +193,7 @@ namespace Jalmetor.NovaScope.Model
             {
                 storagePath = CreateCroppedStoragePath(storagePath);
                 ActiveMeasurement.IsCropped = false;
+                CopyDataStorage(ActiveMeasurement, storagePath);
             }
 
             return Path.GetDirectoryName(fileIO.StoreFile(ActiveMeasurement, storagePath))!;
@@ -262,6 +266,28 @@ namespace Jalmetor.NovaScope.Model
         /// </summary>
         /// <param name="storagePath">Path to base the new path on.</param>
         /// <returns>New storage path for cropped measurement.</returns>
+        /// <summary>
+        /// Copies the (cropped) data files into the new directory and points the data lists at the copies
+        /// </summary>
+        private static void CopyDataStorage(Measurement measurement, string directory)
+        {
+            measurement.DisconnectFromStorage();
+            MeasurementDirectory.CreateDirectory(directory);
+
+            foreach (LargeListContainer container in measurement.SignalContainers.Select(sc => sc.LargeListContainer)
+                         .Concat(measurement.DeviceStatuses.Select(ds => ds.Data.Container)))
+            {
+                foreach (string dataFile in container.YData.Select(y => y.DataStoragePath).Append(container.XData.DataStoragePath).Where(File.Exists))
+                {
+                    File.Copy(dataFile, Path.Combine(directory, Path.GetFileName(dataFile)), true);
+                }
+
+                container.ChangeDataStorageDirectory(directory);
+            }
+
+            measurement.ConnectDataStorage();
+        }
+
         private static string CreateCroppedStoragePath(string storagePath)
         {
             // Examples: "a" becomes "a_cropped", or "a_cropped (1)" if that exists; "a_cropped
@@ -306,7 +332,7 @@ namespace Jalmetor.NovaScope.Model
             {
                 // Each Ohmeda output is attached to the measurement signal with the same hardware
                 // identifier; outputs without a match are ignored.
-                _ = measurement.Signals.FirstOrDefault(signal => signal.HwSignal?.SignalIdentifier == ohmedaOutputSignal.SignalIdentifier)?.AddOutput(ohmedaOutputSignal);
+                measurement.Signals.FirstOrDefault(signal => signal.HwSignal?.SignalIdentifier == ohmedaOutputSignal.SignalIdentifier)?.AddOutput(ohmedaOutputSignal);
             }
         }
 
