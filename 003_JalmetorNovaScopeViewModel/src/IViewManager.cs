@@ -40,11 +40,11 @@ namespace Jalmetor.NovaScope.ViewModel
         void ShowLoginForgotWindow(ELoginUserType loginType);
         bool ShowShutdownWindow();
         bool ShowLoginChangePasswordWindow(ELoginUserType userTypeToChangePasswordFor);
-        bool ShowDialog(string dialog, object dataSource);
+        bool ShowDialog(string dialog, object? dataSource = null);
         /// <summary>
         /// The nullable result has the same type as WPF's Window.DialogResult.
         /// </summary>
-        void CloseDialog(bool? dialogResult);
+        void CloseDialog(bool? dialogResult = null);
         void TakeScreenShot(string path, string filename);
 
         /// <summary>

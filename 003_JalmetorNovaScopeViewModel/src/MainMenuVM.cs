@@ -58,14 +58,17 @@ namespace Jalmetor.NovaScope.ViewModel
 				}
 
 				// A suffix such as "_b3" just before ".V" is inserted before the last dot. The
-				// example above becomes "V2.1_b3.7". If there was no version match, LastIndexOf
-				// returns -1 and Insert throws.
+				// example above becomes "V2.1_b3.7". Without a version match there is no dot, and
+				// "DEBUG" stays as it is.
 				var fixRegex = new Regex(@"(?<fixnr>_[a-zA-Z0-9]+)\.V", RegexOptions.IgnoreCase);
 				var fixes = fixRegex.Matches(keyValue);
 				foreach (Match fixNr in fixes)
 				{
 					var index = Version.LastIndexOf('.');
-					Version = Version.Insert(index, fixNr.Groups[1].Value);
+					if (index >= 0)
+					{
+						Version = Version.Insert(index, fixNr.Groups[1].Value);
+					}
 					break;
 				}
 			}

@@ -6,6 +6,7 @@ using Jalmetor.NovaScope.General.Enums;
 using Jalmetor.NovaScope.Logging;
 using Jalmetor.NovaScope.Model;
 using Jalmetor.NovaScope.Settings;
+using LanguageStore = Jalmetor.NovaScope.Settings.LanguageStore;
 using Ionic.Zip;
 using Ionic.Zlib;
 using System;

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Globalization;
+using System.IO;
 using System.Net;
 using System.Text;
 
@@ -120,9 +121,9 @@ public class NovaScopeWebServer : IDisposable
         sb.AppendLine(@"</STYLE>");
         sb.AppendLine(@"</head>");
         sb.AppendLine(@"<body>");
+        this.deviceIdRef.Update();
         if (!string.IsNullOrEmpty(this.deviceIdRef.Setting.SerialNumber))
         {
-            this.deviceIdRef.Update();
             _ = sb.AppendLine("<H1>JALMETOR NOVA - " + this.deviceIdRef.Setting.SerialNumber + "</H1>");
         }
         else
@@ -286,7 +287,7 @@ public class NovaScopeWebServer : IDisposable
 
     private static void TransmitFile(HttpListenerContext ctx, string fileName)
     {
-        ctx.Response.ContentType = ContentTypeZip;
+        ctx.Response.ContentType = Path.GetExtension(fileName).ToLowerInvariant() switch { ".pdf" => "application/pdf", ".jpg" => "image/jpeg", _ => ContentTypeZip };
 
         var buffer = new byte[2048];
         if (File.Exists(fileName))

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Threading;
 using Jalmetor.NovaScope.ViewModel.Dialogs;
 using Jalmetor.NovaScope.ViewModel.Navigation;
+using Jalmetor.NovaScope.ViewModel.Navigation.Dialog;
 using Jalmetor.NovaScope.ViewModel.Pages;
 using Jalmetor.NovaScope.ViewModel.StateMachine;
 using Jalmetor.NovaScope.ViewModel.Views;
@@ -263,6 +264,10 @@ namespace Jalmetor.NovaScope.ViewModel
 			// The three tab view models are passed in so the settings page can switch them; only
 			// CompanyInfoVM and EncryptionVM are also registered as pages.
 			AddViewModel(new SystemSettingsSoftwareVM(ViewManager, companyLogoVM, encryptionVM, maintenanceVM));
+			AddViewModel(new SystemSettingsVM(ViewManager));
+			AddViewModel(new SystemSettingsRegionalVM(ViewManager));
+			AddViewModel(new SystemSettingsHardwareVM(ViewManager));
+			AddViewModel(new HardwareConnectionVM(ViewManager, ViewHardware));
 
 			AddViewModel(new SelectMeasurementVM(ViewManager, SettingsManager.GetSetting<RegionalSettings>("RegionalSettings"), SettingsManager.GetSetting<MeasurementSettings>("MeasurementSettings"), ViewFiles));
 			AddViewModel(new GraphPanelReviewVM(ViewManager, SettingsManager.GetSetting<MeasurementSettings>("MeasurementSettings"), ViewMeasurement));
@@ -284,6 +289,9 @@ namespace Jalmetor.NovaScope.ViewModel
 			AddViewModel(new MarkerListVM(ViewManager, ViewMeasurement));
 			AddViewModel(new ExportDataVM(ViewManager, ViewFiles, ViewMeasurement));
 			AddViewModel(new ExportLogsVM(ViewManager, ViewFiles));
+			AddViewModel(new ExportSettingProfilesVM(ViewManager, ViewFiles));
+			AddViewModel(new ManageUserProfilesVM(ViewManager));
+			viewModelsOld.Add(DialogNames.AnalogIOCalibration, new HardwareMaintenanceAnalogIO(this));
 			AddViewModel(new RecordingListVM(ViewManager, ViewMeasurement));
 
 
@@ -307,6 +315,7 @@ namespace Jalmetor.NovaScope.ViewModel
 					IsShuttingDown = false;
 					ModelManager = new ModelManager(SettingsManager);
 					HwManager = ModelManager.HwManager;
+					ViewMeasurement.AttachHardware();
 
 					ModelManager.ActiveMeasurementChanged += ModelManagerActiveMeasurementChanged;
 
@@ -314,10 +323,12 @@ namespace Jalmetor.NovaScope.ViewModel
 					// second call would throw on duplicate page names.
 					AddViewModels();
 
-					ApplicationStateResults activeStateResult = SettingsManager.GetSetting<ApplicationStateResults>("ApplicationStateResults");
-					HardwareStatusResults hardwareStatus = SettingsManager.GetSetting<HardwareStatusResults>("HardwareStatusResults");
+					var activeStateResult = SettingsManager.GetSetting<ApplicationStateResults>("ApplicationStateResults");
+					var hardwareStatus = SettingsManager.GetSetting<HardwareStatusResults>("HardwareStatusResults");
 					stateMachine = new StateMachine.StateMachine(this, activeStateResult, hardwareStatus);
 					ViewStateInformation.StateMachine = stateMachine;
+					// Starts the HIS listener with the HL7 settings (only with the HIS licence).
+					ViewHis.Init();
 					StartUpdateTimer();
 					StartUserInterfaceUpdateTimer();
 					// Left false if the lock times out or any step throws; the lock is still

@@ -1,5 +1,6 @@
 using Jalmetor.NovaScope.General;
 using Jalmetor.NovaScope.Settings;
+using LanguageStore = Jalmetor.NovaScope.Settings.LanguageStore;
 using Jalmetor.NovaScope.ViewModel.Navigation;
 using Jalmetor.NovaScope.ViewModel.Views;
 using System;

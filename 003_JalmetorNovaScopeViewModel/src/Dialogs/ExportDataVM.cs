@@ -15,7 +15,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
         }
 
         /// <summary>
-        /// Runs before the base class sets ExportRaw and marks the export as requested.
+        /// Runs after the base class sets ExportRaw and before it marks the export as requested.
         /// </summary>
         protected override void DoSpecificExport()
         {

@@ -101,13 +101,13 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
             OnPropertyChanged(nameof(ExportProgress));
         }
         /// <summary>
-        /// Order matters: the subclass request runs first, then the raw flag is set, and only then
+        /// Order matters: the raw flag is set first, then the subclass request runs, and only then
         /// is the state set to Requested, so the request is complete before it is flagged.
         /// </summary>
         protected void DoExport(bool raw = false)
         {
-            DoSpecificExport();
             ViewFiles.ExportRaw = raw;
+            DoSpecificExport();
             ViewFiles.ExportState = ERequestState.Requested;
             UpdateUI();
         }

@@ -2,6 +2,7 @@ using Jalmetor.NovaScope.General;
 using Jalmetor.NovaScope.Logging;
 using Jalmetor.NovaScope.Model;
 using Jalmetor.NovaScope.Settings;
+using LanguageStore = Jalmetor.NovaScope.Settings.LanguageStore;
 using Jalmetor.NovaScope.ViewModel.Navigation;
 using Jalmetor.NovaScope.ViewModel.Views;
 using System;

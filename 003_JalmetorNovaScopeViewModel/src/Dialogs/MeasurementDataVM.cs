@@ -106,9 +106,8 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
 
 		private void DoCancel()
 		{
-			// Closes with the same result as Accept but saves nothing; the edited Comments are
-			// overwritten on the next activation.
-			this.ViewManager.CloseDialog(true);
+			// Saves nothing; the edited Comments are overwritten on the next activation.
+			this.ViewManager.CloseDialog(false);
 		}
 	}
 }

@@ -597,9 +597,7 @@ public class MeasurementSettingsVM : ViewModelBase
         gatSettingsRef.Update();
         gatSettings.CopyFrom(gatSettingsRef.Setting);
 
-        // Closes with true, like accept, so the dialog result does not tell cancel and accept
-        // apart.
-        ViewManager.CloseDialog(true);
+        ViewManager.CloseDialog(false);
     }
 
     #endregion private methods

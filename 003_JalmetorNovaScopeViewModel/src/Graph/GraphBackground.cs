@@ -19,13 +19,13 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
         /// A background has no border unless the three-argument constructor asks for one.
         /// </summary>
         public GraphBackground(GraphData graphData, Color color)
-            : base(graphData, isLine: true, color)
+            : base(graphData, show: true, color)
         {
             HasBorder = false;
         }
 
         public GraphBackground(GraphData graphData, Color color, bool hasBorder)
-            : base(graphData, isLine: true, color)
+            : base(graphData, show: true, color)
         {
             HasBorder = hasBorder;
         }

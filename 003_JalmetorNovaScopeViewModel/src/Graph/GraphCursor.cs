@@ -7,7 +7,7 @@ public class GraphCursor : GraphLayerData
 {
 
     public GraphCursor(GraphData graphData)
-    : base(graphData: graphData, isSigned: true, color: System.Windows.Media.Colors.DarkGray)
+    : base(graphData: graphData, show: true, color: System.Windows.Media.Colors.DarkGray)
     {
         // Starts with no cursor; set or cleared later from within the assembly.
         Cursor = null;

@@ -88,6 +88,21 @@ public class GraphSignal : GraphLayerData, IDisposable
     public string ShortDisplayName => ((MetaSignal)this.ViewSignal.Signal).ShortDisplayName;
 
     /// <summary>
+    /// Gets a value indicating whether this signal's range is linked to another signal.
+    /// </summary>
+    public bool HasLinkedScaleY => this.ViewSignal.ViewSignalData.Range.HasLink;
+
+    /// <summary>
+    /// Gets the name of the signal this signal's range is linked to.
+    /// </summary>
+    public string LinkScaleYName => this.ViewSignal.ViewSignalData.Range.LinkedSignalName;
+
+    /// <summary>
+    /// Gets a value indicating whether another signal on the same Y scale is linked to this one.
+    /// </summary>
+    public bool IsLinkBase => this.scaleY?.Signals.Any(s => s != this && s.ViewSignal.ViewSignalData.Range.LinkedSignalId == this.ViewSignal.ViewSignalData.SignalId) == true;
+
+    /// <summary>
     /// Gets Y scale configuration.
     /// </summary>
     public GraphScaleY ScaleY

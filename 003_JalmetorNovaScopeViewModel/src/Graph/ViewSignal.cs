@@ -88,6 +88,8 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
 
         public bool ShowSignalSource => !string.IsNullOrEmpty(this.SignalSource);
 
+        public bool IsEcgSignal => this.ViewSignalData.IsEcgSignal;
+
         public string SignalSource
         {
             get

@@ -9,6 +9,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
     using Jalmetor.NovaScope.General.Enums;
     using Jalmetor.NovaScope.Logging;
     using Jalmetor.NovaScope.Settings;
+    using LanguageStore = Jalmetor.NovaScope.Settings.LanguageStore;
     using Jalmetor.NovaScope.ViewModel.Dialogs;
     using Jalmetor.NovaScope.ViewModel.Navigation;
     using Jalmetor.NovaScope.ViewModel.Views;
@@ -112,13 +113,12 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
 
                 if (length > MaxNrOfCharsInDirString)
                 {
-                    // If the path has no separator, pos is -1 and each pass of the loop removes
-                    // nothing. The loop then only ends once the path is 85 characters or fewer.
                     int pos = dir.IndexOf(Path.DirectorySeparatorChar);
 
                     // Both bounds must hold before the loop stops. The text after the first
                     // separator must be at most 80 characters, and the whole string at most 85.
-                    while (((length - pos) > 80) || length > MaxNrOfCharsInDirString)
+                    // With no separator left, nothing more can be dropped, and the rest is kept.
+                    while (pos >= 0 && (((length - pos) > 80) || length > MaxNrOfCharsInDirString))
                     {
                         dir = dir.Remove(0, pos + 1);
                         pos = dir.IndexOf(Path.DirectorySeparatorChar);

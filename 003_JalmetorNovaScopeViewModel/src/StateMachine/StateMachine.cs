@@ -35,7 +35,8 @@ namespace Jalmetor.NovaScope.ViewModel.StateMachine
             this.HwStatusRef = hwStatusRef;
 
             // Starts at the main menu in Idle; Idle entry at this point may already attempt a
-            // recovery.
+            // recovery, which needs this state machine handed over first.
+            this.ViewModelManager.ViewStateInformation.StateMachine = this;
             this.ViewModelManager.ViewManager.NavigateTo(PageNames.MainMenu);
             this.SetState(new IdleState(this));
         }

@@ -43,7 +43,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
             this.AcceptHardware = false;
 
             this.hwStatusDatas = new Collection<ViewHwStatusData>();
-            this.defaultHwStatusData = new ViewHwStatusData(viewModelManager.ViewHardware, viewModelManager.ViewManager, null);
+            this.defaultHwStatusData = new ViewHwStatusData(this, viewModelManager.ViewManager, null);
             this.uptimeWritten = SettingsManager.Instance.GetSettingOnly<RegionalSettings>(nameof(RegionalSettings)).CurrentTimeZoneNow;
         }
 

@@ -32,8 +32,13 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 
             this.hl7Interface = new Hl7Interface();
             // Throws ArgumentNullException when the reference or its Setting is null. The
-            // interface gets the initial settings before any other use.
-            this.hl7Interface.UpdateSettings(this.hl7ConnectionSettingsRef?.Setting ?? throw new ArgumentNullException(nameof(hl7ConnectionSettingsRef)));
+            // interface gets the initial settings before any other use, and only with the HIS
+            // licence, because with HL7 enabled they start its listener.
+            var settings = this.hl7ConnectionSettingsRef?.Setting ?? throw new ArgumentNullException(nameof(hl7ConnectionSettingsRef));
+            if (this.HasHisLicense)
+            {
+                this.hl7Interface.UpdateSettings(settings);
+            }
         }
 
         public static bool CanRunOnPlatform
@@ -68,10 +73,12 @@ namespace Jalmetor.NovaScope.ViewModel.Views
             if (this.HasHisLicense)
             {
                 // An open listener is stopped first so that Init can be called again, for example
-                // after the port changes, without a second listener.
+                // after the port changes, without a second listener. Start needs it fully
+                // stopped, which takes up to one poll of its accept loop.
                 if (this.hl7Interface.ListenerStatus == EHisListenerState.Started)
                 {
                     this.hl7Interface.StopListening();
+                    SpinWait.SpinUntil(() => this.hl7Interface.ListenerStatus == EHisListenerState.Stopped, TimeSpan.FromSeconds(5));
                 }
 
                 this.OpenListeningPort();

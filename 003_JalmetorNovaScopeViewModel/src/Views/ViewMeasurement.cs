@@ -63,8 +63,18 @@ namespace Jalmetor.NovaScope.ViewModel.Views
             generalSystemSettingsRef = SettingsManager.Instance.GetSetting<GeneralSystemSettings>("GeneralSystemSettings");
 
             GraphContainerData = new GraphContainerData(liveViewSettingsRef.Setting.Screen, liveViewSettingsRef.Setting.MaxNumberOfGraphs);
-            // The rollover marker is hooked only when hardware markers are enabled and the
-            // expansion board provides a time converter.
+
+            visibleNumericValues = [];
+            visibleNumericValuesLcv = new ListCollectionView(visibleNumericValues);
+        }
+
+        /// <summary>
+        /// Called by ViewModelManager.StartManager once HwManager exists. The rollover marker is
+        /// hooked only when hardware markers are enabled and the expansion board provides a time
+        /// converter.
+        /// </summary>
+        internal void AttachHardware()
+        {
             if (generalSystemSettingsRef.Setting.AddHardwareMarkers)
             {
                 if (ViewModelManager == null)
@@ -78,9 +88,6 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                     hwTimeConverter.TimeRollover += HwTimeConverterTimeRollover;
                 }
             }
-
-            visibleNumericValues = [];
-            visibleNumericValuesLcv = new ListCollectionView(visibleNumericValues);
         }
 
         private ViewModelManager ViewModelManager
@@ -685,10 +692,10 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                     time = TimeConverter.RelativeTimeToTimeSpan(CursorPosition - measurement.MeasurementBegin);
                 }
 
-                // Seconds are rounded using the milliseconds, so 59.6 s shows as "60" and the
-                // minutes do not carry over.
-                int seconds = (int)Math.Round(time.Seconds + (time.Milliseconds / 1000.0));
-                return string.Format(CultureInfo.CurrentCulture, "{0:00}:{1:00}:{2:00}", time.Hours, time.Minutes, seconds);
+                // Rounded to whole seconds before formatting, so 59.6 s carries over to "00:01:00";
+                // whole days count as hours.
+                time = TimeSpan.FromSeconds(Math.Round(time.TotalSeconds));
+                return string.Format(CultureInfo.CurrentCulture, "{0:00}:{1:00}:{2:00}", (int)time.TotalHours, time.Minutes, time.Seconds);
             }
         }
 
@@ -1017,13 +1024,22 @@ namespace Jalmetor.NovaScope.ViewModel.Views
             }
         }
 
+        /// <summary>
+        /// True while a screenshot is being taken.
+        /// </summary>
+        public bool BlinkScreen { get; private set; }
+
         public void TakeScreenshot()
         {
             if (measurement != null)
             {
                 string screenshotPath = Path.Combine(measurement.MeasurementStorageDirectory, "Screenshots");
                 string filename = LanguageStore.Instance.FormattedDateTimeNowFileNamePart + ".jpg";
+                BlinkScreen = true;
+                OnPropertyChanged(nameof(BlinkScreen));
                 ViewModelManager.ViewManager.TakeScreenShot(screenshotPath, filename);
+                BlinkScreen = false;
+                OnPropertyChanged(nameof(BlinkScreen));
             }
         }
 
@@ -2165,13 +2181,11 @@ namespace Jalmetor.NovaScope.ViewModel.Views
             int pos = identifier.LastIndexOf('_');
             if (pos > 0 && IsMeasurementRestarted)
             {
-                // When TryParse fails it sets i to 0, so the "_" plus i below would give "_0". The
-                // code relies on the identifier having no numeric suffix in that case; otherwise
-                // the suffix is parsed and kept.
-                if (int.TryParse(identifier.Substring(pos + 1), NumberStyles.Number, CultureInfo.InvariantCulture, out i))
+                // Only a numeric suffix is parsed and raised; otherwise i stays 1.
+                if (int.TryParse(identifier.Substring(pos + 1), NumberStyles.Number, CultureInfo.InvariantCulture, out int suffix))
                 {
                     identifier = identifier.Substring(0, pos);
-                    i++;
+                    i = suffix + 1;
                 }
             }
 

@@ -167,7 +167,7 @@ namespace Jalmetor.NovaScope.View.Print
       private const int MaxPagesPrintable = 50;
       private const int MbPerPage = 4;
 
-      public PrintWindowVM()
+      internal PrintWindowVM(ViewManager viewManager, ViewFiles viewFiles, ViewMeasurement viewMeasurement, ViewHis viewHis, LoginManager loginManager, bool printDefault)
       {
          // While this flag is set, UpdatePrintRange, UpdatePageValues and UpdateUI return at once.
          // That lets the constructor set properties before the paginator inputs exist. RefreshData
@@ -175,11 +175,14 @@ namespace Jalmetor.NovaScope.View.Print
          // work.
          isConstructorBusy = true;
 
-         viewFiles = new ViewFiles();
-         viewMeasurement = new ViewMeasurement();
-         loginManager = LoginManager.Instance;
-         viewHIS = new ViewHis();
-         viewManager = ViewManager.Instance;
+         // The view model manager's views, HIS interface and login manager, handed on by the
+         // view manager.
+         this.viewFiles = viewFiles;
+         this.viewMeasurement = viewMeasurement;
+         this.loginManager = loginManager;
+         viewHIS = viewHis;
+         this.viewManager = viewManager;
+         this.printDefault = printDefault;
          timer = new DispatcherTimer();
 
          try

@@ -189,7 +189,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.GAT
 
         private void DoAddFunctionalStep()
         {
-            var stepSetting = this.ManeuversList.SelectedItem?.InsertStep(this.StepSettingsList.SelectedItem);
+            var stepSetting = this.ManeuversList.SelectedItem?.InsertStep(this.StepSettingsList.SelectedItem, isRestStep: false);
             this.UpdateStepSettingsList(stepSetting);
         }
 

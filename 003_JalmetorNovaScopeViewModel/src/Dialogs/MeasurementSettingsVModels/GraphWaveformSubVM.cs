@@ -18,6 +18,15 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
         private readonly List<double?> traceSpeedOptions;
         private double? rollTime;
 
+        public GraphWaveformSubVM(IViewManager viewManager, ViewSignalDataSettings viewSignalDataSettings, WaveformGraphSettings waveformGraphSettings, TrendGraphSettings trendGraphSettings, LiveViewSettings liveViewSettings)
+            : base(DialogNames.GraphWaveform, viewManager, viewSignalDataSettings, waveformGraphSettings, trendGraphSettings, liveViewSettings)
+        {
+            // The usual paper speeds in mm/s; 25 mm/s is the settings' default.
+            traceSpeedOptions = new List<double?> { 6.25, 12.5, 25.0, 50.0 };
+            TraceSpeed = new OptionEnumList<double?>(nameof(TraceSpeed), traceSpeedOptions);
+            TraceSpeed.SelectedItemChanged += TraceSpeed_SelectedItemChanged;
+        }
+
         /// <summary>
         /// Gets all the possible trace speed values for the waveform graphs.
         /// </summary>
