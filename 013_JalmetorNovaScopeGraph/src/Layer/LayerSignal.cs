@@ -13,7 +13,7 @@ namespace Jalmetor.NovaScope.Graph.Layer
     internal class LayerSignal : GraphLayer
     {
         public LayerSignal(GraphData graphData, GraphSignal signal)
-            : base(ELayer.Signal, graphData, drawIfNoScalesAvailable: true)
+            : base(ELayer.Signal, graphData, drawToBitmap: true)
         {
             Signal = signal;
         }
@@ -251,7 +251,7 @@ namespace Jalmetor.NovaScope.Graph.Layer
             // itself.
             if (Math.Abs(minPX - maxPX) > 10)
             {
-                _ = graphBitmapDrawing.DrawLine(
+                graphBitmapDrawing.DrawLine(
                     new Point(drawUnit, minPX),
                     new Point(drawUnit, maxPX),
                     gdiPenMinMax, clippingRect, false, false);

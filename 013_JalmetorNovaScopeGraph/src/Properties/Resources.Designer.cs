@@ -47,5 +47,23 @@ namespace Jalmetor.NovaScope.Graph.Properties
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Horizontale borderspace is te groot.
+        /// </summary>
+        internal static string ExceptionBorderSpaceHorizontalToLarge {
+            get {
+                return ResourceManager.GetString("ExceptionBorderSpaceHorizontalToLarge", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Vertical borderspace is te groot.
+        /// </summary>
+        internal static string ExceptionBorderSpaceVerticalToLarge {
+            get {
+                return ResourceManager.GetString("ExceptionBorderSpaceVerticalToLarge", resourceCulture);
+            }
+        }
     }
 }
