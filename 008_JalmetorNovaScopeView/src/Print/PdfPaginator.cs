@@ -71,9 +71,9 @@ namespace Jalmetor.NovaScope.View.Print
                 Int32 imgHeight = img.Height;
                 Int32 imgWidth = img.Width;
 
-                // A landscape image keeps PageSize as given. A portrait or square image gets width
-                // and height swapped, so page orientation follows each PDF page.
-                var pageSize = imgHeight < imgWidth ? this.PageSize : new Size(this.PageSize.Height, this.PageSize.Width);
+                // Width and height of PageSize are swapped where its orientation differs from the
+                // image's (a square image counts as portrait), so each page follows its PDF page.
+                var pageSize = (imgHeight < imgWidth) == (this.PageSize.Height < this.PageSize.Width) ? this.PageSize : new Size(this.PageSize.Height, this.PageSize.Width);
 
                 BitmapImage iImg = new BitmapImage();
                 using (Stream stream = new MemoryStream())

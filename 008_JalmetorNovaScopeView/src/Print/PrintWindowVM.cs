@@ -34,7 +34,6 @@ using Jalmetor.NovaScope.ViewModel.Dialogs;
 using Jalmetor.NovaScope.ViewModel.Graph;
 using Jalmetor.NovaScope.ViewModel.Navigation;
 using Jalmetor.NovaScope.ViewModel.Views;
-using PdfSharp.Xps;
 using PrinterSettings = Jalmetor.NovaScope.Settings.PrinterSettings;
 using Range = Jalmetor.NovaScope.Model.Range;
 
@@ -88,7 +87,7 @@ namespace Jalmetor.NovaScope.View.Print
 
       private readonly ViewHis viewHIS;
 
-      private readonly ViewManager viewManager;
+      private readonly IViewManager viewManager;
 
       private readonly ViewMeasurement viewMeasurement;
 
@@ -167,7 +166,7 @@ namespace Jalmetor.NovaScope.View.Print
       private const int MaxPagesPrintable = 50;
       private const int MbPerPage = 4;
 
-      public PrintWindowVM()
+      internal PrintWindowVM(IViewManager viewManager, ViewFiles viewFiles, ViewMeasurement viewMeasurement, ViewHis viewHIS, LoginManager loginManager, bool printDefault)
       {
          // While this flag is set, UpdatePrintRange, UpdatePageValues and UpdateUI return at once.
          // That lets the constructor set properties before the paginator inputs exist. RefreshData
@@ -175,11 +174,12 @@ namespace Jalmetor.NovaScope.View.Print
          // work.
          isConstructorBusy = true;
 
-         viewFiles = new ViewFiles();
-         viewMeasurement = new ViewMeasurement();
-         loginManager = LoginManager.Instance;
-         viewHIS = new ViewHis();
-         viewManager = ViewManager.Instance;
+         this.viewFiles = viewFiles;
+         this.viewMeasurement = viewMeasurement;
+         this.loginManager = loginManager;
+         this.viewHIS = viewHIS;
+         this.viewManager = viewManager;
+         this.printDefault = printDefault;
          timer = new DispatcherTimer();
 
          try
@@ -206,10 +206,10 @@ namespace Jalmetor.NovaScope.View.Print
 
          TraceSpeed = new("PrintScaling", traceSpeedOptions, true);
 
-         printerSettingsRef = new(SettingsManager.Instance.SettingEngines[typeof(PrinterSettings)]);
+         printerSettingsRef = new(SettingsManager.Instance.GetSetting<PrinterSettings>(nameof(PrinterSettings)));
          // Works on a copy so that edits made in this window only replace the reference's Setting
          // and do not change the cloned source.
-         printerSettingsRef.Setting = new PrinterSettings((PrinterSettings)printerSettingsRef.CloneSetting());
+         printerSettingsRef.Setting = new PrinterSettings(printerSettingsRef.Setting);
 
          PaperKinds.SelectedItemChanged += PaperKinds_SelectItemChanged;
 
@@ -218,10 +218,10 @@ namespace Jalmetor.NovaScope.View.Print
          // during the load.
          LoadPrinterSettings();
 
-         PrintPreview = new(_ => DoPrintPreview(), _ => CanPrint);
-         PrintDocument = new(_ => DoPrintDocument(), _ => CanPrint);
-         PublishDocument = new(_ => DoPrintPublishDocument(), _ => CanPrint && CanPublish && IsPdfPrinterSelected);
-         PreviewOldPdfDocument = new(_ => ShowPrintPreviewOfPdf(SelectedOldPdf), _ => !string.IsNullOrWhiteSpace(SelectedOldPdf) && IsPdfPrinterSelected);
+         PrintPreview = new(_ => CanPrint, _ => DoPrintPreview());
+         PrintDocument = new(_ => CanPrint, _ => DoPrintDocument());
+         PublishDocument = new(_ => CanPrint && CanPublish && IsPdfPrinterSelected, _ => DoPrintPublishDocument());
+         PreviewOldPdfDocument = new(_ => !string.IsNullOrWhiteSpace(SelectedOldPdf) && IsPdfPrinterSelected, _ => ShowPrintPreviewOfPdf(SelectedOldPdf));
 
          TraceSpeed.SelectedItemChanged += TraceSpeed_SelectedItemChanged;
 
@@ -250,6 +250,13 @@ namespace Jalmetor.NovaScope.View.Print
          RefreshData();
 
          isConstructorBusy = false;
+
+         // Default printing shows no window, so the report is written here at once.
+         if (printDefault)
+         {
+            isBusyPrinting = true;
+            DoPrintDocumentNow(this, EventArgs.Empty);
+         }
       }
 
       public event Action RequestClose;
@@ -266,7 +273,7 @@ namespace Jalmetor.NovaScope.View.Print
 
       public OptionEnumList<double?> TraceSpeed { get; }
 
-      public OptionList<double> AspectRatios { get; }
+      public OptionEnumList<double> AspectRatios { get; }
 
       public bool IsBusyPrinting
       {
@@ -1289,8 +1296,7 @@ namespace Jalmetor.NovaScope.View.Print
       {
          if (IsBusyPrinting)
          {
-            // This paginator is not disposed on this path.
-            var printThis = IsGATMeasurement && printGAT ? (DocumentPaginator)CreateGATPaginator() : CreatePaginator();
+            using var printThis = IsGATMeasurement && printGAT ? CreateGATPaginator() : (CustomPaginator)CreatePaginator();
 
             // Without a system queue the output goes to a file or to the raw network printer. The
             // network path writes a temporary PDF and sends its bytes to port 9100.

@@ -64,4 +64,20 @@ namespace Jalmetor.NovaScope.View.Properties
 
     XML = 4
   }
+
+  /// <summary>
+  /// Marks the method that raises PropertyChanged, optionally naming its parameter.
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Method)]
+  public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+  {
+    public NotifyPropertyChangedInvocatorAttribute() { }
+
+    public NotifyPropertyChangedInvocatorAttribute(string parameterName)
+    {
+      ParameterName = parameterName;
+    }
+
+    public string ParameterName { get; }
+  }
 }
