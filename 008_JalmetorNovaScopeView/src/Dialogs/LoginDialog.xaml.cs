@@ -64,6 +64,7 @@ public partial class LoginDialog : INotifyPropertyChanged
 
     private void OkButton_OnClick(object sender, RoutedEventArgs e)
     {
+        Password = PasswordTextBox.Password;
         IsTryingToLogin = true;
         var credentialTask = new Task(TryLoginCallback);
         credentialTask.Start();

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using Jalmetor.NovaScope.Model;
+using Range = Jalmetor.NovaScope.Model.Range;
 
 namespace Jalmetor.NovaScope.View.Print
 {

@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using ViewModel.Dialogs.MeasurementSettingsVModels;
-using Win32Helpers;
 
 public partial class MarkerDefinitions : UserControl
 {

@@ -57,7 +57,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             var styleTitle = Table1.FindResource("ItemTitle") as Style;
 
             //Fill the table step wise
-            foreach (var step in handGripManeuverResults.ManeuverStepResults)
+            foreach (var step in handGripManeuverResults.ManeuverStepResults.OfType<HandGripManeuverStepResults>())
             {
                 // A white border keeps the description cell visually separate from the
                 // black-bordered value cells. RowSpan = 2 lets the description cell cover its own

@@ -50,7 +50,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
 
             // Each step adds exactly one cell to every named row, so cell index k in each row
             // belongs to the same step.
-            foreach (var result in carotidSinusMassageManeuverResults.ManeuverStepResults)
+            foreach (var result in carotidSinusMassageManeuverResults.ManeuverStepResults.OfType<CarotidSinusMassageManeuverStepResults>())
             {
                 // The description cell spans two rows and carries a white border so it reads as a
                 // header.
@@ -124,13 +124,13 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 TableCell cell = new TableCell { BorderThickness = new Thickness(0), RowSpan = 2 };
                 TextBlock textblock = new TextBlock { Text = string.Empty, Style = col2textstyle };
                 Block block = new BlockUIContainer(textblock);
-                cell.Blocks.Insert(0, block);
+                cell.Blocks.Add(block);
                 this.Description.Cells.Insert(2, cell);
 
                 cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush };
                 textblock = new TextBlock { Text = string.Empty, Style = col2textstyle };
                 block = new BlockUIContainer(textblock);
-                cell.Blocks.Insert(0, block);
+                cell.Blocks.Add(block);
                 // The Duration row gets an empty bordered cell, so that row carries no label.
                 this.Duration.Cells.Insert(2, cell);
 
@@ -139,31 +139,31 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 // row below is labelled "Max:". These literals are not localised.
                 textblock = new TextBlock { Text = $"Min:", Style = col2textstyle };
                 block = new BlockUIContainer(textblock);
-                cell.Blocks.Insert(0, block);
+                cell.Blocks.Add(block);
                 this.HeartRate.Cells.Insert(2, cell);
 
                 cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush };
                 textblock = new TextBlock { Text = $"Min:", Style = col2textstyle };
                 block = new BlockUIContainer(textblock);
-                cell.Blocks.Insert(0, block);
+                cell.Blocks.Add(block);
                 this.SBP.Cells.Insert(2, cell);
 
                 cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush };
                 textblock = new TextBlock { Text = $"Min:", Style = col2textstyle };
                 block = new BlockUIContainer(textblock);
-                cell.Blocks.Insert(0, block);
+                cell.Blocks.Add(block);
                 this.MAP.Cells.Insert(2, cell);
 
                 cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush };
                 textblock = new TextBlock { Text = $"Min:", Style = col2textstyle };
                 block = new BlockUIContainer(textblock);
-                cell.Blocks.Insert(0, block);
+                cell.Blocks.Add(block);
                 this.DBP.Cells.Insert(2, cell);
 
                 cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush };
                 textblock = new TextBlock { Text = $"Max:", Style = col2textstyle };
                 block = new BlockUIContainer(textblock);
-                cell.Blocks.Insert(0, block);
+                cell.Blocks.Add(block);
                 this.RRInterval.Cells.Insert(2, cell);
             }
         }
