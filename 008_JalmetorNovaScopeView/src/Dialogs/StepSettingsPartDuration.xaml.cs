@@ -74,8 +74,9 @@ namespace Jalmetor.NovaScope.View.Dialogs
         // Seeding from the stored value runs the range check, which writes the same value back
         // when it is in range.
         Duration = DurationRange?.Value ?? TimeSpan.Zero;
-        Visibility = TypedDataContext != null ? Visibility.Visible : Visibility.Collapsed;
       }
+
+      Visibility = TypedDataContext != null ? Visibility.Visible : Visibility.Collapsed;
     }
 
     /// <summary>
