@@ -53,8 +53,7 @@ namespace Jalmetor.NovaScope.View.Print
 		}
 
 		/// <summary>
-		/// Each range button only sets the matching enum value; no button in the layout is wired to
-		/// these handlers.
+		/// Each range button only sets the matching enum value.
 		/// </summary>
 		private void RadioButtonPrintCompleteMeasurementChecked(object sender, RoutedEventArgs e)
 		{

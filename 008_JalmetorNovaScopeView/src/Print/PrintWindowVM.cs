@@ -204,6 +204,7 @@ namespace Jalmetor.NovaScope.View.Print
          UnitsPerPage = 5000;
          MmPerSec = 25;
 
+         traceSpeedOptions = new List<double?> { 6.25, 12.5, 25.0, 50.0 };
          TraceSpeed = new("PrintScaling", traceSpeedOptions, true);
 
          printerSettingsRef = new(SettingsManager.Instance.GetSetting<PrinterSettings>(nameof(PrinterSettings)));
