@@ -76,7 +76,7 @@ namespace Jalmetor.Algorithms.License
         }
 
         /// <summary>
-        /// Both caches are static and never cleared, so they reflect only the first license read.
+        /// Both caches are static and kept until Refresh clears them.
         /// </summary>
         private static List<LicenseFeature> features;
         private static License license;
