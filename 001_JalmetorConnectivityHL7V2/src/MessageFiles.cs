@@ -44,9 +44,9 @@ internal class MessageFiles
 
                     if (existingFiles.Length > MaxNumberOfMessageFiles)
                     {
+                        var oldestFile = existingFiles.Min();
                         try
                         {
-                            var oldestFile = existingFiles.Min();
                             if (!string.IsNullOrWhiteSpace(oldestFile))
                             {
                                 File.Delete(oldestFile);
@@ -54,7 +54,7 @@ internal class MessageFiles
                         }
                         catch (Exception ex)
                         {
-                            Logger.Error(ex, $"Unable to delete oldest HL7 message file \"{filePath}\".");
+                            Logger.Error(ex, $"Unable to delete oldest HL7 message file \"{oldestFile}\".");
                         }
                     }
                     do
