@@ -146,7 +146,11 @@ internal class Hl7Listener
 				tcpListener = new TcpListener(IPAddress.Any, ConfigurationItems.LocalPortNumber.Value);
 
 				tcpListener.Start();
-				SetStatus(EHisListenerState.Started);
+				// A Stop that came while starting stands: the loop below then does not run.
+				if (Status == EHisListenerState.Starting)
+				{
+					SetStatus(EHisListenerState.Started);
+				}
 
 				while (Status == EHisListenerState.Started)
 				{
