@@ -1,7 +1,8 @@
 // Stand-in for the finger-pressure (NIBPM) module driver. The module's protocol is not in this
 // source, so this driver talks to no device: it reports a connected and zeroed height correction
-// unit, runs no Physiocal, and while the device is started it feeds its signals with a finger
-// pressure wave of 60 beats per minute between 80 and 120 mmHg and the beat values of that wave.
+// unit, runs no Physiocal, and while the device is started on the expansion board stand-in (useStub)
+// it feeds its signals with a finger pressure wave of 60 beats per minute between 80 and 120 mmHg
+// and the beat values of that wave.
 
 using System.Collections.ObjectModel;
 using Jalmetor.NovaScope.General;
@@ -145,7 +146,8 @@ internal sealed class NibpmStub : Nibpm
         }
 
         double now = HwTimeConverter.CurrentAbsoluteTime();
-        if (Mode == NibpmDeviceMode.Measure)
+        // Only with the board stand-in: samples of a real board are not mixed with the wave.
+        if (UseStub && Mode == NibpmDeviceMode.Measure)
         {
             // The first cycle, or one after more than a beat without a cycle, starts at now.
             if (double.IsNaN(nextSampleTime) || now - nextSampleTime > BeatPeriod)
