@@ -48,32 +48,21 @@ public class FT_DEVICE_INFO_NODE
 /// </summary>
 public class CBusIO
 {
-    private string? openDescription;
-
     public IEnumerable<FT_DEVICE_INFO_NODE> GetDeviceList() => [];
 
-    public void OpenByDescription(string description)
-    {
-        // Opening requires a listed device with this description; none is present.
-        if (!GetDeviceList().Any(node => node.Description == description))
-        {
-            throw new FTDIException($"No FTDI device with description '{description}' is present.");
-        }
+    /// <summary>
+    /// No FTDI device is present, so none can be opened.
+    /// </summary>
+    public void OpenByDescription(string description) =>
+        throw new FTDIException($"No FTDI device with description '{description}' is present.");
 
-        openDescription = description;
+    public void ConfigurePins(CBusPins inputs, CBusPins outputs, CBusPins high) => throw NotOpen();
+
+    public void SetPins(CBusPins pins) => throw NotOpen();
+
+    public void Close()
+    {
     }
 
-    public void ConfigurePins(CBusPins inputs, CBusPins outputs, CBusPins high) => CheckOpen();
-
-    public void SetPins(CBusPins pins) => CheckOpen();
-
-    public void Close() => openDescription = null;
-
-    private void CheckOpen()
-    {
-        if (openDescription == null)
-        {
-            throw new FTDIException("The FTDI device is not open.");
-        }
-    }
+    private static FTDIException NotOpen() => new("The FTDI device is not open.");
 }
