@@ -78,20 +78,25 @@ public class SettingsTests
     }
 
     [Fact]
-    public void PatientValuesShowInTheRegionalUnits()
+    public void PatientValuesAreEnteredInTheRegionalUnitsAndKeptInSiUnits()
     {
-        var regional = new RegionalSettings("RegionalSettings", ESettingsType.Instrument, false, NoApps);
-        var reference = new SettingReference<RegionalSettings>(regional);
-        UnitConverter.Instance.AttachRegionalSettings(reference);
-        Assert.Equal(70, UnitConverter.Instance.ConvertWeightFromSi(70));
-        Assert.Equal(25, UnitConverter.Instance.ConvertAgeFromSi(300));
-        Assert.Equal(300, UnitConverter.Instance.ConvertAgeToSi(25));
+        var regional = new RegionalSettings("RegionalSettings", ESettingsType.Instrument, false, NoApps)
+        {
+            WeightUnit = EWeightUnit.Pounds,
+            HeightUnit = EHeightUnit.Inches,
+        };
+        UnitConverter.Instance.AttachRegionalSettings(new SettingReference<RegionalSettings>(regional));
 
-        reference.Setting = new RegionalSettings(regional) { WeightUnit = EWeightUnit.Pounds, HeightUnit = EHeightUnit.Inches };
-        Assert.Equal(154, UnitConverter.Instance.ConvertWeightFromSi(70));
-        Assert.Equal(70, UnitConverter.Instance.ConvertWeightToSi(154));
-        Assert.Equal(71, UnitConverter.Instance.ConvertHeightFromSi(180));
-        Assert.Equal(180, UnitConverter.Instance.ConvertHeightToSi(71));
+        // A new patient's values are kept although they are not valid yet.
+        var patient = new PatientSettings("PatientSettings", ESettingsType.Instrument, false, NoApps);
+        Assert.False(patient.ValidatedAgeInMonths.IsValid);
+
+        patient.Age = 25;
+        patient.Weight = 154;
+        patient.Height = 71;
+        Assert.Equal((300, 70, 180), (patient.AgeInMonths, patient.WeightInKg, patient.HeightInCm));
+        Assert.Equal((25, 154, 71), (patient.Age, patient.Weight, patient.Height));
+        Assert.True(patient.ValidatedAgeInMonths.IsValid && patient.ValidatedWeightInKg.IsValid && patient.ValidatedHeightInCm.IsValid);
     }
 
     [Fact]
