@@ -15,6 +15,8 @@ namespace Jalmetor.NovaScope.General.Enums
         /// </summary>
         Portapres,
 
+        #region Running program (ApplicationType.TypeOfApplication)
+
         /// <summary>
         /// Simulator program
         /// </summary>
@@ -25,11 +27,24 @@ namespace Jalmetor.NovaScope.General.Enums
         /// </summary>
         Calibration,
 
-        #region Running program (ApplicationType.TypeOfApplication)
-
+        /// <summary>
+        /// NOVAScope CRT program
+        /// </summary>
         NovaScopeCrt,
+
+        /// <summary>
+        /// Adding program
+        /// </summary>
         Adding,
+
+        /// <summary>
+        /// Licence manager program
+        /// </summary>
         LicenseManager,
+
+        /// <summary>
+        /// Monitor program
+        /// </summary>
         Monitor,
 
         #endregion
