@@ -30,7 +30,7 @@ public sealed class UserProfileManager
     /// </summary>
     public bool CheckProfile(string profileId)
     {
-        if (string.IsNullOrWhiteSpace(profileId) || profileId.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+        if (!FileSystemHelper.IsValidDirectoryName(profileId))
         {
             return false;
         }
