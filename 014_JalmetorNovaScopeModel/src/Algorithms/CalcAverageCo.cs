@@ -15,7 +15,7 @@ namespace Jalmetor.NovaScope.Model.Algorithms
         /// <summary>
         /// Name of the input signal that is read from DataIn and registered as the required input.
         /// </summary>
-        private const ESignalIdentifier CoAlgorithmIdentifier = ESignalIdentifier.AverageCO;
+        private const ESignalIdentifier CoAlgorithmIdentifier = ESignalIdentifier.CO;
         private AlgorithmSignal algoSignal;
         private WalkingAverage avgCo;
         private bool running;
