@@ -262,11 +262,6 @@ namespace Jalmetor.NovaScope.Model
         }
 
         /// <summary>
-        /// Creates a "_cropped" storage path.
-        /// </summary>
-        /// <param name="storagePath">Path to base the new path on.</param>
-        /// <returns>New storage path for cropped measurement.</returns>
-        /// <summary>
         /// Copies the (cropped) data files into the new directory and points the data lists at the copies
         /// </summary>
         private static void CopyDataStorage(Measurement measurement, string directory)
@@ -288,6 +283,11 @@ namespace Jalmetor.NovaScope.Model
             measurement.ConnectDataStorage();
         }
 
+        /// <summary>
+        /// Creates a "_cropped" storage path.
+        /// </summary>
+        /// <param name="storagePath">Path to base the new path on.</param>
+        /// <returns>New storage path for cropped measurement.</returns>
         private static string CreateCroppedStoragePath(string storagePath)
         {
             // Examples: "a" becomes "a_cropped", or "a_cropped (1)" if that exists; "a_cropped
