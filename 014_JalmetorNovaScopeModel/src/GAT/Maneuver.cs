@@ -311,7 +311,7 @@ namespace Jalmetor.NovaScope.Model.GAT
                 this.IsAborted = true;
                 this.IsAbortedByUser = byUser;
 
-                var label = $"{this.ShortName}{this.ActiveStepNr}: {(byUser ? "User abort" : "Protocol done")}";
+                var label = $"{this.ShortName}{this.ActiveStepNr + 1}: {(byUser ? "User abort" : "Protocol done")}";
                 var executedManeuver = this.RecordStep(label, label, EGATManeuverStepType.UserControlled);
                 if (executedManeuver != null)
                 {
@@ -882,18 +882,19 @@ namespace Jalmetor.NovaScope.Model.GAT
 
         /// <summary>
         /// Records the step that has just become active: a marker "&lt;short name&gt;&lt;step&gt;: '&lt;instructions&gt;'",
-        /// and an executed step named after it, with the value its description shows (massage side, table angle,
-        /// drug).
+        /// steps counted from 1 (the start), and an executed step named after it, with the value its description
+        /// shows (massage side, table angle, drug, breath cycle in ms).
         /// </summary>
         private void RecordActiveStep()
         {
             var step = this.ActiveStep;
-            var key = $"{this.ShortName}{this.ActiveStepNr}";
+            var key = $"{this.ShortName}{this.ActiveStepNr + 1}";
             var value = step.StepDetails switch
             {
                 SinusMassageStepDetails massage => LanguageStore.Instance.GetString("ESide." + massage.Side),
                 TiltTableStepDetails tilt => tilt.TableAngle.Value.ToString(InvariantCulture),
                 DrugAdministrationStepDetails drug => drug.DrugName,
+                DeepBreathingStepDetails breathing => (breathing.InhaleTime.Value + breathing.ExhaleTime.Value).ToString(InvariantCulture),
                 _ => string.Empty
             };
 

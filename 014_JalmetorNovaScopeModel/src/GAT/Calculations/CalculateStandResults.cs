@@ -172,10 +172,11 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
         /// </summary>
         private static string BaselinePosition(long timeInTicks, List<Marker> markers)
         {
-            const string key = "SM3";
+            // The baseline is step 3 of the stand test; its marker quotes the instruction
+            string key = LanguageStore.Instance.GetString("ShortManeuverName.StandTest") + "3";
 
-            string sitDownText = LanguageStore.Instance.GetFormattedString("GAT.MarkerText", key, LanguageStore.Instance.GetString("GAT.StepSitDownInstruction"));
-            string supineText  = LanguageStore.Instance.GetFormattedString("GAT.MarkerText", key, LanguageStore.Instance.GetString("GAT.StepSupineInstruction"));
+            string sitDownText = LanguageStore.Instance.GetFormattedString("GAT.MarkerText", key, $"'{LanguageStore.Instance.GetString("GAT.StepSitDownInstruction")}'");
+            string supineText  = LanguageStore.Instance.GetFormattedString("GAT.MarkerText", key, $"'{LanguageStore.Instance.GetString("GAT.StepSupineInstruction")}'");
 
             // Every marker is cast to MarkerUser, so any other Marker subtype in the list throws
             // InvalidCastException.
