@@ -42,6 +42,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
 			// The handler is never removed, so this dialog lives as long as the ViewMeasurement it
 			// listens to.
 			ViewMeasurement.PropertyChanged += ViewMeasurementPropertyChanged;
+			UpdateList();
 		}
 
 		public override bool IsActive
@@ -54,9 +55,8 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
 			{
 				base.IsActive = value;
 
-				// Markers is first built by UpdateList on activation, so on the first activation
-				// this check returns before the list is built and before SelectedItemChanged is
-				// wired.
+				// Markers is first built in the constructor, so every activation rebuilds it and
+				// wires SelectedItemChanged.
 				if(Markers == null)
 				{
 					Logger.Error("MarkerListVM.IsActive: Markers was null");
