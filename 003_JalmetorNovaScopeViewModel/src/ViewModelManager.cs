@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows.Threading;
 using Jalmetor.NovaScope.ViewModel.Dialogs;
 using Jalmetor.NovaScope.ViewModel.Navigation;
-using Jalmetor.NovaScope.ViewModel.Navigation.Dialog;
 using Jalmetor.NovaScope.ViewModel.Pages;
 using Jalmetor.NovaScope.ViewModel.StateMachine;
 using Jalmetor.NovaScope.ViewModel.Views;
@@ -291,7 +290,6 @@ namespace Jalmetor.NovaScope.ViewModel
 			AddViewModel(new ExportLogsVM(ViewManager, ViewFiles));
 			AddViewModel(new ExportSettingProfilesVM(ViewManager, ViewFiles));
 			AddViewModel(new ManageUserProfilesVM(ViewManager));
-			viewModelsOld.Add(DialogNames.AnalogIOCalibration, new HardwareMaintenanceAnalogIO(this));
 			AddViewModel(new RecordingListVM(ViewManager, ViewMeasurement));
 
 
