@@ -60,10 +60,12 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
                         try
                         {
                             // A null Basic licence also counts as not Trial, so the licence menu
-                            // is shown.
-                            if (LicenseAPI.License.Basic?.LicenseType != ELicenseType.Trial)
+                            // is shown. Only Continue closes it with true; any other way out ends
+                            // the application.
+                            if (LicenseAPI.License.Basic?.LicenseType != ELicenseType.Trial
+                                && !ViewManager.ShowDialog(DialogNames.LicenseMenu, null))
                             {
-                                ViewManager.ShowDialog(DialogNames.LicenseMenu, null);
+                                ViewManager.ExitApplication(false);
                             }
                         }
                         catch (Exception e)
