@@ -263,9 +263,6 @@ namespace Jalmetor.NovaScope.ViewModel
 			// The three tab view models are passed in so the settings page can switch them; only
 			// CompanyInfoVM and EncryptionVM are also registered as pages.
 			AddViewModel(new SystemSettingsSoftwareVM(ViewManager, companyLogoVM, encryptionVM, maintenanceVM));
-			AddViewModel(new SystemSettingsVM(ViewManager));
-			AddViewModel(new SystemSettingsRegionalVM(ViewManager));
-			AddViewModel(new SystemSettingsHardwareVM(ViewManager));
 			AddViewModel(new HardwareConnectionVM(ViewManager, ViewHardware));
 
 			AddViewModel(new SelectMeasurementVM(ViewManager, SettingsManager.GetSetting<RegionalSettings>("RegionalSettings"), SettingsManager.GetSetting<MeasurementSettings>("MeasurementSettings"), ViewFiles));
@@ -289,7 +286,6 @@ namespace Jalmetor.NovaScope.ViewModel
 			AddViewModel(new ExportDataVM(ViewManager, ViewFiles, ViewMeasurement));
 			AddViewModel(new ExportLogsVM(ViewManager, ViewFiles));
 			AddViewModel(new ExportSettingProfilesVM(ViewManager, ViewFiles));
-			AddViewModel(new ManageUserProfilesVM(ViewManager));
 			AddViewModel(new RecordingListVM(ViewManager, ViewMeasurement));
 
 

@@ -1227,8 +1227,14 @@ namespace Jalmetor.NovaScope.View.Print
                            break;
                         }
 
-                     case ESendResult.Unknown:
+                     case ESendResult.IncorrectArguments:
+                     case ESendResult.SocketProblem:
+                     case ESendResult.SendMessageProblem:
                      case ESendResult.ReceiveResponseProblem:
+                     case ESendResult.ResponseContentProblem:
+                     case ESendResult.ApplicationErrorReceived:
+                     case ESendResult.ApplicationRejectedReceived:
+                     case ESendResult.Unknown:
                         {
                            Logger.Info($"PDF not sent to HIS; Reason: {sendResult}");
                            viewManager.ShowInformationWindow(LanguageStore.Instance.GetString("SoftwareHL7.ReportSendTitle"), LanguageStore.Instance.GetFormattedString("SoftwareHL7.ReportSendError", sendResult));
