@@ -329,6 +329,16 @@ namespace Jalmetor.NovaScope.ViewModel
 					ViewHis.Init();
 					StartUpdateTimer();
 					StartUserInterfaceUpdateTimer();
+
+					// The debug window's switches reach the handlers below through DebugData; the
+					// main window shows it (ShowDebugWindow).
+					debugWindow = new DebugWindow();
+					debugWindow.Closing += DebugWindowClosing;
+					DebugData.Instance.CodeEnable.HwStartStop += DebugOnHwStartStop;
+					DebugData.Instance.CodeEnable.UpdateStartStop += DebugOnUpdateStartStop;
+					DebugData.Instance.CodeEnable.SimulateRestart += DebugOnRestart;
+					DebugData.Instance.FrameRate.NewSetPoint += DebugOnNewFrameRateSetpoint;
+					DebugData.Instance.ActionButtonClicked += DebugOnActionButtonClicked;
 					// Left false if the lock times out or any step throws; the lock is still
 					// released in finally.
 					IsInitialized = true;
@@ -369,6 +379,10 @@ namespace Jalmetor.NovaScope.ViewModel
 						// against hardware being torn down.
 						StopUpdateTimer();
 						StopUserInterfaceUpdateTimer();
+
+						// Closed on its own thread; a hidden debug window would keep the program
+						// running.
+						debugWindow?.Dispatcher.Invoke(debugWindow.Close);
 
 						//Store software state
 						stateMachine!.OnExit();
@@ -507,6 +521,21 @@ namespace Jalmetor.NovaScope.ViewModel
 
 
 		#region Debug
+
+		public void ShowDebugWindow()
+		{
+			debugWindow?.Show();
+			debugWindow?.Activate();
+		}
+
+		/// <summary>
+		/// Runs after the window's own Closing, which cancels and only hides it: once the manager
+		/// is shutting down the window really closes.
+		/// </summary>
+		private void DebugWindowClosing(object? sender, CancelEventArgs e)
+		{
+			e.Cancel = !IsShuttingDown;
+		}
 
 		private void DebugOnHwStartStop(bool enable)
 		{

@@ -36,6 +36,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
             this.networkSettingsRef = networkSettingsRef;
             this.deviceIdRef = deviceIdRef;
             NavigateToHardwareConnection = new RelayCommandAlways(_ => ViewManager.NavigateTo(PageNames.HardwareConnection));
+            OpenDebugWindow = new RelayCommandAlways(_ => viewModelManager.ShowDebugWindow());
             
             ViewManager.WindowContentChanged += WindowContentChanged;
             ViewManager.TakingScreenshotEvent += HandleTakingScreenshotEvent;
@@ -102,6 +103,8 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
         }
 
         public ICommand NavigateToHardwareConnection { get; private set; }
+
+        public ICommand OpenDebugWindow { get; private set; }
 
         private void WindowContentChanged(object sender, EventArgs e)
         {
