@@ -44,6 +44,7 @@ public class MeasurementSettingsVM : ViewModelBase
     private GATSettings                           gatSettings;
     private SettingReference<GATSettings>         gatSettingsRef;
     private EMeasurementSettingsTabPage           selectedTabPage;
+    private EMeasurementSettingsTabPage?          requestedTabPage;
     private MarkerSettings                        markerSettings;
     private SettingReference<MarkerSettings>      markerSettingsRef;
     private NumericalValueSettings                numericValueSettings;
@@ -147,7 +148,8 @@ public class MeasurementSettingsVM : ViewModelBase
                 // load settings
                 UpdateSettings();
 
-                SelectedTabPage = applicationConfigSettings.Setting.InitialTabPage;
+                // A tab handed over as the dialog argument comes before the configured first tab.
+                SelectedTabPage = requestedTabPage ?? applicationConfigSettings.Setting.InitialTabPage;
 
                 // Update GUI
                 OnPropertyChanged(string.Empty);
@@ -172,6 +174,8 @@ public class MeasurementSettingsVM : ViewModelBase
         };
         set
         {
+            // A tab page alone, rather than the settings array, names the tab to open on.
+            requestedTabPage = value as EMeasurementSettingsTabPage?;
             object[] args = value as object[];
 
             // An element that is null or of another type becomes null through "as", and the Ref

@@ -1,4 +1,5 @@
 using Jalmetor.NovaScope.General;
+using Jalmetor.NovaScope.General.Enums;
 using Jalmetor.NovaScope.Logging;
 using Jalmetor.NovaScope.Settings;
 using Jalmetor.NovaScope.ViewModel.Dialogs;
@@ -268,10 +269,8 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
 
         private void DoNumericValueSettings()
         {
-            // Set before the dialog opens so the settings dialog can start on the numeric values
-            // tab.
-            SelectedTabPage = "MeasurementSettingsTab.VisibleNumericValues";
-            ViewManager.ShowDialog(DialogNames.MeasurementSettings, null);
+            // The tab goes to the dialog as its argument, so it opens on the numeric values tab.
+            ViewManager.ShowDialog(DialogNames.MeasurementSettings, EMeasurementSettingsTabPage.NumericalValues);
         }
 
         private void DoAddPredefinedMarker()
