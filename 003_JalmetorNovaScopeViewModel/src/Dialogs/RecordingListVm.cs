@@ -34,8 +34,8 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
             ToggleHideMarker = new RelayCommandAlways(p => DoToggleHide(p));
             Close = new RelayCommandAlways(_ => ViewManager.CloseDialog(null));
 
-            RecordingMarkers = new OptionEnumList<MarkerRecording>("RecordingMarkers", ViewMeasurement.RecordingMarkers);
-            RecordingMarkers.SelectedItemChanged += RecordingMarkersSelectedItemChanged;
+            // No row is chosen by itself, so building the list goes to no marker.
+            RecordingMarkers = new OptionEnumList<MarkerRecording>("RecordingMarkers", ViewMeasurement.RecordingMarkers, false);
 
             // This subscription is never removed, so the measurement keeps this view model alive
             // for as long as the measurement itself lives.
@@ -55,6 +55,13 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
                     RecordingMarkers.Items = new ObservableCollection<MarkerRecording>(ViewMeasurement.RecordingMarkers);
                     // An empty property name asks the binding to refresh every property at once.
                     OnPropertyChanged(string.Empty);
+                    // Wired only while the dialog is open, so only a row the user chooses moves
+                    // the cursor.
+                    RecordingMarkers.SelectedItemChanged += RecordingMarkersSelectedItemChanged;
+                }
+                else
+                {
+                    RecordingMarkers.SelectedItemChanged -= RecordingMarkersSelectedItemChanged;
                 }
             }
         }
@@ -93,15 +100,9 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
 
         private void RecordingMarkersSelectedItemChanged(object sender, EventArgs e)
         {
-            // A marker already flagged Selected on the measurement wins over the list selection.
-            // The list item is used only when no marker carries that flag.
-            var mrec = ViewMeasurement.RecordingMarkers.FirstOrDefault(m => m.Selected);
-            if (mrec is null)
-            {
-                mrec = ViewMeasurement.RecordingMarkers.FirstOrDefault(m => m.Equals(RecordingMarkers.SelectedItem));
-            }
-            // A null result falls through both branches of DoJumpToMarker and leaves the cursor
-            // where it is.
+            // Goes to the row chosen in the list. A null result falls through both branches of
+            // DoJumpToMarker and leaves the cursor where it is.
+            var mrec = ViewMeasurement.RecordingMarkers.FirstOrDefault(m => m.Equals(RecordingMarkers.SelectedItem));
             DoJumpToMarker(mrec);
         }
 
