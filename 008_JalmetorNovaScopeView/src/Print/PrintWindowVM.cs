@@ -99,6 +99,11 @@ namespace Jalmetor.NovaScope.View.Print
 
       private string directMode;
 
+      /// <summary>
+      /// Folder chosen in the PC application's save dialog.
+      /// </summary>
+      private string pcAppDirectory;
+
       private bool isBusyCreatingPreview;
 
       private bool isBusyPrinting;
@@ -252,10 +257,13 @@ namespace Jalmetor.NovaScope.View.Print
 
          isConstructorBusy = false;
 
-         // Default printing shows no window, so the report is written here at once.
+         // Default printing shows no window, so the report is written here at once. No window
+         // sets the range and page values either, so they are worked out here first.
          if (printDefault)
          {
             isBusyPrinting = true;
+            UpdatePrintRange();
+            UpdatePageValues();
             DoPrintDocumentNow(this, EventArgs.Empty);
          }
       }
@@ -1137,6 +1145,13 @@ namespace Jalmetor.NovaScope.View.Print
 
          selectedPrintRange ??= availablePrintRanges.Count > 0 ? availablePrintRanges[0] : null;
 
+         // Without any region the default "all regions" has nothing to print, so the complete
+         // measurement is printed instead.
+         if (printRangeType == EPrintRange.AllAvailableRegions && availablePrintRanges.Count == 0)
+         {
+            printRangeType = EPrintRange.All;
+         }
+
          this.UpdatePrintRange();
          this.UpdatePageValues();
          this.UpdateUI();
@@ -1775,7 +1790,9 @@ namespace Jalmetor.NovaScope.View.Print
                         allowedFileName += ".xps";
                      }
 
-                     var directoryFullName = viewFiles.SelectedAllowedDirectoryFullName;
+                     // The PC save dialog's folder is kept as chosen: the folder tree of viewFiles
+                     // lacks removable drives and hidden folders and would give another folder.
+                     var directoryFullName = FactorySettings.Instance.IsNovaScopeApplication ? viewFiles.SelectedAllowedDirectoryFullName : pcAppDirectory;
 
                      if (!string.IsNullOrWhiteSpace(directoryFullName))
                      {
@@ -1925,6 +1942,7 @@ namespace Jalmetor.NovaScope.View.Print
                File.Delete(testFile);
 
                viewFiles.SelectedAllowedDirectoryFullName = rootDirectoryInfo.FullName;
+               pcAppDirectory = rootDirectoryInfo.FullName;
                viewFiles.NewAllowedFilename = Path.GetFileNameWithoutExtension(dialog.FileName);
                isPathSelectedSuccess = true;
             }
