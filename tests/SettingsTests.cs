@@ -166,6 +166,15 @@ public class SettingsTests
     }
 
     [Fact]
+    public void TheCrtStatisticsTextsFormatTheirValues()
+    {
+        var store = LanguageStore.Instance;
+
+        Assert.Equal("Optimum AV delay: 120 ms", store.GetFormattedString("App.CRT.Optimization.AVOptimum", 120.4));
+        Assert.Equal("95% confidence interval: 100 - 131 ms", store.GetFormattedString("App.CRT.Optimization.CI", 100.4, 130.6));
+    }
+
+    [Fact]
     public void ALanguageFileWithAWrongHeaderIsReported()
     {
         Assert.Throws<InvalidDataException>(() => new LanguageDictionary().ReadFromCsv(new StringReader("KEY\ttext\n")));
