@@ -166,12 +166,15 @@ public class SettingsTests
     }
 
     [Fact]
-    public void TheCrtStatisticsTextsFormatTheirValues()
+    public void TheFormattedTextsShowTheirValues()
     {
         var store = LanguageStore.Instance;
 
         Assert.Equal("Optimum AV delay: 120 ms", store.GetFormattedString("App.CRT.Optimization.AVOptimum", 120.4));
         Assert.Equal("95% confidence interval: 100 - 131 ms", store.GetFormattedString("App.CRT.Optimization.CI", 100.4, 130.6));
+        Assert.Equal("The report is too large: at most 250 pages.", store.GetFormattedString("PrintWindow.TooHighDynamic", 250));
+        Assert.Equal("No printer is selected. The printer properties cannot be shown.", store.GetFormattedString(
+            "PrintWindow.Message.NoPrinterSelected", store.GetString("PrintWindow.Message.CantShowAdvProps")));
     }
 
     [Fact]

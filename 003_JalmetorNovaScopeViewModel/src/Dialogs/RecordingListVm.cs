@@ -138,8 +138,16 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
 
         private void UpdateList()
         {
+            // Rebuilding the list moves nothing: the selection the grid writes back while its rows
+            // are replaced is not followed, and no row stays chosen.
+            RecordingMarkers.SelectedItemChanged -= RecordingMarkersSelectedItemChanged;
             RecordingMarkers.Items = new ObservableCollection<MarkerRecording>(ViewMeasurement.RecordingMarkers);
+            RecordingMarkers.UnselectItem();
             OnPropertyChanged(string.Empty);
+            if (base.IsActive)
+            {
+                RecordingMarkers.SelectedItemChanged += RecordingMarkersSelectedItemChanged;
+            }
         }
 
         private void ViewMeasurementPropertyChanged(object sender, PropertyChangedEventArgs e)

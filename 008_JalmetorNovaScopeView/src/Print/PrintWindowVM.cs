@@ -1186,7 +1186,7 @@ namespace Jalmetor.NovaScope.View.Print
       {
          if (string.IsNullOrEmpty(selectedPrinter))
          {
-            MessageBox.Show(LanguageStore.Instance.GetFormattedString("PrintWindow.Message.NoPrinterSelected"), LanguageStore.Instance.GetString("PrintWindow.Message.CantPrint"));
+            MessageBox.Show(LanguageStore.Instance.GetFormattedString("PrintWindow.Message.NoPrinterSelected", string.Empty), LanguageStore.Instance.GetString("PrintWindow.Message.CantPrint"));
             return;
          }
 

@@ -46,6 +46,23 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
         public event EventHandler PredefinedMarkerAdded = (_, _) => { };
 
         /// <summary>
+        /// Gets or sets a value indicating whether this page is the active one; the page refreshes
+        /// fully when it becomes active, as MarkerList was replaced while it was inactive.
+        /// </summary>
+        public override bool IsActive
+        {
+            get => base.IsActive;
+            set
+            {
+                base.IsActive = value;
+                if (base.IsActive)
+                {
+                    OnPropertyChanged(string.Empty);
+                }
+            }
+        }
+
+        /// <summary>
         /// Gets or sets a list of all predefined markers.
         /// </summary>
         public ObservableCollection<PredefinedMarkerSetting> MarkerList { get; private set; } = [];
