@@ -120,7 +120,13 @@ internal class Hl7Listener
 		LoggerExtensions.LogInterfaceCalled($"{nameof(Hl7Listener)}: HL7Listener.Stop() method");
 		// Only sets the flag; the accept loop sees it within about 100 ms, and Status reaches
 		// Stopped once every connection thread has ended.
-		SetStatus(EHisListenerState.Stopping);
+		lock (lockObject)
+		{
+			if (Status != EHisListenerState.Stopped)
+			{
+				SetStatus(EHisListenerState.Stopping);
+			}
+		}
 
 		LoggerExtensions.LogInterfaceEnded($"{nameof(Hl7Listener)}: HL7Listener.Stop() method");
 	}
