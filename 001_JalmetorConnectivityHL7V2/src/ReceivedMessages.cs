@@ -130,7 +130,8 @@ internal class ReceivedMessages : IEnumerable<OrmItem>
     {
         try
         {
-            if (File.Exists(message.FilePath))
+            var isFileShared = items.Any(x => x.Key != message.GetHashCode() && x.Value.FilePath == message.FilePath);
+            if (!isFileShared && File.Exists(message.FilePath))
             {
                 File.Delete(message.FilePath);
             }
