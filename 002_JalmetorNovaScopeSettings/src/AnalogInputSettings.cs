@@ -29,6 +29,7 @@ public sealed class AnalogInputSettings : SettingsBase, ISettings
         this.SignalIdentifier = signalIdentifier;
         this.FullName = name;
         this.ShortDisplayName = shortDisplayName;
+        this.gain = 1.0;
     }
 
     /// <summary>
