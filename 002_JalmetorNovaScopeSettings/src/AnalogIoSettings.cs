@@ -130,14 +130,14 @@ public class AnalogIoSettings : SettingsBase, ISettings
     public SettingsBaseList<AnalogOutputSettings> AvailableOutputs { get; }
 
     /// <summary>
-    /// For any other settings type an element with an empty name is returned instead of the real
-    /// node.
+    /// For any other settings type an empty AnalogIOSettings element is returned instead of the
+    /// real node.
     /// </summary>
     public XElement CreateSettingsNode(ESettingsType settingsToStore)
     {
         if (settingsToStore != SettingType)
         {
-            return new XElement("");
+            return new XElement("AnalogIOSettings");
         }
 
         return CreateSettingsNode();
