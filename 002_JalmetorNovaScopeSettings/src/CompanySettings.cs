@@ -83,9 +83,9 @@ namespace Jalmetor.NovaScope.Settings
         {
             if (CheckEditable())
             {
-                // The child element is looked up by the class name, while CreateSettingsNode
-                // writes it under Name; both must match for the values to round-trip.
-                settingsRootNode = settingsRootNode?.Element(GetType().Name);
+                // The child element is looked up by Name, the same name CreateSettingsNode
+                // writes it under; both must match for the values to round-trip.
+                settingsRootNode = settingsRootNode?.Element(Name);
                 if (settingsRootNode != null)
                 {
                     // A missing attribute gives an empty string rather than keeping the current
