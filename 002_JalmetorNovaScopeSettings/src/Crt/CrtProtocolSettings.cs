@@ -168,10 +168,10 @@ namespace Jalmetor.NovaScope.Settings.Crt
             }
             else if (this.CheckEditable())
             {
-                // A missing attribute falls back to 0 for repetitions and reference delay, not
-                // their defaults; volume falls back to 100.
-                this.NumberOfRepetitions = XmlExtensions.ParseNumber(crtSettingsNode.Attribute(XmlNames.NumberOfRepetitions.ToString()), 0);
-                this.ReferenceDelay = XmlExtensions.ParseNumber(crtSettingsNode.Attribute(XmlNames.ReferenceDelay.ToString()), 0);
+                // A missing attribute falls back to the default for repetitions and reference delay;
+                // volume falls back to 100.
+                this.NumberOfRepetitions = XmlExtensions.ParseNumber(crtSettingsNode.Attribute(XmlNames.NumberOfRepetitions.ToString()), DefaultNumberOfRepetitions);
+                this.ReferenceDelay = XmlExtensions.ParseNumber(crtSettingsNode.Attribute(XmlNames.ReferenceDelay.ToString()), DefaultReferenceDelay);
                 this.SpeakerVolumePerc = XmlExtensions.ParseNumber(crtSettingsNode.Attribute(XmlNames.SpeakerVolumePerc.ToString()), DefaultSpeakerVolumePerc);
 
                 // The delay list is rebuilt, so delays from before the call are dropped; entries
