@@ -207,12 +207,11 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
         rootNode.Add(new XAttribute(XmlNames.buttonText.ToString(), this.buttonText));
         rootNode.Add(new XAttribute(XmlNames.blinkInstructions.ToString(), this.blinkInstructions));
 
-        // The instruction texts are written only when the details have an icon. A step with an
-        // empty icon, such as the start or sinus-massage steps, therefore comes back from
-        // ParseSettingsNode with empty instructions.
+        // The main instructions are always written. The icon and the patient and secondary texts
+        // are written only when the details have an icon.
+        rootNode.Add(new XAttribute(XmlNames.instructions.ToString(), this.StepDetails.Instructions));
         if (!string.IsNullOrEmpty(this.StepDetails.Icon))
         {
-            rootNode.Add(new XAttribute(XmlNames.instructions.ToString(), this.StepDetails.Instructions));
             rootNode.Add(new XAttribute(XmlNames.icon.ToString(), this.StepDetails.Icon));
 
             // Patient and secondary texts are written only when they differ from the main
@@ -437,8 +436,8 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     }
 
     /// <summary>
-    /// This is the entry step. It has no icon, so CreateSettingsNode does not store its instruction
-    /// text.
+    /// This is the entry step. It has no icon, so CreateSettingsNode does not store an icon for
+    /// it.
     /// </summary>
     internal static ManeuverStepSettings GetStartStep(SettingsBase baseSetting)
     {
