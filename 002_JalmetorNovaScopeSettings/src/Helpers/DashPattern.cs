@@ -13,8 +13,8 @@ namespace Jalmetor.NovaScope.Settings.Helpers
     public class DashPattern
     {
         /// <summary>
-        /// Equality and hash use only the sum of the entries, so e.g. 2 4 and 3 3 (both 6) count as
-        /// equal.
+        /// The hash uses only the sum of the entries, so e.g. 2 4 and 3 3 (both 6) share a hash;
+        /// equality compares the entries themselves.
         /// </summary>
         private readonly int patternSum;
 
@@ -91,7 +91,7 @@ namespace Jalmetor.NovaScope.Settings.Helpers
 
         private bool Equals(DashPattern other)
         {
-            return this.patternSum == other.patternSum;
+            return this.patternSum == other.patternSum && this.GetDashPattern.SequenceEqual(other.GetDashPattern);
         }
 
         public override int GetHashCode()
