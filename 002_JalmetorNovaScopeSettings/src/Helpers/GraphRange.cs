@@ -29,6 +29,8 @@ namespace Jalmetor.NovaScope.Settings.Helpers
         {
             this.Min = other.Min;
             this.Max = other.Max;
+            this.LinkedSignalId = other.LinkedSignalId;
+            this.linkedSignalName = other.linkedSignalName;
         }
 
         public GraphRange(double min, double max)
