@@ -50,6 +50,7 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
         IsGroupExpanded = other.IsGroupExpanded;
         SignalType = other.SignalType;
         SignalVisibility = other.SignalVisibility;
+        ShowYScale = other.ShowYScale;
         SignalId = other.SignalId;
         range = other.Range;
         // The list is new, but the GraphRange items in it are the same objects as in the source.
@@ -195,9 +196,9 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
         return node;
     }
     /// <summary>
-    /// Accepts either a parent node or the ViewSignalData node itself. Note that the colour, dash,
-    /// width and format elements are read from settingsRootNode, not from rootNode. This only
-    /// matches what CreateSettingsNode writes when the node passed in is the signal node itself.
+    /// Accepts either a parent node or the ViewSignalData node itself. The colour, dash, width,
+    /// format and analog output elements are read from the ViewSignalData node, matching what
+    /// CreateSettingsNode writes.
     /// </summary>
     public void ParseSettingsNode(XElement? settingsRootNode) {
         if (settingsRootNode != null) {
@@ -211,7 +212,7 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
             // Goes through the Range setter, so a range that parsed as invalid leaves the previous
             // range in place.
             Range = graphRange;
-            XElement? lineColorNodeNode = settingsRootNode.Element("LineColor");
+            XElement? lineColorNodeNode = rootNode.Element("LineColor");
             if (lineColorNodeNode != null) {
                 DrawLines = lineColorNodeNode.Attribute("draw").ParseBoolean(true);
                 LineColorScreen = lineColorNodeNode.Attribute("screen").ParseColor(Colors.Red);
@@ -222,7 +223,7 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
                 MinMaxColorScreen = HalfColor(LineColorScreen);
                 MinMaxColorPrinter = HalfColor(LineColorPrinter);
             }
-            XElement? pointColorNode = settingsRootNode.Element("PointColor");
+            XElement? pointColorNode = rootNode.Element("PointColor");
             if (pointColorNode != null) {
                 DrawPoints = pointColorNode.Attribute("draw").ParseBoolean(false);
                 // When the screen attribute is missing, the point colour falls back to the line
@@ -231,17 +232,17 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
                 PointColorScreen = pointColorNode.Attribute("screen") != null ? pointColorNode.Attribute("screen").ParseColor(Colors.Red) : LineColorScreen;
                 PointColorPrinter = pointColorNode.Attribute("printer") != null ? pointColorNode.Attribute("printer").ParseColor(Colors.Red) : LineColorPrinter;
             }
-            XElement? dashPatternNode = settingsRootNode.Element("DashPattern");
+            XElement? dashPatternNode = rootNode.Element("DashPattern");
             if (dashPatternNode != null) {
                 // The default pattern {1, 0} applies when the attribute is missing or cannot be
                 // parsed.
                 DashPatternScreen = new(dashPatternNode.Attribute("screen").ParseDoubleArray(new double[] { 1, 0 }));
                 DashPatternPrinter = new(dashPatternNode.Attribute("printer").ParseDoubleArray(new[] { 1.0, 0 }));
             }
-            LineWidth = settingsRootNode.Element("LineWidth").ParseDouble(1.0);
-            MinMaxWidth = settingsRootNode.Element("MinMaxWidth").ParseDouble(0.0);
-            CurrentValueFormat = settingsRootNode.Element("CurrentValueFormat").ParseString("##0");
-            AnalogOutput.ParseSettingsNode(settingsRootNode);
+            LineWidth = rootNode.Element("LineWidth").ParseDouble(1.0);
+            MinMaxWidth = rootNode.Element("MinMaxWidth").ParseDouble(0.0);
+            CurrentValueFormat = rootNode.Element("CurrentValueFormat").ParseString("##0");
+            AnalogOutput.ParseSettingsNode(rootNode);
         }
     }
     /// <summary>
