@@ -126,6 +126,7 @@ namespace Jalmetor.NovaScope.Settings.LanguageStore
             return value
                 .Replace("\\", "0x01")
                 .Replace("\n", @"\n")
+                .Replace("\r", @"\r")
                 .Replace("\t", @"\t")
                 .Replace("0x01", @"\\");
         }
@@ -139,6 +140,7 @@ namespace Jalmetor.NovaScope.Settings.LanguageStore
             return value
                 .Replace("\\\\", "0x01")
                 .Replace(@"\n", "\n")
+                .Replace(@"\r", "\r")
                 .Replace(@"\t", "\t")
                 .Replace("0x01", "\\");
         }
