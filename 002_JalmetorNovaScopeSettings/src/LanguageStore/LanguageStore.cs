@@ -129,10 +129,10 @@ namespace Jalmetor.NovaScope.Settings.LanguageStore
                 }
                 else
                 {
-                    // An unsupported name falls back to en-US without reloading or checking
-                    // formats. currentDictionary keeps what was loaded before; at start-up it
-                    // stays null, so GetString uses the English dictionary.
+                    // An unsupported name falls back to en-US and reloads the texts without
+                    // checking formats. currentDictionary then holds the English texts.
                     this.CurrentCulture = this.invariantCulture;
+                    this.SetLanguage();
                 }
             }
         }
