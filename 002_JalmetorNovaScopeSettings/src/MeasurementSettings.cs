@@ -130,6 +130,11 @@ namespace Jalmetor.NovaScope.Settings
 
 		public XElement CreateSettingsNode(ESettingsType settingsToStore)
 		{
+			if (settingsToStore != this.SettingType)
+			{
+				return null;
+			}
+
 			XElement measurementSettings = new(this.GetType().Name);
 
 			measurementSettings.Add(new XElement(FileDirectoryXElementName, this.MeasurementDirectory));
