@@ -541,7 +541,7 @@ namespace Jalmetor.NovaScope.Settings
             this.fileServerPath = string.Empty;
             this.fileServerUserName = string.Empty;
             this.fileServerPassword = string.Empty;
-            this.IsFileServerActivated = true;
+            this.IsFileServerActivated = false;
             this.FileServerResult = 0;
 
             this.webServiceEnable = false;
