@@ -81,6 +81,11 @@ namespace Jalmetor.NovaScope.Settings
         /// <returns>XElement containing all settings if expected setting matches this setting, null otherwise</returns>
         public XElement CreateSettingsNode(ESettingsType settingsToStore)
         {
+            if (this.SettingType != settingsToStore)
+            {
+                return null;
+            }
+
             var settingsNode = new XElement(this.GetType().Name);
             foreach (var overlay in this.numericalValues)
             {
