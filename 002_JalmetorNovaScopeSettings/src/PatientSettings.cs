@@ -595,7 +595,7 @@ namespace Jalmetor.NovaScope.Settings
                     this.HeightInCm = settingsNode.Attribute(HeightInCmXAttributeName).ParseNumber(0);
                     this.WeightInKg = settingsNode.Attribute(WeightInKgXAttributeName).ParseNumber(0);
                     this.AgeInMonths = settingsNode.Attribute(AgeInMonthsXAttributeName).ParseNumber(0);
-                    this.FlowCalibrationFactor = settingsNode.Attribute(FlowCalibrationFactorXAttributeName).ParseNumber(0);
+                    this.FlowCalibrationFactor = settingsNode.Attribute(FlowCalibrationFactorXAttributeName).ParseNumber(100);
                     this.DisableVideo = settingsNode.Attribute(DisableVideoXAttributeName).ParseBoolean(false);
                     this.HisId = settingsNode.Attribute(HisIdXAttributeName).ParseString(string.Empty, true);
                 }
