@@ -267,8 +267,7 @@ public sealed class RegionalSettings : SettingsBase, ISettings
         {
             result = new(Name);
             result.Add(new XAttribute(TimeZoneXAttributeName, TimeZone));
-            // Culture is written here, but ParseSettingsNode does not read it back, so a load
-            // keeps the current value.
+            // Culture is written here and read back by ParseSettingsNode.
             result.Add(new XAttribute(CultureXAttributeName, Culture));
             result.Add(new XAttribute(DateFormatXAttributeName, DateFormat));
             result.Add(new XAttribute(TimeFormatXAttributeName, TimeFormat));
@@ -294,6 +293,7 @@ public sealed class RegionalSettings : SettingsBase, ISettings
                 // TimeZone is set through its property so the TimeZoneInfo is resolved; a missing
                 // attribute uses the machine's zone.
                 TimeZone = settingsRootNode.Attribute(TimeZoneXAttributeName).ParseString(System.TimeZoneInfo.Local.Id);
+                Culture = settingsRootNode.Attribute(CultureXAttributeName).ParseString(string.Empty);
                 DateFormat = settingsRootNode.Attribute(DateFormatXAttributeName).ParseString(DefaultDateFormat);
                 TimeFormat = settingsRootNode.Attribute(TimeFormatXAttributeName).ParseString(DefaultTimeFormat);
                 HeightUnit = settingsRootNode.Attribute(HeightUnitXAttributeName).ParseEnum(EHeightUnit.Centimeters);
