@@ -158,9 +158,10 @@ namespace Jalmetor.NovaScope.Settings.SettingsFiles
                 }
                 else
                 {
-                    // Null content is not cached, so the lookup after this would throw
-                    // KeyNotFoundException.
+                    // Null content is not cached, so null is returned and the next request
+                    // reads the file again.
                     Logger.Error("SettingsFileProvider.GetSettingsFileContent: content was null");
+                    return null;
                 }
             }
 
