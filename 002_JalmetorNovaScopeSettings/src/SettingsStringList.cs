@@ -25,9 +25,10 @@ namespace Jalmetor.NovaScope.Settings
             }
 
             base.CopyFrom(settingsToCopy);
-            // Items are appended after the base copy, so the target list is expected to be empty,
-            // as it is in the copy constructor.
-            this.Settings.AddRange(settings.Settings);
+            // Existing items are replaced by the source items after the base copy.
+            var items = settings.Settings.ToArray();
+            this.Settings.Clear();
+            this.Settings.AddRange(items);
         }
 
         /// <summary>
