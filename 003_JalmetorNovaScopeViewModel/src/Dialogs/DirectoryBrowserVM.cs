@@ -268,8 +268,8 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
         private void DirectoriesSelectedItemChanged(object? sender, EventArgs e)
         {
             // Ignores a null selection and a reselection of the current folder; if the current
-            // folder is null, the selection is not copied either.
-            if (ViewFiles.SelectedAllowedDirectoryFullName?.Equals(Directories.SelectedItem) == false && Directories.SelectedItem != null)
+            // folder is null, the selection is copied.
+            if (Directories.SelectedItem != null && ViewFiles.SelectedAllowedDirectoryFullName?.Equals(Directories.SelectedItem) != true)
             {
                 ViewFiles.SelectedAllowedDirectoryFullName = Directories.SelectedItem;
                 OnPropertyChanged(string.Empty);
