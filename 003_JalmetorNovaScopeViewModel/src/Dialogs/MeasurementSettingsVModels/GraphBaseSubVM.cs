@@ -271,6 +271,9 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
 				// Detached so the remove, reinsert and reselect do not trigger a save of the
 				// graph's lists under a half-moved index.
 				GraphOptions.SelectedItemChanged -= GraphOptions_SelectedItemChanged;
+				AvailableSignalLists[index] = AvailableSignalsOptionList.Items.ToList();
+				availableList = AvailableSignalLists[index];
+				GraphOptions.Items[index].SignalList = new SettingsBaseList<ViewSignalData>("VisibleSignals", ESettingsType.Profile, VisibleSignals.Items);
 				GraphOptions.Items.RemoveAt(index);
 				GraphOptions.Items.Insert(index - 1, selectedItem);
 				// The collection is replaced with a new instance, so bindings to
@@ -310,6 +313,9 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
 			if (index >= 0 && index < this.GraphOptions.Items.Count - 1)
 			{
 				GraphOptions.SelectedItemChanged -= GraphOptions_SelectedItemChanged;
+				AvailableSignalLists[index] = AvailableSignalsOptionList.Items.ToList();
+				availableList = AvailableSignalLists[index];
+				GraphOptions.Items[index].SignalList = new SettingsBaseList<ViewSignalData>("VisibleSignals", ESettingsType.Profile, VisibleSignals.Items);
 				GraphOptions.Items.RemoveAt(index);
 				GraphOptions.Items.Insert(index + 1, selectedItem);
 				GraphOptions.Items = new System.Collections.ObjectModel.ObservableCollection<Settings.Helpers.GraphSettings>(GraphOptions.Items);
