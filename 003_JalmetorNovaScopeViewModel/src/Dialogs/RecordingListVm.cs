@@ -130,7 +130,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
             }
             else if (parameter != null
                 && int.TryParse(parameter.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out int index)
-                && ViewMeasurement.RecordingMarkers.Count > index)
+                && index >= 0 && ViewMeasurement.RecordingMarkers.Count > index)
             {
                 ViewMeasurement.CursorToMarker(ViewMeasurement.RecordingMarkers[index]);
             }
