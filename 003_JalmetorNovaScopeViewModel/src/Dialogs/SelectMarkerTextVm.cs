@@ -164,10 +164,10 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
                     selectedMarkerText = PredefinedMarkersTexts?.SelectedItem ?? string.Empty;
                 }
 
-                // The type lookup below runs only when the text is blank. First() throws if no
+                // The type lookup below runs only when the text is not blank. First() throws if no
                 // predefined marker has that exact label, so the Any() check does not cover a
-                // blank label that is missing from the settings.
-                if (string.IsNullOrWhiteSpace(selectedMarkerText))
+                // label that is missing from the settings.
+                if (!string.IsNullOrWhiteSpace(selectedMarkerText))
                 {
                     if (selectedMarkerText == PredefinedMarkersTexts?.SelectedItemString)
                     {
