@@ -792,10 +792,14 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
                     }
 
                     // Notifications are raised again only if something was removed. With an empty
-                    // list they stay suppressed.
+                    // list they are re-enabled without raising anything.
                     if (graphDatas.Count > 0)
                     {
                         NotifyChanges();
+                    }
+                    else
+                    {
+                        suppressNotifications = false;
                     }
                 }
                 finally
@@ -1266,6 +1270,10 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
                 if (graphData != linkTo && linkTo != null)
                 {
                     graphData.Link = linkTo;
+                }
+                else
+                {
+                    graphData.Link = null;
                 }
             }
         }
