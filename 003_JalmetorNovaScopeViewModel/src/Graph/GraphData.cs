@@ -481,8 +481,6 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
 
                     allSignals.Remove(graphSignal);
 
-                    graphDataLinked?.Dispose();
-
                     graphSignal.Dispose();
                 }
                 finally
@@ -561,9 +559,8 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
             if (activeActiveSignal != null)
             {
                 int indexCurrentSignal = ActiveSignals.IndexOf(activeActiveSignal);
-                // A signal not in ActiveSignals gives index -1, which passes this check and swaps
-                // with the first active signal.
-                if (indexCurrentSignal < ActiveSignals.Count - 1)
+                // A signal not in ActiveSignals gives index -1 and is left where it is.
+                if (indexCurrentSignal >= 0 && indexCurrentSignal < ActiveSignals.Count - 1)
                 {
                     GraphSignal swapSignal = ActiveSignals[indexCurrentSignal + 1];
                     SwapSignals(activeActiveSignal, swapSignal);
