@@ -52,9 +52,9 @@ public sealed class GraphScaleY : GraphScale
             {
                 try
                 {
-                    // The wrapper shares the live list, so later changes to the signals show
-                    // through it even after the lock is released.
-                    readOnlyCollection = new ReadOnlyCollection<GraphSignal>(signals);
+                    // The wrapper holds a snapshot of the list, so later changes to the signals
+                    // do not show through it after the lock is released.
+                    readOnlyCollection = new ReadOnlyCollection<GraphSignal>(signals.ToList());
                 }
                 finally
                 {
