@@ -168,8 +168,13 @@ public class GraphSignal : GraphLayerData, IDisposable
     /// </summary>
     private void ChangeScaleY(GraphScaleY graphScaleY)
     {
+        if (ReferenceEquals(graphScaleY, this.scaleY))
+        {
+            return;
+        }
+
         // The signal is removed first, so the old scale can be dropped from the graph once it has
-        // no signals left, even if the new scale is the same object.
+        // no signals left.
         RemoveFromScaleY();
         AddToScaleY(graphScaleY);
         OnPropertyChanged(nameof(ScaleY));
