@@ -387,9 +387,8 @@ public class MeasurementFile
     /// </returns>
     public override int GetHashCode()
     {
-        // The hash is taken from ToString, which for directory measurements is the folder path,
-        // and it is case-sensitive.
-        return this.ToString().GetHashCode();
+        // The hash is taken from the full path without regard to case, matching Equals.
+        return StringComparer.OrdinalIgnoreCase.GetHashCode(this.fileInfo.FullName);
     }
 
     /// <summary>
