@@ -428,7 +428,7 @@ public class MyDirectoryInfo : INotifyPropertyChanged
 
                 // Trailing separators and spaces are trimmed so that GetParent returns the real
                 // parent and not the folder itself.
-                string parentFullName = Directory.GetParent(this.FullName.Trim(' ', '\\', '/'))?.FullName ?? string.Empty;
+                string parentFullName = Directory.GetParent(this.FullName.TrimEnd(' ', '\\', '/'))?.FullName ?? string.Empty;
                 string target = Path.Combine(parentFullName, name);
 
                 // rename the directory when the new name is not already in use
