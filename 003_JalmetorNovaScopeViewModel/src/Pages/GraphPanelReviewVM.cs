@@ -323,6 +323,8 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
                     Dispatch(() => ZoomOut.OnCanExecuteChanged());
                     Dispatch(() => ZoomToTraceSpeed.OnCanExecuteChanged());
                     Dispatch(() => ZoomToFull.OnCanExecuteChanged());
+                    Dispatch(() => AddPredefinedMarker.OnCanExecuteChanged());
+                    Dispatch(() => AddRecordingMarker.OnCanExecuteChanged());
                     break;
             }
         }
@@ -368,6 +370,15 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
                     break;
                 case nameof(ViewMeasurement.CanDecreaseAverage):
                     Dispatch(() => DecrementAveraging.OnCanExecuteChanged());
+                    break;
+                case nameof(ViewMeasurement.HasSelection):
+                    Dispatch(() => AddRecordingMarker.OnCanExecuteChanged());
+                    break;
+                case nameof(ViewMeasurement.HasPreviousRecordingMarker):
+                    Dispatch(() => PreviousRecordingMarker.OnCanExecuteChanged());
+                    break;
+                case nameof(ViewMeasurement.HasNextRecordingMarker):
+                    Dispatch(() => NextRecordingMarker.OnCanExecuteChanged());
                     break;
             }
         }
@@ -416,6 +427,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
             Dispatch(() => DecrementAveraging.OnCanExecuteChanged());
 
             Dispatch(() => ToggleSelectionTool.OnCanExecuteChanged());
+            Dispatch(() => AddRecordingMarker.OnCanExecuteChanged());
             Dispatch(() => PreviousRecordingMarker.OnCanExecuteChanged());
             Dispatch(() => RecordingList.OnCanExecuteChanged());
             Dispatch(() => NextRecordingMarker.OnCanExecuteChanged());
@@ -427,6 +439,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
             Dispatch(() => ZoomToFull.OnCanExecuteChanged());
 
             Dispatch(() => ReviewMeasurement.OnCanExecuteChanged());
+            Dispatch(() => NumericValueSettings.OnCanExecuteChanged());
             Dispatch(() => MeasurementSettings.OnCanExecuteChanged());
             Dispatch(() => MainMenu.OnCanExecuteChanged());
             Dispatch(() => PauseMeasurement.OnCanExecuteChanged());
