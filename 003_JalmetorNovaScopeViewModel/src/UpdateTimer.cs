@@ -191,7 +191,14 @@ namespace Jalmetor.NovaScope.ViewModel
                 }
             }
             // One last run after Stop, so the actions see a final update.
-            InvokeTimers();
+            try
+            {
+                InvokeTimers();
+            }
+            catch (Exception e)
+            {
+                Logger.Error(CultureInfo.InvariantCulture, $"ThreadFunction: {e.Message}");
+            }
         }
 
         /// <summary>
@@ -228,9 +235,14 @@ namespace Jalmetor.NovaScope.ViewModel
                 dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, IntervalMsec);
             }
 
-            InvokeTimers();
-
-            handlingTimer = false;
+            try
+            {
+                InvokeTimers();
+            }
+            finally
+            {
+                handlingTimer = false;
+            }
         }
 
         /// <summary>
