@@ -313,8 +313,9 @@ namespace Jalmetor.NovaScope.ViewModel
 
 					ModelManager.ActiveMeasurementChanged += ModelManagerActiveMeasurementChanged;
 
-					// Calling GetViewModel first would already fill the dictionary, and this
-					// second call would throw on duplicate page names.
+					// The dictionary is emptied first so a restart, or an earlier GetViewModel call,
+					// does not leave page names that would be added twice.
+					viewModels.Clear();
 					AddViewModels();
 
 					var activeStateResult = SettingsManager.GetSetting<ApplicationStateResults>("ApplicationStateResults");
