@@ -131,7 +131,14 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 
 		private sealed class CachedMeasurementFile(MeasurementFile measurementFile)
 		{
-			public FileInfo SourceFile { get; } = new FileInfo(measurementFile.SourcePath);
+			public FileInfo SourceFile { get; } = Snapshot(measurementFile.SourcePath);
+
+			private static FileInfo Snapshot(string path)
+			{
+				var info = new FileInfo(path);
+				info.Refresh();
+				return info;
+			}
 
 			public MeasurementFile MeasurementFile { get; } = measurementFile;
 
@@ -1275,7 +1282,10 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 					}
 
 					// Remove cached data (particularly the timestamp of the measurement on file)
-					Cache.Remove(target + @"\" + source.Identifier + @"\Measurement.xml");
+					lock (CacheLock)
+					{
+						Cache.Remove(target + @"\" + source.Identifier + @"\Measurement.xml");
+					}
 				}
 				else if (!source.IsCompressedArchive && !targetIsLocal)
 				{
@@ -1309,7 +1319,10 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 					}
 
 					// Archive entries are keyed by the full .nsc path, matching the file listing.
-					Cache.Remove(target + @"\" + source.Identifier + ".nsc");
+					lock (CacheLock)
+					{
+						Cache.Remove(target + @"\" + source.Identifier + ".nsc");
+					}
 				}
 				else
 				{
