@@ -167,6 +167,11 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                         this.state.MeasurementIdentifier = ViewModelManager.ViewMeasurement.MeasurementIdentifier;
                         this.state.IsMeasurementRestarted = ViewModelManager.ViewMeasurement.IsMeasurementRestarted;
                     }
+                    else
+                    {
+                        this.state.IsOpen = false;
+                        this.state.IsRunning = false;
+                    }
                 }
                 else
                 {
