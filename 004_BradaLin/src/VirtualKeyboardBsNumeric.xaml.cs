@@ -286,7 +286,7 @@ namespace BradaLin
             }
             if (Math.Abs(Height - height) > 1)
             {
-                Height = height;
+                MinHeight = MaxHeight = Height = height;
                 NavigationRow.Height = new GridLength(thatPartHeight);
             }
         }
@@ -834,15 +834,20 @@ namespace BradaLin
         //--------------------------------------------------
         static void HasVirtualKeyboardPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            // Any FrameworkElement given the property gets the focus handlers. The keyboard then
-            // opens on GotFocus and closes on LostFocus.
+            // Any FrameworkElement given the property as true gets the focus handlers; false
+            // removes them. The keyboard then opens on GotFocus and closes on LostFocus.
             FrameworkElement element = sender as FrameworkElement;
             if (element != null)
             {
-                element.GotFocus += OnGotFocus;
-                element.LostFocus += OnLostFocus;
+                element.GotFocus -= OnGotFocus;
+                element.LostFocus -= OnLostFocus;
+                if ((bool)e.NewValue)
+                {
+                    element.GotFocus += OnGotFocus;
+                    element.LostFocus += OnLostFocus;
+                }
             }
-            if (_textControl != null)
+            if ((_textControl != null) && (_textControl == element) && !(bool)e.NewValue)
             {
                 _textControl.GotFocus -= OnGotFocus;
                 _textControl.LostFocus -= OnLostFocus;
