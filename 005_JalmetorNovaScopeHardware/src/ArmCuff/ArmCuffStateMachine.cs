@@ -260,7 +260,7 @@ internal class ArmCuffStateMachine : IArmCuff
 			case EArmCuffState.Disconnected:
 				this.sleep = 10;
 				// After more than 11 entries into Disconnected, connect requests are dropped. The
-				// counter is never reset here, so the limit covers the whole object lifetime.
+				// counter is reset on entering Idle, so the limit covers attempts since the last connect.
 				if (this.connectRetries++ > 10)
 				{
 					Logger.Info(CultureInfo.InvariantCulture, "ArmCuffStateMachine: unable to connect");
@@ -284,6 +284,7 @@ internal class ArmCuffStateMachine : IArmCuff
 			case EArmCuffState.Idle:
 				// Entering Idle, including after an error, drops any pending measurement request.
 				this.armMeasurementRequest = false;
+				this.connectRetries = 0;
 				break;
 
 			case EArmCuffState.Measuring:
