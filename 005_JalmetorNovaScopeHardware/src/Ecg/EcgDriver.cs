@@ -225,7 +225,7 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
             // afterwards can show a change even when the same request is repeated.
             private set
             {
-               if (value != channels)
+               if (value != channels || cable != EEcgCable.FiveLeads)
                {
                   // Only a 5-lead cable may transmit several ECG channels; anything else keeps one
                   // of I, II or III, checked in that order.
