@@ -605,17 +605,21 @@ public class SocketCommunicator : ICommunicator, IDisposable
     /// <summary>
     /// Compares the received index with the expected one on the 0..255 ring. For example, expected
     /// 0x02 and received 0xFE gives missing 4, an old resend; expected 0xFE and received 0x02 gives
-    /// -252+256=4, also treated as old.
+    /// 252-256=-4, a newer message after missing ones.
     /// </summary>
     private void HandleResend(Message decoded)
     {
         // Test if missing messages
         var missing = expectedMessageIndexNbr - decoded.MessageIndexNbr;
-        // Differences below -127 are folded up by 256 so that a wrap from 0xFF to 0x00 counts as
-        // the next message, not as 255 missing.
+        // Differences below -127 are folded up by 256 and above 127 down by 256, so that a wrap
+        // from 0xFF to 0x00 is judged by the shortest distance on the ring.
         if (missing < -127)
         {
             missing += 256;
+        }
+        else if (missing > 127)
+        {
+            missing -= 256;
         }
 
         if (missing > 0)
@@ -691,6 +695,10 @@ public class SocketCommunicator : ICommunicator, IDisposable
             writeTimeOut = false;
         }
         catch (TimeoutException)
+        {
+            HandleWriteTimeout();
+        }
+        catch (SocketException se) when (se.SocketErrorCode == SocketError.TimedOut)
         {
             HandleWriteTimeout();
         }
