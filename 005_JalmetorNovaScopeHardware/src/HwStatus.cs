@@ -58,7 +58,7 @@ public abstract class HwStatus : IHwStatus
     public int LastErrorId { get; protected internal set; }
 
     /// <summary>Gets the size of this hardware status object in bytes.</summary>
-    public int ObjectSize => LoadBytes(new byte[100]);
+    public int ObjectSize => ConvertToDiskValue().Length;
 
     /// <summary>
     /// Reads fields in the exact order ConvertToDiskValue writes them and returns the bytes
@@ -123,8 +123,9 @@ public static class HwStatusDataFactory
     /// <returns>An object inheriting from <see cref="HwStatus"/>; <b>null</b> if data is invalid or no data is given.</returns>
     public static IHwObject? Create(byte[] inputData, int startIndex, int count)
     {
-        // Also rejects a start index and count running past the input; a zero count yields null.
-        if (count == 0 || inputData.Length < startIndex + count)
+        // Also rejects a start index and count running past the input; a count shorter than the
+        // four-byte type id yields null.
+        if (count < sizeof(int) || inputData.Length < startIndex + count)
         {
             return null;
         }
