@@ -115,8 +115,7 @@ public class HwTimeConverter : IHwTimeConverter
 
                 if (isPortapresTime)
                 {
-                    // The second offset is only set in SetPcbOffset and is never moved forward on
-                    // a wrap.
+                    // The second offset is set in SetPcbOffset and moved forward on a wrap below.
                     absoluteTime = currentPcbTime + portapresOffset;
                 }
                 else
@@ -150,6 +149,15 @@ public class HwTimeConverter : IHwTimeConverter
                             lastLoggedOldSample = abs;
                         }
                     }
+                }
+                else if (diff < -rolloverThreshold)
+                {
+                    absoluteTime += pcbTimeRange;
+                    portapresOffset += pcbTimeRange;
+                }
+                else if (diff > oldSampleThreshold && (abs - portapresOffset) < oldSampleWindow)
+                {
+                    absoluteTime -= pcbTimeRange;
                 }
             }
             finally
