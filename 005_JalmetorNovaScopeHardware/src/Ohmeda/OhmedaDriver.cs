@@ -427,10 +427,10 @@ namespace Jalmetor.NovaScope.Hardware.Ohmeda
          //Now sync active state from Ohmeda
          lock (physiocalActiveLock)
          {
-            // Discards calibration states older than the first systolic timestamp but always keeps
-            // at least one. The row then uses the newest state at or before that sample, or the
+            // Discards calibration states superseded by a later state at or before the first systolic
+            // timestamp but always keeps at least one. The row then uses the newest state at or before that sample, or the
             // oldest known one if all are later.
-            while (physiocalActive.Count > 1 && physiocalActive[0].Item1 < this.timestampFirstSysSample)
+            while (physiocalActive.Count > 1 && physiocalActive[1].Item1 <= this.timestampFirstSysSample)
             {
                physiocalActive.RemoveAt(0);
             }
@@ -750,9 +750,8 @@ namespace Jalmetor.NovaScope.Hardware.Ohmeda
                {
                   this.isSerialPortConnected = false;
                   Logger.Error(ex, ex.Message);
-                  // A write failure stops the loop and rethrows on the background thread, which
-                  // ends the thread and leaves the port unclosed by this loop.
-                  throw;
+                  // A write failure stops the loop, and the port is then closed below.
+                  break;
                }
                finally
                {
