@@ -171,6 +171,7 @@ public static class DriveHelper
             DisconnectNetworkDrive(driveLetter, true);
 
         int  errorCode;
+        string? netUseScript = null;
         try
         {
             // A null value counts as safe, but it is then written as an empty quoted string.
@@ -181,7 +182,7 @@ public static class DriveHelper
                 return -1;
             }
 
-            string netUseScript = Path.GetTempPath() + "mount.bat";
+            netUseScript = Path.GetTempPath() + "mount.bat";
             StreamWriter streamWriter = new StreamWriter(netUseScript, false);
             // Without DHCP the script waits 5 seconds before net use; the process then gets that
             // wait plus 10 seconds, which is 15 s here and 10 s with DHCP.
@@ -198,7 +199,7 @@ public static class DriveHelper
             string scriptContentToLog = string.Empty;
             scriptContentToLog += $"timeout /t {waitTime} /nobreak\r\n";
             // Only the logged copy hides the password; the script file on disk holds it in clear
-            // text.
+            // text until it is deleted in the finally block below.
             scriptContentToLog += $"net use {driveLetter}: \"{networkPath}\" /user:\"{userName}\" \"********\"";
             Logger.Info(string.Format(CultureInfo.InvariantCulture, "DriveHelper: \r\n{0}", scriptContentToLog));
 
@@ -259,6 +260,18 @@ public static class DriveHelper
         {
             Logger.Error (string.Format(CultureInfo.InvariantCulture, "DriveHelper.ConnectNetworkDrive: net use failed ({0})", x.Message));
             errorCode = -1;
+        }
+        finally
+        {
+            try
+            {
+                if (netUseScript != null && File.Exists(netUseScript))
+                    File.Delete(netUseScript);
+            }
+            catch (Exception x)
+            {
+                Logger.Error(string.Format(CultureInfo.InvariantCulture, "DriveHelper.ConnectNetworkDrive: unable to delete script ({0})", x.Message));
+            }
         }
 
         return errorCode;
