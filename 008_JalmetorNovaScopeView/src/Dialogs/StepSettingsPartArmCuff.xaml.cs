@@ -148,14 +148,22 @@ public partial class StepSettingsPartArmCuff : UserControl
 
     private void StepSettingsPartArmCuff_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
-        // Assigned before the properties below are set, so their change callbacks already see the
-        // new details and validate against them.
-        typedDataContext = (e.NewValue as ManeuverStepSettings)?.StepDetails as ArmCuffStepDetails;
+        // Assigned only after the interval and count below are set, so neither is validated against
+        // the other value of the previous details; validation then runs once against the new details.
+        ArmCuffStepDetails? newDetails = (e.NewValue as ManeuverStepSettings)?.StepDetails as ArmCuffStepDetails;
+        typedDataContext = null;
+
+        ArmCuffInterval = newDetails?.ArmCuffInterval.Value ?? TimeSpan.Zero;
+        ArmCuffCount = newDetails?.ArmCuffCount.Value ?? 0;
+
+        typedDataContext = newDetails;
 
         IsArmCuffEnabled = typedDataContext?.ArmCuffEnable ?? false;
 
-        ArmCuffInterval = typedDataContext?.ArmCuffInterval.Value ?? TimeSpan.Zero;
-        ArmCuffCount = typedDataContext?.ArmCuffCount.Value ?? 0;
+        if (typedDataContext is not null)
+        {
+            UpdateIsInError();
+        }
 
         // The whole panel collapses for steps that have no arm-cuff details.
         Visibility = typedDataContext is not null ? Visibility.Visible : Visibility.Collapsed;
