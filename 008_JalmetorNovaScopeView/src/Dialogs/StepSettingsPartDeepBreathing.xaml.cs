@@ -70,6 +70,11 @@ namespace Jalmetor.NovaScope.View.Dialogs
         /// loop.
         /// </summary>
         private bool isSetLockFree = true;
+        /// <summary>
+        /// True while a newly bound step is being shown; the stored times are then only read, not
+        /// written back.
+        /// </summary>
+        private bool isLoadingDataContext;
         
         public StepSettingsPartDeepBreathing()
         {
@@ -400,10 +405,18 @@ namespace Jalmetor.NovaScope.View.Dialogs
             {
                 // Stored milliseconds are shown in seconds rounded to one decimal with banker's
                 // rounding: 4250 ms gives 4.2 and 4350 ms gives 4.4.
-                InhaleTime = Math.Round(typedDataContext.InhaleTime.Value / 1000.0, 1, MidpointRounding.ToEven);
-                ExhaleTime = Math.Round(typedDataContext.ExhaleTime.Value / 1000.0, 1, MidpointRounding.ToEven);
-                // Ratios and rate are derived from the times here, not read from the settings.
-                SetRatioToTimes();
+                isLoadingDataContext = true;
+                try
+                {
+                    InhaleTime = Math.Round(typedDataContext.InhaleTime.Value / 1000.0, 1, MidpointRounding.ToEven);
+                    ExhaleTime = Math.Round(typedDataContext.ExhaleTime.Value / 1000.0, 1, MidpointRounding.ToEven);
+                    // Ratios and rate are derived from the times here, not read from the settings.
+                    SetRatioToTimes();
+                }
+                finally
+                {
+                    isLoadingDataContext = false;
+                }
             }
         }
         
@@ -493,8 +506,11 @@ namespace Jalmetor.NovaScope.View.Dialogs
                 if (typedDataContext != null)
                 {
                     // Seconds back to milliseconds, truncating: 4.2 s is stored as 4200.
-                    typedDataContext.InhaleTime.Value = (int)(InhaleTime * 1000);
-                    typedDataContext.ExhaleTime.Value = (int)(ExhaleTime * 1000);
+                    if (!isLoadingDataContext)
+                    {
+                        typedDataContext.InhaleTime.Value = (int)(InhaleTime * 1000);
+                        typedDataContext.ExhaleTime.Value = (int)(ExhaleTime * 1000);
+                    }
                     
                     CheckForMinimalDuration(this);
                 }
