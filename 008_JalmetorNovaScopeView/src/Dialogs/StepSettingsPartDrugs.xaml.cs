@@ -65,6 +65,7 @@ namespace Jalmetor.NovaScope.View.Dialogs
             {
                 if (e.NewValue is string newValue && drugsStepControl.typedDataContext != null)
                 {
+                    drugsStepControl.IsDrugNameInError = false;
                     if (drugsStepControl.typedDataContext.DrugName != newValue)
                     {
                         drugsStepControl.IsDrugNameInError = IsCorrectString(newValue, "GAT.ConfirmDrugNameText") == false;
@@ -87,6 +88,7 @@ namespace Jalmetor.NovaScope.View.Dialogs
             {
                 if (e.NewValue is string newValue && drugsStepControl.typedDataContext != null)
                 {
+                    drugsStepControl.IsAdministrationInstructionInError = false;
                     if (drugsStepControl.typedDataContext.AdministrationInstruction != newValue)
                     {
                         drugsStepControl.IsAdministrationInstructionInError = IsCorrectString(newValue, "GAT.ConfirmDrugInstructionText") == false;
@@ -126,6 +128,8 @@ namespace Jalmetor.NovaScope.View.Dialogs
         private void StepSettingsPartDrugs_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             typedDataContext = (e.NewValue as ManeuverStepSettings)?.StepDetails as DrugAdministrationStepDetails;
+            IsDrugNameInError = false;
+            IsAdministrationInstructionInError = false;
             // Loads the stored values first; because they equal the settings, the change callbacks
             // skip confirmation.
             DrugName = typedDataContext?.DrugName ?? EmptyTextString;
