@@ -40,12 +40,12 @@ namespace Jalmetor.NovaScope.View.Dialogs
     private void StepSettingsPartSinusMassage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
     {
       // Keeps at most one PropertyChanged subscription alive when the context is replaced.
-      if (e.OldValue is SinusMassageStepDetails oldValue)
+      if (typedDataContext is SinusMassageStepDetails oldValue)
       {
         oldValue.PropertyChanged -= DataContext_PropertyChanged;
       }
 
-      if (e.NewValue is SinusMassageStepDetails newValue)
+      if ((e.NewValue as ManeuverStepSettings)?.StepDetails is SinusMassageStepDetails newValue)
       {
         newValue.PropertyChanged += DataContext_PropertyChanged;
       }
