@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
@@ -24,6 +25,7 @@ namespace Jalmetor.NovaScope.View
         /// together with the grid.
         /// </summary>
         private readonly Collection<GraphControl> graphControls = new();
+        private readonly HashSet<GraphControl> processedGraphControls = new();
         private readonly string id;
         private GraphContainerData? graphContainerData;
         private GraphControl? selectedGraphControl;
@@ -237,6 +239,7 @@ namespace Jalmetor.NovaScope.View
         {
             if (this.selectedGraphControl != null)
             {
+                this.processedGraphControls.Clear();
                 this.ExecuteActionAndProcessLinked(
                     this.selectedGraphControl,
                     this.selectedGraphControl,
@@ -246,9 +249,8 @@ namespace Jalmetor.NovaScope.View
         }
 
         /// <summary>
-        /// Runs the action on one graph, then recurses into every graph linked to it. Only the
-        /// immediate caller is skipped, so in a cycle of three or more linked graphs the recursion
-        /// does not end.
+        /// Runs the action on one graph, then recurses into every graph linked to it. Graphs
+        /// already processed for this event are skipped, so each graph runs the action once.
         /// </summary>
         private void ExecuteActionAndProcessLinked(
             GraphControl graphControlOriginal,
@@ -256,6 +258,11 @@ namespace Jalmetor.NovaScope.View
             EUserEventType userEventType,
             MouseEventArgs? userEventData)
         {
+            if (!this.processedGraphControls.Add(graphControl))
+            {
+                return;
+            }
+
             graphControl.GraphToolAction(
                 userEventType,
                 userEventData);
