@@ -374,11 +374,11 @@ public sealed partial class FourManeuverGraphs
                         // ValueToColor.
                         var multiplier = ValueRangeInterval * 5 / (max - min);
 
-                        // Min was already turned into a log, so this clamp compares a raw value
-                        // with a log bound before taking Log10.
-                        if (useValue < min)
+                        // Min was already turned into a log, so the raw value is clamped to the
+                        // raw bound 10^min before taking Log10.
+                        if (useValue < Math.Pow(10, min))
                         {
-                            useValue = min;
+                            useValue = Math.Pow(10, min);
                         }
 
                         useValue = Math.Log10(useValue);
