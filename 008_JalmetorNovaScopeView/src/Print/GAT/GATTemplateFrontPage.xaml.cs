@@ -190,18 +190,18 @@ namespace Jalmetor.NovaScope.View.Print.GAT
 
         /// <summary>
         /// Collapses entries that share a unit into one row. For example, ["SBP","mmHg"] followed
-        /// by ["DBP","mmHg"] becomes ["SBP, DBP","mmHg"]. Both tests are substring matches, not
-        /// exact ones.
+        /// by ["DBP","mmHg"] becomes ["SBP, DBP","mmHg"]. Units must be equal, and an abbreviation
+        /// matches only a whole entry of the comma-separated list.
         /// </summary>
         private void AddabbreviationsAddList(List<List<string>> addabbreviationsList)
         {
             var dictionaryWithoutDoubles = new List<List<string>>();
             foreach (var abbreviation in addabbreviationsList)
             {
-                // This finds existing rows whose unit contains the new unit and whose abbreviation
-                // text does not yet contain the new abbreviation.
+                // This finds existing rows whose unit equals the new unit and whose abbreviation
+                // list does not yet hold the new abbreviation.
                 var match = dictionaryWithoutDoubles.Where(c =>
-                    c[1].Contains(abbreviation[1]) && !c[0].Contains(abbreviation[0]));
+                    c[1] == abbreviation[1] && !c[0].Split(new[] { ", " }, StringSplitOptions.None).Contains(abbreviation[0]));
                 // A merge happens only on exactly one match. With none or several, the entry is
                 // added as a new row instead.
                 if (match.Count() == 1)
@@ -211,7 +211,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                     // taken from the caller's list, so the caller's entry changes too.
                     al[0] = al[0] + ", " + abbreviation[0];
                 }
-                else if (!dictionaryWithoutDoubles.Any(c => c[0].Contains(abbreviation[0])))
+                else if (!dictionaryWithoutDoubles.Any(c => c[0].Split(new[] { ", " }, StringSplitOptions.None).Contains(abbreviation[0])))
                 {
                     dictionaryWithoutDoubles.Add(abbreviation);
                 }

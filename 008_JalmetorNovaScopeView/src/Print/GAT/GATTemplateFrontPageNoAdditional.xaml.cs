@@ -193,9 +193,9 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             var addabbreviationsListCopy = new List<List<string>>();
             foreach (var abbreviation in addabbreviationsList) 
             {
-                // The matching uses substring Contains, not equality. A unit or abbreviation that
-                // is contained in a longer one counts as a match.
-                var duplicateUnits = addabbreviationsListCopy.Where(c => c[1].Contains(abbreviation[1]) && !c[0].Contains(abbreviation[0]));
+                // Units must be equal, and an abbreviation matches only a whole entry of the
+                // comma-separated list.
+                var duplicateUnits = addabbreviationsListCopy.Where(c => c[1] == abbreviation[1] && !c[0].Split(new[] { ", " }, StringSplitOptions.None).Contains(abbreviation[0]));
                 // The merge happens only when exactly one existing row matches. With two or more
                 // matches the entry falls through to the add-if-new check instead.
                 if (duplicateUnits.Count() == 1)
@@ -205,7 +205,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                     // list objects as the input.
                     duplicateUnit[0] += ", " + abbreviation[0];
                 }
-                else if(!addabbreviationsListCopy.Any(c => c[0].Contains(abbreviation[0])))
+                else if(!addabbreviationsListCopy.Any(c => c[0].Split(new[] { ", " }, StringSplitOptions.None).Contains(abbreviation[0])))
                 {
                     // An abbreviation already present in some row is skipped, so repeated tables
                     // add nothing twice.

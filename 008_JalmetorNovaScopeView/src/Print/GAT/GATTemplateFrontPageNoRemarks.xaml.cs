@@ -164,9 +164,9 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             var abbreviationList = new List<List<string>>();
             foreach (var abbreviation in addabbreviationsList)
             {
-                // Matching uses substring Contains, not equality, so a unit or abbreviation
-                // contained in another one also counts as a match.
-                var removeduplicates = from c in abbreviationList where c[1].Contains(abbreviation[1]) && !c[0].Contains(abbreviation[0]) select c;
+                // Units must be equal, and an abbreviation matches only a whole entry of the
+                // comma-separated list.
+                var removeduplicates = from c in abbreviationList where c[1] == abbreviation[1] && !c[0].Split(new[] { ", " }, StringSplitOptions.None).Contains(abbreviation[0]) select c;
                 // Merging happens only when exactly one existing row matches; with several matches
                 // the pair is added only if its abbreviation is not already present.
                 if (removeduplicates.Count() == 1)
@@ -174,7 +174,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                     List<string> contentList = removeduplicates.First();
                     contentList[0] = contentList[0] + ", " + abbreviation[0];
                 }
-                else if (!abbreviationList.Any(c => c[0].Contains(abbreviation[0])))
+                else if (!abbreviationList.Any(c => c[0].Split(new[] { ", " }, StringSplitOptions.None).Contains(abbreviation[0])))
                 {
                     abbreviationList.Add(abbreviation);
                 }
