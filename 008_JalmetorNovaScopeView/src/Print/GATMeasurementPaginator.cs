@@ -177,7 +177,7 @@ public sealed class GATMeasurementPaginator : CustomPaginator
             {
                 var count = responseToDrugAdministration.ManeuverResults.ManeuverStepResults.Count;
                 // A drug administration with 6 to 9 steps adds a page for every occurrence except
-                // the first. A count of exactly 10 matches neither branch and adds nothing.
+                // the first. A count of 10 or more is counted with the longer runs.
                 if (count > 5 && count < 10)
                 {
                     if (index != 1)
@@ -185,19 +185,19 @@ public sealed class GATMeasurementPaginator : CustomPaginator
                         result++;
                     }
                 }
-                else if (responseToDrugAdministration.ManeuverResults.ManeuverStepResults.Count > 10)
+                else if (responseToDrugAdministration.ManeuverResults.ManeuverStepResults.Count >= 10)
                 {
                     // Extra steps past 9 form table blocks of 4, and two blocks share a page, so
-                    // this rounds the block count up to pages. For 19 steps, (19 - 9) / 4 = 2
-                    // blocks, which is 1 page. For 23 steps, 3 blocks, which is 2 pages.
-                    var extraStepsToAdd = (responseToDrugAdministration.ManeuverResults.ManeuverStepResults.Count - 9) / 4;
+                    // this rounds the block count up to pages. For 10 steps, 1 block, which is 1
+                    // page. For 19 steps, 3 blocks, which is 2 pages.
+                    var extraStepsToAdd = (responseToDrugAdministration.ManeuverResults.ManeuverStepResults.Count - 9 + 3) / 4;
                     result += extraStepsToAdd % 2 == 0 ? extraStepsToAdd / 2 : (extraStepsToAdd + 1) / 2;
                 }
 
                 index++;
             }
 
-            if (executedResponseToDrugAdministration.Any() && executedResponseToDrugAdministration[0].ManeuverResults.ManeuverStepResults.Count > 10)
+            if (executedResponseToDrugAdministration.Any() && executedResponseToDrugAdministration[0].ManeuverResults.ManeuverStepResults.Count >= 10)
             {
                 result += (executedResponseToDrugAdministration.Count == 1 ? 1 : executedResponseToDrugAdministration.Count - 1);
             }
