@@ -88,6 +88,7 @@ namespace Jalmetor.NovaScope.View.Print
                     iImg.CacheOption = BitmapCacheOption.OnLoad;
                     iImg.EndInit();
                 }
+                img.Dispose();
 
                 Image i = new Image() { Source = iImg };
                 // Measure and Arrange are called by hand because the Image is never part of a
