@@ -1804,7 +1804,7 @@ namespace Jalmetor.NovaScope.View.Print
                      {
                         if (directoryFullName.StartsWith(FactorySettings.Instance.PdfRootDirectory))
                         {
-                           directoryFullName = Path.Combine(viewMeasurement.ActiveMeasurement?.MeasurementStorageDirectory ?? string.Empty, PDFPrinterName);
+                           directoryFullName = Path.Combine(FactorySettings.Instance.MeasurementRootDirectory, viewMeasurement.ActiveMeasurement?.MeasurementStorageDirectory ?? string.Empty, PDFPrinterName);
                            if (!Directory.Exists(directoryFullName))
                            {
                               Directory.CreateDirectory(directoryFullName);
@@ -1861,10 +1861,11 @@ namespace Jalmetor.NovaScope.View.Print
                      catch (Exception exc)
                      {
                         Logger.Error($"{nameof(PrintToFile)} {exc.ToString()}");
+                        document.Close();
                         File.Delete(fileToWrite);
                         var printFailed = LanguageStore.Instance.GetFormattedString("PrintWindow.PrintMeasurement", string.Empty) + " " + LanguageStore.Instance.GetFormattedString("PrintWindow.Status.OutOfMemory", string.Empty);
                         MessageBox.Show(LanguageStore.Instance.GetFormattedString("PrintWindow.TooHighException", string.Empty), printFailed);
-                        return finalOutputFile;
+                        return string.Empty;
                      }
                   }
 
@@ -2176,7 +2177,7 @@ namespace Jalmetor.NovaScope.View.Print
          // Printable width in mm is the page width minus both side margins, reduced to the share
          // of the graph used for the signal.
          var pageWidth = this.GeneratePageSize().Width / DotsPerMm - (2 * (isPortraitOrientation ? marginPortraitInMm : marginLandscapeInMm));
-         var printThis = CreatePaginator();
+         using var printThis = CreatePaginator();
          printThis.DetermineSignalPartOfGraph();
          pageWidth *= printThis.SignalPartOfGraph;
 
