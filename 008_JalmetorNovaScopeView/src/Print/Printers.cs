@@ -38,7 +38,7 @@ namespace Jalmetor.NovaScope.View.Print
                                                                               !name.Contains("XPS");
                                                                    }).ToList());
                 }
-                catch (AccessViolationException)
+                catch (Exception e) when (e is AccessViolationException || e is UnauthorizedAccessException || e is PrintSystemException)
                 {
                     // If access to the queues is denied, an empty list is returned instead of an
                     // exception being thrown.
