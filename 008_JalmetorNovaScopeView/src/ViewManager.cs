@@ -160,7 +160,7 @@ namespace Jalmetor.NovaScope.View
                     try
                     {
                         var dialog = this.activeDialogs.Peek();
-                        Logger.Info($"Navigation: Closing dialog of type {dialog.Content.GetType()}");
+                        Logger.Info($"Navigation: Closing dialog of type {dialog.Content?.GetType()}");
                         dialog.DialogResult = dialogResult;
                         dialog.Close();
                     }
@@ -286,12 +286,12 @@ namespace Jalmetor.NovaScope.View
             ;
         }
         /// <summary>
-        /// The content is created before the dispatch, so it may be built on the calling thread.
-        /// Its values are read after the modal dialog has closed.
+        /// The content is created on the UI thread, or on the calling thread only when there is no
+        /// dispatcher. Its values are read after the modal dialog has closed.
         /// </summary>
         public bool ShowHisAdditionalInformationWindow(out string operatorId, out string reason)
         {
-            var content = new HisAdditionalInformationDialog(this);
+            var content = this.Dispatch(() => new HisAdditionalInformationDialog(this)) ?? new HisAdditionalInformationDialog(this);
 
             bool result =
                 this.Dispatch(() =>
@@ -598,7 +598,10 @@ namespace Jalmetor.NovaScope.View
                     if (viewModel != null)
                     {
                         viewModel.DialogArguments = null;
-                        viewModel.IsActive = false;
+                        if (viewModel != this.ActiveViewModel)
+                        {
+                            viewModel.IsActive = false;
+                        }
                     }
                     control.DataContext = null;
                 }
