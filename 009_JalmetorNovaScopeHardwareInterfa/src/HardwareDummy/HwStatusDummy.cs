@@ -42,9 +42,9 @@ namespace Jalmetor.NovaScope.HardwareInterface.HardwareDummy
             get
             {
                 // Loading a 100-byte buffer yields the byte count LoadBytes consumes: 4+1+4+4+1+8
-                // = 22. It also runs the setters with the buffer's values.
+                // = 22. It runs the setters of a scratch instance with the buffer's values.
                 var bytes = new byte[100];
-                return this.LoadBytes(bytes);
+                return new HwStatusDummy().LoadBytes(bytes);
             }
         }
 
@@ -136,7 +136,22 @@ namespace Jalmetor.NovaScope.HardwareInterface.HardwareDummy
         }
 
         /// <inheritdoc/>
-        public IHwStatus DeepCopy() => new HwStatusDummy();
+        public IHwStatus DeepCopy() => new HwStatusDummy(this);
+
+        /// <summary>
+        /// Initializes a new instance of the HwStatusDummy class as a copy of another instance.
+        /// </summary>
+        /// <param name="source">The instance to copy</param>
+        private HwStatusDummy(HwStatusDummy source)
+        {
+            this.ObjectTypeId = source.ObjectTypeId;
+            this.ActiveSystemTime = source.ActiveSystemTime;
+            this.communicationStatus = source.communicationStatus;
+            this.IsBusy = source.IsBusy;
+            this.AbsoluteTime = source.AbsoluteTime;
+            this.CurrentWarningId = source.CurrentWarningId;
+            this.LastErrorId = source.LastErrorId;
+        }
 
         /// <summary>
         /// Called to dispose
