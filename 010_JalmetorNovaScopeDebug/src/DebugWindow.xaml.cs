@@ -499,12 +499,15 @@ namespace Jalmetor.NovaScope.Debug
         }
 
         /// <summary>
-        /// Throws on text that is not a number. A value of 0 later causes a modulo-by-zero in
+        /// Ignores text that is not a number, and ignores 0, which would cause a modulo-by-zero in
         /// EndDraw.
         /// </summary>
         private void OnBtnSetPoint_Click(object sender, RoutedEventArgs e)
         {
-            DebugData.Instance.FrameRate.SetPointHz = Convert.ToInt32(this.TxtFrameRateSet.Text, CultureInfo.InvariantCulture);
+            if (int.TryParse(this.TxtFrameRateSet.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var setPointHz) && setPointHz != 0)
+            {
+                DebugData.Instance.FrameRate.SetPointHz = setPointHz;
+            }
         }
 
         private void ButtonRestart_Click(object sender, RoutedEventArgs e)
