@@ -50,9 +50,12 @@ namespace Jalmetor.Algorithms.ModelFlow
             // Runs after the chained constructor, so the first access to Inputs here resolves the
             // DLL and maps the native inputs; on an instance built through the other constructor
             // these slots keep whatever the native structure holds.
-            CalibratePressureCalSetReadSlot = 1;
-            CalibratePressureCalSetWriteSlot = 1;
-            CalibratePressureCalResetSlot = 0;
+            if (Inputs != null)
+            {
+                CalibratePressureCalSetReadSlot = 1;
+                CalibratePressureCalSetWriteSlot = 1;
+                CalibratePressureCalResetSlot = 0;
+            }
         }
 
         /// <summary>
