@@ -177,6 +177,10 @@ public sealed partial class GraphControl : UserControl,
         {
             this.graphData.Draw -= this.OnGraphData_Draw;
         }
+        else
+        {
+            this.bitmapTaskCancelSource = new CancellationTokenSource();
+        }
 
         // Subscribe to the new GraphData if there is one.
         this.graphData = newGraphData;
