@@ -69,6 +69,7 @@ namespace Jalmetor.NovaScope.Graph.Layer
             this.cursorLine.X1 = this.cursorLine.X2 = cursorXPixel;
             this.cursorLine.Y1 = this.DrawArea.Top;
             this.cursorLine.Y2 = this.DrawArea.Bottom;
+            this.cursorLine.Visibility = Visibility.Visible;
 
             this.cursorLabel.Content = this.Cursor.Cursor?.Label;
             // The label is rotated 270 degrees so it reads upwards along the vertical line.
