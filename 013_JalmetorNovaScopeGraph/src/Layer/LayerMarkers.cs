@@ -199,12 +199,17 @@ namespace Jalmetor.NovaScope.Graph.Layer
                         // vertically; longer text is cut with an ellipsis.
                         gm.TextBlock.Width = DrawArea.Bottom - DrawArea.Top;
 
-                        Color markerColor = gm.Value.Selected ? Colors.Blue : MarkerColors.MarkerTypeToColor(gm.Value.MarkerType);
+                        bool strokeSelected = (gm.Line.Stroke as SolidColorBrush)?.Color == Colors.Blue;
                         // A new brush is built only when selection changes the colour, which
                         // avoids allocating brushes on every update.
-                        if (markerColor != (gm.Line.Stroke as SolidColorBrush)?.Color)
+                        if (gm.Value.Selected != strokeSelected)
                         {
-                            gm.Line.Stroke = new SolidColorBrush(markerColor);
+                            var printMode = (canvas.DataContext as GraphData)?.IsPrintMode ??
+                                            (canvas.DataContext.GetType().FullName?.Contains(
+                                                "Jalmetor.NovaScope.View.Print.TemplateData") ?? false);
+                            gm.Line.Stroke = gm.Value.Selected
+                                ? new SolidColorBrush(Colors.Blue)
+                                : MarkerColors.MarkerTypeColorBrushBrightness(gm.Value.MarkerType, printMode ? -0.9f : 0);
                             gm.Line.Stroke.Freeze();
                             gm.TextBlock.FontWeight = FontWeights.ExtraLight;
                             // This reassigns the current foreground, so the label colour does not
