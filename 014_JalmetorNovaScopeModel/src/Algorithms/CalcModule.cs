@@ -328,7 +328,8 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 if (continuousDataBuffer != null)
                 {
                     continuousDataBuffer.SafeDataBuffer = newDataIn;
-                    this.DataInContinuous.Add(continuousDataBuffer);
+                    if (!this.DataInContinuous.Contains(continuousDataBuffer))
+                        this.DataInContinuous.Add(continuousDataBuffer);
                 }
             }
 
