@@ -155,9 +155,9 @@ namespace Jalmetor.NovaScope.Model.Algorithms
             x0 = 0;
 
             // Solve linear equation
-            double a = ((y1 - y0) * (x0 - x2) + (y2 - y0) * (x1 - x0)) / ((x0 - x2) * (x1 * x1 - x0 * x0) + (x1 - x0) * (x2 * x2 - x0 * x0));
-            double b = (y1 - y0 - a * (x1 * x1 - x0 * x0)) / (x1 - x0);
-            double c = y0 - a * x0 * x0 - b * x0;
+            double a = (x1 == x0) ? 0 : ((y1 - y0) * (x0 - x2) + (y2 - y0) * (x1 - x0)) / ((x0 - x2) * (x1 * x1 - x0 * x0) + (x1 - x0) * (x2 * x2 - x0 * x0));
+            double b = (x1 == x0) ? (y2 - y1) / (x2 - x1) : (y1 - y0 - a * (x1 * x1 - x0 * x0)) / (x1 - x0);
+            double c = (x1 == x0) ? y1 - b * x1 : y0 - a * x0 * x0 - b * x0;
 
             // Transform timestamps back to original time values
             x0 = this.lastSamples[0].X;
