@@ -118,7 +118,7 @@ namespace Jalmetor.NovaScope.Model.CRT
                             // returns no optimisation values, so the step's averages come out NaN
                             // and it is excluded from the conclusion.
                             if (!double.TryParse(
-                                    step.Attribute(ChangeoverTimestampXAttributeName).Value, NumberStyles.Any, CultureInfo.InvariantCulture,
+                                    step.Attribute(ChangeoverTimestampXAttributeName)?.Value, NumberStyles.Any, CultureInfo.InvariantCulture,
                                     out changeoverTimestamp))
                             {
                                 changeoverTimestamp = double.NaN;
