@@ -618,7 +618,8 @@ namespace Jalmetor.NovaScope.Model
                 nextStartTimeRecordingMarker = firstMarker.MarkerTime;
                 // The first end tracked is the earliest EndTime after the first start. Later ends
                 // are found by stepping to the next larger EndTime.
-                nextEndTimeRecordingMarker = recordingMarkers.Where(x => x.EndTime > nextStartTimeRecordingMarker).Min(m => m.EndTime);
+                if (recordingMarkers.Any(x => x.EndTime > nextStartTimeRecordingMarker))
+                    nextEndTimeRecordingMarker = recordingMarkers.Where(x => x.EndTime > nextStartTimeRecordingMarker).Min(m => m.EndTime);
             }
 
             // The file is overwritten (append false) and written as UTF-8 through a 655360-byte
