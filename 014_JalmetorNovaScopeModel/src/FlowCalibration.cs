@@ -13,6 +13,7 @@ namespace Jalmetor.NovaScope.Model
         private readonly Stopwatch stablePressureTimeout;
         private readonly TimeSpan timeOutStablePressure = TimeSpan.FromMinutes(2);
         private bool physiocalBefore;
+        private bool cuffSwitchingBefore;
 
         /// <summary>
         /// Initialize the Rfolow calibration down below
@@ -121,6 +122,7 @@ namespace Jalmetor.NovaScope.Model
         {
             this.physiocalBefore = this.nibpmInstrument.PhysiocalEnabled;
             this.nibpmInstrument.PhysiocalEnabled = false;
+            this.cuffSwitchingBefore = this.nibpmInstrument.IsCuffSwitchingEnabled;
             this.nibpmInstrument.IsCuffSwitchingEnabled = false;
 
             this.CalcAverageCO?.Start();
@@ -146,6 +148,11 @@ namespace Jalmetor.NovaScope.Model
             if (this.physiocalBefore)
             {
                 this.nibpmInstrument.PhysiocalEnabled = this.physiocalBefore;
+            }
+
+            if (this.cuffSwitchingBefore)
+            {
+                this.nibpmInstrument.IsCuffSwitchingEnabled = this.cuffSwitchingBefore;
             }
         }
     }
