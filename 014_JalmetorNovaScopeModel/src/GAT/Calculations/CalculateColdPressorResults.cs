@@ -16,8 +16,9 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
         internal static void Calculate(ExecutedManeuver executedManeuver, List<Signal> signals)
         {
-            // index tracks the absolute step position so the switch on it selects the row label.
-            var index = CalculateBaselineIndex.Calculate(executedManeuver);
+            // index tracks the absolute step position; its offset from the baseline selects the row label.
+            var baselineIndex = CalculateBaselineIndex.Calculate(executedManeuver);
+            var index = baselineIndex;
 
             foreach (var executedSerializableManeuverStep in executedManeuver.ExecutedManeuverSteps.Skip(index))
             {
@@ -26,9 +27,9 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                 switch (executedSerializableManeuverStep.StepType)
                 {
                     case EGATManeuverStepType.TimeControlled:
-                        // Only positions 0, 1 and 2 get a label; steps at any other position add
-                        // no row.
-                        switch (index)
+                        // Only positions 0, 1 and 2 from the baseline get a label; steps at any other
+                        // position add no row.
+                        switch (index - baselineIndex)
                         {
                             case 0:
                                 stepDescription = LanguageStore.Instance.GetFormattedString(
@@ -61,7 +62,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                 index++;
             }
 
-            // Row 0 is assumed to be the baseline; this holds only when the step at index 0
+            // Row 0 is assumed to be the baseline; this holds only when the baseline step
             // produced a row.
             if (executedManeuver.ManeuverResults.ManeuverStepResults.Any())
             {
