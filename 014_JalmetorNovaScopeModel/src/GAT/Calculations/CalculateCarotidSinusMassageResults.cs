@@ -162,7 +162,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                 carotidSinusMassageManeuverStepResults.RRIntervals = signals
                     .FirstOrDefault(x => x.SignalIdentifier == ESignalIdentifier.IbiAP)
                     ?.LargeList.GetSourceValuesAt(executedManeuverStep.TimeInTicks, nextExecutedManeuverStep.TimeInTicks)
-                    .Select(x => (double) x).ToArray().Max() ?? double.NaN;
+                    .Select(x => (double) x).DefaultIfEmpty(double.NaN).Max() ?? double.NaN;
 
             return carotidSinusMassageManeuverStepResults;
         }

@@ -263,10 +263,14 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                 // otherwise RRIntervals of both results keep their default.
                 if (rrIntervalSignal?.LargeList.GetSourceValues(0, 10).Any() == true)
                 {
-                    // Min and Max throw on an empty array, which GetRrValues returns when no
-                    // non-NaN RR sample lies within the cycle.
-                    minimumRrIntervals.Add(GetRrValues(response.BeginTimeInTicks, response.EndTimeInTicks, signals).Min());
-                    maximumRrIntervals.Add(GetRrValues(response.BeginTimeInTicks, response.EndTimeInTicks, signals).Max());
+                    // GetRrValues returns an empty array when no non-NaN RR sample lies within the
+                    // cycle; such a cycle adds no RR minimum or maximum.
+                    double[] rrValues = GetRrValues(response.BeginTimeInTicks, response.EndTimeInTicks, signals);
+                    if (rrValues.Length > 0)
+                    {
+                        minimumRrIntervals.Add(rrValues.Min());
+                        maximumRrIntervals.Add(rrValues.Max());
+                    }
                 }
 
                 resultsForMinimumFiveCycleAverage.Add(commonSingleValuesOfSignalManeuverStepResultsForMin);
@@ -335,12 +339,12 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
 
             List<DeepBreatingResponse> allResponses = [];
 
-            if (maximaIndices.Count < 1 || minimaIndices.Count == 0)
+            if (maximaIndices.Count < 2 || minimaIndices.Count == 0)
                 return allResponses;
 
             // Average peak-to-peak spacing in timestamp units, used to extrapolate the start of
             // the first cycle and the end of the last. With peaks at 1000, 2000 and 4000 this
-            // gives (4000 - 1000) / 2 = 1500. With a single peak the divisor is zero.
+            // gives (4000 - 1000) / 2 = 1500. At least two peaks are present here.
             double approxDelta = (allTimestamps[maximaIndices[maximaIndices.Count - 1]] - allTimestamps[maximaIndices[0]]) / (maximaIndices.Count - 1); // first max to last max
             long beginTimeInTicks;
 
