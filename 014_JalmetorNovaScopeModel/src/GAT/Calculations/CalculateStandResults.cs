@@ -101,10 +101,10 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                                         AddWithinSecondsStand(baseLineResult, executedManeuver, signals, executedManeuverStep, 180);
                                     }
 
-                                    // A stand lasting 180 s or more gets a second "within" window
+                                    // A stand lasting more than 180 whole seconds gets a second "within" window
                                     // covering the whole step. Its length is above 180, so it
                                     // takes the Total descriptions.
-                                    if (lengthStepInSeconds.TotalSeconds >= 180)
+                                    if ((int)lengthStepInSeconds.TotalSeconds > 180)
                                     {
                                         AddWithinSecondsStand(baseLineResult, executedManeuver, signals, executedManeuverStep, (int)lengthStepInSeconds.TotalSeconds);
                                     }
