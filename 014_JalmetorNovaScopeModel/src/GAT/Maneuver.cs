@@ -390,7 +390,7 @@ namespace Jalmetor.NovaScope.Model.GAT
         {
             // A new thread is created unless the current one is running or sleeping. A thread that
             // has finished cannot be restarted, so it is replaced.
-            if (this.gatThread == null || (this.gatThread.ThreadState != System.Threading.ThreadState.Running &&  this.gatThread.ThreadState != System.Threading.ThreadState.WaitSleepJoin))
+            if (this.gatThread == null || ((this.gatThread.ThreadState & ~System.Threading.ThreadState.Background) != System.Threading.ThreadState.Running &&  (this.gatThread.ThreadState & ~System.Threading.ThreadState.Background) != System.Threading.ThreadState.WaitSleepJoin))
             {
                 this.gatThread = new Thread(this.DoThread);
                 this.gatThread.IsBackground = true;
@@ -417,8 +417,8 @@ namespace Jalmetor.NovaScope.Model.GAT
 
                 this.gatThread.Start();
             }
-            else if (this.gatThread.ThreadState != System.Threading.ThreadState.Running &&
-                     this.gatThread.ThreadState != System.Threading.ThreadState.WaitSleepJoin)
+            else if ((this.gatThread.ThreadState & ~System.Threading.ThreadState.Background) != System.Threading.ThreadState.Running &&
+                     (this.gatThread.ThreadState & ~System.Threading.ThreadState.Background) != System.Threading.ThreadState.WaitSleepJoin)
             {
                 this.gatThread.Start();
             }
