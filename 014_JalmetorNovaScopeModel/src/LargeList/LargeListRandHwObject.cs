@@ -30,7 +30,7 @@ public abstract class LargeListRandHwObject : LargeListRandom<IHwObject, IHwObje
     }
 
     /// <summary>
-    /// This returns the buffer itself, a slice read from disk, or both joined. indexOffset is the
+    /// This returns a copy of the buffer, a slice read from disk, or both joined. indexOffset is the
     /// source index of the first element returned, and it stays -1 if the lock is not obtained.
     /// </summary>
     internal ICollection<IHwObject> GetSourceValues(int startIndex, int endIndex, out int indexOffset)
@@ -45,7 +45,7 @@ public abstract class LargeListRandHwObject : LargeListRandom<IHwObject, IHwObje
                 {
                     // When the whole range is in memory, the entire buffer is returned and not
                     // trimmed to endIndex. Callers must use indexOffset to locate their samples.
-                    returnValues = SourceDataBuffer;
+                    returnValues = SourceDataBuffer.ToList();
                     indexOffset = SourceDataCountOnlyOnDisk;
                 }
                 else if (startIndex < SourceDataCountOnlyOnDisk && endIndex < SourceDataCountOnlyOnDisk)
