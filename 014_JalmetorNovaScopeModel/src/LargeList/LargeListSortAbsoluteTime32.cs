@@ -110,8 +110,11 @@ public sealed class LargeListSortAbsoluteTime32 : LargeListBase<int>, ILargeList
                 var startIndex = Container.XData.FindSourceIndex(startXValue);
                 var endIndex = Container.XData.FindSourceIndex(endXValue, false);
 
-                if (endIndex > SourceDataCount)
+                if (endIndex >= SourceDataCount)
+                {
                     Logger.Error(CultureInfo.InvariantCulture, "LargeListSortAbsoluteTime: GetSourceValuesAt, endIndex was bigger than SourceDataCount ({0})", Filename);
+                    endIndex = SourceDataCount - 1;
+                }
 
                 var length = endIndex - startIndex + 1;
                 if (length > 0)
@@ -394,7 +397,7 @@ public sealed class LargeListSortAbsoluteTime32 : LargeListBase<int>, ILargeList
             var value = GetStoredValue(lowerIndex);
             // Results are complemented insertion points. The returnHighest flag picks the index
             // above or below a value that is not present.
-            if (returnHighest) return relativeTime <= value || highIndex <= SourceDataCountOnlyOnDisk ? ~highIndex : ~(highIndex + 1);
+            if (returnHighest) return relativeTime <= value || highIndex >= SourceDataCountOnlyOnDisk ? ~highIndex : ~(highIndex + 1);
             return relativeTime >= value || lowerIndex <= 0 ? ~lowerIndex : ~(lowerIndex - 1);
         }
 
