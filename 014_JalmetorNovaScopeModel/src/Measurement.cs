@@ -149,7 +149,7 @@ namespace Jalmetor.NovaScope.Model
             ActiveApplication = application;
 
             measurementIdentifier = identifier;
-            measurementStorageDirectory = new DirectoryInfo(storageDirectory).Name;
+            measurementStorageDirectory = new DirectoryInfo(storageDirectory).FullName;
             MeasurementStorageRoot = new DirectoryInfo(storageDirectory).Parent?.FullName ?? string.Empty;
             measurementIdentifier.Equals(measurementStorageDirectory);
             PatientData = patientSettings;
