@@ -183,6 +183,8 @@ namespace Jalmetor.NovaScope.Model
             {
                 versionMinor = minor;
             }
+
+            reader.Skip();
         }
 
 
