@@ -116,10 +116,10 @@ namespace Jalmetor.NovaScope.Model
                             var offset = TimeConverter.DateTimeToAbsoluteTime(Settings.SettingsManager.Instance
                                              .GetSettingOnly<Settings.RegionalSettings>(
                                                  "RegionalSettings").CurrentTimeZoneNow) - pauseMoment;
-                            // In other modes the paused length is added to the offset, so playback
-                            // picks up where it stopped. For example, pausing for 2 s adds 20000
+                            // In other modes the paused length is subtracted from the offset, so playback
+                            // picks up where it stopped. For example, pausing for 2 s subtracts 20000
                             // units.
-                            playbackOffsetUnits += offset;
+                            playbackOffsetUnits -= offset;
                         }
                     }
                 }
