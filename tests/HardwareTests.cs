@@ -55,6 +55,56 @@ public class HardwareTests
         Assert.Equal(ESystemCommand.SendStatusRequest, after[0].SystemCommand);
     }
 
+    [Fact]
+    public void AnIndexThatWrapsPastFfAfterAGapAsksForTheSkippedMessages()
+    {
+        int port = FreePortPair();
+        using var board = new SocketCommunicator(new PortConfig(port.ToString(CultureInfo.InvariantCulture), 0, string.Empty, "127.0.0.1"), isClient: false);
+        using var pc = new SocketCommunicator(new PortConfig(port.ToString(CultureInfo.InvariantCulture), 0, string.Empty, "127.0.0.1"), isClient: true);
+        Connect(board);
+        Connect(pc);
+
+        // 0x7F and 0xFE bring the expected index to 0xFF; 0x02 then skips 0xFF, 0x00 and 0x01.
+        using (var peer = new UdpClient())
+        {
+            foreach (byte index in new byte[] { 0x7F, 0xFE, 0x02 })
+            {
+                Collection<byte> body = [index, (byte)ESignalSourceIdentifier.Ecg | (byte)EHwCommand.ReceiveLiteralCommand, 0x41];
+                body.Add(MessageCrc.CreateCrc(body));
+                List<byte> frame = [0x02];
+                foreach (var b in body)
+                {
+                    frame.AddRange(b is 0x02 or 0x03 or 0xFF ? [0xFF, (byte)(b ^ 0xFF)] : [b]);
+                }
+
+                frame.Add(0x03);
+                peer.Send(frame.ToArray(), frame.Count, new IPEndPoint(IPAddress.Loopback, port));
+            }
+        }
+
+        Assert.Equal(3, Receive(board, 3).Count);
+        board.WriteBuffer(Heartbeat());
+
+        var resends = Receive(pc, 4).Where(m => m.Device == ESignalSourceIdentifier.Resend).ToList();
+        Assert.Equal(3, resends.Count);
+        Assert.Equal(new byte[] { 0xFF, 0x00, 0x01 }, resends[2].MessageData);
+    }
+
+    [Fact]
+    public void ReadingTheSizeOfAStatusKeepsItsFieldsAndAShortRecordIsRejected()
+    {
+        // Base layout: type id (4), busy (1), warning (4), error (4), state (1), time (8); the board adds 13.
+        var data = new byte[35];
+        BitConverter.GetBytes((int)ESignalSourceIdentifier.ExpansionBoard).CopyTo(data, 0);
+        BitConverter.GetBytes(9).CopyTo(data, 9);
+        var status = new ExpansionBoardStatus(data);
+
+        Assert.Equal(35, status.ObjectSize);
+        Assert.Equal(9, status.LastErrorId);
+        Assert.Equal((int)ESignalSourceIdentifier.ExpansionBoard, status.ObjectTypeId);
+        Assert.Null(HwStatusDataFactory.Create(new byte[3], 0, 3));
+    }
+
     private static Message Heartbeat() =>
         new(ESignalSourceIdentifier.ExpansionBoard, (byte)ESystemCommand.SendStatusRequest, [0]);
 

@@ -43,7 +43,10 @@ public sealed class Hl7Tests : IDisposable
         SpinWait.SpinUntil(() => hl7.ListenerStatus == EHisListenerState.Stopped, 5000);
         heldOpen.ForEach(c => c.Dispose());
         his.Stop();
-        Directory.Delete(directory, true);
+        if (Directory.Exists(directory))
+        {
+            Directory.Delete(directory, true);
+        }
     }
 
     [Fact]
@@ -58,6 +61,35 @@ public sealed class Hl7Tests : IDisposable
         Assert.Equal(("4711", "Müller", "Hans", "19650412", EPatientSex.Male, "ECG"),
             (item.PatientId, item.PatientFamilyName, item.PatientGivenName, item.PatientBirthDate, item.PatientSexAsSex, item.RequestedProcedureId));
         Assert.Same(item, hl7.GetWorkItemById(item.WorkItemId));
+    }
+
+    [Fact]
+    public void StopWhenAlreadyStoppedLeavesTheListenerStopped()
+    {
+        hl7.StopListening();
+        Assert.True(SpinWait.SpinUntil(() => hl7.ListenerStatus == EHisListenerState.Stopped, 5000));
+
+        hl7.StopListening();
+
+        Assert.Equal(EHisListenerState.Stopped, hl7.ListenerStatus);
+    }
+
+    [Fact]
+    public void CleaningAnOldOrderKeepsTheFileItSharesWithALaterOrder()
+    {
+        var now = DateTime.Now;
+        string message = Order(now.AddDays(-2).ToString("yyyyMMddHHmmss"), "4711") +
+            "ORC|NW|PLACER2|FILLER2\r" +
+            $"OBR|2|PLACER2|FILLER2|ECG^Stress test^L||{now.AddDays(1):yyyyMMddHHmmss}\r";
+        Assert.Contains("\rMSA|AA|ORDER1\r", SendToListener(message));
+        Assert.Equal(2, hl7.GetSchedule(DateTime.MinValue, DateTime.MaxValue).Count);
+
+        // The cleaning timer's own handler
+        typeof(Hl7Interface).GetMethod("CleanOldFiles", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!
+            .Invoke(hl7, [null]);
+
+        Assert.Single(hl7.GetSchedule(DateTime.MinValue, DateTime.MaxValue));
+        Assert.Single(Directory.GetFiles(directory, "*.hl7"));
     }
 
     [Theory]

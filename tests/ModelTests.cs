@@ -60,6 +60,19 @@ public class ModelTests
     }
 
     [Fact]
+    public void ACrtStepWithoutAChangeoverTimestampLoadsWithANaNChangeover()
+    {
+        var node = XElement.Parse(
+            "<CRT><AllSteps><StepResult referenceAvDelay_ms=\"120\" actualAvDelay_ms=\"140\"><Step /></StepResult></AllSteps></CRT>");
+        AppCrtProtocol crt = new();
+
+        crt.Load(node);
+
+        ProtocolStep step = Assert.Single(crt.ProtocolResults.StepResultSteps);
+        Assert.True(double.IsNaN(step.ChangeoverTimestamp));
+    }
+
+    [Fact]
     public void GatResultsFileIsReadBackAsWritten()
     {
         long begin = (long)TimeConverter.DateTimeToAbsoluteTime(new DateTime(2026, 3, 4, 10, 20, 30, 250));
@@ -97,6 +110,32 @@ public class ModelTests
         Assert.Equal(
             valsalva.ExecutedManeuverSteps.Select(s => (s.Description, s.StepType, s.TimeInTicks, s.ValueUsedForStepDescription)),
             back.ExecutedManeuverSteps.Select(s => (s.Description, s.StepType, s.TimeInTicks, s.ValueUsedForStepDescription)));
+    }
+
+    [Fact]
+    public void ColdPressorRowsAreLabelledFromTheBaselineStep()
+    {
+        ExecutedManeuver coldPressor = new() { Name = EGATManeuver.ColdPressorTest };
+        foreach (var (description, type) in new[]
+                 {
+                     ("CP1: Start", EGATManeuverStepType.UserControlled),
+                     ("CP2: 'Baseline'", EGATManeuverStepType.TimeControlled),
+                     ("CP3: 'Cold pressor'", EGATManeuverStepType.TimeControlled),
+                     ("CP4: 'Post removal'", EGATManeuverStepType.TimeControlled),
+                     ("CP5: Protocol done", EGATManeuverStepType.UserControlled),
+                 })
+        {
+            coldPressor.ExecutedManeuverSteps.Add(new ExecutedManeuverStep { Description = description, StepType = type, TimeInTicks = 1_000_000 + 10_000 * coldPressor.ExecutedManeuverSteps.Count });
+        }
+        // Its constructor reads the regional settings; the cold pressor rows do not use it
+        var timeConverter = (TimeConverter)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(TimeConverter));
+
+        Jalmetor.NovaScope.Model.GAT.Calculations.CalculateManeuverResults.CalculateResults(
+            [coldPressor], [], new AllExecutedManeuvers(), timeConverter, [], []);
+
+        Assert.Equal(
+            new[] { "Baseline", "Cold pressor", "Cold pressor - Baseline", "Post cold pressor", "Post cold pressor - Baseline" },
+            coldPressor.ManeuverResults.ManeuverStepResults.Select(r => r.Description));
     }
 
     [Fact]

@@ -97,6 +97,20 @@ public class SettingsTests
         Assert.Equal((300, 70, 180), (patient.AgeInMonths, patient.WeightInKg, patient.HeightInCm));
         Assert.Equal((25, 154, 71), (patient.Age, patient.Weight, patient.Height));
         Assert.True(patient.ValidatedAgeInMonths.IsValid && patient.ValidatedWeightInKg.IsValid && patient.ValidatedHeightInCm.IsValid);
+
+        // A stored patient without a flow calibration factor gets the default.
+        patient.ParseSettingsNode(new XElement("NovaScopeSettings", new XElement("PatientSettings", new XAttribute("FullName", "Doe"))));
+        Assert.Equal(("Doe", 100), (patient.FullName, patient.FlowCalibrationFactor));
+    }
+
+    [Fact]
+    public void APredeterminedAnalogInputWithoutStoredScalingHasTheNeutralGain()
+    {
+        var io = new AnalogIoSettings("AnalogIOSettings", ESettingsType.Instrument, false, NoApps);
+        io.ParseSettingsNode(new XElement("NovaScopeSettings", new XElement("AnalogIOSettings",
+            new XElement("AnalogInput", new XAttribute("Id", "AnaIn1"), new XAttribute("SampleFreq", 100)))));
+
+        Assert.All(io.AvailableInputs, input => Assert.Equal(1.0, input.Gain));
     }
 
     [Fact]
