@@ -11,7 +11,7 @@ using Xunit;
 namespace Jalmetor.Tests;
 
 /// <summary>
-/// Part 005 on the paths that stay clear of WPF types: the expansion board link. The device clock
+/// Jalmetor.NovaScope.Hardware on the paths that stay clear of WPF types: the expansion board link. The device clock
 /// and the communication state machine read their settings through SettingsManager, and the drivers
 /// hold signals of WPF points; neither loads here.
 /// </summary>

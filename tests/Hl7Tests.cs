@@ -10,7 +10,7 @@ using Xunit;
 namespace Jalmetor.Tests;
 
 /// <summary>
-/// Part 001 against a HIS stand-in on 127.0.0.1: orders go to 001's listener, reports come to the
+/// Jalmetor.Connectivity.HL7.V2 against a HIS stand-in on 127.0.0.1: orders go to its listener, reports come to the
 /// stand-in's port.
 /// </summary>
 public sealed class Hl7Tests : IDisposable
@@ -185,7 +185,7 @@ public sealed class Hl7Tests : IDisposable
     }
 
     /// <summary>
-    /// The HIS as order placer: one framed message to 001's listener, and its answer.
+    /// The HIS as order placer: one framed message to the program's listener, and its answer.
     /// </summary>
     private string SendToListener(string message)
     {

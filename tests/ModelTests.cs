@@ -11,7 +11,7 @@ using Xunit;
 namespace Jalmetor.Tests;
 
 /// <summary>
-/// Part 014 on the paths clear of WPF types: the CRT optimisation, the GAT results file and the licence install.
+/// Jalmetor.NovaScope.Model on the paths clear of WPF types: the CRT optimisation, the GAT results file and the licence install.
 /// </summary>
 public class ModelTests
 {

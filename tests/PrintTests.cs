@@ -6,7 +6,7 @@ using Xunit;
 namespace Jalmetor.Tests;
 
 /// <summary>
-/// The view's raw network printing (PrintHelper, compiled in from 008) against a printer stand-in
+/// The view's raw network printing (PrintHelper, compiled in from Jalmetor.NovaScope.View) against a printer stand-in
 /// on 127.0.0.1 that takes jobs on a free port.
 /// </summary>
 public sealed class PrintTests : IDisposable

@@ -12,7 +12,7 @@ using Xunit;
 namespace Jalmetor.Tests;
 
 /// <summary>
-/// Part 002 on the paths that stay clear of WPF types: the settings files, the shipped templates and
+/// Jalmetor.NovaScope.Settings on the paths that stay clear of WPF types: the settings files, the shipped templates and
 /// language file, profiles, units and the stored licence.
 /// </summary>
 [Collection(nameof(FactorySettings))]

@@ -14,7 +14,7 @@ using Xunit;
 namespace Jalmetor.Tests;
 
 /// <summary>
-/// Part 003 on the paths that stay clear of WPF types and of SettingsManager (whose settings hold
+/// Jalmetor.NovaScope.ViewModel on the paths that stay clear of WPF types and of SettingsManager (whose settings hold
 /// WPF values): the state file behind crash recovery and the HIS start.
 /// </summary>
 [Collection(nameof(FactorySettings))]

@@ -1,5 +1,5 @@
 // Stand-in for the JHLib UI helper library, which is not served here. It holds only the two
-// extension methods that the virtual keypad (004, BradaLin) calls, written from that caller:
+// extension methods that the virtual keypad (BradaLin) calls, written from that caller:
 // TextBox.InsertText types text at the caret, and Window.AlignToParent places a window beside
 // its owner.
 

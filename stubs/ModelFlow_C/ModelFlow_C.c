@@ -1,6 +1,6 @@
 /*
  * Stand-in for the native ModelFlow library (Jalmetor.Algorithms.ModelFlow_C.dll) that
- * 012_JalmetorAlgorithmsModelFlow calls through DllImport. The library itself is not available;
+ * Jalmetor.Algorithms.ModelFlow calls through DllImport. The library itself is not available;
  * this is a plain replacement written from the wrapper's calls and structures. It exports the
  * five functions the wrapper calls and computes its outputs from the pressure samples (200 Hz):
  * beat detection on the upstroke, per-beat pressures, interval, heart rate, dP/dt, SPTI/DPTI,

@@ -1,7 +1,7 @@
 // Stand-in for the nHapi HL7 v2 library (NHapi.Base), which is not served here. It holds only the
 // types and members that Jalmetor.Connectivity.HL7.V2 calls, written from those callers, and does
 // real HL7 v2 pipe encoding and parsing: segments, fields, repetitions, components, subcomponents
-// and escape sequences. The v2.5.1 model that 001 uses is in NHapi.Model.V251.cs.
+// and escape sequences. The v2.5.1 model that Jalmetor.Connectivity.HL7.V2 uses is in NHapi.Model.V251.cs.
 
 using System.Text;
 
