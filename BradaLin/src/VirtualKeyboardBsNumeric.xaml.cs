@@ -323,7 +323,7 @@ namespace BradaLin
         {
             if (_textControl != null)
             {
-                UIElement element = _textControl as UIElement;
+                UIElement element = _textControl;
                 if (element != null)
                 {
                     if ((element.CommandBindings.Count > 0) && (_backspaceCommandBinding != null))

@@ -284,7 +284,7 @@ namespace Jalmetor.NovaScope.General
             // Then check if value is defined within enum
             // For legacy reasons return default in case it does not exist
             return Enum.IsDefined(typeof(T), val)
-                ? (T)(object)Enum.Parse(typeof(T), val)
+                ? (T)Enum.Parse(typeof(T), val)
                 : defaultValue;
         }
 
@@ -476,7 +476,7 @@ namespace Jalmetor.NovaScope.General
             // Then check if value is defined within enum
             // For legacy reasons return default in case it does not exist
             return Enum.IsDefined(typeof(T), val)
-                ? (T)(object)Enum.Parse(typeof(T), val)
+                ? (T)Enum.Parse(typeof(T), val)
                 : defaultValue;
         }
 
@@ -515,7 +515,7 @@ namespace Jalmetor.NovaScope.General
             // Then check if value is defined within enum
             // For legacy reasons return default in case it does not exist
             return Enum.IsDefined(typeof(T), val)
-                ? (T)(object)Enum.Parse(typeof(T), val)
+                ? (T)Enum.Parse(typeof(T), val)
                 : defaultValue;
         }
         #endregion Parse XML attributes

@@ -310,9 +310,9 @@ namespace Jalmetor.NovaScope.Graph
 		{
 			using (Graphics gdiGraphics = Graphics.FromImage (writeableBitmap.GdiBitmap)) {
 				if (null != stringFormat) {
-					gdiGraphics.DrawString (label, font, brush, new PointF ((float)gdiPoint.X, (float)gdiPoint.Y), stringFormat);
+					gdiGraphics.DrawString (label, font, brush, new PointF (gdiPoint.X, gdiPoint.Y), stringFormat);
 				} else {
-					gdiGraphics.DrawString (label, font, brush, new PointF ((float)gdiPoint.X, (float)gdiPoint.Y));
+					gdiGraphics.DrawString (label, font, brush, new PointF (gdiPoint.X, gdiPoint.Y));
 				}
 			}
 		}

@@ -791,13 +791,13 @@ public sealed partial class GraphControl : UserControl,
         {
             this.Dispatcher.Invoke(
                                    DispatcherPriority.Normal,
-                                   (Action)(() =>
+                                   () =>
                                             {
                                                 if (this.graphData != null)
                                                 {
                                                     this.graphData.DrawComplete = false;
                                                 }
-                                            }));
+                                            });
         }
         else
         {

@@ -62,7 +62,7 @@ namespace Jalmetor.NovaScope.Hardware
         {
             // Counts each 16-bit half separately and adds them. For example, 0x00010003 gives 1 +
             // 2 = 3.
-            return (int)LookupTable[mask & 0xFFFF] + LookupTable[(mask >> 16) & 0xFFFF];
+            return LookupTable[mask & 0xFFFF] + LookupTable[(mask >> 16) & 0xFFFF];
         }
 
         #endregion Public Methods

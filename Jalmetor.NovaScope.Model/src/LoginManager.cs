@@ -326,7 +326,7 @@ namespace Jalmetor.NovaScope.Model
                     uint[] createTable = new uint[256];
                     for (int i = 0; i < 256; i++)
                     {
-                        uint entry = (uint)(refIn ? Reflect((uint)i, 8) : (uint)i);
+                        uint entry = refIn ? Reflect((uint)i, 8) : (uint)i;
                         entry <<= 24;
 
                         for (int j = 0; j < 8; j++)

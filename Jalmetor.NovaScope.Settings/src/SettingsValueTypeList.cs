@@ -24,7 +24,7 @@ namespace Jalmetor.NovaScope.Settings
         /// Copies all the values from the other list.
         /// </summary>
         /// <param name="other">The other list.</param>
-        public SettingsValueTypeList(SettingsValueTypeList<T> other) : base(other.Name, other.SettingType, (IEnumerable<T>)other.Settings)
+        public SettingsValueTypeList(SettingsValueTypeList<T> other) : base(other.Name, other.SettingType, other.Settings)
         {
         }
 

@@ -75,7 +75,7 @@ namespace Jalmetor.NovaScope.ViewModel
                 base.IsActive = value;
                 if (value)
                 {
-                    this.AlarmLevelsValid = ((EcgSettings)this.EcgMelrotorSettings).IsBoundaryValid;
+                    this.AlarmLevelsValid = this.EcgMelrotorSettings.IsBoundaryValid;
                     this.EcgCable.SelectedItem = this.EcgMelrotorSettings.EcgCable;
                     // Handlers are removed on deactivation; each activation must be paired with a
                     // deactivation, or the handlers fire twice.

@@ -707,7 +707,7 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
          {
             // Fixed transmission frequency parameter; the periodic check expects the module to
             // report 300 Hz.
-            SendParameter(EEcgCommand.SetTransmissionFrequency, (byte)0x37);
+            SendParameter(EEcgCommand.SetTransmissionFrequency, 0x37);
          }
 
          private void SendAmplificationStage()
@@ -720,7 +720,7 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
 
          private void SendBlockQRSDetectionOnInterference()
          {
-            SendParameter(EEcgCommand.BlockQrsDetectionOnInterference, (byte)0x30);
+            SendParameter(EEcgCommand.BlockQrsDetectionOnInterference, 0x30);
          }
 
          private void SendChannelSelection()

@@ -218,7 +218,7 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
                 // Firmware mismatch is ignored when updating the embedded software is disabled
                 if (generalSystemSettingsRef.Setting.UpdateEmbeddedSw)
                 {
-                    Logger.Error(CultureInfo.InvariantCulture, firmwareVersionExpected?[0] == (char)'!'
+                    Logger.Error(CultureInfo.InvariantCulture, firmwareVersionExpected?[0] == '!'
                         ? $"ExpansionBoardDriver: Microcontroller installed version = {systemInfo.FirmwareVersion}, required version = {firmwareVersionExpected ?? string.Empty}, forcing update."
                         : $"ExpansionBoardDriver: Microcontroller installed version ({systemInfo.FirmwareVersion}) differs from required version ({firmwareVersionExpected ?? string.Empty}), or forcing update");
                     return false;
@@ -399,7 +399,7 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
     public Message GetRequestSystemStatus()
     {
         byte configFlags = IsWatchdogEnabled ? (byte)ESystemFlags.EnableWatchdog : (byte)0; //put here configuration flags (bit map) e.g. enable (adaptive) watchdog timer
-        Collection<byte> data = new() { (byte)configFlags };
+        Collection<byte> data = new() { configFlags };
         return new Message(ESignalSourceIdentifier.ExpansionBoard, (byte)ESystemCommand.SendStatusRequest, data);
     }
 

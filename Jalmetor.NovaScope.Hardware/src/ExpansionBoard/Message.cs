@@ -152,7 +152,7 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
 		/// <param name="device">
 		/// only log a message of this Device
 		/// </param>
-		public void LoggerMessage(bool isClient, ESignalSourceIdentifier device=(ESignalSourceIdentifier)0 )
+		public void LoggerMessage(bool isClient, ESignalSourceIdentifier device=0 )
 		{
 			// The default device 0 means that only messages whose device bits are zero get logged.
 			if (Device != device)

@@ -75,10 +75,9 @@ internal class SpO2Driver : SpO2
     {
         get
         {
-            // Assumes the identification setting exists; the null-forgiving cast throws if it is
-            // missing.
-            return ((DeviceIdentificationResults)(SettingsManager.Instance.GetSettingOnly<DeviceIdentificationResults>(
-                "DeviceIdentificationResult")!)).HardwareConfiguration.HasFlag(
+            // Assumes the identification setting exists; reading it throws if it is missing.
+            return SettingsManager.Instance.GetSettingOnly<DeviceIdentificationResults>(
+                "DeviceIdentificationResult")!.HardwareConfiguration.HasFlag(
                 EHardwareModule.SpO2);
         }
     }

@@ -192,7 +192,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
                     {
                         //Store the data starting with the first volatile index
                         this.binWriter.BaseStream.Position = this.binWriter.BaseStream.Length;
-                        foreach (var sample in ((List<T>)this.SourceDataBuffer).GetRange(this.FirstVolatileSampleIndex,
+                        foreach (var sample in this.SourceDataBuffer.GetRange(this.FirstVolatileSampleIndex,
                             this.SourceDataBuffer.Count - this.FirstVolatileSampleIndex))
                         {
                             this.binWriter.Write(this.ConvertStoredValueToDiskValue(sample));
@@ -356,7 +356,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
             {
                 this.SourceDataCountOnlyOnDisk += 10000;
 
-                ((List<T>)this.SourceDataBuffer).RemoveRange(0, 10000);
+                this.SourceDataBuffer.RemoveRange(0, 10000);
 
                 this.FirstVolatileSampleIndex -= 10000;
             }
@@ -383,7 +383,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
                         else if (memoryIndex == this.SourceDataBuffer.Count)
                             this.SourceDataBuffer.Add(value);
                         else
-                            ((List<T>)this.SourceDataBuffer).Insert(memoryIndex, value);
+                            this.SourceDataBuffer.Insert(memoryIndex, value);
                     }
                     else
                     {
@@ -436,7 +436,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
 
                     if (sourceIndex >= this.SourceDataCountOnlyOnDisk)
                     {
-                        return ((List<T>)this.SourceDataBuffer)[sourceIndex - this.SourceDataCountOnlyOnDisk];
+                        return this.SourceDataBuffer[sourceIndex - this.SourceDataCountOnlyOnDisk];
                     }
 
                     return ((List<T>)this.GetStoredValuesFromDisk(sourceIndex, 1))[0];
@@ -473,7 +473,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
                     if (startIndex >= this.SourceDataCountOnlyOnDisk)
                     {
                         // start index in memory results in data only from memory
-                        result = ((List<T>)this.SourceDataBuffer).GetRange(startIndex - this.SourceDataCountOnlyOnDisk,
+                        result = this.SourceDataBuffer.GetRange(startIndex - this.SourceDataCountOnlyOnDisk,
                             count);
                     }
                     else if ((startIndex < this.SourceDataCountOnlyOnDisk) &&
@@ -488,7 +488,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
                         // count, and the remainder is taken from the beginning of the memory
                         // buffer.
                         var x = this.GetStoredValuesFromDisk(startIndex, this.SourceDataCountOnlyOnDisk - startIndex);
-                        ((List<T>)x).AddRange(((List<T>)this.SourceDataBuffer).GetRange(0,
+                        ((List<T>)x).AddRange(this.SourceDataBuffer.GetRange(0,
                             endIndex - this.SourceDataCountOnlyOnDisk));
                         result = x;
                     }
@@ -772,12 +772,12 @@ namespace Jalmetor.NovaScope.Model.LargeList
             var cropEndIndex = endIndex - this.SourceDataCountOnlyOnDisk;
 
             if (cropStartIndex > 0 && cropStartIndex < SourceDataCountOnlyOnDisk)
-                ((List<T>)this.SourceDataBuffer).RemoveRange(0, cropStartIndex);
+                this.SourceDataBuffer.RemoveRange(0, cropStartIndex);
 
             if (cropEndIndex > -1)
             {
                 if (cropEndIndex < this.SourceDataBuffer.Count - 1)
-                    ((List<T>)this.SourceDataBuffer).RemoveRange(cropEndIndex + 1, this.SourceDataBuffer.Count - 1 - cropEndIndex);
+                    this.SourceDataBuffer.RemoveRange(cropEndIndex + 1, this.SourceDataBuffer.Count - 1 - cropEndIndex);
             }
             else
             {

@@ -48,7 +48,7 @@ public class StandStepDetails : ManeuverStepDetails, IDurationWithConditionDetai
     
     #region Construction
     public StandStepDetails(StandStepDetails other)
-        : base((ManeuverStepDetails)other)
+        : base(other)
     {
         this.standUpType = null;
         this.duration = null;

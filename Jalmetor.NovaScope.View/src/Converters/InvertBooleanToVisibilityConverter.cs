@@ -48,7 +48,7 @@ public class InvertBooleanToVisibilityConverter : IValueConverter, IMultiValueCo
         // null-bound element shown.
         return nullable != null
                    ? nullable.Value ? InvisibleVisibility(ParseVisibility(parameter)) : Visibility.Visible
-                   : (object)ParseVisibility(parameter);
+                   : ParseVisibility(parameter);
     }
 
     public object ConvertBack(object     value,

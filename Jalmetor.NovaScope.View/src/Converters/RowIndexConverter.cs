@@ -25,7 +25,7 @@ namespace Jalmetor.NovaScope.View.Converters
       }
       // Assumes Items can be cast to CollectionView, else this throws; a missing item shows as
       // "new", such as a placeholder row.
-      int index = ((CollectionView)grid.Items).IndexOf(item);
+      int index = grid.Items.IndexOf(item);
       if (index < 0)
       {
         return "new";

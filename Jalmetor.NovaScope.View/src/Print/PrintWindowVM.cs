@@ -405,7 +405,7 @@ namespace Jalmetor.NovaScope.View.Print
                case EPrintRange.CurrentScreen:
                   if (viewMeasurement.GraphContainerData.ReadOnlyGraphDataObjects.Count > 0)
                   {
-                     var range = ((GraphScale)viewMeasurement.GraphContainerData.ReadOnlyGraphDataObjects[0].ScaleX).UnitRange;
+                     var range = viewMeasurement.GraphContainerData.ReadOnlyGraphDataObjects[0].ScaleX.UnitRange;
 
                      selectedDuration = TimeConverter.RelativeTimeToTimeSpan(range.Max - range.Min);
                   }
@@ -2150,7 +2150,7 @@ namespace Jalmetor.NovaScope.View.Print
             case EPrintRange.CurrentScreen:
                if (viewMeasurement.GraphContainerData.ReadOnlyGraphDataObjects.Count > 0)
                {
-                  var range = ((GraphScale)viewMeasurement.GraphContainerData.ReadOnlyGraphDataObjects[0].ScaleX).UnitRange;
+                  var range = viewMeasurement.GraphContainerData.ReadOnlyGraphDataObjects[0].ScaleX.UnitRange;
                   PrintUnitStart = (long)range.Min;
                   PrintUnitEnd = (long)range.Max;
                }

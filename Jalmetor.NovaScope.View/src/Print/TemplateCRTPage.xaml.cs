@@ -160,7 +160,7 @@ namespace Jalmetor.NovaScope.View.Print
             get
             {
                 if (ViewMeasurement.ViewSignals.Count > 0)
-                    return ((Settings.Helpers.MetaSignal)ViewMeasurement.ViewSignals[0].Signal).BloodPressureType.ToString();
+                    return ViewMeasurement.ViewSignals[0].Signal.BloodPressureType.ToString();
                 return string.Empty;
             }
         }
@@ -465,7 +465,7 @@ namespace Jalmetor.NovaScope.View.Print
             get
             {
                 if (ViewMeasurement.ViewSignals.Count > 0)
-                    return ((Settings.Helpers.MetaSignal)ViewMeasurement.ViewSignals[0].Signal).BloodPressureType.ToString();
+                    return ViewMeasurement.ViewSignals[0].Signal.BloodPressureType.ToString();
                 return string.Empty;
             }
         }

@@ -80,12 +80,12 @@ public class GraphSignal : GraphLayerData, IDisposable
     /// <summary>
     /// Gets the configured name of this signal.
     /// </summary>
-    public string Name => ((MetaSignal)this.ViewSignal.Signal).Name;
+    public string Name => this.ViewSignal.Signal.Name;
 
     /// <summary>
     /// Gets the short display name of this signal.
     /// </summary>
-    public string ShortDisplayName => ((MetaSignal)this.ViewSignal.Signal).ShortDisplayName;
+    public string ShortDisplayName => this.ViewSignal.Signal.ShortDisplayName;
 
     /// <summary>
     /// Gets a value indicating whether this signal's range is linked to another signal.
@@ -291,6 +291,6 @@ public class GraphSignal : GraphLayerData, IDisposable
     public override string ToString()
     {
         // Used for debugging.
-        return ((MetaSignal)this.ViewSignal.Signal).Name;
+        return this.ViewSignal.Signal.Name;
     }
 }

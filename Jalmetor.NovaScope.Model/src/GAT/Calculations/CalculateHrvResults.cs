@@ -203,7 +203,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                 int peakIndex = subpsd.IndexOf(peakValue) + start_idx;
 
                 // With n_freq = 500 and peakIndex = 30, this gives 30 × 0.003333 ≈ 0.1 Hz.
-                peakFreqency = NyquistFreq / n_freq * (double)peakIndex;
+                peakFreqency = NyquistFreq / n_freq * peakIndex;
             }
             return peakFreqency;
         }

@@ -341,7 +341,7 @@ public sealed partial class FourManeuverGraphs
             var dataImage = new Bitmap(
                 periodogram.Count,
                 periodogram.Values.FirstOrDefault()?.Length ?? 0);
-            var dataImageHeight = (int)(periodogram.Values.FirstOrDefault()?.Length ?? 0);
+            var dataImageHeight = periodogram.Values.FirstOrDefault()?.Length ?? 0;
             var pen = new Pen(System.Drawing.Color.Black, 0.3f);
 
             using (var g = Graphics.FromImage(dataImage))
@@ -429,11 +429,11 @@ public sealed partial class FourManeuverGraphs
                 while (xScaleStartTime < measurementLength)
                 {
                     // Tick lines are placed in source-column units, before the image is scaled.
-                    pixelPos = (float)(xScaleStartTime.Ticks - offset.Ticks) / (float)(endTimeTicks / periodogram.Count);
+                    pixelPos = (float)(xScaleStartTime.Ticks - offset.Ticks) / (endTimeTicks / periodogram.Count);
                     g.DrawLine(pen, pixelPos, dataImageHeight, pixelPos, 0);
                     // Labels are placed in the 280-pixel scaled image width, moved right by 13 to
                     // sit roughly under the plot.
-                    pixelPos = (float)(xScaleStartTime.Ticks - offset.Ticks) / (float)(endTimeTicks / 280);
+                    pixelPos = (float)(xScaleStartTime.Ticks - offset.Ticks) / (endTimeTicks / 280);
                     children.Add(GetText($"{xScaleStartTime.Hours:00}:{xScaleStartTime.Minutes:00}:{xScaleStartTime.Seconds:00}", (int)pixelPos + 13,
                         XScaleTextBottom));
                     xScaleStartTime += xScaleSpan;

@@ -76,7 +76,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 // is used, and its Signal must be a MetaSignal or the cast throws.
                 if (this.ViewMeasurement.ViewSignals.Count > 0)
                 {
-                    return ((MetaSignal)this.ViewMeasurement.ViewSignals[0].Signal).BloodPressureType.ToString();
+                    return this.ViewMeasurement.ViewSignals[0].Signal.BloodPressureType.ToString();
                 }
 
                 return string.Empty;

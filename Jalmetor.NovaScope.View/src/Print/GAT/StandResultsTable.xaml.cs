@@ -34,7 +34,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             // The baseline step is found by matching its description against the localized
             // "Baseline" text, so it depends on the current language. The first step whose
             // description contains that text wins. With no steps, or no match, this is null.
-            var result = ((ManeuverResults)standManeuverResults).ManeuverStepResults?.FirstOrDefault(x => x.Description.Contains(LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.Baseline")));
+            var result = standManeuverResults.ManeuverStepResults?.FirstOrDefault(x => x.Description.Contains(LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.Baseline")));
             var standResult = ((StandManeuverStepResults)result);
             StandManeuverStepResults? withinStand = null, minHR = null, previous = null;
 
@@ -46,7 +46,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             }
 
             //---- Stand ----
-            foreach (StandManeuverStepResults t in ((ManeuverResults)standManeuverResults).ManeuverStepResults ?? new List<ManeuverStepResults>())
+            foreach (StandManeuverStepResults t in standManeuverResults.ManeuverStepResults ?? new List<ManeuverStepResults>())
             {
                 // Each step adds one column: one cell to every row of its table. Rows in a table
                 // must get exactly one cell per step, or the columns shift against the description

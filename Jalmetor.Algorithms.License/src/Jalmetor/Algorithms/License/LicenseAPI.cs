@@ -222,7 +222,7 @@ namespace Jalmetor.Algorithms.License
                 {
                     // A null pointer with size zero asks only for the result code, with no text
                     // written.
-                    return (int)NativeMethods.finLastCallResult(IntPtr.Zero, 0);
+                    return NativeMethods.finLastCallResult(IntPtr.Zero, 0);
                 }
                 else
                 {
