@@ -19,7 +19,7 @@ public sealed class ApplicationConfigSettings : SettingsBase, ISettings
     private const string IconSourceXAttributeName = "IconSource";
     private const string BrushXAttributeName = "Brush";
     private const string InitialTabPageXAttributeName = "InitialTabPage";
-    private const string EnabledTabPageXAttributeName = "EnabledTabPage";
+    private const string EnabledTabPageXElementName = "EnabledTabPage";
 
     public ApplicationConfigSettings(
         string name, ESettingsType settingType, bool profileSpecific, Collection<EApplication> supportedApps
@@ -116,7 +116,7 @@ public sealed class ApplicationConfigSettings : SettingsBase, ISettings
             // None.
             this.EnabledTabPages.Clear();
 
-            IEnumerable<XElement> enabledTabPages = settingsNode.Elements(EnabledTabPageXAttributeName);
+            IEnumerable<XElement> enabledTabPages = settingsNode.Elements(EnabledTabPageXElementName);
             foreach (XElement enabledTabPage in enabledTabPages)
             {
                 this.EnabledTabPages.Add(enabledTabPage.ParseEnum(EMeasurementSettingsTabPage.None));

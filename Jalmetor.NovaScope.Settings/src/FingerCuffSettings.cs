@@ -74,7 +74,7 @@ public sealed class FingerCuffSettings : SettingsBase, ISettings
 
     public override void CopyFrom(SettingsBase settingsToCopy)
     {
-        if (settingsToCopy is not FingerCuffSettings otherAsJalmetorPanelSettings)
+        if (settingsToCopy is not FingerCuffSettings otherAsFingerCuffSettings)
         {
             Logger.Error($"{nameof(FingerCuffSettings)}.{nameof(CopyFrom)}: settingsToCopy was not {nameof(FingerCuffSettings)}");
             throw new ArgumentException($"{nameof(FingerCuffSettings)} was not {nameof(FingerCuffSettings)}");
@@ -82,6 +82,6 @@ public sealed class FingerCuffSettings : SettingsBase, ISettings
 
         base.CopyFrom(settingsToCopy);
 
-        currentCuffUsage = otherAsJalmetorPanelSettings.CuffUsage;
+        currentCuffUsage = otherAsFingerCuffSettings.CuffUsage;
     }
 }

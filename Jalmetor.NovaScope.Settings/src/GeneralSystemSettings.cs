@@ -37,14 +37,14 @@ namespace Jalmetor.NovaScope.Settings
         private bool noLicenseCheck;
         private bool showExit;
         private bool testMode;
-        private double maxErrorInputNineVolt = 0.00925;
-        private const double maxErrorInputNineVoltDefautValue = 0.00925;
-        private double maxErrorInputZeroVolt = 0.005;
-        private const double maxErrorInputZeroVoltDefautValue = 0.005;
-        private double maxErrorOutputFourVolt = 0.04;
-        private const double maxErrorOutputFourVoltDefautValue = 0.04;
-        private double maxErrorOutputZeroVolt = 0.02;
-        private const double maxErrorOutputZeroVoltDefautValue = 0.02;
+        private double maxErrorInputNineVolt = maxErrorInputNineVoltDefaultValue;
+        private const double maxErrorInputNineVoltDefaultValue = 0.00925;
+        private double maxErrorInputZeroVolt = maxErrorInputZeroVoltDefaultValue;
+        private const double maxErrorInputZeroVoltDefaultValue = 0.005;
+        private double maxErrorOutputFourVolt = maxErrorOutputFourVoltDefaultValue;
+        private const double maxErrorOutputFourVoltDefaultValue = 0.04;
+        private double maxErrorOutputZeroVolt = maxErrorOutputZeroVoltDefaultValue;
+        private const double maxErrorOutputZeroVoltDefaultValue = 0.02;
         private int maxRecordingTimeFingerMinutes = 240;
         private int maxRecordingTimeHours = 48;
         private ESignalIdentifier modelFlowInputSignal;
@@ -291,9 +291,9 @@ namespace Jalmetor.NovaScope.Settings
                 // Each read looks up the device identification setting, so this getter depends on
                 // SettingsManager holding "DeviceIdentificationResult". The same applies to the
                 // other platform-gated flags below.
-                DeviceIdentificationResults ret =
+                DeviceIdentificationResults deviceIdentification =
                     SettingsManager.Instance.GetSettingOnly<DeviceIdentificationResults>("DeviceIdentificationResult");
-                return ret.IsRunningOnPc || showExit;
+                return deviceIdentification.IsRunningOnPc || showExit;
             }
             set
             {
@@ -321,11 +321,11 @@ namespace Jalmetor.NovaScope.Settings
         {
             get
             {
-                DeviceIdentificationResults ret =
+                DeviceIdentificationResults deviceIdentification =
                     SettingsManager.Instance.GetSettingOnly<DeviceIdentificationResults>("DeviceIdentificationResult");
                 // On a PC the stored field is ignored and the result is always false. Away from a
                 // PC, the stored field decides.
-                return !ret.IsRunningOnPc && enableWatchdog;
+                return !deviceIdentification.IsRunningOnPc && enableWatchdog;
             }
             set
             {
@@ -341,9 +341,9 @@ namespace Jalmetor.NovaScope.Settings
         {
             get
             {
-                DeviceIdentificationResults ret =
+                DeviceIdentificationResults deviceIdentification =
                     SettingsManager.Instance.GetSettingOnly<DeviceIdentificationResults>("DeviceIdentificationResult");
-                return !ret.IsRunningOnPc && updateEmbeddedSw;
+                return !deviceIdentification.IsRunningOnPc && updateEmbeddedSw;
             }
             set
             {
@@ -359,9 +359,9 @@ namespace Jalmetor.NovaScope.Settings
         {
             get
             {
-                DeviceIdentificationResults ret =
+                DeviceIdentificationResults deviceIdentification =
                     SettingsManager.Instance.GetSettingOnly<DeviceIdentificationResults>("DeviceIdentificationResult");
-                return !ret.IsRunningOnPc && updateNibpmFirmware;
+                return !deviceIdentification.IsRunningOnPc && updateNibpmFirmware;
             }
             set
             {
@@ -377,9 +377,9 @@ namespace Jalmetor.NovaScope.Settings
         {
             get
             {
-                DeviceIdentificationResults ret =
+                DeviceIdentificationResults deviceIdentification =
                     SettingsManager.Instance.GetSettingOnly<DeviceIdentificationResults>("DeviceIdentificationResult");
-                return !ret.IsRunningOnPc && shutdownDeviceOnClose;
+                return !deviceIdentification.IsRunningOnPc && shutdownDeviceOnClose;
             }
             set
             {
@@ -857,10 +857,10 @@ namespace Jalmetor.NovaScope.Settings
                         // The named default constants are used here, so the analog tolerances fall
                         // back to the same numbers as the field initialisers. For example, the 0 V
                         // input tolerance falls back to 0.005.
-                        MaxErrorInputZeroVolt = nibpmNode.Attribute(MaxErrorInputZeroVoltXAttributeName).ParseDouble(maxErrorInputZeroVoltDefautValue);
-                        MaxErrorInputNineVolt = nibpmNode.Attribute(MaxErrorInputNineVoltXAttributeName).ParseDouble(maxErrorInputNineVoltDefautValue);
-                        MaxErrorOutputZeroVolt = nibpmNode.Attribute(MaxErrorOutputZeroVoltXAttributeName).ParseDouble(maxErrorOutputZeroVoltDefautValue);
-                        MaxErrorOutputFourVolt = nibpmNode.Attribute(MaxErrorOutputFourVoltXAttributeName).ParseDouble(maxErrorOutputFourVoltDefautValue);
+                        MaxErrorInputZeroVolt = nibpmNode.Attribute(MaxErrorInputZeroVoltXAttributeName).ParseDouble(maxErrorInputZeroVoltDefaultValue);
+                        MaxErrorInputNineVolt = nibpmNode.Attribute(MaxErrorInputNineVoltXAttributeName).ParseDouble(maxErrorInputNineVoltDefaultValue);
+                        MaxErrorOutputZeroVolt = nibpmNode.Attribute(MaxErrorOutputZeroVoltXAttributeName).ParseDouble(maxErrorOutputZeroVoltDefaultValue);
+                        MaxErrorOutputFourVolt = nibpmNode.Attribute(MaxErrorOutputFourVoltXAttributeName).ParseDouble(maxErrorOutputFourVoltDefaultValue);
                     }
                 }
             }

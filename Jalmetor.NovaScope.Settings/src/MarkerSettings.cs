@@ -37,9 +37,9 @@ namespace Jalmetor.NovaScope.Settings
 		#region Variables
 
 		private const String PredefinedMarkerXNodeName = "PredefinedMarker";
-		private const String LabelXNodeName = "Label";
-		private const String FunctionKeyXNodeName = "FunctionKey";
-		private const String MarkerTypeXNodeName = "MarkerType";
+		private const String LabelXAttributeName = "Label";
+		private const String FunctionKeyXAttributeName = "FunctionKey";
+		private const String MarkerTypeXAttributeName = "MarkerType";
 		private SettingsBaseList<PredefinedMarkerSetting> predefinedMarkers;
 
 		#endregion Variables
@@ -56,9 +56,9 @@ namespace Jalmetor.NovaScope.Settings
 				foreach (PredefinedMarkerSetting pm in this.predefinedMarkers)
 				{
 					XElement pmNode = new(PredefinedMarkerXNodeName);
-					pmNode.Add(new XAttribute(LabelXNodeName, pm.Label));
-					pmNode.Add(new XAttribute(FunctionKeyXNodeName, pm.FunctionKey));
-					pmNode.Add(new XAttribute(MarkerTypeXNodeName, pm.Type));
+					pmNode.Add(new XAttribute(LabelXAttributeName, pm.Label));
+					pmNode.Add(new XAttribute(FunctionKeyXAttributeName, pm.FunctionKey));
+					pmNode.Add(new XAttribute(MarkerTypeXAttributeName, pm.Type));
 					markerSettings.Add(pmNode);
 				}
 			}
@@ -78,9 +78,9 @@ namespace Jalmetor.NovaScope.Settings
 					Int32 markerNo = 0;
 					foreach (XElement markerNode in settingsRootNode.Elements(PredefinedMarkerXNodeName))
 					{
-						String markerLabel = markerNode.Attribute(LabelXNodeName).ParseString(String.Format(CultureInfo.InvariantCulture, "Marker {0}", markerNo));
-						Keys functionKey = markerNode.Attribute(FunctionKeyXNodeName).ParseEnum(Keys.None);
-						EMarkerType markerType = markerNode.Attribute(MarkerTypeXNodeName).ParseEnum(EMarkerType.Unknown);
+						String markerLabel = markerNode.Attribute(LabelXAttributeName).ParseString(String.Format(CultureInfo.InvariantCulture, "Marker {0}", markerNo));
+						Keys functionKey = markerNode.Attribute(FunctionKeyXAttributeName).ParseEnum(Keys.None);
+						EMarkerType markerType = markerNode.Attribute(MarkerTypeXAttributeName).ParseEnum(EMarkerType.Unknown);
 						this.predefinedMarkers.Add(new PredefinedMarkerSetting(markerLabel, functionKey, markerType));
 						markerNo++;
 					}

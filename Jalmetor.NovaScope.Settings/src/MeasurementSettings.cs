@@ -148,20 +148,20 @@ namespace Jalmetor.NovaScope.Settings
 		{
 			if (this.CheckEditable())
 			{
-				XElement measurmentSettingsNode = settingsRootNode.Element(this.GetType().Name);
-				if (measurmentSettingsNode != null)
+				XElement measurementSettingsNode = settingsRootNode.Element(this.GetType().Name);
+				if (measurementSettingsNode != null)
 				{
-					XElement element = measurmentSettingsNode.Element(FileDirectoryXElementName);
+					XElement element = measurementSettingsNode.Element(FileDirectoryXElementName);
 					this.MeasurementDirectory = element != null ? element.Value : FactorySettings.Instance.MeasurementRootDirectory;
 					if (!Directory.Exists(this.MeasurementDirectory))
 					{
 						this.MeasurementDirectory = FactorySettings.Instance.MeasurementRootDirectory;
 					}
 
-					element = measurmentSettingsNode.Element(KeepLocalCopyXElementName);
+					element = measurementSettingsNode.Element(KeepLocalCopyXElementName);
 					this.KeepLocalCopy = element == null || Convert.ToBoolean(element.Value);
 
-					element = measurmentSettingsNode.Element(IdentifierTemplateXElementName);
+					element = measurementSettingsNode.Element(IdentifierTemplateXElementName);
 					if (element != null)
 					{
 						this.IdentifierTemplate = element.Value;

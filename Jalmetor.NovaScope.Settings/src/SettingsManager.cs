@@ -183,13 +183,13 @@ namespace Jalmetor.NovaScope.Settings
             bool success = false;
             if (Directory.Exists(path) && string.IsNullOrEmpty(settingsPath))
             {
-                string source = Path.Combine(FactorySettings.Instance.UserProfilesDirectory, ActiveProfileName, "ProfileSettings.xml");
-                string source2 = Path.Combine(FactorySettings.Instance.SystemDirectory, "InstrumentSettings.xml");
+                string profileSettingsFile = Path.Combine(FactorySettings.Instance.UserProfilesDirectory, ActiveProfileName, "ProfileSettings.xml");
+                string instrumentSettingsFile = Path.Combine(FactorySettings.Instance.SystemDirectory, "InstrumentSettings.xml");
 
                 try
                 {
-                    File.Copy(source, Path.Combine(path, "ProfileSettings.xml"), true);
-                    File.Copy(source2, Path.Combine(path, "InstrumentSettings.xml"), true);
+                    File.Copy(profileSettingsFile, Path.Combine(path, "ProfileSettings.xml"), true);
+                    File.Copy(instrumentSettingsFile, Path.Combine(path, "InstrumentSettings.xml"), true);
                     success = true;
 
                 }
@@ -213,10 +213,10 @@ namespace Jalmetor.NovaScope.Settings
             settingsPath = measurementPath;
             LoadSettingsType(ESettingsType.Instrument);
             // Read through Instance, which returns this object once construction has finished.
-            var nibpMode =
+            var nibpmType =
                 Instance.GetSettingOnly<DeviceIdentificationResults>("DeviceIdentificationResult").NibpmType
                     .ToString();
-            FactorySettings.Instance.FilterSignalFactorySettings(nibpMode);
+            FactorySettings.Instance.FilterSignalFactorySettings(nibpmType);
             LoadSettingsType(ESettingsType.Profile);
         }
 

@@ -108,14 +108,14 @@ namespace Jalmetor.NovaScope.Settings
         /// <summary>
         /// Parse settings from a XML node
         /// </summary>
-        /// <param name="settingsRoNode">Settings node to parse from</param>
-        public void ParseSettingsNode(XElement settingsRoNode)
+        /// <param name="settingsRootNode">Settings node to parse from</param>
+        public void ParseSettingsNode(XElement settingsRootNode)
         {
             if (this.CheckEditable())
             {
                 // The parser receives the parent node and looks up its own child element, so the
                 // root passed in must be the element that contains "ViewSignalDataSettings".
-                var settingsNode = settingsRoNode.Element(ViewSignalDataSettingsXNodeName);
+                var settingsNode = settingsRootNode.Element(ViewSignalDataSettingsXNodeName);
                 // A missing node leaves the current list untouched instead of clearing it.
                 if (settingsNode != null)
                 {

@@ -161,15 +161,15 @@ namespace Jalmetor.NovaScope.Settings
                     // previous value.
                     this.enabled = settingsRootNode.Attribute(XmlAttributes.Enabled.ToString()).ParseBoolean(false);
 
-                    var settingsNode = settingsRootNode.Element(XmlNodes.Server.ToString());
-                    if (settingsNode != null)
+                    var serverSettingsNode = settingsRootNode.Element(XmlNodes.Server.ToString());
+                    if (serverSettingsNode != null)
                     {
                         // A missing Ip attribute falls back to a different address than the field
                         // initializer, so loading a file that lacks it changes the address that
                         // was in memory.
-                        this.serverIp = settingsNode.Attribute(XmlAttributes.Ip.ToString()).ParseString("169.254.0.1");
+                        this.serverIp = serverSettingsNode.Attribute(XmlAttributes.Ip.ToString()).ParseString("169.254.0.1");
                         // A missing Port attribute gives 1000, which matches the field default.
-                        this.serverPort = settingsNode.Attribute(XmlAttributes.Port.ToString()).ParseNumber(1000);
+                        this.serverPort = serverSettingsNode.Attribute(XmlAttributes.Port.ToString()).ParseNumber(1000);
                     }
                 }
             }

@@ -69,20 +69,20 @@ public class FileVersionConverter
     {
         // System files are converted first because they yield the nodes that the profiles then
         // take in.
-        Dictionary<string, XElement> nodesTomove = ConvertSettingsFiles(systemPath, createBackup);
-        ConvertProfiles(profilePath, nodesTomove, createBackup);
+        Dictionary<string, XElement> nodesToMove = ConvertSettingsFiles(systemPath, createBackup);
+        ConvertProfiles(profilePath, nodesToMove, createBackup);
 
         // Log any nodes not being moved from system files to profile.
-        if (nodesTomove.Count > 0)
+        if (nodesToMove.Count > 0)
         {
             string obsoletes = string.Empty;
             foreach (
-                KeyValuePair<string, XElement> nodeTomove in
-                nodesTomove)
+                KeyValuePair<string, XElement> nodeToMove in
+                nodesToMove)
             {
                 // Each key is written with ", " in front, and the first two characters are cut off
                 // at the end.
-                obsoletes = obsoletes + ", " + nodeTomove.Key;
+                obsoletes = obsoletes + ", " + nodeToMove.Key;
             }
 
             Logger.Info($"FileVersionConverter: nodes lost = [" + obsoletes.Remove(0, 2) + "]");

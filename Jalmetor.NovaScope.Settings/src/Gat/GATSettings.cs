@@ -370,9 +370,7 @@ public sealed class GATSettings : SettingsBase, ISettings
     /// </summary>
     private ManeuverSettings CheckTiltTableSettings(ManeuverSettings currentSettings)
     {
-        ManeuverSettings tmpSettings = ManeuverSettings.GetTiltTableManeuver(this, currentSettings);
-
-        return tmpSettings;
+        return ManeuverSettings.GetTiltTableManeuver(this, currentSettings);
     }
 
     private ManeuverSettings CheckColdPressorSettings(ManeuverSettings currentSettings)
@@ -424,9 +422,7 @@ public sealed class GATSettings : SettingsBase, ISettings
     /// </summary>
     private ManeuverSettings CheckDrugsAdministrationSettings(ManeuverSettings currentSettings)
     {
-        ManeuverSettings tmpSettings = ManeuverSettings.GetDrugAdministrationManeuver(this, currentSettings);
-
-        return tmpSettings;
+        return ManeuverSettings.GetDrugAdministrationManeuver(this, currentSettings);
     }
 
     /// <summary>
@@ -435,9 +431,7 @@ public sealed class GATSettings : SettingsBase, ISettings
     /// </summary>
     private ManeuverSettings CheckCarotidSinusMassageSettings(ManeuverSettings currentSettings)
     {
-        ManeuverSettings tmpSettings = ManeuverSettings.GetCarotidSinusMassageManeuver(this, currentSettings);
-
-        return tmpSettings;
+        return ManeuverSettings.GetCarotidSinusMassageManeuver(this, currentSettings);
     }
     #endregion
     #endregion

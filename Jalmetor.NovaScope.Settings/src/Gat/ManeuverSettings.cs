@@ -18,9 +18,9 @@ namespace Jalmetor.NovaScope.Settings.Gat
 
         private const string SettingsName = "ManeuverSettings";
 
-        private const string ManeuverNameXElementName = "maneuverName";
-        private const string DescriptionXElementName = "description";
-        private const string DescriptionXElementIsEnabled = "isEnabled";
+        private const string ManeuverNameXAttributeName = "maneuverName";
+        private const string DescriptionXAttributeName = "description";
+        private const string IsEnabledXAttributeName = "isEnabled";
 
         private EGATManeuver maneuverName;
         private string description = string.Empty;
@@ -100,9 +100,9 @@ namespace Jalmetor.NovaScope.Settings.Gat
         {
             XElement rootElement = new(Name);
 
-            rootElement.Add(new XAttribute(ManeuverNameXElementName, maneuverName));
-            rootElement.Add(new XAttribute(DescriptionXElementName, description));
-            rootElement.Add(new XAttribute(DescriptionXElementIsEnabled, isEnabled));
+            rootElement.Add(new XAttribute(ManeuverNameXAttributeName, maneuverName));
+            rootElement.Add(new XAttribute(DescriptionXAttributeName, description));
+            rootElement.Add(new XAttribute(IsEnabledXAttributeName, isEnabled));
 
             // Steps are written in list order, which ParseSettingsNode restores, so the saved
             // order is the run order.
@@ -129,9 +129,9 @@ namespace Jalmetor.NovaScope.Settings.Gat
                 {
                     // Missing or unreadable attributes fall back to the first enum value, an empty
                     // description and enabled.
-                    maneuverName = settingsRootNode.Attribute(ManeuverNameXElementName).ParseEnum(default(EGATManeuver));
-                    description = settingsRootNode.Attribute(DescriptionXElementName).ParseString(string.Empty);
-                    isEnabled = settingsRootNode.Attribute(DescriptionXElementIsEnabled).ParseBoolean(true);
+                    maneuverName = settingsRootNode.Attribute(ManeuverNameXAttributeName).ParseEnum(default(EGATManeuver));
+                    description = settingsRootNode.Attribute(DescriptionXAttributeName).ParseString(string.Empty);
+                    isEnabled = settingsRootNode.Attribute(IsEnabledXAttributeName).ParseBoolean(true);
 
                     // The step list is replaced on every successful parse, and every child element
                     // is read as a step.

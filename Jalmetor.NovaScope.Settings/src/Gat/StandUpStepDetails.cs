@@ -119,9 +119,7 @@ public class StandStepDetails : ManeuverStepDetails, IDurationWithConditionDetai
     {
         get
         {
-            var returnValue = LanguageStore.LanguageStore.Instance.GetString(this.PatientInstructions);
-
-            return returnValue;
+            return LanguageStore.LanguageStore.Instance.GetString(this.PatientInstructions);
         }
     }
 

@@ -5,13 +5,13 @@ namespace Jalmetor.NovaScope.Settings.Helpers
 
     public static class FactoryStringToLocalizedFactoryString
     {
-        public static string GetLocalizedFactoryValue(ELocalizableFactorySetting factorySettingNode, string key)
+        public static string GetLocalizedFactoryValue(ELocalizableFactorySetting factorySetting, string key)
         {
             // The factory setting name gives the lookup section, e.g. "FactorySettings." followed
             // by the enum member name.
-            string localizedString = "FactorySettings." + factorySettingNode.ToString();
+            string prefix = "FactorySettings." + factorySetting.ToString();
 
-            return LanguageStore.Instance.GetString(key, localizedString);
+            return LanguageStore.Instance.GetString(key, prefix);
         }
     }
 }

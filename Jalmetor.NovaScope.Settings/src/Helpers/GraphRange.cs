@@ -165,9 +165,9 @@ namespace Jalmetor.NovaScope.Settings.Helpers
                 // 255.
                 this.Max = settingsRootNode.Attribute("max").ParseDouble(255.0);
 
-                var xElement = settingsRootNode.Attribute("linkedSignalId");
+                var linkedSignalIdAttribute = settingsRootNode.Attribute("linkedSignalId");
                 // A missing attribute resets the link to 0, which means no link.
-                this.LinkedSignalId = (ESignalIdentifier)(xElement != null ? xElement.ParseHexNumber(0) : 0);
+                this.LinkedSignalId = (ESignalIdentifier)(linkedSignalIdAttribute != null ? linkedSignalIdAttribute.ParseHexNumber(0) : 0);
             }
         }
 

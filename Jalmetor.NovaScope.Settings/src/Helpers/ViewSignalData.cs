@@ -212,11 +212,11 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
             // Goes through the Range setter, so a range that parsed as invalid leaves the previous
             // range in place.
             Range = graphRange;
-            XElement? lineColorNodeNode = rootNode.Element("LineColor");
-            if (lineColorNodeNode != null) {
-                DrawLines = lineColorNodeNode.Attribute("draw").ParseBoolean(true);
-                LineColorScreen = lineColorNodeNode.Attribute("screen").ParseColor(Colors.Red);
-                LineColorPrinter = lineColorNodeNode.Attribute("printer").ParseColor(Colors.Red);
+            XElement? lineColorNode = rootNode.Element("LineColor");
+            if (lineColorNode != null) {
+                DrawLines = lineColorNode.Attribute("draw").ParseBoolean(true);
+                LineColorScreen = lineColorNode.Attribute("screen").ParseColor(Colors.Red);
+                LineColorPrinter = lineColorNode.Attribute("printer").ParseColor(Colors.Red);
                 // The min/max colours are always derived from the line colours at half alpha. They
                 // are never read from XML, and they are only refreshed when a LineColor element is
                 // present.
@@ -273,8 +273,8 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
             if (SignalId == ESignalIdentifier.SysArmCuff && SignalVisibility != ESignalVisibility.Always) {
                 SignalVisibility = ESignalVisibility.Always;
             }
-            XElement? defaultViwNode = signalNode.Element("DefaultView");
-            if (defaultViwNode == null) {
+            XElement? defaultViewNode = signalNode.Element("DefaultView");
+            if (defaultViewNode == null) {
                 Logger.Error($"{nameof(ViewSignalData)}.{nameof(ParseFactorySettings)}: defaultViw was not found");
                 throw new NullReferenceException($"{nameof(ViewSignalData)}.{nameof(ParseFactorySettings)}: defaultViw was not found");
             }
@@ -282,19 +282,19 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
                 Logger.Error($"{nameof(ViewSignalData)}.{nameof(ParseFactorySettings)}: FactorySettings.Instance.SignalGroups was null");
                 throw new NullReferenceException($"{nameof(ViewSignalData)}.{nameof(ParseFactorySettings)}: FactorySettings.Instance.SignalGroups was null");
             }
-            GroupName = defaultViwNode.Element("GroupName").ParseString("ParseFailed");
+            GroupName = defaultViewNode.Element("GroupName").ParseString("ParseFailed");
             XElement? groupNode = FactorySettings.Instance.SignalGroups.Descendants("Group")
                 .FirstOrDefault(element => element.Attribute("Name").ParseString("Unknown").Equals(GroupName));
             // If the group is unknown or its Id is missing, GroupId becomes int.MaxValue.
             GroupId = (groupNode == null) ? int.MaxValue : groupNode.Attribute("Id").ParseNumber(int.MaxValue);
             IsGroupExpanded = false;
             // Analog output is parsed before the ranges. Both read from the same DefaultView node.
-            AnalogOutput.ParseSettingsNode(defaultViwNode);
+            AnalogOutput.ParseSettingsNode(defaultViewNode);
             GraphRange graphRange = new();
-            graphRange.ParseSettingsNode(defaultViwNode.Element("Range"));
+            graphRange.ParseSettingsNode(defaultViewNode.Element("Range"));
             Range = graphRange;
             List<GraphRange> ranges = [];
-            foreach (XElement range in defaultViwNode.Element("Ranges")?.Elements() ?? Array.Empty<XElement>()) {
+            foreach (XElement range in defaultViewNode.Element("Ranges")?.Elements() ?? Array.Empty<XElement>()) {
                 graphRange = new();
                 graphRange.ParseSettingsNode(range);
                 ranges.Add(graphRange);

@@ -18,7 +18,7 @@ namespace Jalmetor.NovaScope.Settings.LanguageStore
     {
         #region Fields
 
-        private const string LanguageFileExtention = ".lang.csv";
+        private const string LanguageFileExtension = ".lang.csv";
         private const string RelativeLanguagesPath = "Languages";
         private const string DateTimeFilePartFormat = "yyyy-MM-dd__HH_mm_ss";
 
@@ -419,7 +419,7 @@ namespace Jalmetor.NovaScope.Settings.LanguageStore
                 // just above stays empty.
                 if (Directory.Exists(this.LanguageDirectory))
                 {
-                    string csvFileName = Path.Combine(this.LanguageDirectory, culture.Name + LanguageStore.LanguageFileExtention);
+                    string csvFileName = Path.Combine(this.LanguageDirectory, culture.Name + LanguageStore.LanguageFileExtension);
 
                     if (File.Exists(csvFileName))
                     {

@@ -189,8 +189,7 @@ namespace Jalmetor.NovaScope.Settings.SettingsFiles
         /// <returns>The settings file.</returns>
         private static RobustSettingsFile GetSettingsFromFile(ESettingsType settingsType, string profileId, string profilePath)
         {
-            var fileContainer = new RobustSettingsFile(SettingsFileProvider.GetSettingsFileLocation(settingsType, profileId, profilePath));
-            return fileContainer;
+            return new RobustSettingsFile(SettingsFileProvider.GetSettingsFileLocation(settingsType, profileId, profilePath));
         }
 
         /// <summary> Files </summary>
