@@ -213,16 +213,16 @@ public class HwTimeConverter : IHwTimeConverter
             }
         }
 
-        // Despite the Ms name this is in 0.1 ms units; the log divides by 10 to show ms.
-        double timeLeftForSampleMs = absoluteTime - CurrentAbsoluteTime();
+        // In 0.1 ms absolute time units; the log divides by 10 to show ms.
+        double timeLeftForSampleUnits = absoluteTime - CurrentAbsoluteTime();
 
         // Samples due now or in the past cannot be scheduled; only the first miss in a run is
         // logged and the count is reported once a sample is on time again.
-        if (timeLeftForSampleMs <= 0)
+        if (timeLeftForSampleUnits <= 0)
         {
             if (minimizeLogging++ == 0)
             {
-                Logger.Info(CultureInfo.InvariantCulture, "HwTimeConverter: in trouble, time left for analog output sample: " + ((double)timeLeftForSampleMs / 10.0).ToString() + "ms");
+                Logger.Info(CultureInfo.InvariantCulture, "HwTimeConverter: in trouble, time left for analog output sample: " + ((double)timeLeftForSampleUnits / 10.0).ToString() + "ms");
             }
 
             return -1;

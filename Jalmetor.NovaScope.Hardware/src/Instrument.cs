@@ -72,7 +72,7 @@ public sealed class Instrument : IInstrument, IDisposable
 
         foreach (IHwDevice device in devices)
         {
-            device.IDeviceFunctionality.HwDeviceSignalEvent += NIBPM_HWDeviceSignalEvent;
+            device.IDeviceFunctionality.HwDeviceSignalEvent += Device_HwDeviceSignalEvent;
         }
 
         communicationStateMachine = new CommunicationStateMachine(portConfiguration.ExpansionBoardPortConfig, devices, armCuff, this);
@@ -127,7 +127,7 @@ public sealed class Instrument : IInstrument, IDisposable
     /// <summary>
     /// Passes a device signal event on as the instrument event, keeping the original sender.
     /// </summary>
-    private void NIBPM_HWDeviceSignalEvent(object sender,
+    private void Device_HwDeviceSignalEvent(object sender,
         Jalmetor.NovaScope.General.EventArgs<InstrumentEvent> e)
     {
         InstrumentSignalEvent?.Invoke(sender, e);

@@ -71,7 +71,7 @@ internal class AnalogInput(ESignalIdentifier signalIdentifier, int signalNumber)
                 Convert.ToByte(decimation)
             ];
 
-            var messageToSend = new Message(ESignalSourceIdentifier.AnalogIO, 0x12, contents);
+            var messageToSend = new Message(ESignalSourceIdentifier.AnalogIO, (byte)EHwCommand.SendAnalogInSettings, contents);
             MessagesToBeSentToDevice.Add(messageToSend);
 
             // A second message with only the channel byte follows the setting, so that the device
@@ -81,7 +81,7 @@ internal class AnalogInput(ESignalIdentifier signalIdentifier, int signalNumber)
                 Convert.ToByte(SignalNumber | AnalogInBitMask)
             ];
 
-            var queryMessage = new Message(ESignalSourceIdentifier.AnalogIO, 0x12, new Collection<byte>(queryContents));
+            var queryMessage = new Message(ESignalSourceIdentifier.AnalogIO, (byte)EHwCommand.SendAnalogInSettings, new Collection<byte>(queryContents));
             MessagesToBeSentToDevice.Add(queryMessage);
         }
     }
@@ -104,26 +104,26 @@ internal class AnalogInput(ESignalIdentifier signalIdentifier, int signalNumber)
     /// </summary>
     public double ReadCurrentRawValue()
     {
-        var minValue = 0.0;
+        var rawValue = 0.0;
 
         if (lastRawData != null)
         {
-            minValue = lastRawData.Value.Y;
+            rawValue = lastRawData.Value.Y;
         }
 
-        return minValue;
+        return rawValue;
     }
 
     public double ReadCurrentCalibratedValue()
     {
-        var minValue = 0.0;
+        var calibratedValue = 0.0;
 
         if (lastRawData != null)
         {
-            minValue = CalibrationScaling.BitsToValue(lastRawData.Value.Y);
+            calibratedValue = CalibrationScaling.BitsToValue(lastRawData.Value.Y);
         }
 
-        return minValue;
+        return calibratedValue;
     }
 
     /// <summary>

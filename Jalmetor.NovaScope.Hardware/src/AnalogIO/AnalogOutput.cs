@@ -382,7 +382,7 @@ internal class AnalogOutput
         var sourceCalibrationScaling = new Scaling();
         // Only identifiers whose top three bits equal 0x20 are treated as analog signals with
         // their own calibration; other sources use a default Scaling.
-        if (((int)sourceSignal.SignalIdentifier & DeviceBitMask) == 0x20)
+        if (((int)sourceSignal.SignalIdentifier & DeviceBitMask) == (int)ESignalSourceIdentifier.AnalogIO)
             sourceCalibrationScaling = ((AnalogSignal)sourceSignal).CalibrationScaling;
 
         var adcValueZero = sourceCalibrationScaling.AdcToBits(0);
@@ -401,13 +401,11 @@ internal class AnalogOutput
         var dacValueOnePlusZero = CalibrationScaling.BitsToDac(bitsOnePlusZero);
         var dacValueGain = dacValueOnePlusZero - dacValueZero;
 
-        var pcbScaling = new PcbScaling
+        return new PcbScaling
         {
             Gain = dacValueGain,
             Offset = dacValueOffset
         };
-
-        return pcbScaling;
     }
     #endregion
 

@@ -43,7 +43,7 @@ internal class AdvantageAPlusCommand
     /// <summary>
     /// Represents the start venous stasis command
     /// </summary>
-    public const int VenousStatis = 0x86;
+    public const int VenousStasis = 0x86;
 
     /// <summary>
     /// Represents the enable service command

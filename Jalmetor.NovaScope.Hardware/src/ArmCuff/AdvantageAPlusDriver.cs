@@ -160,7 +160,7 @@ internal class AdvantageAPlusDriver : ArmCuffDriver
             throw new ArgumentOutOfRangeException(nameof(time), "Requested time outside of valid range 10 - 120 sec!");
         }
         SystemCounters.Instance.Get("AdvantageAPlusDriver.SupplySteadyPressure")?.Increment();
-        Enqueue(ConstructCommand(AdvantageAPlusCommand.VenousStatis, (byte)pressure, (byte)time, 0x00));
+        Enqueue(ConstructCommand(AdvantageAPlusCommand.VenousStasis, (byte)pressure, (byte)time, 0x00));
     }
 
     /// <inheritdoc />

@@ -63,9 +63,7 @@ public sealed class AdvantageAPlusStatus : HwStatus
     {
         // The copy keeps only origin, time, communication state and error id, which is all this
         // status holds.
-        AdvantageAPlusStatus result = new AdvantageAPlusStatus(Origin, AbsoluteTime, CommunicationStatus, LastErrorId);
-
-        return result;
+        return new AdvantageAPlusStatus(Origin, AbsoluteTime, CommunicationStatus, LastErrorId);
     }
 
     /// <inheritdoc />

@@ -261,8 +261,7 @@ internal abstract class ArmCuffDriver : HwDeviceFunctionality
 		var regionalSettings = SettingsManager.Instance.GetSettingOnly<RegionalSettings>("RegionalSettings");
 		// A non-positive interval turns the timeout off; before any SetTimeout call the interval
 		// is 0, so no timeout fires.
-		var result = this.timeoutInterval > 0 && regionalSettings.CurrentTimeZoneNow > this.timeoutTime;
-		return result;
+		return this.timeoutInterval > 0 && regionalSettings.CurrentTimeZoneNow > this.timeoutTime;
 	}
 
 	public void SendAndReceiveMessages()

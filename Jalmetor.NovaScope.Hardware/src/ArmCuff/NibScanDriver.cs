@@ -42,7 +42,7 @@ internal class NibScanDriver : ArmCuffDriver
 
     public override void ReadStatus()
     {
-        var nibCommand = ConstructCommand(0x12);
+        var nibCommand = ConstructCommand(NibScanCommand.ReadStatus);
         Communicator.SendCommand(nibCommand);
     }
 
@@ -176,13 +176,13 @@ internal class NibScanDriver : ArmCuffDriver
 
     private void StartMeasuring()
     {
-        var nibCommand = ConstructCommand(0x01);
+        var nibCommand = ConstructCommand(NibScanCommand.StartMeasuring);
         Communicator.SendCommand(nibCommand);
     }
 
     private void SelectManualMode()
     {
-        var nibCommand = ConstructCommand(0x03);
+        var nibCommand = ConstructCommand(NibScanCommand.SelectManualMode);
         Communicator.SendCommand(nibCommand);
     }
 
@@ -200,7 +200,7 @@ internal class NibScanDriver : ArmCuffDriver
 
     private void RequestInitialMessage()
     {
-        var nibCommand = ConstructCommand(0x1C);
+        var nibCommand = ConstructCommand(NibScanCommand.RequestInitialMessage);
         Communicator.SendCommand(nibCommand);
     }
 

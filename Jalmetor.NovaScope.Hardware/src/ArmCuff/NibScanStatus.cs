@@ -58,10 +58,9 @@ public sealed class NibScanStatus : HwStatus
 
     public override IHwStatus DeepCopy()
     {
-        var deepCopy = new NibScanStatus(Origin, AbsoluteTime,
+        return new NibScanStatus(Origin, AbsoluteTime,
             CommunicationStatus, StatusA0, OperationalMode, CycleMode,
             CurrentWarningId, LastErrorId);
-        return deepCopy;
     }
 
     /// <summary>

@@ -156,9 +156,9 @@ internal class SerialCommunicator : IDisposable
                 {
                     // ReadExisting returns text, which is turned back into bytes using the same
                     // single-byte encoding, so byte values are kept.
-                    var bytes = port.ReadExisting();
-                    var characters = port.Encoding.GetBytes(bytes);
-                    processReceivedData(characters);
+                    var text = port.ReadExisting();
+                    var bytes = port.Encoding.GetBytes(text);
+                    processReceivedData(bytes);
                 }
             }
             catch (TimeoutException)

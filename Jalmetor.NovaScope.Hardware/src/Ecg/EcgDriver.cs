@@ -707,7 +707,7 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
          {
             // Fixed transmission frequency parameter; the periodic check expects the module to
             // report 300 Hz.
-            SendParameter(EEcgCommand.SetTransmissionFrequency, 0x37);
+            SendParameter(EEcgCommand.SetTransmissionFrequency, (byte)EEcgTransmissionFrequency.Freq300Hz);
          }
 
          private void SendAmplificationStage()
@@ -736,7 +736,7 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
          private void SendEmgFilter()
          {
             // The EMG flag is sent as the ASCII character '1' or '0'.
-            SendParameter((EEcgCommand)0x45, Encoding.ASCII.GetBytes(EmgFilterEnable ? "1" : "0")[0]);
+            SendParameter(EEcgCommand.SetFilterEmg, Encoding.ASCII.GetBytes(EmgFilterEnable ? "1" : "0")[0]);
          }
 
          private void UpdateElectrodes()
@@ -746,14 +746,14 @@ namespace Jalmetor.NovaScope.Hardware.Ecg
 
          private void SendPacemakerDetection()
          {
-            SendParameter((EEcgCommand)0x50, PacemakerDetectionEnable ? PacemakerDetectionInRespiration : PacemakerDetectionOff);
+            SendParameter(EEcgCommand.SetPacemakerDetection, PacemakerDetectionEnable ? PacemakerDetectionInRespiration : PacemakerDetectionOff);
          }
 
          private void RequestIdentification()
          {
             // The identification request is a single command byte without a parameter; the reply
             // arrives as message id 0xFD.
-            Collection<byte> bytes = new(new List<byte>() { 0x49 });
+            Collection<byte> bytes = new(new List<byte>() { (byte)EEcgCommand.RequestIdentification });
             Message msgToBeSent = new(ESignalSourceIdentifier.Ecg, (byte)EHwCommand.SendLiteralCommand, bytes);
             messagesToSend.Add(msgToBeSent);
          }

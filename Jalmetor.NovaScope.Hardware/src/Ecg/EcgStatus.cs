@@ -55,7 +55,7 @@ public sealed class EcgStatus : HwStatus, IEcgStatus
         if (CurrentWarningId == 0 && MissingElectrodes != 0)
         {
             // Report one or more missing electrodes
-            CurrentWarningId = 0x201;
+            CurrentWarningId = (int)EWarning.MissingElectrodes;
         }
     }
 
@@ -273,9 +273,7 @@ public sealed class EcgStatus : HwStatus, IEcgStatus
     {
         // Going through the full constructor can add the missing-electrode warning to the copy
         // when the source had no warning.
-        EcgStatus result = new EcgStatus(Origin, AbsoluteTime, IsBusy, CurrentWarningId, LastErrorId, CommunicationStatus, ConnectedCable, ConnectedElectrodes, ChannelMask, EkgStatus, DeviceStatus);
-
-        return result;
+        return new EcgStatus(Origin, AbsoluteTime, IsBusy, CurrentWarningId, LastErrorId, CommunicationStatus, ConnectedCable, ConnectedElectrodes, ChannelMask, EkgStatus, DeviceStatus);
     }
 
     /// <summary>

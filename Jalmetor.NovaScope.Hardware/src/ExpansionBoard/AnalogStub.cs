@@ -52,7 +52,7 @@ internal class AnalogStub : ICommunicator
         //  no implementation for stub
     }
 
-    public void WriteBuffer(Message beartBeat)
+    public void WriteBuffer(Message heartBeat)
     {
         //  no implementation for stub
     }

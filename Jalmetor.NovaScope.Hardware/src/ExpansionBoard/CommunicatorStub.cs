@@ -115,7 +115,7 @@ internal class CommunicatorStub : ICommunicator
             ESignalSourceIdentifier.NIBPM,
             (byte)EHwCommand.ReceiveDeviceState,
             new Collection<byte> {
-                4,
+                (byte)EHwCommunicationStatus.Ok,
                 0, 0, 0
             }
         );
@@ -145,7 +145,7 @@ internal class CommunicatorStub : ICommunicator
         var modules = (EHwModules)(int)systemInfo.ReferenceNumber.Minor;
         if (modules.HasFlag(module))
         {
-            return 4;
+            return (byte)EHwCommunicationStatus.Ok;
         }
         return 0;
     }

@@ -47,18 +47,18 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
             }
 
             string hwExpansionBoardVersionFile = Path.Combine(NovaScopeEnvironment.ApplicationRootPath, @"ExpansionBoardFirmware", hwExpansionBoardFirmwareFileName);
-            StreamReader strmExpesionBoardVersion = File.OpenText(hwExpansionBoardVersionFile);
+            StreamReader versionFileReader = File.OpenText(hwExpansionBoardVersionFile);
             firmwareVersionExpected = string.Empty;
-            if (strmExpesionBoardVersion.EndOfStream)
+            if (versionFileReader.EndOfStream)
             {
-                strmExpesionBoardVersion.Close();
-                strmExpesionBoardVersion.Dispose();
+                versionFileReader.Close();
+                versionFileReader.Dispose();
             }
             else
             {
-                firmwareVersionExpected = strmExpesionBoardVersion.ReadLine();
-                strmExpesionBoardVersion.Close();
-                strmExpesionBoardVersion.Dispose();
+                firmwareVersionExpected = versionFileReader.ReadLine();
+                versionFileReader.Close();
+                versionFileReader.Dispose();
 
                 if (string.IsNullOrEmpty(firmwareVersionExpected) || firmwareVersionExpected[0] == (char)0)
                 {
@@ -71,18 +71,18 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
                         Logger.Error(CultureInfo.InvariantCulture, $"ExpansionBoardDriver: No valid version-file! Backup present, trying backup");
                         File.Copy(hwExpansionBoardVersionFile + @".bak", hwExpansionBoardVersionFile, overwrite: true);
 
-                        strmExpesionBoardVersion = File.OpenText(hwExpansionBoardVersionFile);
+                        versionFileReader = File.OpenText(hwExpansionBoardVersionFile);
 
-                        if (strmExpesionBoardVersion.EndOfStream)
+                        if (versionFileReader.EndOfStream)
                         {
-                            strmExpesionBoardVersion.Close();
-                            strmExpesionBoardVersion.Dispose();
+                            versionFileReader.Close();
+                            versionFileReader.Dispose();
                         }
                         else
                         {
-                            firmwareVersionExpected = strmExpesionBoardVersion.ReadLine();
-                            strmExpesionBoardVersion.Close();
-                            strmExpesionBoardVersion.Dispose();
+                            firmwareVersionExpected = versionFileReader.ReadLine();
+                            versionFileReader.Close();
+                            versionFileReader.Dispose();
                         }
                     }
                 }
@@ -321,9 +321,9 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
             throw new ArgumentException(@"Serial number can contain a max. of " + 16 + @" characters.", nameof(serialNumber));
         }
 
-        if (refMajor.Length > 4)
+        if (refMajor.Length > ReferenceNumber.RefMajorSize)
         {
-            throw new ArgumentException(@"Reference number major can contain a max. of " + 4 + @" characters.", nameof(refMajor));
+            throw new ArgumentException(@"Reference number major can contain a max. of " + ReferenceNumber.RefMajorSize + @" characters.", nameof(refMajor));
         }
 
         if (refMinor < System.UInt32.MinValue || refMinor > System.UInt32.MaxValue)
@@ -335,7 +335,7 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
 
         // Copy the major number
         List<byte> refNumberMajor = new (Encoding.ASCII.GetBytes(refMajor));             // Maximum length is 4, so will not exceed the message size
-        while (refNumberMajor.Count < 4)
+        while (refNumberMajor.Count < ReferenceNumber.RefMajorSize)
         {
             refNumberMajor.Insert(0, 0x00);
         }
@@ -650,7 +650,7 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
                 case 3:
                     ShutdownRequest = true;
                     break;
-                case 4:
+                case (byte)EStartStopRequest.PowerDown:
                     powerDownAck = true;
                     break;
             }

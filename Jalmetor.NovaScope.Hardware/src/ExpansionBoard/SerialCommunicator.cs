@@ -1,4 +1,5 @@
 using Jalmetor.NovaScope.General;
+using Jalmetor.NovaScope.General.Enums;
 using Jalmetor.NovaScope.Logging;
 using Jalmetor.NovaScope.Settings.Helpers;
 
@@ -52,8 +53,8 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
         private bool disposed;
         private byte expectedMessageIndexNbr;
         private int intervalMs;
-        private bool isRtxReceived;
-        private byte lastSentMessageId;
+        private bool isStxReceived;
+        private byte nextMessageIndexNbr;
 
         private SerialPort port;
 
@@ -323,16 +324,16 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
             // without the CRC. An empty collection would make the index -1 and throw, which is why
             // the receive loop requires more than two bytes first.
             int crcIndex = decodedMessage.Count - 1;
-            byte calculatedCrc = decodedMessage[crcIndex];
+            byte receivedCrc = decodedMessage[crcIndex];
             decodedMessage.RemoveAt(crcIndex);
             byte checkCrc = MessageCrc.CreateCrc(decodedMessage);
-            if (checkCrc != calculatedCrc)
+            if (checkCrc != receivedCrc)
             {
                 Logger.Error(CultureInfo.InvariantCulture,
                     "SerialCommunicator: invalid CRC: 0x{0:x2}, expected: 0x{1:x2} "
                     + "(data: {2})",
                     checkCrc,
-                    calculatedCrc,
+                    receivedCrc,
                     Message.ToHexString(decodedMessage));
                 return false;
             }
@@ -355,7 +356,7 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
             // The sequence number goes in front of the data before the CRC is calculated, so the
             // CRC covers it as well. The byte counter wraps from 255 to 0. The insert and the CRC
             // append act on the collection returned by ConstructedMessage.
-            toProcess.Insert(0, this.lastSentMessageId++);
+            toProcess.Insert(0, this.nextMessageIndexNbr++);
             byte crc = MessageCrc.CreateCrc(toProcess);
             toProcess.Add(crc);
             // Escaping happens last, so the CRC is taken over the unescaped bytes, and the
@@ -500,9 +501,9 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
                         // An Etx only closes a frame when an Stx has opened one. Bytes outside a
                         // frame are ignored, and a new Stx in the middle of a frame keeps the
                         // bytes already collected instead of restarting.
-                        if (receivedByte == SerialCommunicator.Etx && this.isRtxReceived)
+                        if (receivedByte == SerialCommunicator.Etx && this.isStxReceived)
                         {
-                            this.isRtxReceived = false;
+                            this.isStxReceived = false;
 
                             // The frame has to hold more than two bytes (index, CRC and at least
                             // one more) before it is decoded. This count includes escape bytes, so
@@ -540,9 +541,9 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
                         }
                         else if (receivedByte == SerialCommunicator.Stx)
                         {
-                            this.isRtxReceived = true;
+                            this.isStxReceived = true;
                         }
-                        else if (this.isRtxReceived)
+                        else if (this.isStxReceived)
                         {
                             this.bytesReceiveBuffer.Add(receivedByte);
                         }
@@ -590,7 +591,7 @@ namespace Jalmetor.NovaScope.Hardware.ExpansionBoard
 
             // A device value of 0xE0 only gets logged here. The resend range is the first and last
             // data byte.
-            if ((byte)decoded.Device == 0xE0)
+            if (decoded.Device == ESignalSourceIdentifier.Resend)
             {
                 if (decoded.MessageData == null)
                 {

@@ -68,11 +68,11 @@ public class SocketCommunicator : ICommunicator, IDisposable
     private int intervalMs;
     private IPEndPoint? iPcReadEndPoint;
     private IPEndPoint? iPcSendEndPoint;
-    private bool isRtxReceived;
+    private bool isStxReceived;
     /// <summary>
     /// Wraps from 255 to 0 by byte overflow; the peer tracks the same rolling index to detect gaps.
     /// </summary>
-    private byte lastSentMessageId;
+    private byte nextMessageIndexNbr;
     private int retriesLeft;
     private Socket? socketClientRead;
     private Socket? socketClientSend;
@@ -360,9 +360,9 @@ public class SocketCommunicator : ICommunicator, IDisposable
         var encodedMessage = new Collection<byte> {Stx};
         foreach (var encode in data)
         {
-            if (encode is 0x02 or 0x03 or 0xFF)
+            if (encode is Stx or Etx or Esc)
             {
-                encodedMessage.Add(0xFF);
+                encodedMessage.Add(Esc);
                 encodedMessage.Add((byte)(encode ^ 0xFF));
             }
             else
@@ -413,12 +413,12 @@ public class SocketCommunicator : ICommunicator, IDisposable
     private static bool ValidateMessage(Collection<byte> decodedMessage)
     {
         var lastIndex = decodedMessage.Count - 1;
-        var receivedMessageCrC = decodedMessage[lastIndex];
+        var receivedMessageCrc = decodedMessage[lastIndex];
         decodedMessage.RemoveAt(lastIndex);
 
         var responseCrc = MessageCrc.CreateCrc(decodedMessage);
 
-        if (responseCrc == receivedMessageCrC)
+        if (responseCrc == receivedMessageCrc)
         {
             return true;
         }
@@ -427,7 +427,7 @@ public class SocketCommunicator : ICommunicator, IDisposable
             CultureInfo.InvariantCulture,
             "SocketCommunicator: invalid CRC: 0x{0:x2}, expected: 0x{1:x2} (data: {2})",
             responseCrc,
-            receivedMessageCrC,
+            receivedMessageCrc,
             Message.ToHexString(decodedMessage));
         return false;
     }
@@ -437,7 +437,7 @@ public class SocketCommunicator : ICommunicator, IDisposable
         var result = message.ConstructedMessage;
         // Prepends the rolling message index before the CRC so the CRC covers it. This mutates
         // ConstructedMessage as returned by the message.
-        result.Insert(0, lastSentMessageId++);
+        result.Insert(0, nextMessageIndexNbr++);
         var crc = MessageCrc.CreateCrc(result);
         result.Add(crc);
 
@@ -535,12 +535,12 @@ public class SocketCommunicator : ICommunicator, IDisposable
                             case Stx:
                                 // A new STX also restarts framing without clearing, so bytes left
                                 // from an unterminated frame stay in front of the new one.
-                                isRtxReceived = true;
+                                isStxReceived = true;
                                 break;
 
-                            case Etx when isRtxReceived:
+                            case Etx when isStxReceived:
                             {
-                                isRtxReceived = false;
+                                isStxReceived = false;
                                 // A valid body needs more than two encoded bytes, index and CRC at
                                 // least; shorter frames are logged and discarded.
                                 if (bytesReceiveBuffer.Count > 2)
@@ -576,7 +576,7 @@ public class SocketCommunicator : ICommunicator, IDisposable
 
                             default:
                             {
-                                if (isRtxReceived)
+                                if (isStxReceived)
                                 {
                                     bytesReceiveBuffer.Add(newByte);
                                 }

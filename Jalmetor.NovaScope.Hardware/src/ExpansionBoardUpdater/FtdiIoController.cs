@@ -53,8 +53,8 @@ public sealed class FtdiIoController : IDisposable
     {
         get
         {
-            var ftd215 = new CBusIO();
-            var deviceList = ftd215.GetDeviceList();
+            var cbusIo = new CBusIO();
+            var deviceList = cbusIo.GetDeviceList();
             var descriptorList = new List<FtdiDeviceInfo>();
 
             foreach (var node in deviceList)

@@ -43,11 +43,11 @@ public sealed class NIBPMStatus : HwStatus, INibpmStatus
         {
             if (hcuStatus == NibpmHcuStatus.NotConnected)
             {
-                CurrentWarningId = 100;
+                CurrentWarningId = (int)NibpmWarning.HcuNotConnected;
             }
             else if (hcuStatus != NibpmHcuStatus.Zeroed)
             {
-                CurrentWarningId = 101;
+                CurrentWarningId = (int)NibpmWarning.HcuNotZeroed;
             }
         }
     }

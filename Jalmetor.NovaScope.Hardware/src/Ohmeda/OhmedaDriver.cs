@@ -467,17 +467,17 @@ namespace Jalmetor.NovaScope.Hardware.Ohmeda
             // fixed-width field plus ';' per signal, in OhmedaOutputs order to match the header
             // columns.
             var abs = hwTimeConverter.AbsoluteTimeToDateTime(signalSys.SampleData[0].X);
-            var formatedText = abs.ToString("HH:mm:ss.fff");
-            for (var p = 0; p < formatedText.Length; p++)
+            var formattedText = abs.ToString("HH:mm:ss.fff");
+            for (var p = 0; p < formattedText.Length; p++)
             {
-               var ch = formatedText[p];
+               var ch = formattedText[p];
                dataToSend.Add(((byte)ch));
             }
-            dataToSend.Add(0x3B);
+            dataToSend.Add((byte)Delimiter);
             foreach (var ohmedaSignal in OhmedaOutputs.Where(x => x is OhmedaSignal).Cast<OhmedaSignal>())
             {
                dataToSend.AddRange(SerializeSample(ohmedaSignal, lastPhysiocalActiveSample.Value));
-               dataToSend.Add(0x3B);
+               dataToSend.Add((byte)Delimiter);
             }
          }
          else if (signalSys == null)

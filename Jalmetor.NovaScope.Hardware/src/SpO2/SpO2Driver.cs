@@ -248,7 +248,7 @@ internal class SpO2Driver : SpO2
         // High byte packs four 2-bit fields, e.g. 0x64 gives sensor 1, search 2, interference 1,
         // clock 0.
         var spo2StatusSensorState = (msb & 0xC0) >> 6;
-        var spo2StataPulseSearch = (msb & 0x30) >> 4;
+        var spo2StatusPulseSearch = (msb & 0x30) >> 4;
         var spo2StatusInterference = (msb & 0x0C) >> 2;
         var spo2StatusClock = msb & 0x03;
 
@@ -267,7 +267,7 @@ internal class SpO2Driver : SpO2
             lastErrorId: this.receivedErrorId,
             state: this.CommunicationStatus,
             spo2StatusSensorState,
-            spo2StataPulseSearch,
+            spo2StatusPulseSearch,
             spo2StatusInterference,
             spo2StatusClock,
             spo2StatusResetBit,
@@ -298,8 +298,7 @@ internal class SpO2Driver : SpO2
 
         Collection<byte> messageData = new(messageBytes);
 
-        // The 6 is passed to Message as given.
-        Message message = new(ESignalSourceIdentifier.SpO2, 6, messageData);
+        Message message = new(ESignalSourceIdentifier.SpO2, (byte)EHwCommand.SendLiteralCommand, messageData);
 
         if (message.MessageData == null)
         {
