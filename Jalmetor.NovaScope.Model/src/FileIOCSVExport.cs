@@ -831,9 +831,7 @@ namespace Jalmetor.NovaScope.Model
 
             // Time is written as seconds since measurement start: three decimals for the normal
             // export, four for raw. Invariant culture keeps '.' so it does not clash with ';'.
-            var minValueText = timespan.TotalSeconds.ToString(format, CultureInfo.InvariantCulture);
-
-            return minValueText;
+            return timespan.TotalSeconds.ToString(format, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -50,12 +50,12 @@ public class FileIOXml : FileIOBase
             return null;
         }
 
-        XDocument xElement;
+        XDocument document;
         try
         {
             // Null characters at either end of the file are stripped before parsing, because
             // XDocument.Parse rejects them. Whitespace inside the document is kept as written.
-            xElement = XDocument.Parse(File.ReadAllText(xmlFile).Trim('\0'),
+            document = XDocument.Parse(File.ReadAllText(xmlFile).Trim('\0'),
                                        LoadOptions.PreserveWhitespace);
         }
         catch (UriFormatException)
@@ -74,7 +74,7 @@ public class FileIOXml : FileIOBase
                 "FileIOXml: Invalid xml format (XmlException) in " + xmlFile + " " + ex.Message);
             return null;
         }
-        var xmlStreamIn = xElement.Element("Measurement");
+        var xmlStreamIn = document.Element("Measurement");
         if (xmlStreamIn == null)
         {
             return null;
@@ -848,21 +848,21 @@ public class FileIOXml : FileIOBase
 
         var hwSignal = modelSignal.HwSignal as IAnalogInput;
         double minValue = modelSignal.MinValue;
-        double ampLenVal = modelSignal.MaxValue;
+        double maxValue = modelSignal.MaxValue;
         if (hwSignal != null)
         {
             // For analog hardware inputs the user scaling is applied before saving: the offset is
             // removed, then the result is multiplied by the gain. Example: offset 10, gain 2 and
             // MinValue 15 are stored as 10. Other signals store their values unchanged.
             minValue = (minValue - hwSignal.UserScaling.Offset) * hwSignal.UserScaling.Gain;
-            ampLenVal = (ampLenVal - hwSignal.UserScaling.Offset) * hwSignal.UserScaling.Gain;
+            maxValue = (maxValue - hwSignal.UserScaling.Offset) * hwSignal.UserScaling.Gain;
         }
 
         // push settings in XML writer
         writer.WriteElementString("DataFile",   Path.GetFileName(dataFile));
         writer.WriteElementString("Resolution", modelSignal.Resolution.ToString(CultureInfo.InvariantCulture));
         writer.WriteElementString("MinValue",   minValue.ToString(CultureInfo.InvariantCulture));
-        writer.WriteElementString("MaxValue",   ampLenVal.ToString(CultureInfo.InvariantCulture));
+        writer.WriteElementString("MaxValue",   maxValue.ToString(CultureInfo.InvariantCulture));
         writer.WriteElementString("SampleRate", modelSignal.SampleRate.ToString(CultureInfo.InvariantCulture));
         writer.WriteElementString("ExportValueFormat", modelSignal.ExportValueFormat);
 

@@ -252,7 +252,7 @@ namespace Jalmetor.NovaScope.Model
         /// </summary>
         public bool IsNibpmDeviceLiveData { get; private set; } = true;
 
-        public bool ManuelPhysiocalStatus { get; set; } = true;
+        public bool ManualPhysiocalStatus { get; set; } = true;
 
         /// <summary>
         ///     Get the measurement cursor
@@ -752,7 +752,7 @@ namespace Jalmetor.NovaScope.Model
                 {
                     foreach (Signal signal in Signals)
                     {
-                        if ((int)signal.SignalIdentifier == 0x10006000)
+                        if (signal.SignalIdentifier == ESignalIdentifier.PAirway)
                         {
                             airwayPressureSignal = signal;
                         }
@@ -774,7 +774,7 @@ namespace Jalmetor.NovaScope.Model
                 {
                     foreach (Signal signal in Signals)
                     {
-                        if ((int)signal.SignalIdentifier == 0x10006000)
+                        if (signal.SignalIdentifier == ESignalIdentifier.PAirway)
                         {
                             gripForceSignal = signal;
                         }
@@ -1455,9 +1455,9 @@ namespace Jalmetor.NovaScope.Model
             // Begin and end are both set to now, so the measurement length becomes zero.
             MeasurementBegin = MeasurementEnd = TimeConverter.DateTimeToAbsoluteTime(SettingsManager.Instance.GetSettingOnly<RegionalSettings>("RegionalSettings").CurrentTimeZoneNow);
 
-            foreach (SignalContainer largeListContainer in signalContainers)
+            foreach (SignalContainer signalContainer in signalContainers)
             {
-                largeListContainer.LargeListContainer.Clear();
+                signalContainer.LargeListContainer.Clear();
             }
 
             foreach (DeviceStatus deviceStatus in instrumentStatus.DeviceStatuses)
@@ -1656,7 +1656,7 @@ namespace Jalmetor.NovaScope.Model
 
                 FlowCalibration?.RestartStablePressureTimeout();
 
-                Signal reSignal = Signals.FirstOrDefault(s => (int)s.SignalIdentifier == 0x1000101B);
+                Signal reSignal = Signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.SysFinAPModelFlow);
 
                 if (reSignal == null)
                 {
@@ -1671,7 +1671,7 @@ namespace Jalmetor.NovaScope.Model
 
         public int GetBeatsSinceLastPhysiocalEnable()
         {
-            Signal reSignal = Signals.FirstOrDefault(s => (int)s.SignalIdentifier == 0x1000101B);
+            Signal reSignal = Signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.SysFinAPModelFlow);
 
             if (reSignal == null)
             {
@@ -1684,7 +1684,7 @@ namespace Jalmetor.NovaScope.Model
             return reSignal.LargeList.XAxis.FindSourceIndex(TimeBase.ScreenTime) - lastTimeIndexAfterPhysiocalEnable;
         }
 
-        public double AddUserMarker(string label, bool readOnly, EMarkerType markerType = EMarkerType.Protocol, double makerTime = double.NaN)
+        public double AddUserMarker(string label, bool readOnly, EMarkerType markerType = EMarkerType.Protocol, double markerTime = double.NaN)
         {
             double newMarkerTimeInTicks = double.NaN;
             if (IsJustLive)
@@ -1698,9 +1698,9 @@ namespace Jalmetor.NovaScope.Model
 
                 SaveMetadata();
             }
-            else if (!double.IsNaN(makerTime))
+            else if (!double.IsNaN(markerTime))
             {
-                LastUserMarker = new MarkerUser(makerTime, label, false, readOnly, true, markerType);
+                LastUserMarker = new MarkerUser(markerTime, label, false, readOnly, true, markerType);
 
                 AddMarker(LastUserMarker);
 
@@ -1946,7 +1946,7 @@ namespace Jalmetor.NovaScope.Model
                 ReadOnlyCollection<Signal> signalsLocal = new ReadOnlyCollection<Signal>(Signals); // sync list avoiding 'changed collection' exception
                 // Snapshots are taken so that hardware I/O can run while other threads add signals
                 // or markers.
-                List<Marker> markersLock = new List<Marker>(UserMarkers);
+                List<Marker> markersSnapshot = new List<Marker>(UserMarkers);
 
                 foreach (Signal signal in signalsLocal)
                 {
@@ -1958,7 +1958,7 @@ namespace Jalmetor.NovaScope.Model
                     signal.UpdateDataToHardware();
                 }
 
-                foreach (Marker marker in markersLock)
+                foreach (Marker marker in markersSnapshot)
                 {
                     marker.UpdateDataToHardware();
                 }
@@ -2037,12 +2037,12 @@ namespace Jalmetor.NovaScope.Model
             double prLastBpStart = lastPressureCalibrationStartTime;
             double prLastBpOff = lastPressureCalibrationStopTime;
 
-            bool gtePrLastBpOn = prLastBpStart > 0 && time > prLastBpStart;
+            bool afterLastStart = prLastBpStart > 0 && time > prLastBpStart;
             // Calibration counts as active only after a start, and strictly before the stop unless
             // the calibration is still running.
-            bool greaterThanPrBpOff = prLastBpStart > prLastBpOff || time < prLastBpOff;
+            bool beforeLastStopOrRunning = prLastBpStart > prLastBpOff || time < prLastBpOff;
 
-            return gtePrLastBpOn && greaterThanPrBpOff;
+            return afterLastStart && beforeLastStopOrRunning;
         }
 
         /// <summary>
@@ -2354,13 +2354,13 @@ namespace Jalmetor.NovaScope.Model
         /// </summary>
         private long CalculateBytesPerTimeSpan(TimeSpan timeSpan)
         {
-            long bytesPerMinute = 0;
+            long totalBytes = 0;
             foreach (Signal signal in Signals)
             {
-                bytesPerMinute += signal.BytesPerTimeSpan(timeSpan);
+                totalBytes += signal.BytesPerTimeSpan(timeSpan);
             }
 
-            return bytesPerMinute;
+            return totalBytes;
         }
     }
 }

@@ -304,7 +304,7 @@ namespace Jalmetor.NovaScope.Model
 
             // Physiocal goes back to the measurement's manual setting instead of simply being
             // switched on.
-            measurement.Instrument.Nibpm.PhysiocalEnabled = measurement.ManuelPhysiocalStatus;
+            measurement.Instrument.Nibpm.PhysiocalEnabled = measurement.ManualPhysiocalStatus;
 
             // Cuff switching is re-enabled only when neither cuff is used permanently.
             if (measurement.Instrument.Nibpm.CuffUsage is not ECuffUsage.Cuff1 and not ECuffUsage.Cuff2)

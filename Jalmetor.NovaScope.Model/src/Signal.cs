@@ -228,11 +228,11 @@ namespace Jalmetor.NovaScope.Model
 
         public void RemoveOutput(IHwSignal output)
         {
-            var exisingOutput = outputHwSignals.FirstOrDefault(o => o.SignalIdentifier == output.SignalIdentifier);
-            if (exisingOutput != null)
+            var existingOutput = outputHwSignals.FirstOrDefault(o => o.SignalIdentifier == output.SignalIdentifier);
+            if (existingOutput != null)
             {
-                outputHwSignals.Remove(exisingOutput);
-                exisingOutput.ClearSignalData();
+                outputHwSignals.Remove(existingOutput);
+                existingOutput.ClearSignalData();
             }
         }
 
@@ -277,7 +277,7 @@ namespace Jalmetor.NovaScope.Model
                 return;
 
             // Output needs an x-axis that supports units, to read each sample's timestamp.
-            if (largeList == null || largeList.XAxis.SourceDataCount == 0 || largeList.XAxis is not ILargeListUnits xAxisUints)
+            if (largeList == null || largeList.XAxis.SourceDataCount == 0 || largeList.XAxis is not ILargeListUnits xAxisUnits)
                 return;
 
             var latestIndex = largeList.LastValidSourceIndex;
@@ -286,7 +286,7 @@ namespace Jalmetor.NovaScope.Model
             // each sample is sent only once.
             for (var index = previousIndex + 1; index <= latestIndex; index++)
             {
-                var timestamp = xAxisUints.GetSourceValue(index);
+                var timestamp = xAxisUnits.GetSourceValue(index);
                 foreach (var hwSignal in outputHwSignals)
                 {
                     hwSignal.PushScaledSignalData(new Point(timestamp, (double)largeList.GetSourceValue(index)));

@@ -55,16 +55,16 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 return;
             }
 
-            string roomForWholeFileName = Path.GetDirectoryName(llc.XData.DataStoragePath);
+            string directory = Path.GetDirectoryName(llc.XData.DataStoragePath);
             // GetDirectoryName returns null for a root or null path; the storage files cannot be
             // placed then, so initialization fails hard.
-            if (roomForWholeFileName == null)
+            if (directory == null)
             {
                 Logger.Error("AlgorithmSignal.Initialize: Path could not be found");
                 throw new DirectoryNotFoundException("AlgorithmSignal.Initialize: Path could not be found");
             }
 
-            string fileNameY = DataFileName.Create(roomForWholeFileName, EDataType.Algorithm, EAxis.AxisY, ShortName, SignalIdentifier);
+            string fileNameY = DataFileName.Create(directory, EDataType.Algorithm, EAxis.AxisY, ShortName, SignalIdentifier);
             LargeList = new LargeListRandDouble16(llc, MinValue, MaxValue, fileNameY);
 
 

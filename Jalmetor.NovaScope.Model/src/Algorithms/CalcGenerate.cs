@@ -129,8 +129,8 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 if (sineWaveSignal != null)
                 {
                     var angle = (xPos - startPos) / period;
-                    var step2 = stepCount < 30 ? 0 : (stepCount < 60 ? 60 : 90);
-                    sineWaveSignal.EnqueueSample(new Point(xPos, step2 + 50 * Math.Sin(angle * 2 * Math.PI)));
+                    var sineOffset = stepCount < 30 ? 0 : (stepCount < 60 ? 60 : 90);
+                    sineWaveSignal.EnqueueSample(new Point(xPos, sineOffset + 50 * Math.Sin(angle * 2 * Math.PI)));
                 }
 
                 if (blockWaveSignal != null)

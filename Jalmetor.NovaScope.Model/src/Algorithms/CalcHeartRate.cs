@@ -215,17 +215,17 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 return;
             }
 
-            var outupSignal = hrOutput;
+            var outputSignal = hrOutput;
             var outputSource = hrOutputSource;
             var outputSourceSignalId = hrOutputSourceSignalId;
 
-            if (outupSignal == null || outputSource == null || outputSourceSignalId == null)
+            if (outputSignal == null || outputSource == null || outputSourceSignalId == null)
             {
                 return;
             }
 
             // on a transition to the 'none' source, close the previous trace with an invalid sample
-            if (outupSignal.CurrentSource == EHeartRateSource.None && previousSource != EHeartRateSource.None)
+            if (outputSignal.CurrentSource == EHeartRateSource.None && previousSource != EHeartRateSource.None)
             {
                 // Closing a trace needs a timestamp after the last copied sample. The NaN point is
                 // placed 1000 past it (e.g. 5000 -> 6000). Samples stamped before that point are
@@ -233,13 +233,13 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 lastValidTimestamp += 1000;
                 // Updating previousSource here means the closing sample is written once per
                 // transition, not on every pass while the source stays None.
-                previousSource = outupSignal.CurrentSource;
+                previousSource = outputSignal.CurrentSource;
 
                 var p = new Point(lastValidTimestamp, double.NaN);
-                outupSignal.EnqueueSample(p);
+                outputSignal.EnqueueSample(p);
 
-                var s0 = new Point(lastValidTimestamp, (int) outupSignal.CurrentSource);
-                var si0 = new Point(lastValidTimestamp, (int) outupSignal.CurrentSourceSignalId);
+                var s0 = new Point(lastValidTimestamp, (int) outputSignal.CurrentSource);
+                var si0 = new Point(lastValidTimestamp, (int) outputSignal.CurrentSourceSignalId);
                 outputSource.EnqueueSample(s0);
                 outputSourceSignalId.EnqueueSample(si0);
             }
@@ -260,18 +260,18 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 }
 
                 // Copy heart rate samples to output buffer
-                outupSignal.EnqueueSample(p);
+                outputSignal.EnqueueSample(p);
 
                 // Also copy heart rate source and signal identifier to output buffer
-                var source = new Point(p.X, (int) outupSignal.CurrentSource);
+                var source = new Point(p.X, (int) outputSignal.CurrentSource);
                 // Value, source and signal id are written with the same X, so the _src container
                 // holds one source entry and one id entry for each heart-rate sample.
-                var signalId = new Point(p.X, (int) outupSignal.CurrentSourceSignalId);
+                var signalId = new Point(p.X, (int) outputSignal.CurrentSourceSignalId);
                 outputSource.EnqueueSample(source);
                 outputSourceSignalId.EnqueueSample(signalId);
 
-                previousSource = outupSignal.CurrentSource;
-                previousSourceSignalId = (int) outupSignal.CurrentSourceSignalId;
+                previousSource = outputSignal.CurrentSource;
+                previousSourceSignalId = (int) outputSignal.CurrentSourceSignalId;
                 // lastValidTimestamp only moves forward. Samples are skipped rather than copied
                 // when they are older, so the output X values never decrease across source
                 // switches.

@@ -259,17 +259,17 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                 for (int samplesCalculated = 0; continuousDataBuffer.BufferSize > 0 && (samplesCalculated < MaxCalcPerInterrupt || calcAllSamples); samplesCalculated++)
                 {
                     // Pop buffer from input signal of bloodpressure
-                    Point queue = continuousDataBuffer.DequeueSample();
+                    Point sample = continuousDataBuffer.DequeueSample();
                     // Every input timestamp is kept so an output produced N samples later can be
                     // placed back at the time of the input sample it belongs to (see
                     // EnqueueNewSample).
-                    this.previousXValues.Add(queue.X);
+                    this.previousXValues.Add(sample.X);
 
                     //Update calibration.
                     UpdatePressureCalibration();
 
                     // Calculate next ModelFlow sample
-                    this.modelFlow.CalcModelFlow(queue.Y);
+                    this.modelFlow.CalcModelFlow(sample.Y);
 
                     // Output the preprocessed ModelFlow data.
                     ModelFlowOutputs output = this.modelFlow.Outputs;

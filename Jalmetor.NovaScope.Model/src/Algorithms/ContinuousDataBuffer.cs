@@ -99,20 +99,20 @@ namespace Jalmetor.NovaScope.Model.Algorithms
                     this.lastSamples[2].X = this.lastSamples[1].X;
 
                 // Compute number of missing samples
-                double numMissingSignals = TimeConverter.RelativeTimeToMilliseconds(this.lastSamples[2].X - this.lastSamples[1].X) / sampleTimeMs - 1;
+                double numMissingSamples = TimeConverter.RelativeTimeToMilliseconds(this.lastSamples[2].X - this.lastSamples[1].X) / sampleTimeMs - 1;
 
                 // Fix strange missing signal calculation
-                if (numMissingSignals > 10000)
-                    numMissingSignals = 0;
+                if (numMissingSamples > 10000)
+                    numMissingSamples = 0;
 
                 // Check whether any signals are missing
-                if (numMissingSignals > 0.5)
+                if (numMissingSamples > 0.5)
                 {
                     // Convert.ToInt32 rounds half to even, so 2.5 becomes 2 missing samples.
-                    if (numMissingSignals <= this.maxMissingSamplesToInterpolate) // Insert interpolated samples
-                        this.AddInterpolatedSamples(Convert.ToInt32(numMissingSignals));
+                    if (numMissingSamples <= this.maxMissingSamplesToInterpolate) // Insert interpolated samples
+                        this.AddInterpolatedSamples(Convert.ToInt32(numMissingSamples));
                     else // Insert default samples as we missed too many samples
-                        this.AddDefaultSamples(Convert.ToInt32(numMissingSignals));
+                        this.AddDefaultSamples(Convert.ToInt32(numMissingSamples));
                 }
 
                 // Finally add current sample

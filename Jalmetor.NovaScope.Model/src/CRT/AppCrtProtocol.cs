@@ -102,7 +102,7 @@ namespace Jalmetor.NovaScope.Model.CRT
                     var psr = new ProtocolStepResult(referenceAvDelay, actualAvDelay);
                     foreach (var step in stepResult.Elements(StepXNodeName))
                     {
-                        bool referenceFirst = step.Attribute(RefereceFirstXAttributeName).ParseBoolean(true);
+                        bool referenceFirst = step.Attribute(ReferenceFirstXAttributeName).ParseBoolean(true);
                         // in case of protocol result from NS5 or older is loaded, the timestamp may be double-formatted (about 175816582452.0)
                         double changeoverTimestamp = double.NaN;
                         // New files store the changeover as a date string. Ticks of 0 means
@@ -125,7 +125,7 @@ namespace Jalmetor.NovaScope.Model.CRT
                             }
                         }
 
-                        bool includeInConclustion = step.Attribute(IncludeInConclusionXAttributeName).ParseBoolean(true);
+                        bool includeInConclusion = step.Attribute(IncludeInConclusionXAttributeName).ParseBoolean(true);
                         var beatsBefore = step.Elements(BeatBeforeXNodeName);
                         var pressuresBefore = new ResultData<ResultSample>();
                         double optimizationPeriod = 10000.0;
@@ -185,7 +185,7 @@ namespace Jalmetor.NovaScope.Model.CRT
                             changeoverTimestamp,
                             pressuresBefore,
                             pressuresAfter,
-                            includeInConclustion);
+                            includeInConclusion);
                         psr.AddProtocolStep(protocolStep);
                         // ProtocolResults.AddProtocolStep ignores a step it already holds, so
                         // duplicates are not stored twice.
@@ -246,7 +246,7 @@ namespace Jalmetor.NovaScope.Model.CRT
                     // them from the beats.
                     stepElement.Add(new XAttribute(PressureAvgBeforeXAttributeName, step.AveragePressureBeforeChangeover.ToString(CultureInfo.InvariantCulture)));
                     stepElement.Add(new XAttribute(PressureAvgAfterXAttributeName, step.AveragePressureAfterChangeover.ToString(CultureInfo.InvariantCulture)));
-                    stepElement.Add(new XAttribute(RefereceFirstXAttributeName, step.ReferenceFirst.ToString(CultureInfo.InvariantCulture)));
+                    stepElement.Add(new XAttribute(ReferenceFirstXAttributeName, step.ReferenceFirst.ToString(CultureInfo.InvariantCulture)));
                     stepElement.Add(new XAttribute(IncludeInConclusionXAttributeName, step.IncludeInConclusion.ToString(CultureInfo.InvariantCulture)));
 
                     // using source data of either reference or actual delay, depending on referenceFirst
@@ -329,7 +329,7 @@ namespace Jalmetor.NovaScope.Model.CRT
         private const string ChangeoverTimestampXAttributeName = "changeoverTimestamp";
         private const string PressureAvgBeforeXAttributeName = "avgSYSBefore_mmHg";
         private const string PressureAvgAfterXAttributeName = "avgSYSAfter_mmHg";
-        private const string RefereceFirstXAttributeName = "ReferenceFirst";
+        private const string ReferenceFirstXAttributeName = "ReferenceFirst";
         private const string IncludeInConclusionXAttributeName = "IncludeInConclusion";
         private const string BeatBeforeXNodeName = "BeatBefore";
         private const string BeatAfterXNodeName = "BeatAfter";

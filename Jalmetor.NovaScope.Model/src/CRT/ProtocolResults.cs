@@ -93,7 +93,7 @@ namespace Jalmetor.NovaScope.Model.CRT
 
             if (IncludedStepResults.Count > 0)
             {
-                // using polynomial curve fit err on side of stability, we use pol degree 2. NP-3510 polynomial degree = 3 (too sensitive)
+                // using polynomial curve fit err on side of stability, we use pol degree 2; degree 3 was too sensitive
                 double stdDeviationSum = 0.0;
                 double includedStepsSum = 0.0;
                 double minimumActualAvDelay = IncludedStepResults[0].ActualAvDelay;
@@ -149,11 +149,11 @@ namespace Jalmetor.NovaScope.Model.CRT
         /// <summary>
         /// Applies the initial intrinsic rhythm by keeping only the step results with delays smaller than the intrinsic rhythm delay.
         /// </summary>
-        /// <param name="intrinsicRythmDelay">the intrinsic rhythm delay</param>
-        public void ApplyIntrinsicRythm(double intrinsicRythmDelay)
+        /// <param name="intrinsicRhythmDelay">the intrinsic rhythm delay</param>
+        public void ApplyIntrinsicRhythm(double intrinsicRhythmDelay)
         {
             // Keeps only delays below the intrinsic delay. Statistics are not recalculated here.
-            StepResults = StepResults.Where(psr => psr.ActualAvDelay < intrinsicRythmDelay).ToList();
+            StepResults = StepResults.Where(psr => psr.ActualAvDelay < intrinsicRhythmDelay).ToList();
         }
 
         /// <summary>

@@ -40,9 +40,7 @@ namespace Jalmetor.NovaScope.Model.CRT
             {
                 // Only steps flagged IncludeInConclusion count; a fresh list is built on every
                 // get, so callers may change it without touching StepsDone.
-                var result = new List<ProtocolStep>(StepsDone).Where(p => p.IncludeInConclusion).ToList();
-
-                return result;
+                return new List<ProtocolStep>(StepsDone).Where(p => p.IncludeInConclusion).ToList();
             }
         }
 

@@ -72,8 +72,7 @@ namespace Jalmetor.NovaScope.Model.CRT
                 return new List<T>();
             }
 
-            var result = Values.GetRange(lastIndex - nrOfValues + 1, nrOfValues);
-            return result;
+            return Values.GetRange(lastIndex - nrOfValues + 1, nrOfValues);
         }
 
         public List<T> GetValuesAfterTimestamp(double timestamp, int nrOfValues)
@@ -94,9 +93,7 @@ namespace Jalmetor.NovaScope.Model.CRT
                 return new List<T>();
             }
 
-            var result = Values.GetRange(firstIndex, nrOfValues);
-
-            return result;
+            return Values.GetRange(firstIndex, nrOfValues);
         }
 
         public double GetClosestTimeStamp(double timestamp, int sampleOffset)

@@ -331,7 +331,7 @@ namespace Jalmetor.NovaScope.Model.GAT
             {
                 this.ActiveMeasurement.Instrument.Nibpm.PhysiocalEnabled =
                     (this.ActiveStep.StepDetails?.IsPhysiocalEnabled ?? false) &&
-                    this.ActiveMeasurement.ManuelPhysiocalStatus;
+                    this.ActiveMeasurement.ManualPhysiocalStatus;
             }
 
             this.StepChanged.Invoke(this, new EventArgs<ManeuverStepSettings>(this.ActiveStep));
@@ -691,12 +691,12 @@ namespace Jalmetor.NovaScope.Model.GAT
                                     ": '" + LanguageStore.Instance.GetString("GAT.StartValsalvaExhale") + "'",
                                     true,
                                     EMarkerType.Recording, double.NaN);
-                            var shortGripForceManeuver = this.ActiveMeasurement.AllExecutedManeuvers?.ExecutedManeuvers
+                            var lastValsalvaManeuver = this.ActiveMeasurement.AllExecutedManeuvers?.ExecutedManeuvers
                                 .LastOrDefault(em => em.Name == EGATManeuver.Valsalva);
-                            var textGripForceManeuver = shortGripForceManeuver?.ExecutedManeuverSteps.LastOrDefault();
-                            if (textGripForceManeuver != null)
+                            var lastValsalvaStep = lastValsalvaManeuver?.ExecutedManeuverSteps.LastOrDefault();
+                            if (lastValsalvaStep != null)
                             {
-                                textGripForceManeuver.TimeInTicks = (long)timeInTicks;
+                                lastValsalvaStep.TimeInTicks = (long)timeInTicks;
                             }
 
                             this.stepStopWatch.Restart();
@@ -868,7 +868,7 @@ namespace Jalmetor.NovaScope.Model.GAT
                 // The physiocal setting follows each step, and only when the manual status allows
                 // it.
                 this.ActiveMeasurement.Instrument.Nibpm.PhysiocalEnabled =
-                    (this.ActiveStep.StepDetails?.IsPhysiocalEnabled ?? false) && this.ActiveMeasurement.ManuelPhysiocalStatus;
+                    (this.ActiveStep.StepDetails?.IsPhysiocalEnabled ?? false) && this.ActiveMeasurement.ManualPhysiocalStatus;
             }
 
             if (this.ActiveStepNr > 0) // Avoid call the first time the GAT is started
@@ -948,13 +948,13 @@ namespace Jalmetor.NovaScope.Model.GAT
                 var signalListPointsList = (this.ActiveMeasurement.AirwayPressureSignal.AsILargeListDouble ??
                                            throw new NullReferenceException(
                                                $"{nameof(Maneuver)}.{nameof(this.BufferAirwayPressures)}: LargeListDoubleWasNull"))
-                    .GetLastSamplePoints(this.lastLargeListIndexInPressureList, out var totalNrSamples);
+                    .GetLastSamplePoints(this.lastLargeListIndexInPressureList, out var samplesNotReturned);
                 this.airwayPressureList.AddRange(signalListPointsList);
 
                 // When the list reports no total, the read position is advanced by the number of
                 // points returned.
-                this.lastLargeListIndexInPressureList += totalNrSamples > 0
-                    ? totalNrSamples
+                this.lastLargeListIndexInPressureList += samplesNotReturned > 0
+                    ? samplesNotReturned
                     : signalListPointsList.Count;
 
                 //These pressure values have already been used

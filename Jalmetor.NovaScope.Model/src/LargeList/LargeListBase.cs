@@ -620,14 +620,14 @@ namespace Jalmetor.NovaScope.Model.LargeList
                     var length = this.InternalDataSize * count;
 
                     var temp = new byte[length];
-                    var flush = true;
+                    var isReadOnlyFile = true;
 
                     if (this.binWriter != null)
                     {
                         //First flush to disk if binWriter is active
                         ((FileStream)this.binWriter.BaseStream).Flush(true);
 
-                        flush = false;
+                        isReadOnlyFile = false;
                     }
 
                     //Now actually read the correct stream
@@ -644,7 +644,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
                         // start read ahead
                         this.previousReadIndexEnd = beginIndex + count;
                         //Data in cache
-                        if (flush && (beginPosition >= this.cacheStartPosition) &&
+                        if (isReadOnlyFile && (beginPosition >= this.cacheStartPosition) &&
                             (beginPosition + length <= this.cacheEndPosition))
                         {
                             //Copy bytes from cache
@@ -652,7 +652,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
                                 0, length);
                         }
                         //Data partly in cache
-                        else if (flush && (beginPosition >= this.cacheStartPosition) &&
+                        else if (isReadOnlyFile && (beginPosition >= this.cacheStartPosition) &&
                                  (beginPosition < this.cacheEndPosition))
                         {
                             // The part already cached is copied first. The rest is read from disk
@@ -675,7 +675,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
                         else
                         {
                             //Data not in cache
-                            if ((flush && (this.readAhead <= 0 && length        <= MaxDataSizeInMemory)) || (this.SourceDataCountOnlyOnDisk * this.InternalDataSize <= MaxDataSizeInMemory))
+                            if ((isReadOnlyFile && (this.readAhead <= 0 && length        <= MaxDataSizeInMemory)) || (this.SourceDataCountOnlyOnDisk * this.InternalDataSize <= MaxDataSizeInMemory))
                             {
                                 //Data could be buffered
 
@@ -799,14 +799,14 @@ namespace Jalmetor.NovaScope.Model.LargeList
                 using (var outputWriter = new BinaryWriter(outputStream))
                 {
                     // only need to delete if data is on disk
-                    int amountToDelete = Math.Min(endIndex, this.SourceDataCountOnlyOnDisk) - startIndex;
-                    if (amountToDelete > 0)
+                    int amountToKeep = Math.Min(endIndex, this.SourceDataCountOnlyOnDisk) - startIndex;
+                    if (amountToKeep > 0)
                     {
                         if (startIndex > 0 || endIndex < this.SourceDataCountOnlyOnDisk - 1)
                         {
                             // we want to delete data on disk
                             int length;
-                            var buf = new byte[Math.Min(amountToDelete * this.InternalDataSize, 50 * 1024 * 1024)];
+                            var buf = new byte[Math.Min(amountToKeep * this.InternalDataSize, 50 * 1024 * 1024)];
 
                             if (this.binReader == null)
                             {
@@ -821,7 +821,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
                                 try
                                 {
                                     this.binReader.BaseStream.Position = startIndex * this.InternalDataSize;
-                                    long remaining = (long)amountToDelete * this.InternalDataSize;
+                                    long remaining = (long)amountToKeep * this.InternalDataSize;
 
                                     // Only the kept samples are copied, up to endIndex
                                     while (remaining > 0 && (length = this.binReader.Read(buf, 0, (int)Math.Min(buf.Length, remaining))) > 0)
@@ -845,7 +845,7 @@ namespace Jalmetor.NovaScope.Model.LargeList
                                     "LargeListBase: CropDataOnDisk() failed to obtain lock!");
                             }
 
-                            this.SourceDataCountOnlyOnDisk = amountToDelete;
+                            this.SourceDataCountOnlyOnDisk = amountToKeep;
                             modified = true;
                         }
                     }

@@ -63,15 +63,15 @@ public abstract class LargeListRandDouble<T> : LargeListRandom<T, double>, ILarg
     {
         get
         {
-            var lastSampleAveringCount = LastSampleAverageCount;
+            var lastSampleAveragingCount = LastSampleAverageCount;
             // A count of 1 means no explicit setting, so the view averaging width is used instead.
-            if (lastSampleAveringCount == 1)
+            if (lastSampleAveragingCount == 1)
             {
-                lastSampleAveringCount = AverageFilterRange;
+                lastSampleAveragingCount = AverageFilterRange;
             }
             // Before any valid sample exists this is zero, so the getter returns NaN instead of
             // dividing by zero.
-            var actualSampleAveragingCount = Math.Min(LastValidSourceIndex + 1, lastSampleAveringCount);
+            var actualSampleAveragingCount = Math.Min(LastValidSourceIndex + 1, lastSampleAveragingCount);
             if (actualSampleAveragingCount == 0)
             {
                 return double.NaN;
@@ -231,8 +231,7 @@ public abstract class LargeListRandDouble<T> : LargeListRandom<T, double>, ILarg
                 var lastIndex = Math.Min(Container.XData.SourceDataCount - 1, LastValidSourceIndex);
                 var xValue = Container.XData.GetSourceValue(lastIndex);
                 var yValue = (double)GetSourceValue(lastIndex);
-                var returnData = new Point(xValue, yValue);
-                return returnData;
+                return new Point(xValue, yValue);
             }
             finally
             {
@@ -348,22 +347,22 @@ public abstract class LargeListRandDouble<T> : LargeListRandom<T, double>, ILarg
                 var xAxisViewValues = ((ILargeListUnits)XAxis).GetViewValues.ToList();
                 
                 var existingViewDataCount = viewDataValues.Count;
-                var maxSoureIndex = viewValueIndexes.Count - 1;
+                var maxSourceIndex = viewValueIndexes.Count - 1;
                 // With AverageFilterRange N, the last N view points are recomputed, because their
                 // averaging windows reach back into samples that may have changed.
                 // PrepareForResampling has already dropped the final point.
-                var exisitingViewDataFirstIndex = Math.Max(0, existingViewDataCount - AverageFilterRange); // In case of no average filtering, exisitingViewDataFirstIndex equals existingViewDataCount-1
-                if (exisitingViewDataFirstIndex >= viewValueIndexes.Count)
+                var existingViewDataFirstIndex = Math.Max(0, existingViewDataCount - AverageFilterRange); // In case of no average filtering, existingViewDataFirstIndex equals existingViewDataCount-1
+                if (existingViewDataFirstIndex >= viewValueIndexes.Count)
                 {
                     return; // nothing to resample here because the list is already completed
                 }
                 // Source data is read from just after the view index of the first recomputed
                 // point. Every later index is relative to this start.
-                var sourceDataStartIndex = viewValueIndexes[exisitingViewDataFirstIndex] +1;
-                var sourceDataCount = Math.Min(viewValueIndexes[maxSoureIndex], LastValidSourceIndex) - viewValueIndexes[exisitingViewDataFirstIndex];
+                var sourceDataStartIndex = viewValueIndexes[existingViewDataFirstIndex] +1;
+                var sourceDataCount = Math.Min(viewValueIndexes[maxSourceIndex], LastValidSourceIndex) - viewValueIndexes[existingViewDataFirstIndex];
                 var sourceValues = (List<object>)GetSourceValues(sourceDataStartIndex, sourceDataCount); 
                 
-                for (var i = existingViewDataCount; i < maxSoureIndex; i++)
+                for (var i = existingViewDataCount; i < maxSourceIndex; i++)
                 {
                     var numberOfSamplesBeingReplacedAfterThisSample = AverageFilterRange - 1;
                     // The window for view point i starts AverageFilterRange-1 samples before its

@@ -58,7 +58,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
             // Zip pairs SBP and DBP by position after NaN removal in each signal separately, and
             // stops at the shorter array. If NaNs fall at different samples, the pairs are
             // shifted.
-            commonSingleValuesOfSignalManeuverStepResults.PulsePressure = Average(sbpValues.Zip(dbpValues, (spb, dpb) => spb - dpb).ToArray());
+            commonSingleValuesOfSignalManeuverStepResults.PulsePressure = Average(sbpValues.Zip(dbpValues, (sbp, dbp) => sbp - dbp).ToArray());
         }
         return commonSingleValuesOfSignalManeuverStepResults;
     }
@@ -175,7 +175,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
             commonSingleValuesOfSignalManeuverStepResults.MAP = Max(mapValues);
             // With invertHr, HR takes the opposite extreme from the pressures: the minimum here.
             commonSingleValuesOfSignalManeuverStepResults.HR = invertHr ? Min(hrValues) : Max(hrValues);
-            commonSingleValuesOfSignalManeuverStepResults.PulsePressure = Max(sbpValues.Zip(dbpValues, (spb, dpb) => spb - dpb).ToArray());
+            commonSingleValuesOfSignalManeuverStepResults.PulsePressure = Max(sbpValues.Zip(dbpValues, (sbp, dbp) => sbp - dbp).ToArray());
         }
         return commonSingleValuesOfSignalManeuverStepResults;
     }
@@ -208,7 +208,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
             commonSingleValuesOfSignalManeuverStepResults.MAP = Min(mapValues);
             // With invertHr, HR takes the maximum here while the pressures take the minimum.
             commonSingleValuesOfSignalManeuverStepResults.HR = invertHr ? Max(hrValues) : Min(hrValues);
-            commonSingleValuesOfSignalManeuverStepResults.PulsePressure = Min(sbpValues.Zip(dbpValues, (spb, dpb) => spb - dpb).ToArray());
+            commonSingleValuesOfSignalManeuverStepResults.PulsePressure = Min(sbpValues.Zip(dbpValues, (sbp, dbp) => sbp - dbp).ToArray());
         }
         return commonSingleValuesOfSignalManeuverStepResults;
     }

@@ -172,14 +172,14 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                         long? beginTicks = executedManeuver.ExecutedManeuverSteps.FirstOrDefault(x => x.Description.Contains("'Deep Breathing"))?.TimeInTicks;
                         long? endTicks = executedManeuver.ExecutedManeuverSteps.FirstOrDefault(x => x.Description.Contains("Breathe normally"))?.TimeInTicks;
                         long? measuredTimeTicks = endTicks - beginTicks;
-                        long nanoBeatsInMillisecond = 10;
+                        long unitsPerMillisecond = 10;
 
                         // Ticks here are divided by 10 to give milliseconds, the same scale used
                         // for the five-cycle duration below.
-                        var measuredTimeInBeats = (int?)(measuredTimeTicks / nanoBeatsInMillisecond); // time in ms
-                        int? measuredTimeInBeatsPerSecond = measuredTimeInBeats / expectedBreathCyclesInt;
+                        var measuredTimeInMs = (int?)(measuredTimeTicks / unitsPerMillisecond); // time in ms
+                        int? measuredCycleCount = measuredTimeInMs / expectedBreathCyclesInt;
 
-                        deepBreathingManeuverResults.ExpectedBreathCycles = (measuredTimeInBeatsPerSecond > 0) ? measuredTimeInBeatsPerSecond.ToString() : "?";
+                        deepBreathingManeuverResults.ExpectedBreathCycles = (measuredCycleCount > 0) ? measuredCycleCount.ToString() : "?";
                     }
                 }
                 else
@@ -190,40 +190,40 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                 if (allResponses.Count >= 5)
                 {
                     deepBreathingManeuverResults.AreThereAtLeastFiveBreathCycles = true;
-                    double runningAverage = 0;
-                    List<double> fiveCycleAverages = new List<double>();
+                    double runningSum = 0;
+                    List<double> fiveCycleSums = new List<double>();
                     // Sliding sum over five consecutive responses: each window total is stored
                     // once five values are in, then the oldest is subtracted. For responses
                     // 1,2,3,4,5,6 the totals are 15 and 20. The values are sums, not averages, but
                     // the ranking is the same.
                     for (int i = 0; i < allResponses.Count; i++)
                     {
-                        runningAverage += allResponses[i].Response;
+                        runningSum += allResponses[i].Response;
                         var removeIndex = i + 1 - 5;
                         if (removeIndex >= 0)
                         {
-                            fiveCycleAverages.Add(runningAverage);
-                            runningAverage -= allResponses[removeIndex].Response;
+                            fiveCycleSums.Add(runningSum);
+                            runningSum -= allResponses[removeIndex].Response;
                         }
                     }
 
-                    // Entry k of fiveCycleAverages is the window starting at response k, so index
+                    // Entry k of fiveCycleSums is the window starting at response k, so index
                     // k maps straight back into allResponses; ties pick the earliest window.
-                    int indexOfMaxFiveCycle = fiveCycleAverages.IndexOf(fiveCycleAverages.Max());
+                    int indexOfMaxFiveCycle = fiveCycleSums.IndexOf(fiveCycleSums.Max());
                     string startLabel = "M Phase " + LanguageStore.Instance.GetString("GAT.MarkerStartFiveCycleAverage");
                     string endLabel = "M Phase " + LanguageStore.Instance.GetString("GAT.MarkerEndFiveCycleAverage");
                     MarkerUser.AddMarker(allResponses[indexOfMaxFiveCycle].BeginTimeInTicks, startLabel, markers);
                     // The window spans responses k through k+4, which exist because k is at most
                     // Count - 5.
                     MarkerUser.AddMarker(allResponses[indexOfMaxFiveCycle + 4].EndTimeInTicks, endLabel, markers);
-                    CalculateMinAndMaxOverFiveCycleAverage2(executedManeuver, allResponses.Skip(indexOfMaxFiveCycle).Take(5).ToList(), signals);
+                    CalculateMinAndMaxOverFiveCycleAverage(executedManeuver, allResponses.Skip(indexOfMaxFiveCycle).Take(5).ToList(), signals);
                 }
             }
 
             return markers;
         }
 
-        private static void CalculateMinAndMaxOverFiveCycleAverage2(ExecutedManeuver executedManeuver, List<DeepBreatingResponse> responses, List<Signal> signals)
+        private static void CalculateMinAndMaxOverFiveCycleAverage(ExecutedManeuver executedManeuver, List<DeepBreatingResponse> responses, List<Signal> signals)
         {
             if (responses == null || responses.Count != 5)
                 return;
@@ -308,33 +308,33 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
         {
             List<int> maximaIndices = [];
             List<int> minimaIndices = [];
-            var lastValue = allValues.Count - 1;
-            var currentValue = 0;
+            var lastIndex = allValues.Count - 1;
+            var currentIndex = 0;
 
             // The first minimum only serves as a starting point so the first peak found is a real
             // rise; if none is found the search simply starts from sample zero.
-            currentValue = FindNextMinIndex(currentValue, allValues, 2);
-            if (currentValue < 0)
+            currentIndex = FindNextMinIndex(currentIndex, allValues, 2);
+            if (currentIndex < 0)
             {
-                currentValue = 0;
+                currentIndex = 0;
             }
 
             while (true)
             {
-                currentValue = FindNextMaxIndex(currentValue, allValues, 3);
+                currentIndex = FindNextMaxIndex(currentIndex, allValues, 3);
 
                 // A peak on the very last sample is dropped because no following trough can exist
                 // to pair with it.
-                if (currentValue < 0 || currentValue == lastValue)
+                if (currentIndex < 0 || currentIndex == lastIndex)
                     break;
 
-                maximaIndices.Add(currentValue);
+                maximaIndices.Add(currentIndex);
 
-                currentValue = FindNextMinIndex(currentValue, allValues, 3);
-                if (currentValue < 0 || currentValue == lastValue)
+                currentIndex = FindNextMinIndex(currentIndex, allValues, 3);
+                if (currentIndex < 0 || currentIndex == lastIndex)
                     break;
 
-                minimaIndices.Add(currentValue);
+                minimaIndices.Add(currentIndex);
             }
 
             List<DeepBreatingResponse> allResponses = [];

@@ -177,18 +177,18 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
             }
         }
 
-        private static double CalculatePeakFrequency(double startFreqency, double endFrequency, double[] psd)
+        private static double CalculatePeakFrequency(double startFrequency, double endFrequency, double[] psd)
         {
-            double peakFreqency = 0;
+            double peakFrequency = 0;
             // Bin spacing is NyquistFreq / n_freq, so a bin index and a frequency convert through
             // that one ratio here and in the peak formula below.
-            double NyquistFreq = 1000.0 / 600;
+            double NyquistFreq = HrvApi.MaxFrequencyHz;
             int n_freq = psd.Length;
 
             // Band edges are rounded to the nearest bin and shifted one bin up. For n_freq = 500
             // the spacing is about 0.003333 Hz, so 0.04 Hz maps to 12 + 1 = 13 and 0.003 Hz maps
             // to 1 + 1 = 2.
-            int start_idx = Convert.ToInt32(Calc_idx_from_freq(NyquistFreq, n_freq, startFreqency) + 1);
+            int start_idx = Convert.ToInt32(Calc_idx_from_freq(NyquistFreq, n_freq, startFrequency) + 1);
             int end_idx = Convert.ToInt32(Calc_idx_from_freq(NyquistFreq, n_freq, endFrequency) + 1);
 
             // Take stops at the end of the array when end_idx runs past it. If end_idx <=
@@ -203,9 +203,9 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                 int peakIndex = subpsd.IndexOf(peakValue) + start_idx;
 
                 // With n_freq = 500 and peakIndex = 30, this gives 30 × 0.003333 ≈ 0.1 Hz.
-                peakFreqency = NyquistFreq / n_freq * peakIndex;
+                peakFrequency = NyquistFreq / n_freq * peakIndex;
             }
-            return peakFreqency;
+            return peakFrequency;
         }
 
         static long Calc_idx_from_freq(double samplefreq, long n_sample, double freq)

@@ -223,7 +223,7 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
             double periodogramTime,
             TimeSpan calculationWindow)
         {
-            Dictionary<double, double[]> periodikSignalFrequencyData = [];
+            Dictionary<double, double[]> periodicSignalFrequencyData = [];
 
             var relativeStartTime = TimeConverter.TimeSpanToRelativeTime(calculationWindow);
             // The read range starts one calculation window before startTime so the moving window
@@ -269,22 +269,22 @@ namespace Jalmetor.NovaScope.Model.GAT.Calculations
                         var listOfBeats = periodogramWindow.Values;
                         if (listOfBeats != null)
                         {
-                            var numbero = 0;
-                            // FilterBeatList reports through numbero the count that the
-                            // periodogram call then uses, so numbero must be reset to zero for
+                            var nrOfBeats = 0;
+                            // FilterBeatList reports through nrOfBeats the count that the
+                            // periodogram call then uses, so nrOfBeats must be reset to zero for
                             // each time point.
-                            var periodogram = HrvApi.CalculatePeriodogram(EcgApi.FilterBeatList(listOfBeats, ref numbero, 1000), numbero, 0);
+                            var periodogram = HrvApi.CalculatePeriodogram(EcgApi.FilterBeatList(listOfBeats, ref nrOfBeats, 1000), nrOfBeats, SpecatrogramRangeType.MovingWindow);
                             // Only the first 60% of the periodogram bins are kept for each time
                             // point; for a 100-bin periodogram that is bins 0 to 59.
                             var limit = (int)(periodogram.Length * 0.6);
                             // Dictionary.Add throws on a duplicate time point, so the source X
                             // axis must not repeat a value inside the read range.
-                            periodikSignalFrequencyData.Add(timepoint, periodogram.Take(limit).ToArray());
+                            periodicSignalFrequencyData.Add(timepoint, periodogram.Take(limit).ToArray());
                         }
                     }
                 }
             }
-            return periodikSignalFrequencyData;
+            return periodicSignalFrequencyData;
         }
     }
 }

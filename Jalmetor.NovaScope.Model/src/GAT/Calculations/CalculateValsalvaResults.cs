@@ -275,7 +275,7 @@ internal static class CalculateValsalvaResults
             executedManeuver.ManeuverResults.ManeuverStepResults.Add(valsalvaManeuverStepResultsPhase1);
 
             // Phase 2 calculation ********************************
-            var manueverStepPhase2 = new ValsalvaManeuverStepResults
+            var maneuverStepPhase2 = new ValsalvaManeuverStepResults
             {
                 Description = LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.Phase2")
             };
@@ -283,47 +283,47 @@ internal static class CalculateValsalvaResults
             // Phase2LateMax may be long.MinValue, and Max then falls back to Phase2Min.
             var maxTimePhase2 = Max(phaseTimes.Phase2Min, phaseTimes.Phase2LateMax);
 
-            manueverStepPhase2.CommonSingleValuesOfSignalManeuverStepResults = CalculateCommonSingleValuesOfSignalResults.CalculateMin(
+            maneuverStepPhase2.CommonSingleValuesOfSignalManeuverStepResults = CalculateCommonSingleValuesOfSignalResults.CalculateMin(
                 phaseTimes.Phase1Max, maxTimePhase2, signals);
 
             var endNameMarkerPhase2 = $"{phaseNameMarker} {LanguageStore.Instance.GetFormattedString("GAT.MarkerPhaseEnd", 2)}";
             MarkerUser.AddMarker(maxTimePhase2, endNameMarkerPhase2, baselineMarkers);
 
             durationTicks = maxTimePhase2 - phaseTimes.Phase1Max;
-            manueverStepPhase2.CommonSingleValuesOfSignalManeuverStepResults.Duration
+            maneuverStepPhase2.CommonSingleValuesOfSignalManeuverStepResults.Duration
                 = new TimeSpan(0, 0, 0, 0, Convert.ToInt32(durationTicks / 10));
-            manueverStepPhase2.PulsePressure
-                = manueverStepPhase2.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
-            executedManeuver.ManeuverResults.ManeuverStepResults.Add(manueverStepPhase2);
+            maneuverStepPhase2.PulsePressure
+                = maneuverStepPhase2.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
+            executedManeuver.ManeuverResults.ManeuverStepResults.Add(maneuverStepPhase2);
             // The heart rate from the phase 2 window is the numerator of the Valsalva ratio.
-            var heartRateAtEndOfPhase2 = manueverStepPhase2.CommonSingleValuesOfSignalManeuverStepResults.HR;
+            var heartRateAtEndOfPhase2 = maneuverStepPhase2.CommonSingleValuesOfSignalManeuverStepResults.HR;
 
             // Phase 2+/Lateral calculation **********************
-            var manueverStepPhaseLate = new ValsalvaManeuverStepResults
+            var maneuverStepPhaseLate = new ValsalvaManeuverStepResults
             {
                 Description = string.Empty
             };
 
             // 2.5 s in 0.1 ms units: (20,000,000 + 5,000,000) / 1000 = 25,000.
-            var time2Seconds = (TimeSpan.FromSeconds(2).Ticks + TimeSpan.FromMilliseconds(500).Ticks) / TicksPerTimeUnit;
+            var twoAndAHalfSeconds = (TimeSpan.FromSeconds(2).Ticks + TimeSpan.FromMilliseconds(500).Ticks) / TicksPerTimeUnit;
             // long.MinValue marks that no late phase 2 peak was found. In that case the late row
             // is kept with a NaN pulse pressure.
             if (phaseTimes.Phase2LateMax != long.MinValue)
             {
-                manueverStepPhaseLate.CommonSingleValuesOfSignalManeuverStepResults = CalculateCommonSingleValuesOfSignalResults.CalculateMax(
-                    phaseTimes.Phase2LateMax - time2Seconds, phaseTimes.Phase3Min, signals);
+                maneuverStepPhaseLate.CommonSingleValuesOfSignalManeuverStepResults = CalculateCommonSingleValuesOfSignalResults.CalculateMax(
+                    phaseTimes.Phase2LateMax - twoAndAHalfSeconds, phaseTimes.Phase3Min, signals);
             }
             else
             {
-                manueverStepPhaseLate.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure = double.NaN;
+                maneuverStepPhaseLate.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure = double.NaN;
             }
 
             durationTicks = maxTimePhase2 - phaseTimes.Phase1Max;
-            manueverStepPhaseLate.CommonSingleValuesOfSignalManeuverStepResults.Duration
+            maneuverStepPhaseLate.CommonSingleValuesOfSignalManeuverStepResults.Duration
                 = new TimeSpan(0, 0, 0, 0, Convert.ToInt32(durationTicks / 10));
-            manueverStepPhaseLate.PulsePressure
-                = manueverStepPhaseLate.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
-            executedManeuver.ManeuverResults.ManeuverStepResults.Add(manueverStepPhaseLate);
+            maneuverStepPhaseLate.PulsePressure
+                = maneuverStepPhaseLate.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
+            executedManeuver.ManeuverResults.ManeuverStepResults.Add(maneuverStepPhaseLate);
 
             // Delta (2) - (1) calculations ******************
             var deltaSingleSignals = new ValsalvaManeuverStepResults
@@ -336,7 +336,7 @@ internal static class CalculateValsalvaResults
 
             deltaSingleSignals.CommonSingleValuesOfSignalManeuverStepResults =
                 CalculateDeltaOfTwoStepsForSingleValuesResults.Calculate(
-                    manueverStepPhase2.CommonSingleValuesOfSignalManeuverStepResults,
+                    maneuverStepPhase2.CommonSingleValuesOfSignalManeuverStepResults,
                     valsalvaManeuverStepResultsPhase1.CommonSingleValuesOfSignalManeuverStepResults);
             deltaSingleSignals.PulsePressure = deltaSingleSignals.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
             executedManeuver.ManeuverResults.ManeuverStepResults.Add(deltaSingleSignals);
@@ -351,25 +351,25 @@ internal static class CalculateValsalvaResults
             };
 
             deltaSingleSignals.CommonSingleValuesOfSignalManeuverStepResults = CalculateDeltaOfTwoStepsForSingleValuesResults.Calculate(
-                manueverStepPhaseLate.CommonSingleValuesOfSignalManeuverStepResults,
+                maneuverStepPhaseLate.CommonSingleValuesOfSignalManeuverStepResults,
                 valsalvaBaselineManeuverStepResults.CommonSingleValuesOfSignalManeuverStepResults);
             deltaSingleSignals.PulsePressure = deltaSingleSignals.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
             executedManeuver.ManeuverResults.ManeuverStepResults.Add(deltaSingleSignals);
 
             // Phase 3 calculation ********************************
-            var manueverStepPhase3 = new ValsalvaManeuverStepResults
+            var maneuverStepPhase3 = new ValsalvaManeuverStepResults
             {
                 Description = LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.Phase3")
             };
             // Without a late phase 2 peak, phase 3 starts at the end of phase 2 instead.
             if (phaseTimes.Phase2LateMax != long.MinValue)
             {
-                manueverStepPhase3.CommonSingleValuesOfSignalManeuverStepResults = CalculateCommonSingleValuesOfSignalResults.CalculateMin(
+                maneuverStepPhase3.CommonSingleValuesOfSignalManeuverStepResults = CalculateCommonSingleValuesOfSignalResults.CalculateMin(
                     phaseTimes.Phase2LateMax, phaseTimes.Phase3Min, signals);
             }
             else
             {
-                manueverStepPhase3.CommonSingleValuesOfSignalManeuverStepResults = CalculateCommonSingleValuesOfSignalResults.CalculateMin(
+                maneuverStepPhase3.CommonSingleValuesOfSignalManeuverStepResults = CalculateCommonSingleValuesOfSignalResults.CalculateMin(
                     maxTimePhase2, phaseTimes.Phase3Min, signals);
             }
 
@@ -380,13 +380,13 @@ internal static class CalculateValsalvaResults
             // still shows a duration.
             durationTicks = phaseTimes.Phase3Min - maxTimePhase2;
             // When the phase took no measurable time, the duration would be zero, which would be incorrect.
-            if ((durationTicks == 0) && !double.IsNaN(manueverStepPhase3.CommonSingleValuesOfSignalManeuverStepResults.DBP))
+            if ((durationTicks == 0) && !double.IsNaN(maneuverStepPhase3.CommonSingleValuesOfSignalManeuverStepResults.DBP))
                 durationTicks = 10;
-            manueverStepPhase3.CommonSingleValuesOfSignalManeuverStepResults.Duration
+            maneuverStepPhase3.CommonSingleValuesOfSignalManeuverStepResults.Duration
                 = new TimeSpan(0, 0, 0, 0, Convert.ToInt32(durationTicks / 10));
-            manueverStepPhase3.PulsePressure
-                = manueverStepPhase3.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
-            executedManeuver.ManeuverResults.ManeuverStepResults.Add(manueverStepPhase3);
+            maneuverStepPhase3.PulsePressure
+                = maneuverStepPhase3.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
+            executedManeuver.ManeuverResults.ManeuverStepResults.Add(maneuverStepPhase3);
 
             // Phase 4 ends at the latest of the recovery end, the recovery peak and the
             // pressure-recovery point. PressureRecovery may be long.MaxValue, and the sum then
@@ -394,19 +394,19 @@ internal static class CalculateValsalvaResults
             var maxTimePhase4 = Max(phaseTimes.Phase4End, phaseTimes.Phase4Max, phaseTimes.Phase3Min + phaseTimes.PressureRecovery);
 
             // Phase 4 calculation ********************************
-            var manueverStepPhase4 = new ValsalvaManeuverStepResults
+            var maneuverStepPhase4 = new ValsalvaManeuverStepResults
             {
                 Description = LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.Phase4")
             };
-            manueverStepPhase4.CommonSingleValuesOfSignalManeuverStepResults = CalculateCommonSingleValuesOfSignalResults.CalculateMax(
+            maneuverStepPhase4.CommonSingleValuesOfSignalManeuverStepResults = CalculateCommonSingleValuesOfSignalResults.CalculateMax(
                 phaseTimes.Phase3Min, maxTimePhase4, signals);
 
             durationTicks = maxTimePhase4 - phaseTimes.Phase3Min;
-            manueverStepPhase4.CommonSingleValuesOfSignalManeuverStepResults.Duration
+            maneuverStepPhase4.CommonSingleValuesOfSignalManeuverStepResults.Duration
                 = new TimeSpan(0, 0, 0, 0, Convert.ToInt32(durationTicks / 10));
-            manueverStepPhase4.PulsePressure
-                = manueverStepPhase4.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
-            executedManeuver.ManeuverResults.ManeuverStepResults.Add(manueverStepPhase4);
+            maneuverStepPhase4.PulsePressure
+                = maneuverStepPhase4.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
+            executedManeuver.ManeuverResults.ManeuverStepResults.Add(maneuverStepPhase4);
 
             // A separate minimum search over the phase 4 window gives the heart rate at the end of
             // phase 4.
@@ -428,7 +428,7 @@ internal static class CalculateValsalvaResults
             };
 
             deltaSingleSignals.CommonSingleValuesOfSignalManeuverStepResults = CalculateDeltaOfTwoStepsForSingleValuesResults.Calculate(
-                manueverStepPhase4.CommonSingleValuesOfSignalManeuverStepResults,
+                maneuverStepPhase4.CommonSingleValuesOfSignalManeuverStepResults,
                 valsalvaBaselineManeuverStepResults.CommonSingleValuesOfSignalManeuverStepResults);
             deltaSingleSignals.PulsePressure = deltaSingleSignals.CommonSingleValuesOfSignalManeuverStepResults.PulsePressure;
             executedManeuver.ManeuverResults.ManeuverStepResults.Add(deltaSingleSignals);
@@ -463,8 +463,8 @@ internal static class CalculateValsalvaResults
         // Each search stops after this many samples without a new extreme, so a short plateau or
         // small wobble is passed over but a lasting trend is not followed.
         const int checkForEquals = 3;
-        var indexMin = 0;
-        var indexMax = 0;
+        var phase1MaxIndex = 0;
+        var startValsalvaIndex = 0;
         var indexMin2 = 0;
         var indexMax2Late = 0;
         var indexMin2Late = 0;
@@ -504,43 +504,43 @@ internal static class CalculateValsalvaResults
                 minValueIndex = i;
                 minValue = value;
             }
-            var tempValue = values[minValueIndex];
-            indexMin = minValueIndex;
+            var phase1MaxValue = values[minValueIndex];
+            phase1MaxIndex = minValueIndex;
             // Find near the minimum point two subsequent points that are equally high or higher that
             // was found earlier (e.g. 2 mmHg lower does not count).
             for (var i = minValueIndex; i < values.Count; i++)
             {
-                if (i - indexMin > checkForEquals)
+                if (i - phase1MaxIndex > checkForEquals)
                     break;
                 var value = values[i];
-                if (value < tempValue)
+                if (value < phase1MaxValue)
                     continue;
-                indexMin = i;   // Has to be equal than or higher to be overriden.
-                tempValue = value;
+                phase1MaxIndex = i;   // Has to be equal than or higher to be overriden.
+                phase1MaxValue = value;
             }
 
-            var tempMax = values[indexMin];
-            indexMax = indexMin;
+            var startValsalvaValue = values[phase1MaxIndex];
+            startValsalvaIndex = phase1MaxIndex;
             // Search in between minimum and maximum point of the area of the two subsequent points that are
             // as high or lower than the maximum that was found already.
-            for (var i = indexMin; i >= 0; i--)
+            for (var i = phase1MaxIndex; i >= 0; i--)
             {
-                if (indexMax - i >= checkForEquals)
+                if (startValsalvaIndex - i >= checkForEquals)
                     break;
                 var value = values[i];
                 // Every point lower is a better solution.
-                if (value <= tempMax)
+                if (value <= startValsalvaValue)
                 {
-                    indexMax = i;   // Has to be lower than or lower than to be overriden.
-                    tempMax = value;
+                    startValsalvaIndex = i;   // Has to be lower than or lower than to be overriden.
+                    startValsalvaValue = value;
                 }
             }
 
-            var tempMin2 = values[indexMin];
-            indexMin2 = indexMin;
+            var tempMin2 = values[phase1MaxIndex];
+            indexMin2 = phase1MaxIndex;
             // Search after the maximum point for the two subsequent points that are as high or lower than
             // the one found earlier
-            for (var i = indexMin; i < values.Count; i++)
+            for (var i = phase1MaxIndex; i < values.Count; i++)
             {
                 if (i - indexMin2 >= checkForEquals)
                     break;
@@ -570,7 +570,7 @@ internal static class CalculateValsalvaResults
 
             // Iterate forward for the two subsequent points that are as high or higher than the
             // one found earier
-            var tempMin2Late = values[indexMin2Late];
+            var recoveryMaxValue = values[indexMin2Late];
             indexMaxRecoverySignal = indexMin2Late;
             // Moves forward to the highest value within a few samples of the late minimum, which
             // gives a first Phase4Max estimate.
@@ -580,10 +580,10 @@ internal static class CalculateValsalvaResults
                     break;
                 var value = values[i];
                 // Every point that has a higher (or equal) value is a better solution.
-                if (value >= tempMin2Late)
+                if (value >= recoveryMaxValue)
                 {
                     indexMaxRecoverySignal = i;
-                    tempMin2Late = value;
+                    recoveryMaxValue = value;
                 }
             }
 
@@ -626,9 +626,9 @@ internal static class CalculateValsalvaResults
             // seen.
             for (var i = indexMaxRecoverySignal; i < values.Count; i++)   // First is more or less equal to baseline
             {
-                if (values[i] > tempMin2Late)
+                if (values[i] > recoveryMaxValue)
                 {
-                    tempMin2Late = values[i];
+                    recoveryMaxValue = values[i];
                     indexMaxRecoverySignal = indexMinRecoverySignal = i;
                 }
                 var newBaselineRemaining = startValueIsBelowBaseline
@@ -650,8 +650,8 @@ internal static class CalculateValsalvaResults
 
         return new ValsalvaPhaseTimes
             (
-                GetTimeValue(xValues, indexMax),
-                GetTimeValue(xValues, indexMin),
+                GetTimeValue(xValues, startValsalvaIndex),
+                GetTimeValue(xValues, phase1MaxIndex),
                 GetTimeValue(xValues, indexMin2),
                 (indexMax2Late != int.MinValue) ? GetTimeValue(xValues, indexMax2Late) : long.MinValue,
                 GetTimeValue(xValues, indexMin2Late),
