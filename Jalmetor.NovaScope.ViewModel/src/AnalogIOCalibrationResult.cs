@@ -76,13 +76,11 @@ namespace Jalmetor.NovaScope.ViewModel
                 // Stays 0 when the positive and negative readings are equal, which avoids a
                 // division by zero.
                 double result = 0;
-                // Despite its name this is the measured span between the two endpoints, not a zero
-                // value.
-                double zeroCalibrationValue = this.PositiveCalibrationValue - this.NegativeCalibrationValue;
+                double measuredVoltageRange = this.PositiveCalibrationValue - this.NegativeCalibrationValue;
                 // The target voltage is applied symmetrically, so the full span is twice it; a 10
                 // V target gives a 20 V span.
                 double actualVoltageRange = this.targetVoltage * 2;
-                if (zeroCalibrationValue != 0)
+                if (measuredVoltageRange != 0)
                 {
                     // Input ports map measured span to expected span, outputs the inverse.
                     // Example: target 10 V, readings +10.1 and -9.9 give a span of 20.0 and a gain
@@ -90,11 +88,11 @@ namespace Jalmetor.NovaScope.ViewModel
                     // the shift.
                     if (this.IsInputPort)
                     {
-                        result = zeroCalibrationValue / actualVoltageRange;
+                        result = measuredVoltageRange / actualVoltageRange;
                     }
                     else
                     {
-                        result = actualVoltageRange / zeroCalibrationValue;
+                        result = actualVoltageRange / measuredVoltageRange;
                     }
                 }
 

@@ -313,11 +313,11 @@ public class MyDirectoryInfo : INotifyPropertyChanged
         // rootDirectory stays null so nothing is selected.
         while (directoryInfo != null)
         {
-            IEnumerable<MyDirectoryInfo> separator = rootDirectories.Where(allowedDir => string.Compare(allowedDir.FullName, directoryInfo.FullName, StringComparison.OrdinalIgnoreCase) == 0);
+            IEnumerable<MyDirectoryInfo> matchingRoots = rootDirectories.Where(allowedDir => string.Compare(allowedDir.FullName, directoryInfo.FullName, StringComparison.OrdinalIgnoreCase) == 0);
 
-            if (separator.Any())
+            if (matchingRoots.Any())
             {
-                rootDirectory = separator.First();
+                rootDirectory = matchingRoots.First();
                 break;
             }
 

@@ -183,8 +183,8 @@ namespace Jalmetor.NovaScope.ViewModel
 
                     // Sleeps for the rest of the period, at least 1 ms. For example, a 40 ms
                     // interval with 12 ms of work sleeps 28 ms.
-                    var timeSpentMs = stopwatch.Elapsed.TotalSeconds;
-                    var waitTime = IntervalMsec - (timeSpentMs * 1000);
+                    var timeSpentSeconds = stopwatch.Elapsed.TotalSeconds;
+                    var waitTime = IntervalMsec - (timeSpentSeconds * 1000);
                     Thread.Sleep(Math.Max(1, (int)waitTime));
 
                     DebugCheckTimerType();
@@ -385,7 +385,7 @@ namespace Jalmetor.NovaScope.ViewModel
         /// <summary>
         /// Only the system timer is released. The dispatcher timer and the thread end through Stop.
         /// </summary>
-        protected virtual void Dispose(bool disposed)
+        protected virtual void Dispose(bool disposing)
         {
             systemTimer.Dispose();
         }

@@ -58,19 +58,19 @@ namespace Jalmetor.NovaScope.View.Pages
 
                 // A missing recorded file prompts the user to locate it, with the filter limited
                 // to the original file name.
-                if (File.Exists(viewModel.MeasuementVideoPath))
+                if (File.Exists(viewModel.MeasurementVideoPath))
                 {
                     #region Found video, no need to open a file explorer
 
-                    Logger.Info("Found video to play: " + viewModel.MeasuementVideoPath);
+                    Logger.Info("Found video to play: " + viewModel.MeasurementVideoPath);
 
-                    videoFile = viewModel.MeasuementVideoPath;
+                    videoFile = viewModel.MeasurementVideoPath;
 
                     #endregion
                 }
                 else
                 {
-                    Logger.Info("Video to play not found: " + viewModel.MeasuementVideoPath + "; opening file dialog.");
+                    Logger.Info("Video to play not found: " + viewModel.MeasurementVideoPath + "; opening file dialog.");
 
                     #region Video not found, enable User to select a similar file
 
@@ -82,7 +82,7 @@ namespace Jalmetor.NovaScope.View.Pages
                     {
                         using (System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog())
                         {
-                            string fileName = Path.GetFileName(viewModel.MeasuementVideoPath);
+                            string fileName = Path.GetFileName(viewModel.MeasurementVideoPath);
                             openFileDialog.Filter = "video|" + fileName;
                             openFileDialog.FileName = fileName;
 

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Windows.Forms;
-using FBD = System.Windows.Forms;
 
 namespace Jalmetor.NovaScope.ViewModel.Dialogs
 {
@@ -145,7 +144,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
             }
             else
             {
-                using var dlg = new FBD.FolderBrowserDialog();
+                using var dlg = new FolderBrowserDialog();
                 dlg.SelectedPath = ViewFiles.ExportPath;
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {

@@ -415,12 +415,12 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
             }
 
             var graphDataIndex = graphDataObjects.IndexOf(graphData);
-            var trendGraphs = graphDataObjects.Where(graphDataLookup => graphDataLookup.SignalType == ESignalType.Waveform).Count();
+            var waveformGraphs = graphDataObjects.Where(graphDataLookup => graphDataLookup.SignalType == ESignalType.Waveform).Count();
             // The count here is of waveform graphs, so count minus that count is the index of the
             // first waveform. For example, 5 graphs with 3 waveforms gives a barrier of 2. A
             // waveform cannot move above it, and other graphs use 0.
             var topBarrier = graphData.SignalType == ESignalType.Waveform
-                ? Math.Abs(graphDataObjects.Count - trendGraphs)
+                ? Math.Abs(graphDataObjects.Count - waveformGraphs)
                 : 0;
 
             if (graphDataIndex >= topBarrier)
@@ -464,12 +464,12 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
             }
 
             var graphDataIndex = graphDataObjects.IndexOf(graphData);
-            var trendGraphs = graphDataObjects.Where(graphDataLookup => graphDataLookup.SignalType == ESignalType.Waveform).Count();
+            var waveformGraphs = graphDataObjects.Where(graphDataLookup => graphDataLookup.SignalType == ESignalType.Waveform).Count();
             // A waveform may move down to the end. Other graphs stop at the first waveform index,
             // which keeps the trend-first order.
             var bottomBarrier = graphData.SignalType == ESignalType.Waveform
                 ? graphDataObjects.Count
-                : Math.Abs(graphDataObjects.Count - trendGraphs);
+                : Math.Abs(graphDataObjects.Count - waveformGraphs);
 
             if (graphDataIndex < bottomBarrier)
             {
@@ -909,9 +909,9 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
                             // The view keeps its width and is centred on the given time. For
                             // example, a range of 20 centred at 100 gives 90..110 before
                             // LimitScreenTime adjusts it.
-                            double range = graphData.ScaleXLinked.UnitRange.Range / 2;
-                            graphData.ScaleXLinked.UnitRange.Min = centerTime - range;
-                            graphData.ScaleXLinked.UnitRange.Max = centerTime + range;
+                            double halfRange = graphData.ScaleXLinked.UnitRange.Range / 2;
+                            graphData.ScaleXLinked.UnitRange.Min = centerTime - halfRange;
+                            graphData.ScaleXLinked.UnitRange.Max = centerTime + halfRange;
                             graphData.ScaleXLinked.LimitScreenTime();
 
                             // Calculate X ticks, based on unitRange (which actual fills width)
@@ -1198,7 +1198,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
             {
                 // Counts the Y scales with at least one active signal. The maximum across a set is
                 // passed to every graph in that set so they all lay out the same number of scales.
-                var count = graphData.ScalesY.Where(scaleY => scaleY.Signals.Any(graphScale => graphScale.Active)).Count();
+                var count = graphData.ScalesY.Where(scaleY => scaleY.Signals.Any(graphSignal => graphSignal.Active)).Count();
 
                 result = Math.Max(count, result);
             }

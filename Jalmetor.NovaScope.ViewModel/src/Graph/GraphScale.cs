@@ -140,11 +140,11 @@ public abstract class GraphScale : GraphLayerData
         // TickValues already takes the lock and copies, so the clone is filled without holding the
         // lock.
         var cloneTickValuesCopy = TickValues;
-        var dirtyCount = cloneTickValuesCopy.Count;
-        clone.tickValues = new List<double>(dirtyCount);
+        var tickCount = cloneTickValuesCopy.Count;
+        clone.tickValues = new List<double>(tickCount);
         // SetCount sizes the list so the span can be written directly; the span must not outlive
         // any later resize of the list.
-        System.Runtime.InteropServices.CollectionsMarshal.SetCount(clone.tickValues, dirtyCount);
+        System.Runtime.InteropServices.CollectionsMarshal.SetCount(clone.tickValues, tickCount);
         var tickValueSpan = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(clone.tickValues);
         var tickValueIndex = 0;
         foreach (var cloneTickValue in cloneTickValuesCopy)

@@ -54,7 +54,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
 
             // Heart rate is recognised by its numeric signal identifier rather than by type, so a
             // plain Signal can also carry heart rate.
-            this.isHeartRate = (int)this.Signal.SignalIdentifier == 268476416;
+            this.isHeartRate = this.Signal.SignalIdentifier == ESignalIdentifier.Hr;
 
             // Only a HeartRateSignal raises SourceChanged; the subscription is removed again in
             // Dispose.
@@ -105,7 +105,7 @@ namespace Jalmetor.NovaScope.ViewModel.Graph
                         // Without a HeartRateSignal, the source is read at the cursor from the
                         // companion signal with the next identifier.
                         var origHrSignal = this.containingViewMeasurement.ActiveMeasurement?
-                            .Signals.FirstOrDefault(s => (int)s.SignalIdentifier == 268476417);
+                            .Signals.FirstOrDefault(s => s.SignalIdentifier == ESignalIdentifier.HrSource);
 
                         if (origHrSignal != null)
                         {

@@ -160,7 +160,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages
         /// <summary>
         /// The NovaScope application never offers a video; it always gets an empty path.
         /// </summary>
-        public string MeasuementVideoPath =>
+        public string MeasurementVideoPath =>
         FactorySettings.Instance.IsNovaScopeApplication ? string.Empty : ViewMeasurement.MeasurementVideoPath;
 
         public System.TimeSpan RunTime

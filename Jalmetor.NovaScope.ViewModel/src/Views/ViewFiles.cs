@@ -991,13 +991,13 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 				ExportStatus = LanguageStore.Instance.GetString("ViewFiles.ExportStart");
 
 				csvExporter = new FileIoCsvExport(measurement, viewModelManager.ViewFiles.ExportRaw);
-				var outputtPath = csvExporter.StoreFile(measurement, ExportPath);
+				var outputPath = csvExporter.StoreFile(measurement, ExportPath);
 
 				// Add PDF files to export path (flat list, no sub directories)
 				var pdfDirectory = new DirectoryInfo(Path.Combine(measurement.MeasurementStorageDirectory,"PDF"));
 				if (pdfDirectory.Exists)
 				{
-					var destPdfDirectory = new DirectoryInfo(Path.Combine(outputtPath, "PDF"));
+					var destPdfDirectory = new DirectoryInfo(Path.Combine(outputPath, "PDF"));
 					destPdfDirectory.Create();
 					var pdfFiles = pdfDirectory.GetFiles("*.pdf", SearchOption.TopDirectoryOnly);
 					foreach (var pdfFile in pdfFiles)
@@ -1012,7 +1012,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 				var screenshotDirectory = new DirectoryInfo(Path.Combine(measurement.MeasurementStorageDirectory, "Screenshots"));
 				if (screenshotDirectory.Exists)
 				{
-					var destScreenshotDirectory = new DirectoryInfo(Path.Combine(outputtPath, "Screenshots"));
+					var destScreenshotDirectory = new DirectoryInfo(Path.Combine(outputPath, "Screenshots"));
 					destScreenshotDirectory.Create();
 					var screenshotFiles = screenshotDirectory.GetFiles("*.jpg", SearchOption.TopDirectoryOnly);
 					foreach (var screenshotFile in screenshotFiles)
@@ -1092,7 +1092,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 				// leaves 1,000 MB after the reserve; at 10 MB per minute that is 100 minutes,
 				// shown as "100h" only after TotalHours, i.e. "1h". Negative results are clamped
 				// to zero.
-				timeLeftOnDisk = new TimeSpan(Math.Max(0, bytesLeftToUse / applicationSettings.BytesPerMinute * 600000000)); // Minutes to Ticks is 600000000
+				timeLeftOnDisk = new TimeSpan(Math.Max(0, bytesLeftToUse / applicationSettings.BytesPerMinute * TimeSpan.TicksPerMinute));
 				var mbFree = LocalDisk.FreeSpaceMb;
 				var mbTotal = LocalDisk.SizeMb;
 				// Percentage used from free and total MB, e.g. 250 free of 1000 gives 75. The
@@ -1174,7 +1174,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 			return path;
 		}
 
-		private List<MeasurementFile> DoTransferOrCheck(EFileTransferAction fileTransferAction, EFileTransferDirection fileTransferDirection, bool onlyGetOverwites, bool forceOverwrite)
+		private List<MeasurementFile> DoTransferOrCheck(EFileTransferAction fileTransferAction, EFileTransferDirection fileTransferDirection, bool onlyGetOverwrites, bool forceOverwrite)
 		{
 			var retval = new List<MeasurementFile>();
 			var forward = fileTransferDirection == EFileTransferDirection.LocalToRemote;
@@ -1191,7 +1191,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 			var target = forward ? RemotePath : LocalPath;
 			var targetIsLocal = forward ? remoteLogicalDisk?.IsLocalDisk == true : localLogicalDisk?.IsLocalDisk == true;
 
-			if (!onlyGetOverwites)
+			if (!onlyGetOverwrites)
 			{
 				// Set before queuing so the Can-transfer properties turn false at once, before the
 				// background thread picks up the first item.
@@ -1202,7 +1202,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 			{
 				// When only checking, or when overwrite is not forced, files whose target already
 				// exists are returned instead of queued; a forced transfer queues everything.
-				if (onlyGetOverwites || !forceOverwrite)
+				if (onlyGetOverwrites || !forceOverwrite)
 				{
 					// A local target holds measurements as directories named by identifier, a
 					// non-local target holds them as "<identifier>.nsc" archives, so the existence
@@ -1216,7 +1216,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 				}
 
 				// It is only required to perform one transfer at a time and to ensure that multiple transfers can be aborted.
-				if (!onlyGetOverwites)
+				if (!onlyGetOverwrites)
 				{
 					backgroundTransfers.Enqueue(new TransferTask
 					{

@@ -147,10 +147,10 @@ namespace Jalmetor.NovaScope.ViewModel.Views
             {
                 var result = HardwareStatus;
 
-                var firsthardwareStatuse = result.FirstOrDefault(s => s.HasError);
-                if (firsthardwareStatuse != null)
+                var firstErrorStatus = result.FirstOrDefault(s => s.HasError);
+                if (firstErrorStatus != null)
                 {
-                    return firsthardwareStatuse;
+                    return firstErrorStatus;
                 }
 
                 var firstHardwareStatus = result.FirstOrDefault(s => s.HasWarning);
@@ -379,14 +379,13 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                     {
                         if(status.RequestedCuff == status.CurrentCuff)
                         {
-                            // Despite its name, this holds seconds: the millisecond value is
-                            // divided by 1000. For example, 45000 ms gives "45s", and 90000 ms is
-                            // 1.5 minutes, which rounds up to "2m". Negative values, or more than
-                            // 60 minutes, show "-".
-                            var timeLeftMs = status.TimeTillCuffSwitchMilliseconds / 1000d;
-                            double timeLeftMinutes = (double)(timeLeftMs) / 60d;
-                            if (timeLeftMs < 0 || timeLeftMinutes > 60) return "-";
-                            return (timeLeftMinutes < 1 ? string.Format(CultureInfo.CurrentCulture, "{0}s", Math.Ceiling(timeLeftMs)) : string.Format(CultureInfo.CurrentCulture, "{0}m", Math.Ceiling(timeLeftMinutes)));
+                            // The millisecond value is divided by 1000. For example, 45000 ms gives
+                            // "45s", and 90000 ms is 1.5 minutes, which rounds up to "2m". Negative
+                            // values, or more than 60 minutes, show "-".
+                            var timeLeftSeconds = status.TimeTillCuffSwitchMilliseconds / 1000d;
+                            double timeLeftMinutes = (double)(timeLeftSeconds) / 60d;
+                            if (timeLeftSeconds < 0 || timeLeftMinutes > 60) return "-";
+                            return (timeLeftMinutes < 1 ? string.Format(CultureInfo.CurrentCulture, "{0}s", Math.Ceiling(timeLeftSeconds)) : string.Format(CultureInfo.CurrentCulture, "{0}m", Math.Ceiling(timeLeftMinutes)));
                         }
                         else
                         {
@@ -399,10 +398,10 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                     // once it is at most 1000 seconds.
                     if(status?.Mode == NibpmDeviceMode.Error)
                     {
-                        double timeLeftMs = NIBPMDevice.TimeTillCuffRetryMilliseconds / 1000d;
-                        if(timeLeftMs <= 1000)
+                        double timeLeftSeconds = NIBPMDevice.TimeTillCuffRetryMilliseconds / 1000d;
+                        if(timeLeftSeconds <= 1000)
                         {
-                            return string.Format(CultureInfo.CurrentCulture, "! {0}", Math.Ceiling(timeLeftMs));
+                            return string.Format(CultureInfo.CurrentCulture, "! {0}", Math.Ceiling(timeLeftSeconds));
                         }
                     }
                 }

@@ -432,7 +432,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
         {
             get
             {
-                const int numVisibleNumVuesBeforeAlarmPanel = 7;
+                const int numVisibleNumericValuesBeforeAlarmPanel = 7;
                 if (alarmOnly == null)
                 {
                     alarmOnly = [];
@@ -448,7 +448,7 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                         int index = visibleNumericValues.IndexOf(alarmSignal);
                         // An index above 7 counts as falling out, so positions 0 through 7 (eight
                         // entries) count as visible, despite the constant's name.
-                        bool fallsOut = index < 0 || index > numVisibleNumVuesBeforeAlarmPanel;
+                        bool fallsOut = index < 0 || index > numVisibleNumericValuesBeforeAlarmPanel;
                         if (fallsOut)
                         {
                             alarmOnly.Add(alarmSignal);
@@ -787,12 +787,11 @@ namespace Jalmetor.NovaScope.ViewModel.Views
 
         public bool CanDecreaseAverage
         {
-            get { return Average > 1; }
+            get { return Average > MinAverage; }
         }
 
         /// <summary>
-        /// The upper limit uses MaxAverage (16), while the lower limit is hard-coded at 1, the same
-        /// value as MinAverage.
+        /// The limits are MinAverage (1) and MaxAverage (16).
         /// </summary>
         public bool CanIncreaseAverage
         {

@@ -17,8 +17,8 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.CRT
     /// </summary>
     public class AVDelaySettingsVM : ViewModelBase
     {
-        private const int MinNumberOfRepititions = 1;
-        private const int MaxNumberOfRepititions = 100;
+        private const int MinNumberOfRepetitions = 1;
+        private const int MaxNumberOfRepetitions = 100;
 
         private readonly List<AVDelay> allAVDelays;
         private readonly CrtSystemSettings crtSystemSettings;
@@ -38,8 +38,8 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.CRT
             this.crtProtocolSettings = crtProtocolSettings;
             this.crtSystemSettings = SettingsManager.Instance.GetSettingOnly<CrtSystemSettings>("CrtSystemSettings");
 
-            this.AddRepetition = new RelayCommand(_ => this.NumberOfRepetitions < MaxNumberOfRepititions, _ => this.DoAddRepetition());
-            this.RemRepetition = new RelayCommand(_ => this.NumberOfRepetitions > MinNumberOfRepititions, _ => this.DoRemRepetition());
+            this.AddRepetition = new RelayCommand(_ => this.NumberOfRepetitions < MaxNumberOfRepetitions, _ => this.DoAddRepetition());
+            this.RemRepetition = new RelayCommand(_ => this.NumberOfRepetitions > MinNumberOfRepetitions, _ => this.DoRemRepetition());
 
             this.SelectDelay = new RelayCommandAlways(_ => this.DoSelectDelay());
             this.DeselectDelay = new RelayCommandAlways(_ => this.DoDeselectDelay());
@@ -86,13 +86,13 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.CRT
                 // Values outside 1 to 100 are clamped, so 0 becomes 1 and 150 becomes 100.
                 this.numberOfRepetitions = value;
 
-                if (this.numberOfRepetitions < MinNumberOfRepititions)
+                if (this.numberOfRepetitions < MinNumberOfRepetitions)
                 {
-                    this.numberOfRepetitions = MinNumberOfRepititions;
+                    this.numberOfRepetitions = MinNumberOfRepetitions;
                 }
-                else if (this.numberOfRepetitions > MaxNumberOfRepititions)
+                else if (this.numberOfRepetitions > MaxNumberOfRepetitions)
                 {
-                    this.numberOfRepetitions = MaxNumberOfRepititions;
+                    this.numberOfRepetitions = MaxNumberOfRepetitions;
                 }
             }
         }
@@ -253,7 +253,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.CRT
             if (e.PropertyName?.Equals("IsSelected") == true)
             {
                 int avDelaysCount = 0;
-                double equidistantCount = 0;
+                double expectedSpacing = 0;
                 double previousDelay = 0;
 
                 this.AreAvDelaysEquidistant = true;
@@ -268,15 +268,15 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.CRT
                         // left out of the spacing check.
                         if (previousDelay != 0)
                         {
-                            if (equidistantCount == 0)
+                            if (expectedSpacing == 0)
                             {
                                 // The first gap sets the expected spacing; 80, 100, 120 is
                                 // equidistant, while 80, 100, 130 is not.
-                                equidistantCount = avDelay.Delay - previousDelay;
+                                expectedSpacing = avDelay.Delay - previousDelay;
                             }
                             else
                             {
-                                if (avDelay.Delay - previousDelay != equidistantCount)
+                                if (avDelay.Delay - previousDelay != expectedSpacing)
                                 {
                                     this.AreAvDelaysEquidistant = false;
                                 }

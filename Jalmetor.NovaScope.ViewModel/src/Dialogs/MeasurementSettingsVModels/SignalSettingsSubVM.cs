@@ -84,12 +84,12 @@ public class SignalSettingsSubVM:ViewModelBase
                 // visible.
                 this.SetGroupState((this.AvailableSignals.CurrentItem as ViewSignalData)?.GroupName!, true);
                 this.OnPropertyChanged(string.Empty);
-                var sortDescritor = AvailableSignals?.SortDescriptions;
-                if (sortDescritor != null )
+                var sortDescriptions = AvailableSignals?.SortDescriptions;
+                if (sortDescriptions != null )
                 {
                     // Sorts are added only if fewer than two exist, so activating the panel again
                     // does not stack duplicate sort descriptions.
-                    if (sortDescritor.Count < 2)
+                    if (sortDescriptions.Count < 2)
                     {
                         this.AvailableSignals?.SortDescriptions.Add(new SortDescription("GroupId", ListSortDirection.Ascending));
                         this.AvailableSignals?.SortDescriptions.Add(new SortDescription("SignalId", ListSortDirection.Ascending));

@@ -52,7 +52,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages.SystemSettingsSoftwareVModels
             // finds a file to load.
             if(!File.Exists(Path.Combine(FactorySettings.Instance.SystemDirectory, "CompanyLogo.png")))
             {
-                this.SafeDefaultImage();
+                this.SaveDefaultImage();
             }
         }
 
@@ -331,7 +331,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages.SystemSettingsSoftwareVModels
         {
             try
             {
-                this.SafeDefaultImage();
+                this.SaveDefaultImage();
                 this.ShowSuccessMessage = true;
                 this.OnPropertyChanged(string.Empty);
             }
@@ -346,7 +346,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages.SystemSettingsSoftwareVModels
         /// <summary>
         /// Use the default logo from the embedded resources as the logo.
         /// </summary>
-        private void SafeDefaultImage()
+        private void SaveDefaultImage()
         {
             // Copy the file to prevent security issue when downloading the logo.
             string path = Path.Combine(Path.GetTempPath(), "LogoRALVIDOR.png");

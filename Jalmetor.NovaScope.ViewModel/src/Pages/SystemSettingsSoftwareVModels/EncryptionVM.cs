@@ -84,8 +84,7 @@ namespace Jalmetor.NovaScope.ViewModel.Pages.SystemSettingsSoftwareVModels
       {
         // Only a row of asterisks as long as the stored password is ever exposed; for a
         // 6-character password the getter returns "******".
-        string p = new(char.Parse("*"), encryptionSettings.Password.Length);
-        return p;
+        return new string(char.Parse("*"), encryptionSettings.Password.Length);
       }
       set
       {
