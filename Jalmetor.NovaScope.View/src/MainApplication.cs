@@ -349,7 +349,7 @@ namespace Jalmetor.NovaScope.View
             DispatcherUnhandledExceptionEventArgs e)
         {
             Logger.Error("NovaScope: Application.Current.DispatcherUnhandledException");
-            this.HandleUnhandledExcpetion(e.Exception);
+            this.HandleUnhandledException(e.Exception);
             // Marking it handled keeps the dispatcher running instead of ending the application.
             e.Handled = true;
         }
@@ -359,7 +359,7 @@ namespace Jalmetor.NovaScope.View
             UnobservedTaskExceptionEventArgs e)
         {
             Logger.Error("NovaScope: TaskScheduler.UnobservedTaskException");
-            this.HandleUnhandledExcpetion(e.Exception);
+            this.HandleUnhandledException(e.Exception);
             // Marking it observed keeps the unobserved exception from being escalated by the
             // runtime.
             e.SetObserved();
@@ -371,7 +371,7 @@ namespace Jalmetor.NovaScope.View
         {
             Logger.Error("NovaScope: AppDomain.CurrentDomain.UnhandledException");
             // ExceptionObject may not be an Exception, in which case null is passed on.
-            this.HandleUnhandledExcpetion(e.ExceptionObject as Exception);
+            this.HandleUnhandledException(e.ExceptionObject as Exception);
         }
 
         private void HandleDispatcherUnhandledException(
@@ -379,7 +379,7 @@ namespace Jalmetor.NovaScope.View
             DispatcherUnhandledExceptionEventArgs e)
         {
             Logger.Error("NovaScope: Dispatcher.UnhandledException");
-            this.HandleUnhandledExcpetion(e.Exception);
+            this.HandleUnhandledException(e.Exception);
         }
 
         /// <summary>
@@ -387,7 +387,7 @@ namespace Jalmetor.NovaScope.View
         /// inner-exception chain, and the outer stack trace. Nothing is logged when the logger is
         /// unavailable.
         /// </summary>
-        private void HandleUnhandledExcpetion(Exception? e)
+        private void HandleUnhandledException(Exception? e)
         {
             if (Logger.IsAvailable && e != null)
             {

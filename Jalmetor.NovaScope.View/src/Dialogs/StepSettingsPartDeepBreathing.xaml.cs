@@ -55,7 +55,7 @@ namespace Jalmetor.NovaScope.View.Dialogs
         /// instead.
         /// </summary>
         public static readonly DependencyProperty MinimalStepDurationProperty = DependencyProperty.Register(nameof(MinimalStepDuration),
-            typeof(TimeSpan), typeof(StepSettingsPartDeepBreathing), new PropertyMetadata(TimeSpan.Zero, OnIsStepDurationPropertyChanged));
+            typeof(TimeSpan), typeof(StepSettingsPartDeepBreathing), new PropertyMetadata(TimeSpan.Zero, OnMinimalStepDurationPropertyChanged));
             public static readonly DependencyProperty StepDurationProperty = DependencyProperty.Register( "StepDuration",
             typeof(TimeSpan), typeof(StepSettingsPartDeepBreathing), new PropertyMetadata(TimeSpan.Zero, OnStepDurationPropertyChanged));
 
@@ -380,7 +380,7 @@ namespace Jalmetor.NovaScope.View.Dialogs
         /// Runs only through a change of MinimalStepDuration, and the value it reads from the
         /// settings is what it writes back.
         /// </summary>
-        private static void OnIsStepDurationPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnMinimalStepDurationPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (d is StepSettingsPartDeepBreathing deepBreathingStepControl && deepBreathingStepControl.typedDataContext != null)
             {

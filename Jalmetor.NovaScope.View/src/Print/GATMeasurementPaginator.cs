@@ -123,37 +123,37 @@ public sealed class GATMeasurementPaginator : CustomPaginator
             }
 
             var result = printFrontPage ? 1 : 0;
-            var executedResponseToVmVavleManeuver = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.CarotidSinusMassageTest && x.HideManeuver == false).ToList();
+            var executedResponseToCarotidSinusMassage = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.CarotidSinusMassageTest && x.HideManeuver == false).ToList();
             var executedResponseToTiltTable = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.TiltTableTest && x.HideManeuver == false).ToList();
             var executedResponseToDrugAdministration = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DrugsAdministrationTest && x.HideManeuver == false).ToList();
             var executedResponseToValsalva = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Valsalva && x.HideManeuver == false).ToList();
-            var executedResponseToBreathhold73Discipline = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DeepBreathingTest && x.HideManeuver == false).ToList();
-            var executedResponseToBreathhold745Discipline = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.StandTest && x.HideManeuver == false).ToList();
-            var executedResponseToCoolTest = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.ColdPressorTest && x.HideManeuver == false).ToList();
-            var executedResponseTo32Discipline = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HandGripTest && x.HideManeuver == false).ToList();
+            var executedResponseToDeepBreathing = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DeepBreathingTest && x.HideManeuver == false).ToList();
+            var executedResponseToStand = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.StandTest && x.HideManeuver == false).ToList();
+            var executedResponseToColdPressor = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.ColdPressorTest && x.HideManeuver == false).ToList();
+            var executedResponseToHandGrip = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HandGripTest && x.HideManeuver == false).ToList();
 
             // Page count per maneuver type: one occurrence takes 2 pages, n > 1 take 2n - 1. For
             // example, 3 hidden-free runs give 5 pages.
-            result += executedResponseToVmVavleManeuver.Count == 1 ? 2 : (executedResponseToVmVavleManeuver.Count > 1 ? ((executedResponseToVmVavleManeuver.Count * 2) - 1) : 0);
+            result += executedResponseToCarotidSinusMassage.Count == 1 ? 2 : (executedResponseToCarotidSinusMassage.Count > 1 ? ((executedResponseToCarotidSinusMassage.Count * 2) - 1) : 0);
             result += executedResponseToTiltTable.Count == 1 ? 2 : (executedResponseToTiltTable.Count > 1 ? ((executedResponseToTiltTable.Count * 2) - 1) : 0);
             result += executedResponseToDrugAdministration.Count == 1 ? 2 : (executedResponseToDrugAdministration.Count > 1 ? ((executedResponseToDrugAdministration.Count * 2) - 1) : 0);
             if (this.printHrvGraphs)
             {
-                // With HRV graphs the graphs move to a page of their own, so Valsalva and the 7-3
-                // breath hold take 3 pages for one occurrence and 3n - 2 for n > 1. For example, 2
+                // With HRV graphs the graphs move to a page of their own, so Valsalva and the deep
+                // breathing test take 3 pages for one occurrence and 3n - 2 for n > 1. For example, 2
                 // runs give 4 pages.
                 result += executedResponseToValsalva.Count == 1 ? 3 : (executedResponseToValsalva.Count > 1 ? ((executedResponseToValsalva.Count * 3) - 2) : 0);
-                result += executedResponseToBreathhold73Discipline.Count == 1 ? 3 : (executedResponseToBreathhold73Discipline.Count > 1 ? ((executedResponseToBreathhold73Discipline.Count * 3) - 2) : 0);
+                result += executedResponseToDeepBreathing.Count == 1 ? 3 : (executedResponseToDeepBreathing.Count > 1 ? ((executedResponseToDeepBreathing.Count * 3) - 2) : 0);
             }
             else
             {
                 result += executedResponseToValsalva.Count == 1 ? 2 : (executedResponseToValsalva.Count > 1 ? ((executedResponseToValsalva.Count * 2) - 1) : 0);
-                result += executedResponseToBreathhold73Discipline.Count == 1 ? 2 : (executedResponseToBreathhold73Discipline.Count > 1 ? ((executedResponseToBreathhold73Discipline.Count * 2) - 1) : 0);
+                result += executedResponseToDeepBreathing.Count == 1 ? 2 : (executedResponseToDeepBreathing.Count > 1 ? ((executedResponseToDeepBreathing.Count * 2) - 1) : 0);
             }
 
-            result += executedResponseToBreathhold745Discipline.Count == 1 ? 2 : (executedResponseToBreathhold745Discipline.Count > 1 ? ((executedResponseToBreathhold745Discipline.Count * 2) - 1) : 0);
-            result += executedResponseToCoolTest.Count == 1 ? 2 : (executedResponseToCoolTest.Count > 1 ? ((executedResponseToCoolTest.Count * 2) - 1) : 0);
-            result += executedResponseTo32Discipline.Count == 1 ? 2 : (executedResponseTo32Discipline.Count > 1 ? ((executedResponseTo32Discipline.Count * 2) - 1) : 0);
+            result += executedResponseToStand.Count == 1 ? 2 : (executedResponseToStand.Count > 1 ? ((executedResponseToStand.Count * 2) - 1) : 0);
+            result += executedResponseToColdPressor.Count == 1 ? 2 : (executedResponseToColdPressor.Count > 1 ? ((executedResponseToColdPressor.Count * 2) - 1) : 0);
+            result += executedResponseToHandGrip.Count == 1 ? 2 : (executedResponseToHandGrip.Count > 1 ? ((executedResponseToHandGrip.Count * 2) - 1) : 0);
             
             foreach (PrintRange range in ranges)
             {
@@ -232,7 +232,7 @@ public sealed class GATMeasurementPaginator : CustomPaginator
             return DocumentPage.Missing;
         }
 
-        var missingDocumentPage = DocumentPage.Missing;
+        var page = DocumentPage.Missing;
         // A measurement with no executed maneuvers prints only the front page, whatever the page
         // number.
         if ((printFrontPage && pageNumber == 0) || viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers == null)
@@ -240,60 +240,60 @@ public sealed class GATMeasurementPaginator : CustomPaginator
             return CreateFrontPage();
         }
 
-        var executedResponseToVmVavleManeuver = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.CarotidSinusMassageTest && x.HideManeuver == false).ToList();
+        var executedResponseToCarotidSinusMassage = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.CarotidSinusMassageTest && x.HideManeuver == false).ToList();
         var executedResponseToTiltTable = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.TiltTableTest && x.HideManeuver == false).ToList();
         var executedResponseToDrugAdministration = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DrugsAdministrationTest && x.HideManeuver == false).ToList();
 
         var executedResponseToValsalva = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Valsalva && x.HideManeuver == false).ToList();
-        var executedResponseToBreathhold73Discipline = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DeepBreathingTest && x.HideManeuver == false).ToList();
-        var executedResponseToBreathhold745Discipline = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.StandTest && x.HideManeuver == false).ToList();
-        var executedResponseToCoolTest = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.ColdPressorTest && x.HideManeuver == false).ToList();
-        var executedResponseTo32Discipline = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HandGripTest && x.HideManeuver == false).ToList();
+        var executedResponseToDeepBreathing = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DeepBreathingTest && x.HideManeuver == false).ToList();
+        var executedResponseToStand = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.StandTest && x.HideManeuver == false).ToList();
+        var executedResponseToColdPressor = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.ColdPressorTest && x.HideManeuver == false).ToList();
+        var executedResponseToHandGrip = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HandGripTest && x.HideManeuver == false).ToList();
 
         ExecutedManeuver? maneuverToPrint = null;
         var executedManeuversofMaxSize = 0;
         // A type with more than one visible run gets a summary table page first. It is built from
         // the first run, and marking that run printed ends this branch for the type. The order of
         // these checks fixes the order of the summary pages.
-        if (executedResponseTo32Discipline is { Count: > 1 } && executedResponseTo32Discipline.FirstOrDefault()?.IsWholeManeuverPrinted == false)
+        if (executedResponseToHandGrip is { Count: > 1 } && executedResponseToHandGrip.FirstOrDefault()?.IsWholeManeuverPrinted == false)
         {
-            maneuverToPrint = executedResponseTo32Discipline.FirstOrDefault();
-            executedManeuversofMaxSize = executedResponseTo32Discipline.Count - 1;
+            maneuverToPrint = executedResponseToHandGrip.FirstOrDefault();
+            executedManeuversofMaxSize = executedResponseToHandGrip.Count - 1;
         }
         else if (executedResponseToValsalva is { Count: > 1 } && executedResponseToValsalva.FirstOrDefault()?.IsWholeManeuverPrinted == false)
         {
             maneuverToPrint = executedResponseToValsalva.FirstOrDefault();
             executedManeuversofMaxSize = executedResponseToValsalva.Count - 1;
         }
-        else if (executedResponseToBreathhold745Discipline is { Count: > 1 } && executedResponseToBreathhold745Discipline.FirstOrDefault()?.IsWholeManeuverPrinted == false)
+        else if (executedResponseToStand is { Count: > 1 } && executedResponseToStand.FirstOrDefault()?.IsWholeManeuverPrinted == false)
         {
-            maneuverToPrint = executedResponseToBreathhold745Discipline.FirstOrDefault();
-            executedManeuversofMaxSize = executedResponseToBreathhold745Discipline.Count - 1;
+            maneuverToPrint = executedResponseToStand.FirstOrDefault();
+            executedManeuversofMaxSize = executedResponseToStand.Count - 1;
         }
         else if (executedResponseToTiltTable is { Count: > 1 } && executedResponseToTiltTable.FirstOrDefault()?.IsWholeManeuverPrinted == false)
         {
             maneuverToPrint = executedResponseToTiltTable.FirstOrDefault();
             executedManeuversofMaxSize = executedResponseToTiltTable.Count - 1;
         }
-        else if (executedResponseToBreathhold73Discipline is { Count: > 1 } && executedResponseToBreathhold73Discipline.FirstOrDefault()?.IsWholeManeuverPrinted == false)
+        else if (executedResponseToDeepBreathing is { Count: > 1 } && executedResponseToDeepBreathing.FirstOrDefault()?.IsWholeManeuverPrinted == false)
         {
-            maneuverToPrint = executedResponseToBreathhold73Discipline.FirstOrDefault();
-            executedManeuversofMaxSize = executedResponseToBreathhold73Discipline.Count - 1;
+            maneuverToPrint = executedResponseToDeepBreathing.FirstOrDefault();
+            executedManeuversofMaxSize = executedResponseToDeepBreathing.Count - 1;
         }
-        else if (executedResponseToCoolTest is { Count: > 1 } && executedResponseToCoolTest.FirstOrDefault()?.IsWholeManeuverPrinted == false)
+        else if (executedResponseToColdPressor is { Count: > 1 } && executedResponseToColdPressor.FirstOrDefault()?.IsWholeManeuverPrinted == false)
         {
-            maneuverToPrint = executedResponseToCoolTest.FirstOrDefault();
-            executedManeuversofMaxSize = executedResponseToCoolTest.Count - 1;
+            maneuverToPrint = executedResponseToColdPressor.FirstOrDefault();
+            executedManeuversofMaxSize = executedResponseToColdPressor.Count - 1;
         }
         else if (executedResponseToDrugAdministration is { Count: > 1 } && executedResponseToDrugAdministration.FirstOrDefault()?.IsWholeManeuverPrinted == false)
         {
             maneuverToPrint = executedResponseToDrugAdministration.FirstOrDefault();
             executedManeuversofMaxSize = executedResponseToDrugAdministration.Count - 1;
         }
-        else if (executedResponseToVmVavleManeuver is { Count: > 1 } && executedResponseToVmVavleManeuver.FirstOrDefault()?.IsWholeManeuverPrinted == false)
+        else if (executedResponseToCarotidSinusMassage is { Count: > 1 } && executedResponseToCarotidSinusMassage.FirstOrDefault()?.IsWholeManeuverPrinted == false)
         {
-            maneuverToPrint = executedResponseToVmVavleManeuver.FirstOrDefault();
-            executedManeuversofMaxSize = executedResponseToVmVavleManeuver.Count - 1;
+            maneuverToPrint = executedResponseToCarotidSinusMassage.FirstOrDefault();
+            executedManeuversofMaxSize = executedResponseToCarotidSinusMassage.Count - 1;
         }
 
         if (maneuverToPrint != null)
@@ -310,8 +310,8 @@ public sealed class GATMeasurementPaginator : CustomPaginator
 
         // The next maneuver to print is the first visible, not yet printed one in Name order. When
         // none is left, the remaining pages are waveform range pages.
-        var maneuverIndex = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.OrderBy(y => y.Name).Where(x => x != null && x.IsWholeManeuverPrinted == false && x.HideManeuver == false).FirstOrDefault();
-        if (maneuverIndex == null)
+        var nextManeuver = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.OrderBy(y => y.Name).Where(x => x != null && x.IsWholeManeuverPrinted == false && x.HideManeuver == false).FirstOrDefault();
+        if (nextManeuver == null)
         {
             try
             {
@@ -326,25 +326,25 @@ public sealed class GATMeasurementPaginator : CustomPaginator
            
         // This is the position of the maneuver among visible runs of the same type, and the
         // templates receive it.
-        var indexOfmaneuverToPrint = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(y => y.Name == maneuverIndex.Name && y.HideManeuver == false).ToList().IndexOf(maneuverIndex) ?? 0;
+        var indexOfmaneuverToPrint = viewMeasurement.ActiveMeasurement?.AllExecutedManeuvers.ExecutedManeuvers.Where(y => y.Name == nextManeuver.Name && y.HideManeuver == false).ToList().IndexOf(nextManeuver) ?? 0;
 
         // The flags make a small state machine per maneuver: results page, then an optional
         // graphs-only page, then the markers/HRV page. The markers/HRV page finally marks the
         // maneuver printed.
         if (printGraphsOnSeperatePage)
         {
-            missingDocumentPage = this.CreateGraphsOnlyPage(pageNumber, maneuverIndex, indexOfmaneuverToPrint);
+            page = this.CreateGraphsOnlyPage(pageNumber, nextManeuver, indexOfmaneuverToPrint);
         }
         else if (printMarkersHrv)
         {
-            missingDocumentPage = this.CreateMarkersHrvPage(pageNumber, maneuverIndex, indexOfmaneuverToPrint);
+            page = this.CreateMarkersHrvPage(pageNumber, nextManeuver, indexOfmaneuverToPrint);
         }
         else
         {
-            missingDocumentPage = this.CreateResultsGraphPage(pageNumber, maneuverIndex, indexOfmaneuverToPrint);
+            page = this.CreateResultsGraphPage(pageNumber, nextManeuver, indexOfmaneuverToPrint);
         }
 
-        return missingDocumentPage;
+        return page;
     }
 
     /// <summary>
@@ -364,15 +364,15 @@ public sealed class GATMeasurementPaginator : CustomPaginator
                 TotalPages = this.PageCount,
                 CurrentPage = pageNumber + 1
             };
-            var index = new Rect(paperSize);
+            var area = new Rect(paperSize);
 
-            var page = new GATTemplateAverageHRVTableOnly(fillData, paperSize, index, maneuverToPrint);
+            var page = new GATTemplateAverageHRVTableOnly(fillData, paperSize, area, maneuverToPrint);
 
             // Marking the run printed stops GetPage from selecting it again for a summary page.
             maneuverToPrint.IsWholeManeuverPrinted = true;
             this.printAverageHrvTableOnSeperatePage = false;
             page.UpdateLayout();
-            return new DocumentPage(page, paperSize, index, index);
+            return new DocumentPage(page, paperSize, area, area);
         }
 
         private DocumentPage CreateGraphsOnlyPage(int pageNumber, ExecutedManeuver maneuverToPrint, int indexOfmaneuverToPrint)
@@ -388,9 +388,9 @@ public sealed class GATMeasurementPaginator : CustomPaginator
                 TotalPages = this.PageCount,
                 CurrentPage = pageNumber + 1
             };
-            var index = new Rect(paperSize);
+            var area = new Rect(paperSize);
 
-            var page = new GATTemplateGraphsOnly(fillData, paperSize, index, maneuverToPrint, indexOfmaneuverToPrint);
+            var page = new GATTemplateGraphsOnly(fillData, paperSize, area, maneuverToPrint, indexOfmaneuverToPrint);
             // The graphs span 20000 time units before and after the maneuver.
             var graph = this.CreateFourManeuverGraphs(maneuverToPrint.BeginTime - 20000, maneuverToPrint.EndTime + 20000, maneuverToPrint.Periodogram, true);
             page.Graphs.Children.Add(graph);
@@ -398,7 +398,7 @@ public sealed class GATMeasurementPaginator : CustomPaginator
             this.printMarkersHrv = true;
             this.printGraphsOnSeperatePage = false;
             page.UpdateLayout();
-            return new DocumentPage(page, paperSize, index, index);
+            return new DocumentPage(page, paperSize, area, area);
         }
 
         private DocumentPage CreateResultsGraphPage(int pageNumber, ExecutedManeuver maneuverToPrint, int maneuverIndex)
@@ -414,9 +414,9 @@ public sealed class GATMeasurementPaginator : CustomPaginator
                 TotalPages = this.PageCount,
                 CurrentPage = pageNumber + 1
             };
-            var index = new Rect(paperSize);
+            var area = new Rect(paperSize);
 
-            var page = new GATTemplateResultsGraphs(fillData, paperSize, index, maneuverToPrint, maneuverIndex, 0);
+            var page = new GATTemplateResultsGraphs(fillData, paperSize, area, maneuverToPrint, maneuverIndex, 0);
 
             if (maneuverToPrint.Name == EGATManeuver.TiltTableTest)
             {
@@ -554,7 +554,7 @@ public sealed class GATMeasurementPaginator : CustomPaginator
             }
 
             page.UpdateLayout();
-            return new DocumentPage(page, paperSize, index, index);
+            return new DocumentPage(page, paperSize, area, area);
         }
 
         private DocumentPage CreateMarkersHrvPage(int pageNumber, ExecutedManeuver maneuverToPrint, int index)
@@ -646,11 +646,11 @@ public sealed class GATMeasurementPaginator : CustomPaginator
         private DocumentPage CreateSummaryResultTablesPage (int pageNumber, ExecutedManeuver maneuverToPrint, int totalExecutedTestOfSpecificType)
         {
             var paperSize = this.PageSize;
-            var index = new Rect(this.PageSize);
+            var area = new Rect(this.PageSize);
             if (this.PageSize.Width > this.PageSize.Height)
             {
                 paperSize = new Size(this.PageSize.Height, this.PageSize.Width);
-                index = new Rect(paperSize);
+                area = new Rect(paperSize);
             }
             
             var fillData = new GATTemplateData(paperSize, this.viewMeasurement)
@@ -659,7 +659,7 @@ public sealed class GATMeasurementPaginator : CustomPaginator
                 CurrentPage = pageNumber + 1
             };
 
-            var page = new GATTemplateSummaryResults(fillData, paperSize, index, maneuverToPrint, 0, totalExecutedTestOfSpecificType);
+            var page = new GATTemplateSummaryResults(fillData, paperSize, area, maneuverToPrint, 0, totalExecutedTestOfSpecificType);
 
             // Set before the drug administration branch, which can clear it again so the same run
             // keeps producing summary pages.
@@ -718,7 +718,7 @@ public sealed class GATMeasurementPaginator : CustomPaginator
 
             page.UpdateLayout();
 
-            return new DocumentPage(page, paperSize, index, index);
+            return new DocumentPage(page, paperSize, area, area);
         }
 
         private DocumentPage CreateFrontPage()
@@ -768,8 +768,8 @@ public sealed class GATMeasurementPaginator : CustomPaginator
 
             //The following code changes the marker labels based on how often they should be printed. This code is more or less coupled to this specific printing manneuver.
             var count = 1;
-            var orignalMarkerLabels = new List<string>();
-            var originalReadyOnlyValue = new List<bool>();
+            var originalMarkerLabels = new List<string>();
+            var originalReadOnlyValues = new List<bool>();
             // User marker labels are swapped for sequence numbers 1, 2, 3 while the graphs are
             // built, and then restored in the same enumeration order. Adding or removing markers
             // between the two loops would misalign the saved lists. ReadOnly is cleared so the
@@ -779,8 +779,8 @@ public sealed class GATMeasurementPaginator : CustomPaginator
                 if (marker.GetType() == typeof(MarkerUser))
                 {
                     var markerUser = (MarkerUser)marker;
-                    orignalMarkerLabels.Add(markerUser.Label);
-                    originalReadyOnlyValue.Add(markerUser.ReadOnly);
+                    originalMarkerLabels.Add(markerUser.Label);
+                    originalReadOnlyValues.Add(markerUser.ReadOnly);
                     markerUser.ReadOnly = false;
                     markerUser.Label = count.ToString();
                     count++;
@@ -835,8 +835,8 @@ public sealed class GATMeasurementPaginator : CustomPaginator
                     // ReadOnly must be off while the label is written back, and only then is the
                     // saved value restored.
                     markerUser.ReadOnly = false;
-                    markerUser.Label = orignalMarkerLabels[count];
-                    markerUser.ReadOnly = originalReadyOnlyValue[count];
+                    markerUser.Label = originalMarkerLabels[count];
+                    markerUser.ReadOnly = originalReadOnlyValues[count];
                     count++;
                 }
             }

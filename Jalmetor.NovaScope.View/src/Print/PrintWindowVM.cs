@@ -349,8 +349,7 @@ namespace Jalmetor.NovaScope.View.Print
             {
                return Enumerable.Empty<string>();
             }
-            var filesInDir = Directory.GetFiles(pdfPath);
-            return filesInDir;
+            return Directory.GetFiles(pdfPath);
          }
       }
 
@@ -738,8 +737,7 @@ namespace Jalmetor.NovaScope.View.Print
                   printerStatus += $"{LanguageStore.Instance.GetString("PrintWindow.Status.UserIntervention")} ";
                }
 
-               var status = string.IsNullOrEmpty(printerStatus) ? LanguageStore.Instance.GetString("PrintWindow.Status.Ready") : printerStatus;
-               return status;
+               return string.IsNullOrEmpty(printerStatus) ? LanguageStore.Instance.GetString("PrintWindow.Status.Ready") : printerStatus;
             }
             else
             {
@@ -870,44 +868,44 @@ namespace Jalmetor.NovaScope.View.Print
             }
             if (viewMeasurement.ActiveMeasurement?.ActiveApplication.AppType == EApplication.GAT && viewMeasurement.ActiveMeasurement.AllExecutedManeuvers != null && printGAT)
             {
-               var autoBp = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DrugsAdministrationTest && !x.HideManeuver).ToList();
+               var drugAdministrations = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DrugsAdministrationTest && !x.HideManeuver).ToList();
 
-               var rempBp = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.StandTest && !x.HideManeuver).ToList();
+               var standTests = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.StandTest && !x.HideManeuver).ToList();
 
-               var threelbh = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.ColdPressorTest && !x.HideManeuver).ToList();
+               var coldPressorTests = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.ColdPressorTest && !x.HideManeuver).ToList();
 
-               var hyper = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.CarotidSinusMassageTest && !x.HideManeuver).ToList();
+               var carotidSinusMassages = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.CarotidSinusMassageTest && !x.HideManeuver).ToList();
 
-               var fallOnsetHRV = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DeepBreathingTest && !x.HideManeuver).ToList();
+               var deepBreathingTests = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.DeepBreathingTest && !x.HideManeuver).ToList();
 
-               var fallRateHRV = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Valsalva && !x.HideManeuver).ToList();
+               var valsalvaTests = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.Valsalva && !x.HideManeuver).ToList();
 
-               var BP = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.TiltTableTest && !x.HideManeuver).ToList();
+               var tiltTableTests = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.TiltTableTest && !x.HideManeuver).ToList();
 
-               var PHR = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HandGripTest && !x.HideManeuver).ToList(); //harde handknijp met herstel
+               var handGripTests = viewMeasurement.ActiveMeasurement.AllExecutedManeuvers.ExecutedManeuvers.Where(x => x != null && x.Name == EGATManeuver.HandGripTest && !x.HideManeuver).ToList();
 
                // One maneuver of a kind takes two pages; each extra one adds two more, less one
                // shared page. Example: three maneuvers give 3 * 2 - 1 = 5 pages.
-               totalPageCount += rempBp.Count == 1 ? 2 : rempBp.Count > 1 ? rempBp.Count * 2 - 1 : 0;
+               totalPageCount += standTests.Count == 1 ? 2 : standTests.Count > 1 ? standTests.Count * 2 - 1 : 0;
 
-               totalPageCount += threelbh.Count == 1 ? 2 : threelbh.Count > 1 ? threelbh.Count * 2 - 1 : 0;
+               totalPageCount += coldPressorTests.Count == 1 ? 2 : coldPressorTests.Count > 1 ? coldPressorTests.Count * 2 - 1 : 0;
 
-               totalPageCount += hyper.Count == 1 ? 2 : hyper.Count > 1 ? hyper.Count * 2 - 1 : 0;
+               totalPageCount += carotidSinusMassages.Count == 1 ? 2 : carotidSinusMassages.Count > 1 ? carotidSinusMassages.Count * 2 - 1 : 0;
 
-               // With HRV graphs each maneuver takes three pages. Fall-rate subtracts 2 when there
-               // are several, fall-onset subtracts 1, so the two counts differ for the same number
+               // With HRV graphs each maneuver takes three pages. Valsalva subtracts 2 when there
+               // are several, deep breathing subtracts 1, so the two counts differ for the same number
                // of maneuvers.
-               totalPageCount += printHRVGraphs ? (fallRateHRV.Count == 1 ? 3 : fallRateHRV.Count > 1 ? fallRateHRV.Count * 3 - 2 : 0) : (fallRateHRV.Count == 1 ? 2 : fallRateHRV.Count > 1 ? fallRateHRV.Count * 2 - 1 : 0);
+               totalPageCount += printHRVGraphs ? (valsalvaTests.Count == 1 ? 3 : valsalvaTests.Count > 1 ? valsalvaTests.Count * 3 - 2 : 0) : (valsalvaTests.Count == 1 ? 2 : valsalvaTests.Count > 1 ? valsalvaTests.Count * 2 - 1 : 0);
 
-               totalPageCount += printHRVGraphs ? (fallOnsetHRV.Count == 1 ? 3 : fallOnsetHRV.Count > 1 ? fallOnsetHRV.Count * 3 - 1 : 0) : (fallOnsetHRV.Count == 1 ? 2 : fallOnsetHRV.Count > 1 ? fallOnsetHRV.Count * 2 - 1 : 0);
+               totalPageCount += printHRVGraphs ? (deepBreathingTests.Count == 1 ? 3 : deepBreathingTests.Count > 1 ? deepBreathingTests.Count * 3 - 1 : 0) : (deepBreathingTests.Count == 1 ? 2 : deepBreathingTests.Count > 1 ? deepBreathingTests.Count * 2 - 1 : 0);
 
-               totalPageCount += autoBp.Count == 1 ? 2 : autoBp.Count > 1 ? autoBp.Count * 2 - 1 : 0;
+               totalPageCount += drugAdministrations.Count == 1 ? 2 : drugAdministrations.Count > 1 ? drugAdministrations.Count * 2 - 1 : 0;
 
-               totalPageCount += BP.Count == 1 ? 2 : BP.Count > 1 ? BP.Count * 2 - 1 : 0;
+               totalPageCount += tiltTableTests.Count == 1 ? 2 : tiltTableTests.Count > 1 ? tiltTableTests.Count * 2 - 1 : 0;
 
-               totalPageCount += PHR.Count == 1 ? 2 : PHR.Count > 1 ? PHR.Count * 2 - 1 : 0;
+               totalPageCount += handGripTests.Count == 1 ? 2 : handGripTests.Count > 1 ? handGripTests.Count * 2 - 1 : 0;
 
-               foreach (var maneuver in BP)
+               foreach (var maneuver in tiltTableTests)
                {
                   if (maneuver.ManeuverResults.ManeuverStepResults.Count > 12)
                   {
@@ -915,10 +913,10 @@ namespace Jalmetor.NovaScope.View.Print
                   }
                }
 
-               // The value from the last autoBp maneuver with more than 10 steps carries over to
+               // The value from the last drug administration with more than 10 steps carries over to
                // the parity check below. A count of exactly 10 falls into neither branch.
                var additionalPage = 1;
-               foreach (var t in autoBp)
+               foreach (var t in drugAdministrations)
                {
                   var number = t.ManeuverResults.ManeuverStepResults.Count;
                   if (number is > 5 and < 10)
@@ -934,12 +932,12 @@ namespace Jalmetor.NovaScope.View.Print
                   }
                }
 
-               // Only the first autoBp maneuver decides whether these overflow pages are added for
+               // Only the first drug administration decides whether these overflow pages are added for
                // all of them.
-               if (autoBp.Any() && autoBp[0].ManeuverResults.ManeuverStepResults.Count > 10)
+               if (drugAdministrations.Any() && drugAdministrations[0].ManeuverResults.ManeuverStepResults.Count > 10)
                {
-                  totalPageCount += autoBp.Count == 1 ? 1 : autoBp.Count - 1;
-                  totalPageCount += additionalPage % 2 == 0 && autoBp.Count > 1 ? 1 : 0;
+                  totalPageCount += drugAdministrations.Count == 1 ? 1 : drugAdministrations.Count - 1;
+                  totalPageCount += additionalPage % 2 == 0 && drugAdministrations.Count > 1 ? 1 : 0;
                }
             }
 
@@ -979,30 +977,29 @@ namespace Jalmetor.NovaScope.View.Print
          get
          {
             // The counter reads private working set in bytes; dividing twice gives megabytes, so
-            // despite the name this is memory in use, not free memory. NaN means the counter could
+            // this is the memory in use in MB. NaN means the counter could
             // not be created and the fixed page cap applies.
-            var freeMemory = memCounterNova?.NextValue() / 1024 / 1024 ?? float.NaN;
+            var usedMemoryInMb = memCounterNova?.NextValue() / 1024 / 1024 ?? float.NaN;
 
             int pagesPerDocLimit;
 
-            if (float.IsNaN(freeMemory))
+            if (float.IsNaN(usedMemoryInMb))
             {
-               var totalPageCount2 = MaxPagesPrintable;
-               return totalPageCount2;
+               return MaxPagesPrintable;
             }
 
-            var tmpTotalFreeMemory = (int)freeMemory;
+            var wholeUsedMemoryInMb = (int)usedMemoryInMb;
 
             // Below 900 MB in use the full 50 pages are allowed; at 1100 MB or more nothing may be
             // printed; in between the limit shrinks by one page per 4 MB. Example: 1000 MB in use
             // gives floor((1100 - 1000) / 4) = 25 pages.
-            if (tmpTotalFreeMemory is < MemoryLowerLimit or >= MemoryHigherLimit)
+            if (wholeUsedMemoryInMb is < MemoryLowerLimit or >= MemoryHigherLimit)
             {
-               pagesPerDocLimit = tmpTotalFreeMemory >= MemoryHigherLimit ? 0 : MaxPagesPrintable;
+               pagesPerDocLimit = wholeUsedMemoryInMb >= MemoryHigherLimit ? 0 : MaxPagesPrintable;
             }
             else
             {
-               pagesPerDocLimit = (int)Math.Floor((MemoryHigherLimit - freeMemory) / MbPerPage);
+               pagesPerDocLimit = (int)Math.Floor((MemoryHigherLimit - usedMemoryInMb) / MbPerPage);
             }
 
             var returnValue = pagesPerDocLimit;
@@ -1011,7 +1008,7 @@ namespace Jalmetor.NovaScope.View.Print
             // instance because memoryWarningFlag is never reset here.
             if (pagesPerDocLimit == 0 && !memoryWarningFlag)
             {
-               Logger.Info($"performance: Printing options not allowed, memory used = {freeMemory}" );
+               Logger.Info($"performance: Printing options not allowed, memory used = {usedMemoryInMb}" );
                memoryWarningFlag = true;
                viewManager.ShowInformationWindow(LanguageStore.Instance.GetString("PrintWindow.MemoryDialogTitle"), LanguageStore.Instance.GetString("PrintWindow.MemoryDialogMessage"));
                RequestClose?.Invoke();
@@ -1048,16 +1045,16 @@ namespace Jalmetor.NovaScope.View.Print
          {
             if (availablePrintRanges != null && availablePrintRanges.Count > 0)
             {
-               var largetsPrintRange = availablePrintRanges[0];
+               var largestPrintRange = availablePrintRanges[0];
                for (int i = 1; i < availablePrintRanges.Count; i++)
                {
-                  if (availablePrintRanges[i].Width > largetsPrintRange.Width)
+                  if (availablePrintRanges[i].Width > largestPrintRange.Width)
                   {
-                     largetsPrintRange = availablePrintRanges[i];
+                     largestPrintRange = availablePrintRanges[i];
                   }
                }
 
-               return largetsPrintRange;
+               return largestPrintRange;
             }
 
             return new PrintRange(0, 0, 0, "");
@@ -1427,10 +1424,10 @@ namespace Jalmetor.NovaScope.View.Print
          {
             if (IsBusyCreatingPreview)
             {
-               var totalPageCount = IsGATMeasurement && printGAT ? (CustomPaginator)CreateGATPaginator() : CreatePaginator();
+               var paginator = IsGATMeasurement && printGAT ? (CustomPaginator)CreateGATPaginator() : CreatePaginator();
 
-               ShowPrintPreview(totalPageCount, true);
-               totalPageCount.Dispose();
+               ShowPrintPreview(paginator, true);
+               paginator.Dispose();
                IsBusyCreatingPreview = false;
             }
             else
@@ -1760,9 +1757,7 @@ namespace Jalmetor.NovaScope.View.Print
       /// <returns>Created paginator</returns>
       private PdfPaginator CreatePdfPaginator(string pdfFileName)
       {
-         var pdfPaginator = new PdfPaginator(this.GeneratePageSize(), pdfFileName);
-
-         return pdfPaginator;
+         return new PdfPaginator(this.GeneratePageSize(), pdfFileName);
       }
 
       /// <summary>

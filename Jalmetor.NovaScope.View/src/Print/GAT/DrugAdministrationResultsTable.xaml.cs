@@ -31,22 +31,22 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             Thickness cellPaddingThickness = new Thickness(2);
             SolidColorBrush borderColor = new SolidColorBrush(Colors.Black);
             BrushConverter bc = new BrushConverter();
-            // amountToDraw is the index of the last step to draw, inclusive, not a count. Example:
+            // lastIndexToDraw is the index of the last step to draw, inclusive. Example:
             // with 10 steps, start 5 gives 8 (steps 5 to 8), and start 8 gives 9 (steps 8 and 9).
-            int amountToDraw = indexToStartWith + 3 < drugAdministrationManeuverResults.ManeuverStepResults.Count ? indexToStartWith + 3 : drugAdministrationManeuverResults.ManeuverStepResults.Count - 1;
+            int lastIndexToDraw = indexToStartWith + 3 < drugAdministrationManeuverResults.ManeuverStepResults.Count ? indexToStartWith + 3 : drugAdministrationManeuverResults.ManeuverStepResults.Count - 1;
 
             // Example: with 10 steps and start 0, the value becomes 4, so steps 0 to 4 are drawn.
             // With exactly 4 steps and start 0, it stays at 3.
             if (indexToStartWith == 0 && drugAdministrationManeuverResults.ManeuverStepResults.Count > 4)
             {
-                amountToDraw++;
+                lastIndexToDraw++;
             }
 
             // change column span
-            HeartRateCell.ColumnSpan = (amountToDraw - indexToStartWith) + 2;
-            SBPCell.ColumnSpan = (amountToDraw - indexToStartWith) + 2;
-            MAPCell.ColumnSpan = (amountToDraw - indexToStartWith) + 2;
-            DBPCell.ColumnSpan = (amountToDraw - indexToStartWith) + 2;
+            HeartRateCell.ColumnSpan = (lastIndexToDraw - indexToStartWith) + 2;
+            SBPCell.ColumnSpan = (lastIndexToDraw - indexToStartWith) + 2;
+            MAPCell.ColumnSpan = (lastIndexToDraw - indexToStartWith) + 2;
+            DBPCell.ColumnSpan = (lastIndexToDraw - indexToStartWith) + 2;
 
             //Fill Maneuver Steps (Drug Administrations and Command Detail Reports)
             GridLength widthFirstColumn = new GridLength(1.5, GridUnitType.Star);
@@ -54,7 +54,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
 
             // Adds one wider label column at 1.5 star, then one column per drawn step. The column
             // count must match the span set above.
-            for (int i = indexToStartWith; i <= amountToDraw + 1; i++)
+            for (int i = indexToStartWith; i <= lastIndexToDraw + 1; i++)
             {
                 if (i == indexToStartWith)
                 {
@@ -77,7 +77,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             Style titleStyle = ResultTable.FindResource("ItemTitle") as Style;
 
             // go through list
-            for (int i = indexToStartWith; i <= amountToDraw; i++)
+            for (int i = indexToStartWith; i <= lastIndexToDraw; i++)
             {
                 // This is a direct cast, so any step of another type throws InvalidCastException.
                 DrugAdministrationManeuverStepResults dms = (DrugAdministrationManeuverStepResults)drugAdministrationManeuverResults.ManeuverStepResults[i];

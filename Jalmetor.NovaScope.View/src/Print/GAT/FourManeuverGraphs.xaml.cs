@@ -418,7 +418,7 @@ public sealed partial class FourManeuverGraphs
 
                 // Aims at about six ticks, with the step rounded up the same way; a 100 s span
                 // gives 16.67 s, which becomes 30 s.
-                var xScaleTicks = endTimeTicks / 6;
+                var xScaleTicks = endTimeTicks / XScaleSteps;
                 var xScaleSpan = new TimeSpan(xScaleTicks);
                 milliseconds = xScaleSpan.Milliseconds > 0 ? 1000 - xScaleSpan.Milliseconds : 0;
                 xScaleSpan = xScaleSpan.Add(new TimeSpan(0, 0, 0, 0, milliseconds));
@@ -433,7 +433,7 @@ public sealed partial class FourManeuverGraphs
                     g.DrawLine(pen, pixelPos, dataImageHeight, pixelPos, 0);
                     // Labels are placed in the 280-pixel scaled image width, moved right by 13 to
                     // sit roughly under the plot.
-                    pixelPos = (float)(xScaleStartTime.Ticks - offset.Ticks) / (endTimeTicks / 280);
+                    pixelPos = (float)(xScaleStartTime.Ticks - offset.Ticks) / (endTimeTicks / TimeSpectrumImageWidth);
                     children.Add(GetText($"{xScaleStartTime.Hours:00}:{xScaleStartTime.Minutes:00}:{xScaleStartTime.Seconds:00}", (int)pixelPos + 13,
                         XScaleTextBottom));
                     xScaleStartTime += xScaleSpan;

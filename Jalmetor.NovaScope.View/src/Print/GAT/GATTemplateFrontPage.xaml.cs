@@ -78,7 +78,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                     LanguageStore.Instance.GetFormattedString("EGATManeuver." +
                                                               General.Enums.GAT.EGATManeuver.TiltTableTest),
                     templateData.NumberOfPerformedTiltTableManeuvers.ToString());
-                TiltTableResultsTable.DeepBreathingResultsUnits(abbreviations);
+                TiltTableResultsTable.TiltTableResultsUnits(abbreviations);
             }
 
             if (templateData?.NumberOfPerformedColdPressorManeuvers > 0)

@@ -86,9 +86,9 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 AddPerformedManeuverLine(
                     LanguageStore.Instance.GetFormattedString($"EGATManeuver.{EGATManeuver.TiltTableTest}"), 
                     templateData.NumberOfPerformedTiltTableManeuvers.ToString());
-                // The tilt table block calls DeepBreathingResultsUnits on TiltTableResultsTable,
+                // The tilt table block calls TiltTableResultsUnits on TiltTableResultsTable,
                 // so its legend entries come from whatever that method appends.
-                TiltTableResultsTable.DeepBreathingResultsUnits(addabbreviationsList);
+                TiltTableResultsTable.TiltTableResultsUnits(addabbreviationsList);
             }
 
             if (templateData?.NumberOfPerformedColdPressorManeuvers > 0)

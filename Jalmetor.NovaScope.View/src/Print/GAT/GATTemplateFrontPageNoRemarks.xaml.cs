@@ -66,9 +66,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             if (templateData?.NumberOfPerformedTiltTableManeuvers > 0)
             {
                 AddPerformedManeuverLine(LanguageStore.Instance.GetFormattedString("EGATManeuver." + EGATManeuver.TiltTableTest), templateData.NumberOfPerformedTiltTableManeuvers.ToString());
-                // Tilt table units come from TiltTableResultsTable.DeepBreathingResultsUnits as
-                // named here.
-                TiltTableResultsTable.DeepBreathingResultsUnits(addabbreviationsList);
+                TiltTableResultsTable.TiltTableResultsUnits(addabbreviationsList);
             }
 
             if (templateData?.NumberOfPerformedColdPressorManeuvers > 0)
@@ -122,7 +120,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             var tableCellBorderBrush = new SolidColorBrush(Colors.Black);
             // FindResource throws when "ItemValue" is not found up the tree; the as-cast leaves
             // the style null if the resource is not a Style.
-            var resourceDictionary = MainGrid.FindResource("ItemValue") as Style;
+            var itemValueStyle = MainGrid.FindResource("ItemValue") as Style;
 
             var row = new TableRow();
             var trialcell = new TableCell
@@ -132,7 +130,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             };
 
             var trial = new TextBlock { Text = performedManeuver };
-            trial.Style = resourceDictionary;
+            trial.Style = itemValueStyle;
             trial.FontWeight = FontWeights.Bold;
 
             var trialbuic = new BlockUIContainer(trial);
@@ -146,7 +144,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             };
 
             var trial1 = new TextBlock { Text = timesPerformed };
-            trial1.Style = resourceDictionary;
+            trial1.Style = itemValueStyle;
             trial1.HorizontalAlignment = HorizontalAlignment.Center;
 
             trialbuic = new BlockUIContainer(trial1);
@@ -194,7 +192,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
         {
             var tableCellBorderThickness = new Thickness(0.5);
             var tableCellBorderBrush = new SolidColorBrush(Colors.Black);
-            var resourceDictionary = MainGrid.FindResource("ItemValue") as Style;
+            var itemValueStyle = MainGrid.FindResource("ItemValue") as Style;
 
             var row = new TableRow();
             var trialcell = new TableCell
@@ -204,7 +202,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             };
 
             var trial = new TextBlock { Text = abbreviations };
-            trial.Style = resourceDictionary;
+            trial.Style = itemValueStyle;
             trial.FontWeight = FontWeights.Bold;
             trial.TextWrapping = TextWrapping.WrapWithOverflow;
 
@@ -219,7 +217,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             };
 
             var trial1 = new TextBlock { Text = unit };
-            trial1.Style = resourceDictionary;
+            trial1.Style = itemValueStyle;
             trial1.HorizontalAlignment = HorizontalAlignment.Center;
 
             trialbuic = new BlockUIContainer(trial1);

@@ -44,11 +44,11 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                             (x.MarkerType == EMarkerType.Recording))
                 .ToList() ?? new List<Marker>();
 
-            var markock = new MarkersResultsTable(executedManeuver, markerModels);
+            var markersTable = new MarkersResultsTable(executedManeuver, markerModels);
             // Index 0 is displayed as "1", matching the graph page title.
             var maneuvername = LanguageStore.Instance.GetFormattedString("GATReport." + executedManeuver.Name.ToString(), index == 0 ? "1" : index.ToString());
             MarkerTitle.Text = LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.MarkersTitle", maneuvername);
-            MarkerTable.Children.Add(markock);
+            MarkerTable.Children.Add(markersTable);
 
             if (printHRVGraphs)
             {

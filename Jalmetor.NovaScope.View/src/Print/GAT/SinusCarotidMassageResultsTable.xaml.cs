@@ -30,7 +30,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             BrushConverter bc = new BrushConverter();
             GridLength sizetitle = new GridLength(2, GridUnitType.Star);
             GridLength sizevalue = new GridLength(1, GridUnitType.Star);
-            SolidColorBrush patten;
+            SolidColorBrush valueCellBackground;
             Style col2textstyle = this.ResultTable.FindResource("ItemValue") as Style;
             Style col1textstyle = this.ResultTable.FindResource("ItemTitle") as Style;
 
@@ -59,7 +59,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 Block block = new BlockUIContainer(textblock);
                 // Steps whose description contains "Delta" in any case get grey shading on their
                 // value cells. The duration cell is left unshaded.
-                patten = textblock.Text.IndexOf("Delta", StringComparison.OrdinalIgnoreCase) >= 0
+                valueCellBackground = textblock.Text.IndexOf("Delta", StringComparison.OrdinalIgnoreCase) >= 0
                              ? bc.ConvertFromString("#f2f2f2") as SolidColorBrush
                              : new SolidColorBrush(Colors.White);
 
@@ -75,7 +75,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 cell.Blocks.Add(block);
                 this.Duration.Cells.Add(cell);
 
-                cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush, Background = patten };
+                cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush, Background = valueCellBackground };
                 // Math.Round with no mode uses banker's rounding, so 72.5 prints 72 and 73.5
                 // prints 74. This applies to all four vital-sign rows.
                 textblock = new TextBlock { Text = $"{Math.Round(result.CommonSingleValuesOfSignalManeuverStepResults.HR, 0)}", Style = col2textstyle };
@@ -83,25 +83,25 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 cell.Blocks.Add(block);
                 this.HeartRate.Cells.Add(cell);
 
-                cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush, Background = patten };
+                cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush, Background = valueCellBackground };
                 textblock = new TextBlock { Text = $"{Math.Round(result.CommonSingleValuesOfSignalManeuverStepResults.SBP, 0)}", Style = col2textstyle };
                 block = new BlockUIContainer(textblock);
                 cell.Blocks.Add(block);
                 this.SBP.Cells.Add(cell);
 
-                cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush, Background = patten };
+                cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush, Background = valueCellBackground };
                 textblock = new TextBlock { Text = $"{Math.Round(result.CommonSingleValuesOfSignalManeuverStepResults.MAP,0)}", Style = col2textstyle };
                 block = new BlockUIContainer(textblock);
                 cell.Blocks.Add(block);
                 this.MAP.Cells.Add(cell);
 
-                cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush, Background = patten };
+                cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush, Background = valueCellBackground };
                 textblock = new TextBlock { Text = $"{Math.Round(result.CommonSingleValuesOfSignalManeuverStepResults.DBP,0)}", Style = col2textstyle };
                 block = new BlockUIContainer(textblock);
                 cell.Blocks.Add(block);
                 this.DBP.Cells.Add(cell);
 
-                cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush, Background = patten };
+                cell = new TableCell { BorderThickness = borderthickness, BorderBrush = borderBrush, Background = valueCellBackground };
                 double rrinterval = result.RRIntervals;
                 // An RR interval is NaN when it cannot be computed, and then prints "-" instead of
                 // "NaN".

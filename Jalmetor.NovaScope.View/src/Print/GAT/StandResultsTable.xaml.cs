@@ -36,7 +36,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             // description contains that text wins. With no steps, or no match, this is null.
             var result = standManeuverResults.ManeuverStepResults?.FirstOrDefault(x => x.Description.Contains(LanguageStore.Instance.GetFormattedString("GATReport.ResultTable.Baseline")));
             var standResult = ((StandManeuverStepResults)result);
-            StandManeuverStepResults? withinStand = null, minHR = null, previous = null;
+            StandManeuverStepResults? lastWithinStep = null, lastDeltaStep = null, previous = null;
 
             // Without a baseline step, nothing is added to any table. The tables stay with their
             // empty rows and GraphSubLine keeps its XAML visibility.
@@ -182,8 +182,8 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                             // is compared with Within, and Delta with
                             // Delta. For the first step of a kind it is null, so every
                             // value is printed.
-                            if (t.StandManeuver == EStandManeuverTable.Within) previous = withinStand;
-                            if (t.StandManeuver == EStandManeuverTable.Delta) previous = minHR;
+                            if (t.StandManeuver == EStandManeuverTable.Within) previous = lastWithinStep;
+                            if (t.StandManeuver == EStandManeuverTable.Delta) previous = lastDeltaStep;
 
                             //Description1
                             TableCell cell0 = new TableCell()
@@ -348,8 +348,8 @@ namespace Jalmetor.NovaScope.View.Print.GAT
 
                             // The kind's tracker is updated only after all four values have been
                             // compared, so each comparison sees the step before this one.
-                            if (t.StandManeuver == EStandManeuverTable.Within) withinStand = t;
-                            if (t.StandManeuver == EStandManeuverTable.Delta) minHR = t;
+                            if (t.StandManeuver == EStandManeuverTable.Within) lastWithinStep = t;
+                            if (t.StandManeuver == EStandManeuverTable.Delta) lastDeltaStep = t;
                             break;
                         }
                 }

@@ -19,7 +19,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             
             Thickness reducedThickness = new Thickness(0.5);
             Thickness keepDefaultThickness = new Thickness(2);
-            SolidColorBrush whiteBrush = new SolidColorBrush(Colors.Black);
+            SolidColorBrush blackBrush = new SolidColorBrush(Colors.Black);
             BrushConverter b = new BrushConverter();
             GridLength iGridLength = new GridLength(2, GridUnitType.Star);
             GridLength reducedColumnWidth = new GridLength(1, GridUnitType.Star);
@@ -27,15 +27,15 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             // The table shows at most six steps, indexToStartWith through indexToStartWith + 5
             // inclusive, clamped to the last index. For example, a start of 6 with 9 results gives
             // a stop of 8, so three steps are shown.
-            int sIStopSignValue = indexToStartWith + 5;
-            if (sIStopSignValue >= tiltTableManeuverResults.ManeuverStepResults.Count)
+            int lastStepIndex = indexToStartWith + 5;
+            if (lastStepIndex >= tiltTableManeuverResults.ManeuverStepResults.Count)
             {
                 // With an empty result list the stop becomes -1. With a start at or past the end,
                 // the data loop below adds no cells.
-                sIStopSignValue = tiltTableManeuverResults.ManeuverStepResults.Count - 1;
+                lastStepIndex = tiltTableManeuverResults.ManeuverStepResults.Count - 1;
             }
             // Add the title column and one column per maneuver step
-            for (int i = indexToStartWith; i <= sIStopSignValue + 1; i++)
+            for (int i = indexToStartWith; i <= lastStepIndex + 1; i++)
             {
                 // The title column gets twice the star width of each step column.
                 if (i == indexToStartWith)
@@ -56,7 +56,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
             Style styleItemTitle = ResultTable.FindResource("ItemTitle") as Style;
 
             // Add the maneuver step data to the table
-            for (int i = indexToStartWith; i <= sIStopSignValue; i++)
+            for (int i = indexToStartWith; i <= lastStepIndex; i++)
             {
                 // Define ResultsData per maneuver step
                 TiltTableManeuverStepResults tiltTableManeuverStepResult =
@@ -85,7 +85,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 // Steps whose description contains "Delta", in any case, get a light grey
                 // background on every signal value cell. The description and duration cells are
                 // not given this background.
-                SolidColorBrush titleCellBackground = textblockDescription.Text.IndexOf("Delta", StringComparison.OrdinalIgnoreCase) >= 0 ?
+                SolidColorBrush valueCellBackground = textblockDescription.Text.IndexOf("Delta", StringComparison.OrdinalIgnoreCase) >= 0 ?
                     b.ConvertFromString("#f2f2f2") as SolidColorBrush : new SolidColorBrush(Colors.White);
                 // Add cell for description to table
                 cell.Blocks.Add(parentDescription);
@@ -95,7 +95,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 Description.Cells.Add(cell);
 
                 // Add cell for duration
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush };
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush };
                 // The duration comes from the common step results shared by all signals, not from
                 // one signal.
                 TimeSpan duration = tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.Duration;
@@ -112,7 +112,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 
                 
                 // Add cell for HR Avg
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 // Math.Round with zero digits rounds halves to the even neighbour, so 72.5 shows
                 // 72 and 73.5 shows 74. ToString uses the current culture.
                 TextBlock textBlockHRAvg = new TextBlock()
@@ -123,7 +123,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 HRAverage.Cells.Add(cell);
 
                 // Add cell for HR Max
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 TextBlock textBlockHRMax = new TextBlock()
                     { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.HR.Max, 0).ToString() };
                 textBlockHRMax.Style = styleItemValue;
@@ -132,7 +132,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 HRMax.Cells.Add(cell);
                 
                 // Add cell for HR Min
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 TextBlock textBlockHRMin = new TextBlock()
                     { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.HR.Min, 0).ToString() };
                 textBlockHRMin.Style = styleItemValue;
@@ -143,7 +143,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 
                 
                 // Add cell for SBP Avg
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 // Systolic values are rounded the same way as heart rate, halves to even.
                 TextBlock textBlockSBPAvg = new TextBlock() { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.SBP.Average, 0).ToString() };
                 textBlockSBPAvg.Style = styleItemValue;
@@ -152,7 +152,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 SBPAverage.Cells.Add(cell);
                 
                 // Add cell for SBP Max
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 TextBlock textBlockSBPMax = new TextBlock() { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.SBP.Max, 0).ToString() };
                 textBlockSBPMax.Style = styleItemValue;
                 BlockUIContainer parentSBPMax = new BlockUIContainer(textBlockSBPMax);
@@ -160,7 +160,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 SBPMax.Cells.Add(cell);
                 
                 // Add cell for SBP Min
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 TextBlock textBlockSBPMin = new TextBlock() { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.SBP.Min, 0).ToString() };
                 textBlockSBPMin.Style = styleItemValue;
                 BlockUIContainer parentSBPMin = new BlockUIContainer(textBlockSBPMin);
@@ -169,7 +169,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
 
 
                 // Add cell for MAP Avg
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 // Mean arterial pressure values are rounded halves to even as well.
                 TextBlock textBlockMAPAvg = new TextBlock()
                     { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.MAP.Average, 0).ToString() };
@@ -179,7 +179,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 MAPAverage.Cells.Add(cell);
                 
                 // Add cell for MAP Max
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 TextBlock textBlockMAPMax = new TextBlock()
                     { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.MAP.Max, 0).ToString() };
                 textBlockMAPMax.Style = styleItemValue;
@@ -188,7 +188,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 MAPMax.Cells.Add(cell);
                 
                 // Add cell for MAP Min
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 TextBlock textBlockMAPMin = new TextBlock()
                     { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.MAP.Min, 0).ToString() };
                 textBlockMAPMin.Style = styleItemValue;
@@ -198,7 +198,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
 
 
                 // Add cell for DBP Avg
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 // Diastolic values follow the same rounding.
                 TextBlock textBlockDBPAvg = new TextBlock() { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.DBP.Average, 0).ToString() };
                 textBlockDBPAvg.Style = styleItemValue;
@@ -207,7 +207,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 DBPAverage.Cells.Add(cell);
                 
                 // Add cell for DBP Max
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 TextBlock textBlockDBPMax = new TextBlock() { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.DBP.Max, 0).ToString() };
                 textBlockDBPMax.Style = styleItemValue;
                 BlockUIContainer parentDBPMax = new BlockUIContainer(textBlockDBPMax);
@@ -215,7 +215,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
                 DBPMax.Cells.Add(cell);
                 
                 // Add cell for DBP Min
-                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = whiteBrush, Background = titleCellBackground};
+                cell = new TableCell() { BorderThickness = reducedThickness, BorderBrush = blackBrush, Background = valueCellBackground};
                 TextBlock textBlockDBPMin = new TextBlock() { Text = Math.Round(tiltTableManeuverStepResult.CommonMultipleValuesOfSignalManeuverStepResults.DBP.Min, 0).ToString() };
                 textBlockDBPMin.Style = styleItemValue;
                 BlockUIContainer parentDBPMin = new BlockUIContainer(textBlockDBPMin);
@@ -228,7 +228,7 @@ namespace Jalmetor.NovaScope.View.Print.GAT
         /// This adds one units entry per signal, in the order SBP, MAP, DBP, heart rate, then
         /// duration. Callers that pair entries by position depend on this order.
         /// </summary>
-        public static bool DeepBreathingResultsUnits(List<List<string>> list)
+        public static bool TiltTableResultsUnits(List<List<string>> list)
         {
             // A null list is skipped without error. The method still returns true in that case.
             list?.Add(ViewSignalData.AbbreviationToUnits("SBP"));
