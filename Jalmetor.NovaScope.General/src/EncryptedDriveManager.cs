@@ -62,19 +62,19 @@ public class EncryptedDriveManager : IDisposable
     {
         bool rc = true;     // return code
         // Scan all the containers and mount only those that are not already mounted
-        foreach (var cl in UnmountedDrives)
+        foreach (var containerLocation in UnmountedDrives)
         {
             // Each pass looks up the free letter again, so two containers do not get the same
             // letter.
             var mountedDriveName = DriveHelper.GetFreeDriveLetter(true);
-            var arguments = string.Format(MountParameterString, mountedDriveName, QuoteArgument(GetContainerFilePath(cl)), QuoteArgument(password));
+            var arguments = string.Format(MountParameterString, mountedDriveName, QuoteArgument(GetContainerFilePath(containerLocation)), QuoteArgument(password));
             ProcessManager.ExecuteProcess(MountUnmountString, arguments, string.Empty, true, false, true);
             BlockWhileBusy();
 
             // Check if the drive has been actually mounted
             bool ismount = DriveInfo.GetDrives().Any(d => d.Name.StartsWith(mountedDriveName));
             if (ismount)
-                mountedContainers.Add(cl, mountedDriveName);
+                mountedContainers.Add(containerLocation, mountedDriveName);
             else
                 rc = false;
         }

@@ -93,13 +93,13 @@ namespace Jalmetor.NovaScope.General
 
                 if (h < 0)
                 {
-                    // Wraps the hue into range; 255 is used here, matching HlsMax.
-                    h += 255;
+                    // Wraps the hue into 0..HlsMax.
+                    h += HlsMax;
                 }
 
-                if (h > 255)
+                if (h > HlsMax)
                 {
-                    h -= 255;
+                    h -= HlsMax;
                 }
             }
 

@@ -208,8 +208,7 @@ namespace Jalmetor.NovaScope.Graph
 			// bitmap's resolution.
 			using (Graphics gdiGraphics = Graphics.FromImage (Data.BitmapOld.GdiBitmap))
 			{
-				SizeF size = gdiGraphics.MeasureString(label, font);
-				return size;
+				return gdiGraphics.MeasureString(label, font);
 			}
 		}
 
@@ -288,21 +287,21 @@ namespace Jalmetor.NovaScope.Graph
 		}
 
 
-		private static void DrawGdiLine(System.Drawing.Graphics gdiGraphicsOld, System.Drawing.Pen pen, System.Drawing.Point startX, System.Drawing.Point endX)
+		private static void DrawGdiLine(System.Drawing.Graphics gdiGraphics, System.Drawing.Pen pen, System.Drawing.Point start, System.Drawing.Point end)
 		{
 			// Negative coordinates are raised to 0 before drawing, so a line partly left of or
 			// above the bitmap is pinned to its edge instead of running off it.
-			startX.X = System.Math.Max (0, startX.X);
-			startX.Y = System.Math.Max (0, startX.Y);
-			endX.X = System.Math.Max (0, endX.X);
-			endX.Y = System.Math.Max (0, endX.Y);
+			start.X = System.Math.Max (0, start.X);
+			start.Y = System.Math.Max (0, start.Y);
+			end.X = System.Math.Max (0, end.X);
+			end.Y = System.Math.Max (0, end.Y);
 
 			// Start and end can become equal after the raise to 0; a single filled pixel is drawn
 			// then, so a zero-length line still leaves a visible mark.
-			if (startX == endX) {
-				gdiGraphicsOld.FillRectangle (pen.Brush, startX.X, startX.Y, 1, 1);
+			if (start == end) {
+				gdiGraphics.FillRectangle (pen.Brush, start.X, start.Y, 1, 1);
 			} else {
-				gdiGraphicsOld.DrawLine (pen, startX, endX);
+				gdiGraphics.DrawLine (pen, start, end);
 			}
 		}
 

@@ -81,17 +81,17 @@ namespace Jalmetor.NovaScope.Graph.Layer
 
         public override void Draw(Canvas canvas, Rect graphDrawArea, GraphBitmapDrawing graphBitmapDrawing)
         {
-            GraphRangeSelection? pattern = RangeSelection;
+            GraphRangeSelection? rangeSelection = RangeSelection;
 
-            if (pattern?.Show != true)
+            if (rangeSelection?.Show != true)
             {
                 return;
             }
 
-            var patternRange = pattern.Range;
+            var range = rangeSelection.Range;
 
             // A zero-width range, or one still being dragged, is not drawn.
-            if (patternRange is not { Width: > 0, IsUpdating: false })
+            if (range is not { Width: > 0, IsUpdating: false })
             {
                 return;
             }
@@ -117,13 +117,13 @@ namespace Jalmetor.NovaScope.Graph.Layer
 
         public override void DrawNewData(Canvas canvas, Rect graphDrawArea, GraphBitmapDrawing graphBitmapDrawing)
         {
-            GraphRangeSelection? pattern = RangeSelection;
+            GraphRangeSelection? rangeSelection = RangeSelection;
 
-            if (pattern != null && pattern.Show)
+            if (rangeSelection != null && rangeSelection.Show)
             {
-                var patternRange = pattern.Range;
+                var range = rangeSelection.Range;
 
-                if (patternRange is { Width: > 0, IsUpdating: false })
+                if (range is { Width: > 0, IsUpdating: false })
                 {
                     SetRectanglePosition(canvas);
                     return;

@@ -168,8 +168,8 @@ namespace Jalmetor.NovaScope.Graph.Layer
                 tickLines.Clear();
                 tickTextBlocks.Clear();
                 // The tick values are copied so the checks and loop below work on one fixed set.
-                var lastTickValue = new List<double>(ScaleY.TickValues);
-                if (lastTickValue.Count > 0)
+                var tickValues = new List<double>(ScaleY.TickValues);
+                if (tickValues.Count > 0)
                 {
                     // Y1 = Lower end (small values)
                     // Y2 = Bigger end (larger values)
@@ -182,12 +182,12 @@ namespace Jalmetor.NovaScope.Graph.Layer
                     var unitMin = ScaleY.UnitRange.Min;
                     // If the range minimum is not itself a tick, a tick mark without a label is
                     // added there so the bottom end of the axis is marked.
-                    if (!lastTickValue.Contains(unitMin))
+                    if (!tickValues.Contains(unitMin))
                     {
                         this.CreateTick(canvas, unitMin, false);
                     }
 
-                    foreach (var tickValue in lastTickValue)
+                    foreach (var tickValue in tickValues)
                     {
                         this.CreateTick(canvas, tickValue, true);
                     }

@@ -68,9 +68,9 @@ namespace Jalmetor.NovaScope.Graph.Layer
                 var viewMinRelative = graphBitmapDrawing.Data.BitmapTimeRange.Min;
                 var viewMaxRelative = graphBitmapDrawing.Data.BitmapTimeRange.Max;
                 // Passes the bitmap pixel width so the resample gives about one bucket per pixel.
-                var numOfBucks1Pixel = (int)graphBitmapDrawing.Data.BitmapPixelRange.Range;
+                var numberOfBuckets = (int)graphBitmapDrawing.Data.BitmapPixelRange.Range;
 
-                Signal.ViewSignal.Signal.LargeList.SetViewRange(viewMinRelative, viewMaxRelative, numOfBucks1Pixel);
+                Signal.ViewSignal.Signal.LargeList.SetViewRange(viewMinRelative, viewMaxRelative, numberOfBuckets);
             }
 
 
@@ -101,7 +101,7 @@ namespace Jalmetor.NovaScope.Graph.Layer
                 lastVisiblePoint = new Point(-1, 0);
             }
 
-            var points2 = new List<Point>(); // line cache
+            var linePoints = new List<Point>(); // line cache
 
             // Incremental drawing resumes just after the last drawn visible point; if it is no
             // longer in the axis data, drawing restarts at index 0.
@@ -116,7 +116,7 @@ namespace Jalmetor.NovaScope.Graph.Layer
             {
                 // Seeding the cache with the previous point joins the new segment to the line
                 // already drawn.
-                points2.Add(lastVisiblePoint);
+                linePoints.Add(lastVisiblePoint);
             }
 
             #endregion
@@ -184,19 +184,18 @@ namespace Jalmetor.NovaScope.Graph.Layer
                     var yPx = (int)DrawArea.Height - Signal.ScaleY?.UnitsToPixelsFloor(unitsY);
                     var point = new Point(drawUnit, yPx ?? -1);
 
-                    // #2817
-                    if (points2.Count > 0)
+                    if (linePoints.Count > 0)
                     {
                         // Points that step back in x are skipped, because a line cannot run
                         // backwards in time.
-                        if (points2[points2.Count-1].X > unitsX)
+                        if (linePoints[linePoints.Count-1].X > unitsX)
                         {
                             Logger.Info(CultureInfo.InvariantCulture, "LayerSignal: invalid point (x-position is before previous point)!");
                             continue;
                         }
                     }
 
-                    points2.Add(point);
+                    linePoints.Add(point);
 
                     // Only points inside the bitmap's time range may be resume points for the next
                     // incremental draw.
@@ -214,9 +213,9 @@ namespace Jalmetor.NovaScope.Graph.Layer
                 else
                 {
                     // draw the pointsArray up until now
-                    graphBitmapDrawing.DrawSignal(points2, gdiPen, gdiBrush, clippingRectangle, drawLines, drawPoints);
+                    graphBitmapDrawing.DrawSignal(linePoints, gdiPen, gdiBrush, clippingRectangle, drawLines, drawPoints);
 
-                    points2.Clear(); // start a new pointsArray
+                    linePoints.Clear(); // start a new pointsArray
                 }
             }
 
@@ -225,7 +224,7 @@ namespace Jalmetor.NovaScope.Graph.Layer
             {
                 // An exception in the final draw is logged, so one failing signal does not stop
                 // the other layers.
-                graphBitmapDrawing.DrawSignal(points2, gdiPen, gdiBrush, clippingRectangle, drawLines, drawPoints);
+                graphBitmapDrawing.DrawSignal(linePoints, gdiPen, gdiBrush, clippingRectangle, drawLines, drawPoints);
             }
             catch(Exception e)
             {

@@ -147,9 +147,9 @@ namespace Jalmetor.NovaScope.Graph.Tool
                         var dataMarkerSetting = this.Data as GraphToolDataSelectMarker;
                         if (dataMarkerSetting != null)
                         {
-                            // Adding 0.5 before the int cast rounds positive coordinates to the
+                            // Adding half a pixel before the int cast rounds positive coordinates to the
                             // nearest pixel. For example, 12.6 gives 13 and 12.4 gives 12.
-                            dataMarkerSetting.CursorPositionPixel = (int)(point.X + 0.5);
+                            dataMarkerSetting.CursorPositionPixel = (int)(point.X + TimeIGraph.HalfPixelCorrection);
                             dataMarkerSetting.Execute();
                         }
                     }
@@ -244,7 +244,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                         case Input.MouseButtonState.Pressed:
                             {
                                 var point = Mouse.GetPosition(this.Graph);
-                                startPoint = (int)(point.X + 0.5);
+                                startPoint = (int)(point.X + TimeIGraph.HalfPixelCorrection);
                                 if(startPoint >= this.Graph.DrawArea.X)
                                 {
                                     dataSelectRange.Start(startPoint);
@@ -287,7 +287,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                                     // left edge, which matches the check on release.
                                     if (startPoint > this.Graph.DrawArea.X)
                                     {
-                                        var pos2 = (int)(pos.X + 0.5);
+                                        var pos2 = (int)(pos.X + TimeIGraph.HalfPixelCorrection);
                                         dataSelectRange.Update(startPoint, pos2);
                                     }
                                 }
@@ -305,7 +305,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
 
     internal class GraphToolSelectRegion : GraphTool
     {
-        public GraphToolSelectRegion(GraphControl graphControl, GraphToolDataSelectRegion graphToolSelectMarker) : base(graphControl, graphToolSelectMarker)
+        public GraphToolSelectRegion(GraphControl graphControl, GraphToolDataSelectRegion graphToolSelectRegion) : base(graphControl, graphToolSelectRegion)
         {
         }
 
@@ -323,7 +323,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                     var dataSelectRegion = this.Data as GraphToolDataSelectRegion;
                     if (dataSelectRegion != null)
                     {
-                        dataSelectRegion.CursorPositionPixel = (int)(point.X + 0.5);
+                        dataSelectRegion.CursorPositionPixel = (int)(point.X + TimeIGraph.HalfPixelCorrection);
                         dataSelectRegion.Execute();
                     }
                 }
@@ -351,7 +351,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                     var dataSetCursor = this.Data as GraphToolDataSetCursor;
                     if (dataSetCursor != null)
                     {
-                        dataSetCursor.CursorPositionPixel = (int)(point.X + 0.5);
+                        dataSetCursor.CursorPositionPixel = (int)(point.X + TimeIGraph.HalfPixelCorrection);
                         dataSetCursor.Execute();
                     }
                 }
@@ -392,7 +392,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
             if (this.zoomStartPixel > -1)
             {
                 var pos = Input.Mouse.GetPosition(this.Graph);
-                int zoomEndPixel = (int)(pos.X + 0.5);
+                int zoomEndPixel = (int)(pos.X + TimeIGraph.HalfPixelCorrection);
 
 
                 zoomRect.Fill = zoomBrush;
@@ -417,7 +417,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                 if (dataZoom != null)
                 {
                     dataZoom.ZoomStrategy = EZoomStrategy.Factor;
-                    dataZoom.ZoomCenterPixel = (int)(pos.X + 0.5);
+                    dataZoom.ZoomCenterPixel = (int)(pos.X + TimeIGraph.HalfPixelCorrection);
                     dataZoom.ZoomFactor = e.Delta > 0 ? 1.0 / ZoomFactor : ZoomFactor;
                     dataZoom.Execute();
                 }
@@ -439,7 +439,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                                 var dataZoom = this.Data as GraphToolDataZoom;
                                 if (dataZoom != null && this.zoomStartPixel > -1)
                                 {
-                                    int zoomEndPixel = (int)(pos.X + 0.5);
+                                    int zoomEndPixel = (int)(pos.X + TimeIGraph.HalfPixelCorrection);
                                     // A release at the press pixel counts as a click and does not
                                     // zoom; otherwise Min and Max are ordered so Min <= Max.
                                     if (zoomEndPixel != this.zoomStartPixel)
@@ -466,7 +466,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                         break;
                     case Input.MouseButtonState.Pressed:
                         {
-                            this.zoomStartPixel = (int)(pos.X + 0.5);
+                            this.zoomStartPixel = (int)(pos.X + TimeIGraph.HalfPixelCorrection);
                         }
                         break;
                     default:
@@ -533,7 +533,7 @@ namespace Jalmetor.NovaScope.Graph.Tool
                                 var dataZoom = this.Data as GraphToolDataZoom;
                                 if (dataZoom != null)
                                 {
-                                    dataZoom.ZoomCenterPixel = (int)(pos.X + 0.5);
+                                    dataZoom.ZoomCenterPixel = (int)(pos.X + TimeIGraph.HalfPixelCorrection);
                                     dataZoom.Execute();
                                 }
                             }

@@ -137,13 +137,13 @@ namespace Jalmetor.NovaScope.Graph.Tool
                         this.zoomStartPixel = (int)(mousePosition.X + TimeIGraph.HalfPixelCorrection);
                         break;
                     case MouseButtonState.Released:
-                        if (Application.Current.MainWindow?.Content is Panel window)
+                        if (Application.Current.MainWindow?.Content is Panel contentPanel)
                         {
                             Rect mouseCaptureArea = this.Graph.DrawArea;
                             // The release test spans the whole window width from x = 0 with the
                             // draw area's vertical band, so a drag ending outside the graph
                             // horizontally still zooms.
-                            mouseCaptureArea.Width = window.ActualWidth;
+                            mouseCaptureArea.Width = contentPanel.ActualWidth;
                             mouseCaptureArea.X = 0;
                             if (mouseCaptureArea.Contains(mousePosition))
                             {
