@@ -79,6 +79,6 @@ public class HrvTests
         HrvParameters hrv = HrvApi.CalculateHrvParameters(beats, beats.Count, ref removed);
 
         Assert.True(double.IsNaN(hrv.TimeDomain.SDNN) && double.IsNaN(hrv.FrequencyDomain.LFHFRatio));
-        Assert.All(HrvApi.CalculatePeriodogram(beats, beats.Count, 0), p => Assert.Equal(0, p));
+        Assert.All(HrvApi.CalculatePeriodogram(beats, beats.Count, SpecatrogramRangeType.MovingWindow), p => Assert.Equal(0, p));
     }
 }

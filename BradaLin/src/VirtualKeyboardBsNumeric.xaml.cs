@@ -248,10 +248,10 @@ namespace BradaLin
             {
                 bool result = false;
                 bool isPreviousAvail = false;
-                if (_textControl is IVKNavigation navigatable)
+                if (_textControl is IVKNavigation navigable)
                 {
-                    result = navigatable.NextElement != null;
-                    isPreviousAvail = navigatable.PreviousElement != null;
+                    result = navigable.NextElement != null;
+                    isPreviousAvail = navigable.PreviousElement != null;
                 }
                 FixNavigationRowHeight(result || isPreviousAvail);
                 return result;
@@ -260,13 +260,13 @@ namespace BradaLin
 
         private void btnNext_Click(object sender, RoutedEventArgs e)
         {
-            if (_textControl is IVKNavigation navigatable)
+            if (_textControl is IVKNavigation navigable)
             {
                 // Close runs OnClosed, which writes the text back and clears _textControl.
-                // navigatable already holds the control, so navigation still reaches it, and the
+                // navigable already holds the control, so navigation still reaches it, and the
                 // current field is committed before focus moves on.
                 this.Close();
-                navigatable.NavigateToNext();
+                navigable.NavigateToNext();
             }
         }
 
@@ -278,16 +278,16 @@ namespace BradaLin
         private void FixNavigationRowHeight(bool isNavigationRowVisible)
         {
             double height = OriginalHeight;
-            double thatPartHeight = 0;
+            double navigationRowHeight = 0;
             if (isNavigationRowVisible)
             {
                 height = OriginalHeight + OriginalButtonHeight;
-                thatPartHeight = OriginalButtonHeight;
+                navigationRowHeight = OriginalButtonHeight;
             }
             if (Math.Abs(Height - height) > 1)
             {
                 MinHeight = MaxHeight = Height = height;
-                NavigationRow.Height = new GridLength(thatPartHeight);
+                NavigationRow.Height = new GridLength(navigationRowHeight);
             }
         }
 
@@ -299,10 +299,10 @@ namespace BradaLin
             {
                 bool result = false;
                 bool isNextAvail = false;
-                if (_textControl is IVKNavigation navigatable)
+                if (_textControl is IVKNavigation navigable)
                 {
-                    result = navigatable.PreviousElement != null;
-                    isNextAvail = navigatable.NextElement != null;
+                    result = navigable.PreviousElement != null;
+                    isNextAvail = navigable.NextElement != null;
                 }
                 FixNavigationRowHeight(result || isNextAvail);
                 return result;
@@ -311,10 +311,10 @@ namespace BradaLin
 
         private void btnPrevious_Click(object sender, RoutedEventArgs e)
         {
-            if (_textControl is IVKNavigation navigatable)
+            if (_textControl is IVKNavigation navigable)
             {
                 this.Close();
-                navigatable.NavigateToPrevious();
+                navigable.NavigateToPrevious();
             }
         }
 

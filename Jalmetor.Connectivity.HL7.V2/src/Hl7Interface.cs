@@ -252,7 +252,7 @@ public class Hl7Interface : IHisInterface
 
 	private ESendResult SendMeasurement(OrmItem ormItem, string pdfFilePath, Version reportVersion)
 	{
-		var mdmItem = new PdfItem
+		var pdfItem = new PdfItem
 		{
 			FilePath				= pdfFilePath,
 			UniqueDocumentNumber			= Path.GetFileName(pdfFilePath),
@@ -267,7 +267,7 @@ public class Hl7Interface : IHisInterface
 		}
 		// A new sender is built for each send, so changed settings take effect on the next report.
 		var sender = CreateHl7SenderFromSettings(hl7Settings);
-		return sender.Mdm.Send(ormItem, mdmItem);
+		return sender.Mdm.Send(ormItem, pdfItem);
 	}
 
 	private static Hl7Sender CreateHl7SenderFromSettings(IHl7SettingsInterface hl7Setting)

@@ -277,16 +277,16 @@ internal class Hl7Listener
 					if (Mllp.ReceiveMessage(networkStream, out byte[] receivedMessage))
 					{
 						ReceivedMessages.HandleReceivedMessage(receivedMessage,
-							out string responseMessage,
-							out bool httpStatus,
-							out bool exceptionWhileProcessing,
+							out string requestMessageAsString,
+							out bool isMessageHandled,
+							out bool isMessageCorrect,
 							out string errorMessage);
 
 						// The connection closes if the reply cannot be sent.
 						if (!ResponseMessage.Send(networkStream,
-							    responseMessage,
-							    httpStatus,
-							    exceptionWhileProcessing,
+							    requestMessageAsString,
+							    isMessageHandled,
+							    isMessageCorrect,
 							    errorMessage))
 						{
 							continueProcessing = false;

@@ -49,7 +49,7 @@ internal abstract class Mllp
 
     internal static bool SendMessage(NetworkStream networkStream, string messageAsString, ECharacterSet eCharacterSet)
     {
-        var isMessageSucessfullySent = true;
+        var isMessageSuccessfullySent = true;
 
         try
         {
@@ -75,15 +75,15 @@ internal abstract class Mllp
         catch (Exception ex)
         {
             Logger.Error(ex, "Problem occurred while sending message to remote HL7 system.");
-            isMessageSucessfullySent = false;
+            isMessageSuccessfullySent = false;
         }
 
-        return isMessageSucessfullySent;
+        return isMessageSuccessfullySent;
     }
 
     internal static bool ReceiveMessage(NetworkStream networkStream, out byte[] messageAsByteArray)
     {
-        var messageIsSucessfullyReceived = false;
+        var messageIsSuccessfullyReceived = false;
         messageAsByteArray = Array.Empty<byte>();
 
         try
@@ -108,16 +108,16 @@ internal abstract class Mllp
                 RemoveMllpContainer(messageAsByteList);
 
                 messageAsByteArray = messageAsByteList.ToArray();
-                messageIsSucessfullyReceived = true;
+                messageIsSuccessfullyReceived = true;
             }
         }
         catch (Exception ex)
         {
             Logger.Error(ex, "Problem occurred while receiving message from remote HL7 system.");
-            messageIsSucessfullyReceived = false;
+            messageIsSuccessfullyReceived = false;
         }
 
-        return messageIsSucessfullyReceived;
+        return messageIsSuccessfullyReceived;
     }
 
     internal static void Disconnect(TcpClient tcpClient, NetworkStream networkStream)

@@ -75,7 +75,7 @@ internal static class ResponseMessage
 
     private static bool SendResponseAck(NetworkStream networkStream, bool isRequestMessageHandled, bool isRequestMessageCorrect, string requestMessageProblemDescription, MSH nHapiRequestMessageMshSegment, ParserBase pipeParser)
     {
-        var isResponseMessageSucessfullySent = false;
+        var isResponseMessageSuccessfullySent = false;
 
         // Try to send ACK
         try
@@ -112,13 +112,13 @@ internal static class ResponseMessage
             
             string responseMessageAsString = pipeParser.Encode(ackMessage);
 
-            isResponseMessageSucessfullySent = Mllp.SendMessage(networkStream, responseMessageAsString, ECharacterSet.Ascii);
+            isResponseMessageSuccessfullySent = Mllp.SendMessage(networkStream, responseMessageAsString, ECharacterSet.Ascii);
         }
         catch(Exception ex)
         {
             Logger.Error(ex, "ResponseMessage: Error during sending of ACK message");
         }
 
-        return isResponseMessageSucessfullySent;
+        return isResponseMessageSuccessfullySent;
     }
 }

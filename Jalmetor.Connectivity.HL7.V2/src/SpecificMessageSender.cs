@@ -51,12 +51,12 @@ internal class SpecificMessageSender
                     // Receive response message (ACK)
                     if (resultCode == ESendResult.Successful)
                     {
-                        if (Mllp.ReceiveMessage(networkStream, out var messageAsByteList))
+                        if (Mllp.ReceiveMessage(networkStream, out var messageAsBytes))
                         {
-                            ECharacterSet? eCharacterSet = CharacterEncoding.GetCharacterSet(messageAsByteList);
+                            ECharacterSet? eCharacterSet = CharacterEncoding.GetCharacterSet(messageAsBytes);
                             if (eCharacterSet != null)
                             {
-                                responseMessageAsString = CharacterEncoding.GetMessageAsString(messageAsByteList, (ECharacterSet)eCharacterSet);
+                                responseMessageAsString = CharacterEncoding.GetMessageAsString(messageAsBytes, (ECharacterSet)eCharacterSet);
                                 Logger.Info($"The following response message has been received:{Environment.NewLine}{responseMessageAsString}");
 
                                 resultCode = ResponseMessage.CheckAcknowledgmentCode(responseMessageAsString);

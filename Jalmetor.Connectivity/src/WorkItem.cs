@@ -89,13 +89,12 @@ public abstract class WorkItem
         {
             // Trims padding first; only exact uppercase codes match, and "V" also maps to female.
             // Anything else, including empty, yields Other.
-            EPatientSex result = PatientSex.Trim() switch
+            return PatientSex.Trim() switch
             {
                 "M" => EPatientSex.Male,
                 "F" or "V" => EPatientSex.Female,
                 _ => EPatientSex.Other
             };
-            return result;
         }
     }
 

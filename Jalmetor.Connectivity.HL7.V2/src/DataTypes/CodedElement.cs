@@ -48,14 +48,12 @@ internal class CodedElement
             Logger.Warn("text was null");
         }
         
-        var ce = new CodedElement
+        return new CodedElement
         {
             Identifier = identifier?.Value ?? string.Empty,
             NameOfCodingSystem = nameOfCodingSystem?.Value ?? string.Empty,
             Text = text?.Value ?? string.Empty
         };
-
-        return ce;
     }
 
     /// <summary>

@@ -36,13 +36,11 @@ internal class EntityIdentifierType
             Logger.Warn("namespaceId was null");
         }
 
-        var ei = new EntityIdentifierType
+        return new EntityIdentifierType
         {
             EntityIdentifier = entityIdentifier?.Value ?? string.Empty,
             NamespaceId = namespaceId?.Value ?? string.Empty
         };
-
-        return ei;
     }
 
     /// <summary>

@@ -40,13 +40,11 @@ internal class ExtendedCompositeId
             Logger.Warn("assigningAuthority.NamespaceID was null");
         }
 
-        var cx = new ExtendedCompositeId
+        return new ExtendedCompositeId
         {
             IdNumber = idNumber?.Value ?? string.Empty,
             AssigningAuthority = assigningAuthority?.NamespaceID?.Value ?? string.Empty
         };
-
-        return cx;
     }
 
     /// <summary>

@@ -39,13 +39,11 @@ internal class ExtendedPersonName
             Logger.Warn("GivenName was null");
         }
 
-        var xpn = new ExtendedPersonName
+        return new ExtendedPersonName
         {
             FamilyName = fn?.Surname?.Value ?? string.Empty,
             GivenName = givenName?.Value ?? string.Empty
         };
-
-        return xpn;
     }
 
     /// <summary>

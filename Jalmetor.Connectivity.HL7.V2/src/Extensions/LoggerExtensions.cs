@@ -13,24 +13,24 @@ internal static class LoggerExtensions
         string interfaceName,
         params string[] args)
     {
-        var stringBuilder = "Interface: " + interfaceName + " called.";
+        var message = "Interface: " + interfaceName + " called.";
         if (args.Length % 2 == 0)
         {
             for (int i = 0; i < args.Length / 2; i++)
             {
                 string key = args[i * 2];
                 string value = args[i * 2 + 1] ?? "null";
-                stringBuilder += $"{Environment.NewLine}- {key}: {value}";
+                message += $"{Environment.NewLine}- {key}: {value}";
             }
         }
-        Logger.Info(stringBuilder);
+        Logger.Info(message);
     }
     
     internal static void LogInterfaceEnded(
         string interfaceName,
         params string[] args)
     {
-        var stringBuilder = "Interface: " + interfaceName + " ended.";
+        var message = "Interface: " + interfaceName + " ended.";
         if (args.Length % 2 == 0)
         {
             for (var i = 0; i < args.Length / 2; i++)
@@ -39,9 +39,9 @@ internal static class LoggerExtensions
                 // Values are quoted so empty strings can be seen, while null is written without
                 // quotes.
                 string value = args[i * 2 + 1] == null ? "null" : "\""  + args[i * 2 + 1] + "\"";
-                stringBuilder += $"{Environment.NewLine}- {key}: {value}";
+                message += $"{Environment.NewLine}- {key}: {value}";
             }
         }
-        Logger.Info(stringBuilder);
+        Logger.Info(message);
     }    
 }
