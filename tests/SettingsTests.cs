@@ -104,13 +104,15 @@ public class SettingsTests
     }
 
     [Fact]
-    public void APredeterminedAnalogInputWithoutStoredScalingHasTheNeutralGain()
+    public void PredeterminedAnalogChannelsWithoutStoredScalingHaveTheNeutralGain()
     {
         var io = new AnalogIoSettings("AnalogIOSettings", ESettingsType.Instrument, false, NoApps);
         io.ParseSettingsNode(new XElement("NovaScopeSettings", new XElement("AnalogIOSettings",
-            new XElement("AnalogInput", new XAttribute("Id", "AnaIn1"), new XAttribute("SampleFreq", 100)))));
+            new XElement("AnalogInput", new XAttribute("Id", "AnaIn1"), new XAttribute("SampleFreq", 100)),
+            new XElement("AnalogOutput", new XAttribute("Id", "AnaOut1")))));
 
         Assert.All(io.AvailableInputs, input => Assert.Equal(1.0, input.Gain));
+        Assert.All(io.AvailableOutputs, output => Assert.Equal(1.0, output.Gain));
     }
 
     [Fact]

@@ -234,6 +234,8 @@ namespace Jalmetor.NovaScope.Model
                                   : EMarkerType.Unknown;
 
             this.ReadFrom(reader);
+
+            reader.Skip();
         }
 
         /// <summary>

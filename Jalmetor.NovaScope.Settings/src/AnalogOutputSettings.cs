@@ -26,13 +26,15 @@ public sealed class AnalogOutputSettings : SettingsBase, ISettings
     #region construction
 
     /// <summary>
-    /// Writes the fields directly, skipping CheckEditable, and leaves gain, offset and delay at 0.
+    /// Writes the fields directly, skipping CheckEditable; gain starts at the neutral 1.0, offset
+    /// and delay at 0.
     /// </summary>
     public AnalogOutputSettings(ESignalIdentifier signalIdentifier, string name)
         : base(name, ESettingsType.Transient, false, new Collection<EApplication>())
     {
         this.analogSignalId = signalIdentifier;
         this.fullName = name;
+        this.gain = 1.0;
     }
 
     public AnalogOutputSettings(AnalogOutputSettings other)
