@@ -79,7 +79,7 @@ public class GeneralTests
     [Fact]
     public void XmlExtensionsParseTheFormsTheCallersUse()
     {
-        var element = XElement.Parse("<S Id=\"0x4A\" Count=\"12\" HexCount=\"0x1F\" Gain=\"1.5e1\" Units=\" \" Style=\"0.5 2\" Bad=\"x\" />");
+        var element = XElement.Parse("<S Id=\"0x4A\" Count=\"12\" HexCount=\"0x1F\" Gain=\"1.5e1\" Units=\" \" Style=\"0.5 2\" Bad=\"x\" Negative=\"-5\" />");
         Assert.Equal(0x4A, element.Attribute("Id").ParseHexNumber(0));
         Assert.Equal(12, element.Attribute("Count").ParseNumber());
         Assert.Equal(31, element.Attribute("HexCount").ParseNumber());
@@ -87,6 +87,10 @@ public class GeneralTests
         Assert.Equal(15, element.Attribute("Gain").ParseDouble());
         Assert.Equal(0, element.Attribute("Bad").ParseDouble());
         Assert.Equal(" ", element.Attribute("Units").ParseString("-", allowWhiteSpace: true));
+        // A date attribute may hold a count of 0.1 ms units; other text gives the default.
+        Assert.Equal(new DateTime(12_000), element.Attribute("Count").ParseDateTime(DateTime.MaxValue));
+        Assert.Equal(DateTime.MaxValue, element.Attribute("Bad").ParseDateTime(DateTime.MaxValue));
+        Assert.Equal(DateTime.MaxValue, element.Attribute("Negative").ParseDateTime(DateTime.MaxValue));
 
         var culture = CultureInfo.CurrentCulture;
         try

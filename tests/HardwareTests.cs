@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using Jalmetor.NovaScope.General.Enums;
 using Jalmetor.NovaScope.Hardware;
 using Jalmetor.NovaScope.Hardware.ExpansionBoard;
+using Jalmetor.NovaScope.HardwareInterface.ExpansionBoard;
 using Jalmetor.NovaScope.Settings.Helpers;
 using Xunit;
 
@@ -103,6 +104,17 @@ public class HardwareTests
         Assert.Equal(9, status.LastErrorId);
         Assert.Equal((int)ESignalSourceIdentifier.ExpansionBoard, status.ObjectTypeId);
         Assert.Null(HwStatusDataFactory.Create(new byte[3], 0, 3));
+    }
+
+    [Fact]
+    public void FanConfigurationsWithTheSameWireGainsAreEqualAndHashAlike()
+    {
+        // 0.0504 and 0.0506 are both sent as 50, yet show as 0.050 and 0.051.
+        var first = new FanConfiguration { Mode = EFanMode.Auto, MaxPwm = 30, ProportionalGain = 2, IntegralGain = 0.0504 };
+        var second = new FanConfiguration { Mode = EFanMode.Auto, MaxPwm = 30, ProportionalGain = 2, IntegralGain = 0.0506 };
+
+        Assert.Equal(first, second);
+        Assert.Equal(first.GetHashCode(), second.GetHashCode());
     }
 
     private static Message Heartbeat() =>

@@ -95,8 +95,9 @@ public sealed class Hl7Tests : IDisposable
     [Theory]
     [InlineData("202401311430", "2024-01-31T14:30:00")]
     [InlineData("20240131143000+0100", "2024-01-31T14:30:00+01:00")]
+    [InlineData("20240131143000.25", "2024-01-31T14:30:00.25")]
     [InlineData("", null)]
-    public void OrderDatesWithoutSecondsWithAnOffsetOrEmptyAreAccepted(string requested, string? expected)
+    public void OrderDatesWithoutSecondsWithFractionsWithAnOffsetOrEmptyAreAccepted(string requested, string? expected)
     {
         string ack = SendToListener(Order(requested, "4711"));
 

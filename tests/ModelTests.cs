@@ -87,18 +87,28 @@ public class ModelTests
         valsalva.ExecutedManeuverSteps.Add(new ExecutedManeuverStep { Description = "Valsalva2: 'Baseline'", StepType = EGATManeuverStepType.PressureFeedbackRest, TimeInTicks = begin + 10_000, ValueUsedForStepDescription = "40" });
         valsalva.ManeuverResults.ManeuverStepResults.Add(new ValsalvaManeuverStepResults { Description = "Phase II", PulsePressure = 31.5 });
         valsalva.ManeuverResults.HRVResults.SDNN = 42.25;
+        ExecutedManeuver stand = new() { Name = EGATManeuver.StandTest, BeginTime = begin, EndTime = begin + 1_200_000, ManeuverResults = new StandManeuverResults() };
+        stand.ManeuverResults.ManeuverStepResults.Add(new StandManeuverStepResults { Description = "Stand", NadirAndBaselineSbp = Tuple.Create(98.5, 120.25) });
         AllExecutedManeuvers written = new();
         written.ExecutedManeuvers.Add(valsalva);
+        written.ExecutedManeuvers.Add(stand);
 
-        // As the measurement does: GATResults.xml written from the settings node, read back through ParseSettingsNode
+        // As the measurement does: GATResults.xml written from the settings node, read back through ParseSettingsNode;
+        // written on a machine with a decimal comma
         string file = Path.Combine(Path.GetTempPath(), $"GATResults-{Guid.NewGuid()}.xml");
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
         var node = (XElement)typeof(AllExecutedManeuvers).GetMethod("CreateSettingsNode", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(written, null)!;
+        System.Globalization.CultureInfo.CurrentCulture = culture;
         node.Save(file);
         AllExecutedManeuvers read = new();
         read.ParseSettingsNode(XDocument.Load(file).Element(nameof(AllExecutedManeuvers))!);
         File.Delete(file);
 
-        ExecutedManeuver back = Assert.Single(read.ExecutedManeuvers);
+        Assert.Equal(2, read.ExecutedManeuvers.Count);
+        var standStep = Assert.IsType<StandManeuverStepResults>(Assert.Single(read.ExecutedManeuvers[1].ManeuverResults.ManeuverStepResults));
+        Assert.Equal(Tuple.Create(98.5, 120.25), standStep.NadirAndBaselineSbp);
+        ExecutedManeuver back = read.ExecutedManeuvers[0];
         var results = Assert.IsType<ValsalvaManeuverResults>(back.ManeuverResults);
         Assert.Equal(EGATManeuver.Valsalva, back.Name);
         Assert.Equal(begin, back.BeginTime);

@@ -236,8 +236,10 @@ namespace Jalmetor.NovaScope.General
                 }
                 else
                 {
-                    // We ensured above that xAttribute cannot be null
-                    val = new DateTime(ParseLong(xAttribute!, 0) * 1000L);
+                    // We ensured above that xAttribute cannot be null; text that is not a
+                    // non-negative integer gives the default.
+                    long units = ParseLong(xAttribute!, -1);
+                    val = units >= 0 ? new DateTime(units * 1000L) : HandleFailure(xAttribute, defaultValue);
                 }
             }
             else
@@ -249,8 +251,7 @@ namespace Jalmetor.NovaScope.General
 
             // When the value is not a date, it is read as a long and multiplied by 1000 to give
             // ticks, so each unit is 1000 ticks, which is 0.1 ms. For example, 10000 gives
-            // 10,000,000 ticks, which is 1 second. A non-numeric value gives new DateTime(0), not
-            // the default.
+            // 10,000,000 ticks, which is 1 second. A value that is neither gives the default.
             return val;
         }
 

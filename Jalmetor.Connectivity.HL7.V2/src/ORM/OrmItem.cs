@@ -26,9 +26,10 @@ internal class OrmItem : WorkItem
     private const string DateFormatString = "yyyyMMddHHmmss";
 
     /// <summary>
-    /// OBR-6 as it comes: with or without seconds, with or without a +/-ZZZZ time zone offset.
+    /// OBR-6 as it comes: with or without seconds or fractions of a second, with or without a
+    /// +/-ZZZZ time zone offset.
     /// </summary>
-    private static readonly string[] RequestedFormatStrings = [DateFormatString, "yyyyMMddHHmm", "yyyyMMddHHmmsszzz", "yyyyMMddHHmmzzz"];
+    private static readonly string[] RequestedFormatStrings = [DateFormatString, "yyyyMMddHHmm", "yyyyMMddHHmmss.FFFF", "yyyyMMddHHmmsszzz", "yyyyMMddHHmmzzz", "yyyyMMddHHmmss.FFFFzzz"];
 
     #endregion
 

@@ -72,7 +72,7 @@ internal class AnalogInput(ESignalIdentifier signalIdentifier, int signalNumber)
             ];
 
             var messageToSend = new Message(ESignalSourceIdentifier.AnalogIO, (byte)EHwCommand.SendAnalogInSettings, contents);
-            MessagesToBeSentToDevice.Add(messageToSend);
+            lock (MessagesToBeSentToDevice) MessagesToBeSentToDevice.Add(messageToSend);
 
             // A second message with only the channel byte follows the setting, so that the device
             // reports its value back for CheckSettings.
@@ -82,7 +82,7 @@ internal class AnalogInput(ESignalIdentifier signalIdentifier, int signalNumber)
             ];
 
             var queryMessage = new Message(ESignalSourceIdentifier.AnalogIO, (byte)EHwCommand.SendAnalogInSettings, new Collection<byte>(queryContents));
-            MessagesToBeSentToDevice.Add(queryMessage);
+            lock (MessagesToBeSentToDevice) MessagesToBeSentToDevice.Add(queryMessage);
         }
     }
 

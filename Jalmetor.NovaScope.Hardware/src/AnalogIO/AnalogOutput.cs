@@ -126,7 +126,7 @@ internal class AnalogOutput
         var message = new Message(ESignalSourceIdentifier.AnalogIO, (byte)EHwCommand.SendAnalogCalibrationCommand,
             data);
 
-        MessagesToBeSentToDevice.Add(message);
+        lock (MessagesToBeSentToDevice) MessagesToBeSentToDevice.Add(message);
     }
 
     public void SendCalibratedVoltageToDac(double valueVolt)
@@ -146,7 +146,7 @@ internal class AnalogOutput
         var message = new Message(ESignalSourceIdentifier.AnalogIO, (byte)EHwCommand.SendAnalogCalibrationCommand,
             data);
 
-        MessagesToBeSentToDevice.Add(message);
+        lock (MessagesToBeSentToDevice) MessagesToBeSentToDevice.Add(message);
     }
 
     /// <summary>
@@ -331,7 +331,7 @@ internal class AnalogOutput
         };
 
         var message = new Message(ESignalSourceIdentifier.AnalogIO, (byte)EHwCommand.SendSampleData, data);
-        MessagesToBeSentToDevice.Add(message);
+        lock (MessagesToBeSentToDevice) MessagesToBeSentToDevice.Add(message);
     }
 
     /// <summary>
@@ -357,14 +357,14 @@ internal class AnalogOutput
 
         var message = new Message(ESignalSourceIdentifier.AnalogIO,
             (byte)EHwCommand.SendAnalogOutSettings, new Collection<byte>(data));
-        MessagesToBeSentToDevice.Add(message);
+        lock (MessagesToBeSentToDevice) MessagesToBeSentToDevice.Add(message);
 
         var hwCommand = EHwCommand.SendAnalogOutSettings;
         message = new Message(ESignalSourceIdentifier.AnalogIO, (byte)hwCommand, new Collection<byte>
         {
             Convert.ToByte(SignalNumber)
         });
-        MessagesToBeSentToDevice.Add(message);
+        lock (MessagesToBeSentToDevice) MessagesToBeSentToDevice.Add(message);
     }
 
     /// <summary>

@@ -59,7 +59,7 @@ internal class AnalogSignal
     
     #region Protected properties
 
-    protected Collection<Message> MessagesToBeSentToDevice { get; private set; }
+    protected Collection<Message> MessagesToBeSentToDevice { get; }
 
     #endregion
     
@@ -83,7 +83,7 @@ internal class AnalogSignal
             Convert.ToByte(SignalNumber | analogSignalBitMask)
         };
 
-        MessagesToBeSentToDevice.Add(new Message(ESignalSourceIdentifier.AnalogIO,
+        lock (MessagesToBeSentToDevice) MessagesToBeSentToDevice.Add(new Message(ESignalSourceIdentifier.AnalogIO,
             (byte)EHwCommand.SendAnalogCalibrationData, data));
     }
 
@@ -114,7 +114,7 @@ internal class AnalogSignal
         var message = new Message(ESignalSourceIdentifier.AnalogIO,
             (byte)EHwCommand.SendAnalogCalibrationData, new Collection<byte>(data));
 
-        MessagesToBeSentToDevice.Add(message);
+        lock (MessagesToBeSentToDevice) MessagesToBeSentToDevice.Add(message);
     }
 
     /// <summary>
@@ -182,15 +182,15 @@ internal class AnalogSignal
     #region Internal methods
 
     /// <summary>
-    /// Swaps in a new collection under a lock and returns the old one, so each message is handed
-    /// out once. Add calls elsewhere do not take this lock.
+    /// Copies and empties the queue under the lock that every Add takes, so each message is handed
+    /// out once.
     /// </summary>
     internal ReadOnlyCollection<Message> GetMessagesToBeSentToDevice()
     {
         lock (MessagesToBeSentToDevice)
         {
-            var messageListToBeSendToDevice = new ReadOnlyCollection<Message>(MessagesToBeSentToDevice);
-            MessagesToBeSentToDevice = new Collection<Message>();
+            var messageListToBeSendToDevice = new ReadOnlyCollection<Message>(MessagesToBeSentToDevice.ToList());
+            MessagesToBeSentToDevice.Clear();
             return messageListToBeSendToDevice;
         }
     }

@@ -49,7 +49,8 @@ internal class ExpansionBoardDriver : HwDeviceFunctionality, IExpansionBoard, IE
             string hwExpansionBoardVersionFile = Path.Combine(NovaScopeEnvironment.ApplicationRootPath, @"ExpansionBoardFirmware", hwExpansionBoardFirmwareFileName);
             StreamReader versionFileReader = File.OpenText(hwExpansionBoardVersionFile);
             firmwareVersionExpected = string.Empty;
-            if (versionFileReader.EndOfStream)
+            // An empty file with a backup present goes on below, where the backup is restored.
+            if (versionFileReader.EndOfStream && !File.Exists(hwExpansionBoardVersionFile + @".bak"))
             {
                 versionFileReader.Close();
                 versionFileReader.Dispose();

@@ -99,8 +99,7 @@ namespace Jalmetor.NovaScope.HardwareInterface.ExpansionBoard
                         this.IntegralGain);
                     break;
                 case EFanMode.On:
-                    // In On mode only MaxPwm is shown. Equal configurations still format
-                    // identically, which keeps GetHashCode consistent.
+                    // In On mode only MaxPwm is shown.
                     fan = string.Format(CultureInfo.CurrentCulture, "fan pwm: {0}%", this.MaxPwm);
                     break;
                 case EFanMode.Off:
@@ -146,6 +145,6 @@ namespace Jalmetor.NovaScope.HardwareInterface.ExpansionBoard
         }
 
         /// <inheritdoc/>
-        public override int GetHashCode() => this.ToString().GetHashCode();
+        public override int GetHashCode() => HashCode.Combine(this.Mode, this.MaxPwm, this.TemperatureSetPoint, this.TemperatureMinimum, (ushort)(this.ProportionalGain * 1000.0), (ushort)(this.IntegralGain * 1000.0));
     }
 }

@@ -114,12 +114,12 @@ public class AppGAT : IAppModel, IDisposable
             // During a running measurement, the active maneuver is moved to the new instance with
             // the same name, if that maneuver is still enabled.
             if (ActiveMeasurement.IsRunning && ActiveManeuver is not null)
-                ActiveManeuver = Maneuvers.FirstOrDefault(m => m.Name == ActiveManeuver.Name && m.Settings.IsEnabled);
+                activeManeuver = Maneuvers.FirstOrDefault(m => m.Name == ActiveManeuver.Name && m.Settings.IsEnabled);
             
-            // The selector reads the getter, which lazily picks the first enabled maneuver. While
-            // running, the first enabled maneuver replaces the name match just chosen.
-            if (ActiveManeuver == null || ActiveMeasurement.IsRunning)
-                ActiveManeuver = Maneuvers.FirstOrDefault(m => m.Settings!.IsEnabled);
+            // Otherwise, or when no such maneuver is left, the first enabled maneuver of the new
+            // list becomes active; the events below announce the change.
+            if (activeManeuver == null || !ActiveMeasurement.IsRunning)
+                activeManeuver = Maneuvers.FirstOrDefault(m => m.Settings!.IsEnabled);
         }
         TriggerManeuversChanged();
         TriggerActiveManeuverChanged();

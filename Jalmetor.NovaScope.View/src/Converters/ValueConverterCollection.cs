@@ -102,16 +102,15 @@ namespace Jalmetor.NovaScope.View.Converters
       object? parameter,
       CultureInfo? culture)
     {
-      // Returns DoNothing unless IsTwoWayConverter is set. Each step's Convert runs in reverse
-      // order, not ConvertBack, so the converters must map both ways themselves.
+      // Returns DoNothing unless IsTwoWayConverter is set. Each step's ConvertBack runs in reverse
+      // order.
       if (!IsTwoWayConverter)
       {
         return Binding.DoNothing;
       }
 
       object? result = value;
-      // With one converter the value passes through unconverted.
-      if (Count > 1)
+      if (Count > 0)
       {
         Type?[] types = GetIntermediateTypes();
 
@@ -119,10 +118,10 @@ namespace Jalmetor.NovaScope.View.Converters
         {
           // Step i outputs the type between converters i-1 and i, which is types[i - 1]; converter
           // 0 then targets the final type.
-          result = this[i].Convert(result, types[i - 1] ?? targetType, parameter, culture);
+          result = this[i].ConvertBack(result!, types[i - 1] ?? targetType, parameter, culture);
         }
 
-        result = this[0].Convert(result, targetType, parameter, culture);
+        result = this[0].ConvertBack(result!, targetType, parameter, culture);
       }
 
       return result;

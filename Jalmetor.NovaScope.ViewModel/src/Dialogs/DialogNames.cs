@@ -50,6 +50,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
         internal static readonly string ManageUserProfiles = "Dialogs/ManageUserProfiles.xaml";
 
         internal static readonly string AvDelaySettings = "Dialogs/CRT/AVDelaySettings.xaml";
+        internal static readonly string CrtSettings = "Dialogs/CRT/CrtSettings.xaml";
 
         #region GAT
 

@@ -64,16 +64,14 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
 				}
 				if (this.IsActive == true)
 				{
-					// UpdateList replaces Markers, so the handler must be attached after it to
-					// land on the new list.
+					// UpdateList replaces Markers and attaches the handler to the new list.
 					this.UpdateList();
 					this.OnPropertyChanged(String.Empty);
-					this.Markers.SelectedItemChanged += this.MarkersSelectedItemChanged;
 				}
 				else
 				{
-					// Detaches from whatever list Markers holds now; a list replaced since
-					// activation keeps its handler.
+					// Detaches from whatever list Markers holds now; UpdateList moves the handler
+					// along with each replaced list.
 					this.Markers.SelectedItemChanged -= this.MarkersSelectedItemChanged;
 				}
 			}
@@ -126,9 +124,17 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs
 
 		private void UpdateList()
 		{
-			// A new list object is built each time, dropping the previous selection and its event
-			// subscriptions.
+			// A new list object is built each time, dropping the previous selection; while the
+			// dialog is active, the selection handler moves from the old list to the new one.
+			if (this.Markers != null)
+			{
+				this.Markers.SelectedItemChanged -= this.MarkersSelectedItemChanged;
+			}
 			this.Markers = new OptionStringList("Markers", this.ViewMeasurement.Markers.Select(m => ToString(m)));
+			if (this.IsActive)
+			{
+				this.Markers.SelectedItemChanged += this.MarkersSelectedItemChanged;
+			}
 			this.OnPropertyChanged(String.Empty);
 		}
 

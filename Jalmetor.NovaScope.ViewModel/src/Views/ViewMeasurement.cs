@@ -1647,15 +1647,14 @@ namespace Jalmetor.NovaScope.ViewModel.Views
                         sourceSignal = m.Signals.FirstOrDefault(s => s.SignalIdentifier.Equals(anaOutSettings.SourceSignalId));
                     }
 
-                    // Remove previous signal -> output connection.
-                    if (anaOutSettings.SourceSignalId == ESignalIdentifier.Marker)
+                    // Remove previous signal -> output connection, whether the markers or a
+                    // signal fed the output.
+                    if (m != null)
                     {
-                        if (m != null)
-                        {
-                            m.UserMarkersOutputHwSignals.Remove(hwSignal);
-                        }
+                        m.UserMarkersOutputHwSignals.Remove(hwSignal);
                     }
-                    else if (outputSourceSignals.ContainsKey(anaOutSettings.AnalogSignalId))
+
+                    if (outputSourceSignals.ContainsKey(anaOutSettings.AnalogSignalId))
                     {
                         Signal? oldSignal = outputSourceSignals[anaOutSettings.AnalogSignalId];
                         if (oldSignal != null)

@@ -55,9 +55,8 @@ internal static class CalculateCommonSingleValuesOfSignalResults
             commonSingleValuesOfSignalManeuverStepResults.DBP = Average(dbpValues);
             commonSingleValuesOfSignalManeuverStepResults.MAP = Average(mapValues);
             commonSingleValuesOfSignalManeuverStepResults.HR = Average(hrValues);
-            // Zip pairs SBP and DBP by position after NaN removal in each signal separately, and
-            // stops at the shorter array. If NaNs fall at different samples, the pairs are
-            // shifted.
+            // Zip pairs SBP and DBP sample by sample, and stops at the shorter array. A pair with a
+            // NaN on either side gives NaN, which Average drops.
             commonSingleValuesOfSignalManeuverStepResults.PulsePressure = Average(sbpValues.Zip(dbpValues, (sbp, dbp) => sbp - dbp).ToArray());
         }
         return commonSingleValuesOfSignalManeuverStepResults;
@@ -227,8 +226,8 @@ internal static class CalculateCommonSingleValuesOfSignalResults
 
     /// <summary>
     /// Null or empty input gives an empty array. Each element is cast to double, which throws
-    /// InvalidCastException if a boxed value is not a double. NaN samples are dropped, so gaps in a
-    /// signal do not poison Min, Max or Average.
+    /// InvalidCastException if a boxed value is not a double. NaN samples are kept, so the signals
+    /// stay aligned sample by sample; Min, Max and Average drop them.
     /// </summary>
     private static double[] SelectX(IEnumerable<object>? sourceValues)
     {
@@ -238,8 +237,6 @@ internal static class CalculateCommonSingleValuesOfSignalResults
         {
             result = sourceValues.ToArray()
                                  .Select(x => (double)x)
-                                 .ToArray()
-                                 .Where(d => double.IsNaN(d) == false)
                                  .ToArray();
         }
         return result;
@@ -251,6 +248,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
     private static double Max(double[] sourceValues)
     {
         double result = double.NaN;
+        sourceValues = sourceValues.Where(d => double.IsNaN(d) == false).ToArray();
         if (sourceValues.Length > 0)
         {
             result = sourceValues.Max();
@@ -264,6 +262,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
     private static double Min(double[] sourceValues)
     {
         double result = double.NaN;
+        sourceValues = sourceValues.Where(d => double.IsNaN(d) == false).ToArray();
         if (sourceValues.Length > 0)
         {
             result = sourceValues.Min();
@@ -277,6 +276,7 @@ internal static class CalculateCommonSingleValuesOfSignalResults
     private static double Average(double[] sourceValues)
     {
         double result = double.NaN;
+        sourceValues = sourceValues.Where(d => double.IsNaN(d) == false).ToArray();
         if (sourceValues.Length > 0)
         {
             result = sourceValues.Average();

@@ -69,15 +69,15 @@ public class StandManeuverStepResults : ManeuverStepResults
         XElement step = this.CommonSingleValuesOfSignalManeuverStepResults.CreateSettingsNode(GATSettings.XmlNames.StandResults.ToString(), this.CommonSingleValuesOfSignalManeuverStepResults);
 
         step.Add(new XAttribute(GATSettings.XmlNames.Description.ToString(), this.Description));
-        // A null pair is written as "-". Values are formatted with the current culture, so the
-        // text depends on the machine's locale. The NaN double attributes below are written by
-        // XAttribute, not through this formatting.
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineSbpn.ToString(), this.NadirAndBaselineSbp == null ? "-" : NadirAndBaselineSbp.Item1.ToString(CultureInfo.CurrentCulture)));
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineMapn.ToString(), this.NadirAndBaselineMap == null ? "-" : NadirAndBaselineMap.Item1.ToString(CultureInfo.CurrentCulture)));
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineDbpn.ToString(), this.NadirAndBaselineDbp == null ? "-" : NadirAndBaselineDbp.Item1.ToString(CultureInfo.CurrentCulture)));
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineSbpb.ToString(), this.NadirAndBaselineSbp == null ? "-" : NadirAndBaselineSbp.Item2.ToString(CultureInfo.CurrentCulture)));
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineMapb.ToString(), this.NadirAndBaselineMap == null ? "-" : NadirAndBaselineMap.Item2.ToString(CultureInfo.CurrentCulture)));
-        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineDbpb.ToString(), this.NadirAndBaselineDbp == null ? "-" : NadirAndBaselineDbp.Item2.ToString(CultureInfo.CurrentCulture)));
+        // A null pair is written as "-". Values are formatted with the invariant culture, which
+        // ParseDouble reads back. The NaN double attributes below are written by XAttribute, not
+        // through this formatting.
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineSbpn.ToString(), this.NadirAndBaselineSbp == null ? "-" : NadirAndBaselineSbp.Item1.ToString(CultureInfo.InvariantCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineMapn.ToString(), this.NadirAndBaselineMap == null ? "-" : NadirAndBaselineMap.Item1.ToString(CultureInfo.InvariantCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineDbpn.ToString(), this.NadirAndBaselineDbp == null ? "-" : NadirAndBaselineDbp.Item1.ToString(CultureInfo.InvariantCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineSbpb.ToString(), this.NadirAndBaselineSbp == null ? "-" : NadirAndBaselineSbp.Item2.ToString(CultureInfo.InvariantCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineMapb.ToString(), this.NadirAndBaselineMap == null ? "-" : NadirAndBaselineMap.Item2.ToString(CultureInfo.InvariantCulture)));
+        step.Add(new XAttribute(GATSettings.XmlNames.NadirAndBaselineDbpb.ToString(), this.NadirAndBaselineDbp == null ? "-" : NadirAndBaselineDbp.Item2.ToString(CultureInfo.InvariantCulture)));
         step.Add(new XAttribute(GATSettings.XmlNames.StandManeuver.ToString(), this.StandManeuver.ToString()));
         step.Add(new XAttribute(GATSettings.XmlNames.RrAt15ThBeat.ToString(), this.RrAt15ThBeat));
         step.Add(new XAttribute(GATSettings.XmlNames.RrAt30ThBeat.ToString(), this.RrAt30ThBeat));

@@ -32,7 +32,7 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.CRT
         /// A null ecgDriver or expansionBoard is tolerated. The lead list then stays empty, and the
         /// volume and test commands do nothing.
         /// </summary>
-        public CrtSettingsVM(IViewManager viewManager,WaveformGraphSettings graphSettings, CrtProtocolSettings crtProtocolSettings, IEcg ecgDriver,IExpansionBoard expansionBoard) : base(DialogNames.AvDelaySettings, viewManager)
+        public CrtSettingsVM(IViewManager viewManager,WaveformGraphSettings graphSettings, CrtProtocolSettings crtProtocolSettings, IEcg ecgDriver,IExpansionBoard expansionBoard) : base(DialogNames.CrtSettings, viewManager)
         {
             this.graphSettings = graphSettings;
             this.crtProtocolSettings = crtProtocolSettings;

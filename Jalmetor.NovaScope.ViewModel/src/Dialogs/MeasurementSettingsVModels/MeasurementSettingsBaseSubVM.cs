@@ -276,13 +276,13 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
                 // view built over it.
                 AvailableSignalsOptionList.Items.RemoveAt(selectedSignalIndex); // from options tree
 
-                // Once the last available signal is shown the position is -1, and neither the
-                // group update nor the change notification is raised.
+                // Once the last available signal is shown the position is -1 and there is no group
+                // to update; the owner is notified either way.
                 if (AvailableSignals.CurrentPosition > -1)
                 {
                     SetGroupState((AvailableSignals.CurrentItem as ViewSignalData)?.GroupName, true);
-                    OnSignalOrGraphSelectionChanged();
                 }
+                OnSignalOrGraphSelectionChanged();
             }
         }
 
@@ -304,7 +304,6 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
                 // list.
                 SelectedSignal = VisibleSignals.SelectedItem;
                 SetGroupState((AvailableSignals?.CurrentItem as ViewSignalData)?.GroupName, true);
-                OnSignalOrGraphSelectionChanged();
 
                 // Removed only after it is added to the available list, so the signal is never
                 // missing from both lists.
@@ -317,6 +316,8 @@ namespace Jalmetor.NovaScope.ViewModel.Dialogs.MeasurementSettingsVModels
                     VisibleSignals.SelectedItem = VisibleSignals.Items[Math.Min(VisibleSignals.Items.Count - 1, selectedSignalIndex)];
                 }
 
+                // The owner is notified once the signal has left the visible list.
+                OnSignalOrGraphSelectionChanged();
                 OnPropertyChanged(nameof(SelectedSignal));
             }
         }

@@ -351,32 +351,41 @@ namespace Jalmetor.NovaScope.ViewModel.Pages.SystemSettingsSoftwareVModels
         IsBusyExternal = true;
         OnPropertyChanged(nameof(IsBusyExternal));
         ViewManager.Dispatch(() => { MountUnmountCreate.OnCanExecuteChanged(); });
-        switch (currentAction)
+        // A failure of the operation itself is shown like a refused one, and the button is
+        // enabled again below.
+        try
         {
-          case CurrentAction.Create:
-            if (!encryptedDriveManager.Create(ContainerLocation, ContainerSize, encryptionSettings.Password))
-            {
-              string message = LanguageStore.Instance.GetFormattedString("SoftwareEncryption.CreateError", ContainerLocation);
-              ViewManager.ShowExceptionWindow(title, message);
-            }
-            break;
-          case CurrentAction.Mount:
-            if (!encryptedDriveManager.Mount(ContainerLocation, encryptionSettings.Password))
-            {
-              string message = LanguageStore.Instance.GetFormattedString("SoftwareEncryption.MountError", ContainerLocation);
-              ViewManager.ShowExceptionWindow(title, message);
-            }
-            break;
-          case CurrentAction.Unmount:
-            if (!encryptedDriveManager.Unmount(ContainerLocation))
-            {
-              string message = LanguageStore.Instance.GetFormattedString("SoftwareEncryption.UnmountError", ContainerLocation);
-              ViewManager.ShowExceptionWindow(title, message);
-            }
-            break;
-          case CurrentAction.Invalid:
-            // Not expected.
-            break;
+          switch (currentAction)
+          {
+            case CurrentAction.Create:
+              if (!encryptedDriveManager.Create(ContainerLocation, ContainerSize, encryptionSettings.Password))
+              {
+                string message = LanguageStore.Instance.GetFormattedString("SoftwareEncryption.CreateError", ContainerLocation);
+                ViewManager.ShowExceptionWindow(title, message);
+              }
+              break;
+            case CurrentAction.Mount:
+              if (!encryptedDriveManager.Mount(ContainerLocation, encryptionSettings.Password))
+              {
+                string message = LanguageStore.Instance.GetFormattedString("SoftwareEncryption.MountError", ContainerLocation);
+                ViewManager.ShowExceptionWindow(title, message);
+              }
+              break;
+            case CurrentAction.Unmount:
+              if (!encryptedDriveManager.Unmount(ContainerLocation))
+              {
+                string message = LanguageStore.Instance.GetFormattedString("SoftwareEncryption.UnmountError", ContainerLocation);
+                ViewManager.ShowExceptionWindow(title, message);
+              }
+              break;
+            case CurrentAction.Invalid:
+              // Not expected.
+              break;
+          }
+        }
+        catch (Exception ex)
+        {
+          ViewManager.ShowExceptionWindow(title, ex.Message);
         }
         // Recomputed after the operation so the button reflects the new container state before it
         // is re-enabled.
