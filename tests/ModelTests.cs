@@ -97,9 +97,17 @@ public class ModelTests
         // written on a machine with a decimal comma
         string file = Path.Combine(Path.GetTempPath(), $"GATResults-{Guid.NewGuid()}.xml");
         var culture = System.Globalization.CultureInfo.CurrentCulture;
-        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-        var node = (XElement)typeof(AllExecutedManeuvers).GetMethod("CreateSettingsNode", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(written, null)!;
-        System.Globalization.CultureInfo.CurrentCulture = culture;
+        XElement node;
+        try
+        {
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            node = (XElement)typeof(AllExecutedManeuvers).GetMethod("CreateSettingsNode", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(written, null)!;
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+
         node.Save(file);
         AllExecutedManeuvers read = new();
         read.ParseSettingsNode(XDocument.Load(file).Element(nameof(AllExecutedManeuvers))!);
