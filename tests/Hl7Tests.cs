@@ -61,6 +61,11 @@ public sealed class Hl7Tests : IDisposable
         Assert.Equal(("4711", "Müller", "Hans", "19650412", EPatientSex.Male, "ECG"),
             (item.PatientId, item.PatientFamilyName, item.PatientGivenName, item.PatientBirthDate, item.PatientSexAsSex, item.RequestedProcedureId));
         Assert.Same(item, hl7.GetWorkItemById(item.WorkItemId));
+
+        // Deleting the local files again, once the folder is gone, finds nothing to delete.
+        hl7.DeleteLocalFiles();
+        hl7.DeleteLocalFiles();
+        Assert.False(Directory.Exists(directory));
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using Jalmetor.NovaScope.Model;
 using Jalmetor.NovaScope.Model.CRT;
 using Jalmetor.NovaScope.Model.GAT;
 using Jalmetor.NovaScope.Model.GAT.Results;
+using Jalmetor.NovaScope.Model.LargeList;
 using Jalmetor.NovaScope.Model.License;
 using Xunit;
 
@@ -154,6 +155,45 @@ public class ModelTests
         Assert.Equal(
             new[] { "Baseline", "Cold pressor", "Cold pressor - Baseline", "Post cold pressor", "Post cold pressor - Baseline" },
             coldPressor.ManeuverResults.ManeuverStepResults.Select(r => r.Description));
+    }
+
+    [Fact]
+    public void TimeAxisSamplesReadBackAsStoredWhenKeptInMemoryAndAfterReconnectingToTheirFile()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), $"largelist-{Guid.NewGuid()}");
+        Directory.CreateDirectory(folder);
+        // Its constructor reads the regional settings, which hold WPF types; a zero base keeps relative times as they are
+        var timeConverter = (TimeConverter)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(TimeConverter));
+
+        // Live samples flushed without writing them stay in memory, even past the purge limit
+        using (var live = new LargeListContainer(Path.Combine(folder, "live.dat")) { TimeConverter = timeConverter })
+        {
+            live.XData.ConnectToDataStorage();
+            for (int time = 1; time <= 30001; time++)
+                live.XData.InsertSourceValue(time);
+            live.XData.Flush(false);
+            Assert.Equal(0, live.XData.SourceDataCountOnlyOnDisk);
+            Assert.Equal(6, live.XData.GetSourceValue(5));
+        }
+
+        string file = Path.Combine(folder, "recorded.dat");
+        using (var recorded = new LargeListContainer(file) { TimeConverter = timeConverter })
+        {
+            recorded.XData.ConnectToDataStorage();
+            for (int time = 1; time <= 100; time++)
+                recorded.XData.InsertSourceValue(time);
+        }
+
+        // A stored file opens read-only and is read through its cache, before and after reconnecting
+        using (var review = new LargeListContainer(file) { TimeConverter = timeConverter })
+        {
+            review.XData.ConnectToDataStorage();
+            Assert.Equal(3, review.XData.GetSourceValue(2));
+            review.XData.DisconnectFromStorage();
+            review.XData.ConnectToDataStorage();
+            Assert.Equal(4, review.XData.GetSourceValue(3));
+        }
+        Directory.Delete(folder, true);
     }
 
     [Fact]

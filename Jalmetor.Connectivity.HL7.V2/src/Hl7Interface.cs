@@ -197,6 +197,10 @@ public class Hl7Interface : IHisInterface
 			// empties it.
 			Directory.Delete(path, true);
 		}
+		catch (DirectoryNotFoundException)
+		{
+			// Nothing to delete.
+		}
 		catch (Exception e)
 		{
 			Logger.Error(e, "Was not allowed to remove some part of the files, with error. Trying to remove files only");

@@ -297,9 +297,15 @@ namespace Jalmetor.NovaScope.General
         /// <returns>The parsed value or the provided <paramref name="defaultColor"/> if the parsing failed.</returns>
         public static Color ParseColor(this XAttribute xAttribute, Color defaultColor)
         {
-            // There is no failure handling for a present attribute: an unrecognised colour string
-            // throws from ColorConverter instead of returning the default.
-            return xAttribute == null ? HandleFailure(xAttribute, defaultColor) : (Color)ColorConverter.ConvertFromString(xAttribute.Value)!;
+            // An unrecognised colour string returns the default, like a missing attribute.
+            try
+            {
+                return xAttribute == null ? HandleFailure(xAttribute, defaultColor) : (Color)ColorConverter.ConvertFromString(xAttribute.Value)!;
+            }
+            catch (FormatException)
+            {
+                return HandleFailure(xAttribute, defaultColor);
+            }
         }
 
         #endregion // XAttribute

@@ -143,7 +143,7 @@ public class FileIOXml : FileIOBase
             }
             else
             {
-                File.Create(invalidMeasurementMarkerFileName);
+                File.Create(invalidMeasurementMarkerFileName).Dispose();
             }
         }
         catch (Exception ex)
@@ -151,7 +151,7 @@ public class FileIOXml : FileIOBase
             Logger.Error(@"FileIOXml.MarkAsInvalid: Unable to mark measurement {0} as invalid because of: {1} --> try creating/deleting now...", xmlFile, ex.Message);
             try
             {
-                File.Create(invalidMeasurementMarkerFileName);
+                File.Create(invalidMeasurementMarkerFileName).Dispose();
                 File.Delete(measurementMarkerFileName);
             }
             catch (Exception ex2)
@@ -190,6 +190,11 @@ public class FileIOXml : FileIOBase
             Logger.Info($@"FileIOXml.StoreFile: Could not copy {tmpConfigFile} because '{ex.Message}'. Let's retry after a second.");
             Thread.Sleep(1000);
             File.Copy(tmpConfigFile, configFile, true);
+        }
+        // Measurement.xml is valid again, so a marker left by an earlier corrupt copy is lifted.
+        if (MeasurementDirectory.IsInvalidMeasurementDirectory(TargetDirectory))
+        {
+            File.Move(Path.Combine(TargetDirectory, "is_invalidMeasurement"), Path.Combine(TargetDirectory, "is_measurement"), true);
         }
         try
         {

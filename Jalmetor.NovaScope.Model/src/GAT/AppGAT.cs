@@ -39,10 +39,10 @@ public class AppGAT : IAppModel, IDisposable
     {
         set
         {
-            // An unknown name gives FindIndex -1, which is clamped to 0, and Maneuvers[0] throws
-            // when the list is empty.
+            // An unknown name gives FindIndex -1, which is clamped to 0. An empty list gives null,
+            // which the ActiveManeuver setter ignores.
             var selectIndex = Math.Max(0, Maneuvers.FindIndex(m => m.Name == value));
-            ActiveManeuver = Maneuvers[selectIndex];
+            ActiveManeuver = Maneuvers.ElementAtOrDefault(selectIndex);
         }
         get => ActiveManeuver?.Name;
     }

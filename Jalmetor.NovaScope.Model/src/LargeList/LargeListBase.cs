@@ -155,7 +155,8 @@ namespace Jalmetor.NovaScope.Model.LargeList
                     this.dataFileStream = null;
                     // Clears the cache so data from the old file is not served after reconnecting.
                     this.readAheadCache = [];
-
+                    this.cacheStartPosition = -1;
+                    this.cacheEndPosition = -1;
                 }
                 finally
                 {
@@ -201,9 +202,10 @@ namespace Jalmetor.NovaScope.Model.LargeList
 
                     // The buffer index now counts as written even when nothing reached the disk,
                     // for example when writeToDisk is false. Those samples are then no longer
-                    // treated as pending.
+                    // treated as pending, but stay in memory since they are not on disk.
                     this.FirstVolatileSampleIndex = this.SourceDataBuffer.Count;
-                    this.PurgeMemory();
+                    if (writeToDisk)
+                        this.PurgeMemory();
                 }
                 catch (Exception ex)
                 {

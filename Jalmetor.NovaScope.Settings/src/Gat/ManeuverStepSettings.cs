@@ -634,9 +634,9 @@ public sealed class ManeuverStepSettings : SettingsBase, ISettings
     /// <summary>
     /// This rebuilds a stand-test step from an existing arm-cuff step for the chosen posture,
     /// keeping its duration, cuff interval, cuff count and cuff enable. Each of the three name
-    /// groups maps to its sitting or lying variant, and only the standing variant has the cuff
-    /// start at the beginning set to false. Any other step is returned as the same instance, not as
-    /// a copy.
+    /// groups maps to its sitting or lying variant, and only the baseline variant has the cuff
+    /// start at the beginning set to false, as in the default stand test. Any other step is
+    /// returned as the same instance, not as a copy.
     /// </summary>
     public static ManeuverStepSettings ConvertStandUpStep(ManeuverStepSettings baseSetting, bool isSitNotLying)
     {

@@ -123,7 +123,7 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
     public Color PointColorPrinter { get; set; }
     Color lineColorScreen;
     Color lineColorPrinter;
-    DashPattern dashPatternScreen;
+    DashPattern dashPatternScreen = new(Array.Empty<double>());
     public DashPattern DashPatternScreen {
         get => dashPatternScreen;
         set {
@@ -131,7 +131,7 @@ public class ViewSignalData : SettingsBase, SettingsFiles.ISettings, INotifyProp
             OnPropertyChanged(nameof(DashPatternScreen));
         }
     }
-    DashPattern dashPatternPrinter;
+    DashPattern dashPatternPrinter = new(Array.Empty<double>());
     public DashPattern DashPatternPrinter {
         get => dashPatternPrinter;
         set {

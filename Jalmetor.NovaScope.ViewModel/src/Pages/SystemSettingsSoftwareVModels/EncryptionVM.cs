@@ -409,22 +409,33 @@ namespace Jalmetor.NovaScope.ViewModel.Pages.SystemSettingsSoftwareVModels
         {
           IsBusyExternal = true;
           OnPropertyChanged(nameof(IsBusyExternal));
-          DoAnonymizeDirectory(FactorySettings.Instance.MeasurementRootDirectory);
-          viewHis.DeleteLocalFiles();
-          SettingReference<PatientSettings> patientSettingsReference =
-            SettingsManager.Instance.GetSetting<PatientSettings>(nameof(PatientSettings));
-          // Replaces the patient settings with a new object holding only name, type, profile flag
-          // and applications, so the stored patient data is dropped.
-          PatientSettings patientSettings = new(
-            patientSettingsReference.Setting.Name,
-            patientSettingsReference.Setting.SettingType,
-            patientSettingsReference.Setting.IsProfileSpecific,
-            patientSettingsReference.Setting.SupportedApplications);
-          patientSettingsReference.Setting = patientSettings;
-          // File views are refreshed last so they show the anonymized data.
-          viewFiles.UpdateSources();
+          ViewManager.Dispatch(() => { MountUnmountCreate.OnCanExecuteChanged(); });
+          // A failure is shown like one of a container operation, and the button is enabled again
+          // below.
+          try
+          {
+            DoAnonymizeDirectory(FactorySettings.Instance.MeasurementRootDirectory);
+            viewHis.DeleteLocalFiles();
+            SettingReference<PatientSettings> patientSettingsReference =
+              SettingsManager.Instance.GetSetting<PatientSettings>(nameof(PatientSettings));
+            // Replaces the patient settings with a new object holding only name, type, profile flag
+            // and applications, so the stored patient data is dropped.
+            PatientSettings patientSettings = new(
+              patientSettingsReference.Setting.Name,
+              patientSettingsReference.Setting.SettingType,
+              patientSettingsReference.Setting.IsProfileSpecific,
+              patientSettingsReference.Setting.SupportedApplications);
+            patientSettingsReference.Setting = patientSettings;
+            // File views are refreshed last so they show the anonymized data.
+            viewFiles.UpdateSources();
+          }
+          catch (Exception ex)
+          {
+            ViewManager.ShowExceptionWindow(title, ex.Message);
+          }
           IsBusyExternal = false;
           OnPropertyChanged(nameof(IsBusyExternal));
+          ViewManager.Dispatch(() => { MountUnmountCreate.OnCanExecuteChanged(); });
         });
         task.Start();
       }
